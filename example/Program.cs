@@ -1,0 +1,76 @@
+// The start: does the host's part. It creates the app's root object (a GameObject with FApp), runs
+// frames and reads simple lines from standard input:
+//   frames N    run N frames (1/60 s each)
+//   key Code    press a key (UnityEngine.KeyCode name) for the next frame
+//   show        print what is on screen
+//   quit        end (so does the end of input)
+using System;
+using UnityEngine;
+
+static class Program
+{
+	const float cFrameTime = 1f / 60f;
+
+	static int Main(string[] args)
+	{
+		new GameObject("App").AddComponent<FApp>();
+		RunFrames(1);
+		string line;
+		while (!EngineHost.QuitRequested && (line = Console.ReadLine()) != null)
+		{
+			line = line.Trim();
+			if (line.Length == 0 || line.StartsWith("#"))
+				continue;
+			string command = line.Split(' ')[0];
+			string rest = line.Substring(command.Length).Trim();
+			switch (command)
+			{
+				case "frames":
+					int count;
+					RunFrames(int.TryParse(rest, out count) ? count : 1);
+					break;
+				case "key":
+					KeyCode key;
+					if (Enum.TryParse(rest, out key))
+					{
+						Input.PressKey(key);
+						RunFrames(1);
+					}
+					else
+						Console.WriteLine("unknown key: " + rest);
+					break;
+				case "show":
+					Show();
+					break;
+				case "quit":
+					EngineHost.QuitRequested = true;
+					break;
+				default:
+					Console.WriteLine("unknown line: " + line);
+					break;
+			}
+		}
+		EngineHost.Shutdown();
+		return 0;
+	}
+
+	static void RunFrames(int count)
+	{
+		for (int i = 0; i < count && !EngineHost.QuitRequested; i++)
+			EngineHost.Frame(cFrameTime);
+	}
+
+	static void Show()
+	{
+		Console.WriteLine("frame " + Time.frameCount + ", time " + Time.time.ToString("F2") + " s");
+		foreach (GameObject go in EngineHost.RootObjects())
+			ShowObject(go, 0);
+	}
+
+	static void ShowObject(GameObject go, int depth)
+	{
+		Console.WriteLine(new string(' ', depth * 2) + go.name);
+		for (int i = 0; i < go.transform.childCount; i++)
+			ShowObject(go.transform.GetChild(i).gameObject, depth + 1);
+	}
+}
