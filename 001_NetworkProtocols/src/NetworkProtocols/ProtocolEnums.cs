@@ -1,0 +1,144 @@
+namespace NetworkProtocols
+{
+	// The codes the server and the client exchange; each is written as a 4-byte int (ArrayManager).
+	// Members are named where the client reads or sets them.
+
+	public enum eMatchmakingType
+	{
+	}
+
+	public enum eMatchmakingEvent
+	{
+	}
+
+	public enum eApproximateWaitTime
+	{
+	}
+
+	public enum eApproximatePopulation
+	{
+	}
+
+	public enum ePartyJoinResponses
+	{
+	}
+
+	public enum ePartyOperationStatus
+	{
+	}
+
+	public enum eCreateFriendRequestStatus
+	{
+	}
+
+	public enum eDeleteFriendStatus
+	{
+	}
+
+	public enum eAcceptFriendRequestStatus
+	{
+		AcceptFriendRequestStatus_Success
+	}
+
+	public enum eDenyFriendRequestStatus
+	{
+		DenyFriendRequestStatus_Success,
+		DenyFriendRequestStatus_Failure
+	}
+
+	public enum eGetFriendRequestsStatus
+	{
+	}
+
+	public enum eGetFriendsStatus
+	{
+	}
+
+	public enum eFacebookOperationStatus
+	{
+		Success_FacebookAccountDisconnected,
+		Failure_AccountAssociatedToDifferentFacebookID,
+		Failure_FacebookIDAssociatedToDifferentAccount
+	}
+
+	public enum eInviteFriendToParty
+	{
+	}
+
+	public enum eSocialRewardType
+	{
+	}
+
+	public enum eSocialRewardOperationStatus
+	{
+		Success
+	}
+
+	public enum eToastType
+	{
+		PresenceChanged,
+		RareCard
+	}
+
+	/// <summary>
+	/// Ranks compare by value: Member &lt; Officer &lt; Leader.
+	/// </summary>
+	public enum eGuildMemberRank
+	{
+		Member,
+		Officer,
+		Leader
+	}
+
+	public enum eGuildEnrollmentType
+	{
+	}
+
+	public enum eGuildApplicationEvent
+	{
+	}
+
+	public enum eGuildApplicationApprovalEvent
+	{
+	}
+
+	public enum eGuildOperationStatus
+	{
+		Success,
+		Failed,
+		UnknownGuild,
+		NotInGuild,
+		Donation_AlreadyDonated,
+		Donation_AtRollingCap,
+		Donation_BadAccount,
+		Donation_BadGuild,
+		Donation_BadItem,
+		Donation_DonationFailed,
+		Donation_IncongruentTypes,
+		Donation_InvalidID,
+		Donation_InvalidItem,
+		Donation_NoItem,
+		Donation_NoRequest,
+		Donation_NotCopyable,
+		Donation_NotGuildDonationCard,
+		Donation_NotYourRequest,
+		Donation_OnCooldown,
+		Donation_RequestAlreadyFulfilled,
+		Donation_RequestPending,
+		Donation_ServerCooldown
+	}
+
+	public enum eGuildOpenStatus
+	{
+		Open,
+		InvitiationOnly,
+		AcceptingApplications,
+		ClosedNoApplications
+	}
+
+	public enum ePlayerPresence
+	{
+		PlayerPresence_Offline,
+		PlayerPresence_Online
+	}
+}
