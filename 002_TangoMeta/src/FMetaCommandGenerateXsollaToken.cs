@@ -436,7 +436,7 @@ public class FMetaCommandGenerateXsollaToken : FMetaCommand
             // Serialize:
             var dataS = jsonGen.ToString();
             var request_data = Encoding.UTF8.GetBytes(dataS);
-            var url_string = String.Format("https://api.xsolla.com/merchant/merchants/{0}/token", xsollaMerchantID);
+            var url_string = String.Format(serverPlatformManager.GetXsollaTokenUrl(), xsollaMerchantID);
 
         
             // HTTP Basic credentials are merchantID:apiKey, Base64-encoded.

@@ -113,9 +113,7 @@ public class FQuestManager
       FCoreUtil.Error("Error loading Daily Quest name '"+quest.Name+"'.");
     }
 
-    // Returns the quest even when its LoadXml failed, so the caller's null check does not catch
-    // that failure.
-    return quest;
+    return ret ? quest : null;
   }
 
   //-----------------------------------------------------------------//

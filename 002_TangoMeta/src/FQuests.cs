@@ -89,13 +89,13 @@ public class FQuests : KeyedCollection<string, FQuest>, IBinReadWrite
     for (int i = 0; i < num; ++i)
     {
       string name = reader.ReadString();
-      // The name is read before the lookup, but an unknown name skips quest.BinRead. The quest's
-      // own bytes are then not consumed and later entries read from the wrong position.
+      // The quest's bytes are read even for an unknown name, so later entries stay aligned; the
+      // unknown quest is then dropped.
       FProtoQuest protoQuest = FMeta.QuestManager.GetQuest(name);
+      FQuest quest = FQuest.Create(protoQuest);
+      quest.BinRead(reader);
       if (protoQuest != null)
       {
-        FQuest quest = FQuest.Create(protoQuest);
-        quest.BinRead(reader);
         Add(quest);
         quest.StateChangeEvent += FireStateChangeEvent;
       }

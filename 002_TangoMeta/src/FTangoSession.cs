@@ -1,6 +1,5 @@
 using System;
 using TangoRules;
-using BXPCoreUtil;
 
 public class FTangoSession : IBinReadWrite {
   const uint cCurrentVersion = 5;

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using BXPCoreUtil;
-using TangoMeta.CoreGlue;
 using TangoRules;
 
 namespace TangoMeta {

@@ -1,5 +1,4 @@
 using System;
-using BXPCoreUtil;
 
 namespace TangoMeta
 {

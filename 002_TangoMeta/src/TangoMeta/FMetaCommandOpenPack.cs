@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BXPCoreUtil;
 using TangoMeta;
 
 namespace TangoMeta
@@ -167,6 +166,8 @@ namespace TangoMeta
             }
 
 
+            // Looked up before OpenPack, which removes the opened pack.
+            FPlayerPack justOpeneddPack = playerMeta.GetPack(PackDBID, Seed);
             List<FMetaChange> Results = playerMeta.OpenPack(PackDBID, Seed, metaManager);
             // An empty loot list and a null list are reported as different errors below.
             if (Results != null && Results.Count > 0)
@@ -184,7 +185,6 @@ namespace TangoMeta
                     openPackResult.GenericOutput.Add(string.Format("{0} x {1}", Results[ii].GetLootString(), Results[ii].Quantity));
                 }
 
-                FPlayerPack justOpeneddPack = playerMeta.GetPack(PackDBID, Seed);
                 if (justOpeneddPack != null && justOpeneddPack.Name == "BasicChestPurchase01")
                 {
                     // Opening this chest finishes the store first-time flow step, once.

@@ -1,4 +1,3 @@
-using BXPCoreUtil;
 using TangoMeta;
 using TangoRules;
 

@@ -1,0 +1,138 @@
+using System;
+
+namespace TangoMeta
+{
+	/// <summary>
+	/// A crafting station the player owns: its proto, the uses left (below 0: unlimited) and what it is making.
+	/// It is ready to use while it holds no recipe or egg; a finished craft stays until collected.
+	/// </summary>
+	public class FCraftingStation : IBinReadWrite
+	{
+		public string StationGUID { get; private set; }
+		public FProtoCraftingStation ProtoCraftingStation { get; private set; }
+		public int Uses { get; private set; }
+		public int RecipeDBID { get; private set; }
+		public int EggDBID { get; private set; }
+		public int CardDBID { get; private set; }
+		public int CraftingSlot { get; private set; }
+		public ulong TransactionID { get; private set; }
+		public DateTime StartTime { get; private set; }
+		public DateTime FinishTime { get; private set; }
+
+		public bool ReadyToUse { get { return RecipeDBID < 0 && EggDBID < 0; } }
+
+		public FCraftingStation()
+		{
+			RecipeDBID = -1;
+			EggDBID = -1;
+		}
+
+		public FCraftingStation(FProtoCraftingStation proto, string stationGUID) : this()
+		{
+			ProtoCraftingStation = proto;
+			StationGUID = stationGUID;
+			Uses = proto == null ? 0 : proto.Uses;
+		}
+
+		public static FCraftingStation Create(FMetaChangeCraftingStation change)
+		{
+			return new FCraftingStation(FMeta.CraftingManager.GetProtoCraftingStation(change.CraftingStationDBID), change.Guid.ToString());
+		}
+
+		/// <summary>True when the egg may hatch here: it names this station's proto, or none.</summary>
+		public bool CanCraftEgg(FProtoEgg egg, out string error)
+		{
+			bool can = egg.StationDBID == 0 || (ProtoCraftingStation != null && egg.StationDBID == ProtoCraftingStation.DBID);
+			error = can ? string.Empty : string.Format("Egg '{0}' hatches only at station DBID {1}", egg.Name, egg.StationDBID);
+			return can;
+		}
+
+		/// <summary>Starts a recipe or an egg (the other -1), using one use and finishing after the proto's craft time.</summary>
+		public void Start(int recipeDBID, int eggDBID, int cardDBID, int craftingSlot, ulong transactionID)
+		{
+			RecipeDBID = recipeDBID;
+			EggDBID = eggDBID;
+			CardDBID = cardDBID;
+			CraftingSlot = craftingSlot;
+			TransactionID = transactionID;
+			StartTime = DateTime.UtcNow;
+			FinishTime = StartTime.AddSeconds(ProtoCraftingStation.CraftSeconds);
+			if (Uses > 0)
+				--Uses;
+		}
+
+		/// <summary>Takes over the other copy's state.</summary>
+		public void Update(FCraftingStation other)
+		{
+			FBinWriter writer = new FBinWriter();
+			other.BinWrite(writer);
+			BinRead(new FBinReader(writer.ToArray()));
+		}
+
+		public bool BinRead(FBinReader reader)
+		{
+			StationGUID = reader.ReadString();
+			ProtoCraftingStation = FMeta.CraftingManager.GetProtoCraftingStation(reader.ReadUInt());
+			Uses = reader.ReadInt();
+			RecipeDBID = reader.ReadInt();
+			EggDBID = reader.ReadInt();
+			CardDBID = reader.ReadInt();
+			CraftingSlot = reader.ReadInt();
+			TransactionID = reader.ReadUlong();
+			StartTime = reader.ReadDateTime();
+			FinishTime = reader.ReadDateTime();
+			return ProtoCraftingStation != null;
+		}
+
+		public void BinWrite(FBinWriter writer)
+		{
+			writer.Write(StationGUID);
+			writer.Write(ProtoCraftingStation == null ? 0u : ProtoCraftingStation.DBID);
+			writer.Write(Uses);
+			writer.Write(RecipeDBID);
+			writer.Write(EggDBID);
+			writer.Write(CardDBID);
+			writer.Write(CraftingSlot);
+			writer.Write(TransactionID);
+			writer.Write(StartTime);
+			writer.Write(FinishTime);
+		}
+	}
+
+	/// <summary>A fusion station the player owns.</summary>
+	public class FFusionStation : IBinReadWrite
+	{
+		public string StationGUID { get; private set; }
+		public FProtoFusionStation ProtoFusionStation { get; private set; }
+
+		public FFusionStation()
+		{
+		}
+
+		public FFusionStation(FProtoFusionStation proto, string stationGUID)
+		{
+			ProtoFusionStation = proto;
+			StationGUID = stationGUID;
+		}
+
+		public static FFusionStation Create(FMetaChangeFusionStation change)
+		{
+			return new FFusionStation(FMeta.CraftingManager.GetProtoFusionStation(change.FusionStationDBID), change.Guid.ToString());
+		}
+
+		public void Update(FFusionStation other) { ProtoFusionStation = other.ProtoFusionStation; }
+
+		public bool BinRead(FBinReader reader)
+		{
+			StationGUID = reader.ReadString();
+			ProtoFusionStation = FMeta.CraftingManager.GetProtoFusionStation(reader.ReadUInt());
+			return ProtoFusionStation != null;
+		}
+
+		public void BinWrite(FBinWriter writer)
+		{
+			writer.Write(StationGUID);
+			writer.Write(ProtoFusionStation == null ? 0u : ProtoFusionStation.DBID);
+		}
+	}
+}

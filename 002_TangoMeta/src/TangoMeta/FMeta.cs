@@ -1,0 +1,242 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using TangoSim;
+
+namespace TangoMeta
+{
+	/// <summary>
+	/// The catalogue the rules read, loaded once by Load from the XML files in Data/Meta (or a given folder):
+	/// factions, cards, packs, loot tables, crafting, reward cards, quests, avatars, taunts, player levels,
+	/// player features and the game variables.
+	/// </summary>
+	public static class FMeta
+	{
+		public static FQuestManager QuestManager { get; private set; }
+		public static FCraftingManager CraftingManager { get; private set; }
+		public static FMetaCardManager MetaCardManager { get; private set; }
+		public static FGameVariables GameVariables { get; private set; }
+		public static FNamedProtoManager AvatarManager { get; private set; }
+		public static FNamedProtoManager TauntManager { get; private set; }
+		public static FPlayerFeatureManager PlayerFeatureManager { get; private set; }
+		public static FLootTableManager LootTableManager { get; private set; }
+		public static FPlayerLevelManager PlayerLevelManager { get; private set; }
+
+		/// <summary>Loads every catalogue file; false, with an error logged, when one is missing or does not load.</summary>
+		public static bool Load(string folder = null)
+		{
+			folder = folder ?? Path.Combine(AppContext.BaseDirectory, "Data", "Meta");
+			QuestManager = new FQuestManager();
+			CraftingManager = new FCraftingManager();
+			MetaCardManager = new FMetaCardManager();
+			GameVariables = new FGameVariables();
+			AvatarManager = new FNamedProtoManager("Avatar");
+			TauntManager = new FNamedProtoManager("Taunt");
+			PlayerFeatureManager = new FPlayerFeatureManager();
+			LootTableManager = new FLootTableManager();
+			PlayerLevelManager = new FPlayerLevelManager();
+			// Cards come before the reward cards and loot tables that name them.
+			Func<XmlElement, bool>[] loaders =
+			{
+				FSimFactionManager.LoadXml, FSimProtoCardManager.LoadXml, FMetaProtoPackManager.LoadXml, LootTableManager.LoadXml,
+				CraftingManager.LoadXml, MetaCardManager.LoadXml, QuestManager.LoadXml, AvatarManager.LoadXml, TauntManager.LoadXml,
+				PlayerLevelManager.LoadXml, PlayerFeatureManager.LoadXml, GameVariables.LoadXml,
+			};
+			string[] files = { "Factions", "Cards", "Packs", "LootTables", "Crafting", "RewardCards", "Quests", "Avatars", "Taunts", "PlayerLevels", "PlayerFeatures", "GameVariables" };
+			bool success = true;
+			for (int i = 0; i < files.Length; ++i)
+			{
+				string path = Path.Combine(folder, files[i] + ".xml");
+				XmlDocument document = new XmlDocument();
+				if (File.Exists(path))
+					document.Load(path);
+				if (document.DocumentElement == null || !loaders[i](document.DocumentElement))
+				{
+					FCoreUtil.Error("FMeta could not load {0}", path);
+					success = false;
+				}
+			}
+			return success;
+		}
+
+		/// <summary>The child elements of that name.</summary>
+		public static IEnumerable<XmlElement> Elements(XmlElement root, string name)
+		{
+			return root.ChildNodes.OfType<XmlElement>().Where(e => e.Name == name);
+		}
+
+		/// <summary>The score a player keeps into a new season: what is above the floor shrinks by the keep factor.</summary>
+		public static float RankedScoreReset(int rankedScore)
+		{
+			if (rankedScore <= GameVariables.RankedScoreResetFloor)
+				return rankedScore;
+			return GameVariables.RankedScoreResetFloor + (rankedScore - GameVariables.RankedScoreResetFloor) * GameVariables.RankedScoreResetKeep;
+		}
+	}
+
+	/// <summary>Tuning values of the rules (GameVariables.xml).</summary>
+	public class FGameVariables
+	{
+		/// <summary>Pack name to the player XP opening it grants.</summary>
+		public Dictionary<string, int> SpecialPackReward { get; private set; }
+		public int RankedScoreResetFloor { get; private set; }
+		public float RankedScoreResetKeep { get; private set; }
+
+		public bool LoadXml(XmlElement root)
+		{
+			RankedScoreResetFloor = root.GetAttrib("RankedScoreResetFloor", 0);
+			RankedScoreResetKeep = root.GetAttrib("RankedScoreResetKeep", 1f);
+			SpecialPackReward = FMeta.Elements(root, "SpecialPackReward").ToDictionary(e => e.GetAttrib("Pack"), e => e.GetAttrib("Value", 0));
+			return true;
+		}
+	}
+
+	/// <summary>Protos known by name and DBID, such as avatars and taunts; a profile stores their DBIDs.</summary>
+	public class FNamedProtoManager
+	{
+		readonly string mElementName;
+		readonly Dictionary<string, int> mDBIDs = new Dictionary<string, int>();
+
+		public FNamedProtoManager(string elementName) { mElementName = elementName; }
+
+		public bool LoadXml(XmlElement root)
+		{
+			foreach (XmlElement element in FMeta.Elements(root, mElementName))
+				mDBIDs[element.GetAttrib("Name")] = element.GetAttrib("DBID", 0);
+			return mDBIDs.Count > 0;
+		}
+
+		/// <summary>The DBID of the name, 0 for none or an unknown one.</summary>
+		public int GetDBID(string name)
+		{
+			int dbid = 0;
+			if (name != null)
+				mDBIDs.TryGetValue(name, out dbid);
+			return dbid;
+		}
+
+		public string GetName(int dbid) { return mDBIDs.Where(p => p.Value == dbid).Select(p => p.Key).FirstOrDefault(); }
+
+		/// <summary>The DBIDs of the known names; unknown names are left out.</summary>
+		public List<int> NamesToDBIDs(List<string> names) { return names.Select(GetDBID).Where(d => d != 0).ToList(); }
+
+		public List<string> DBIDsToNames(List<int> dbids) { return dbids.Select(GetName).Where(n => n != null).ToList(); }
+	}
+
+	public class FProtoPlayerFeature
+	{
+		public PlayerFeatures Name { get; set; }
+		/// <summary>The loot unlocking the feature grants, or null.</summary>
+		public string LootTable { get; set; }
+	}
+
+	public class FPlayerFeatureManager
+	{
+		readonly List<FProtoPlayerFeature> mFeatures = new List<FProtoPlayerFeature>();
+
+		public bool LoadXml(XmlElement root)
+		{
+			foreach (XmlElement element in FMeta.Elements(root, "PlayerFeature"))
+				mFeatures.Add(new FProtoPlayerFeature { Name = element.GetAttrib("Name", PlayerFeatures.None), LootTable = element.GetAttrib("LootTable") });
+			return true;
+		}
+
+		public FProtoPlayerFeature GetProtoPlayerFeature(PlayerFeatures feature) { return mFeatures.FirstOrDefault(f => f.Name == feature); }
+	}
+
+	/// <summary>The XP each player level needs to reach the next (PlayerLevels.xml).</summary>
+	public class FPlayerLevelManager
+	{
+		readonly Dictionary<int, int> mXpToNextLevel = new Dictionary<int, int>();
+
+		public bool LoadXml(XmlElement root)
+		{
+			foreach (XmlElement element in FMeta.Elements(root, "Level"))
+				mXpToNextLevel[element.GetAttrib("Level", 0)] = element.GetAttrib("Xp", 0);
+			return mXpToNextLevel.Count > 0;
+		}
+
+		/// <summary>0 at the top level, where no next level exists.</summary>
+		public int GetXpToNextLevel(int level)
+		{
+			int xp;
+			return mXpToNextLevel.TryGetValue(level, out xp) && mXpToNextLevel.ContainsKey(level + 1) ? xp : 0;
+		}
+	}
+
+	/// <summary>
+	/// A loot table: Rolls draws, each picking one entry by weight. An entry gives a named card, or a random
+	/// deck card of a rarity, or a resource amount between Min and Max.
+	/// </summary>
+	public class FLootTable
+	{
+		class Entry
+		{
+			public string Type;
+			public string Name;
+			public int Rarity;
+			public int Min;
+			public int Max;
+			public int Weight;
+		}
+
+		readonly List<Entry> mEntries = new List<Entry>();
+
+		public string Name { get; private set; }
+		public int Rolls { get; private set; }
+
+		public FLootTable(XmlElement element)
+		{
+			Name = element.GetAttrib("Name");
+			Rolls = element.GetAttrib("Rolls", 1);
+			foreach (XmlElement loot in FMeta.Elements(element, "Loot"))
+				mEntries.Add(new Entry { Type = loot.GetAttrib("Type"), Name = loot.GetAttrib("Name"), Rarity = loot.GetAttrib("Rarity", -1), Min = loot.GetAttrib("Min", 1), Max = loot.GetAttrib("Max", loot.GetAttrib("Min", 1)), Weight = loot.GetAttrib("Weight", 1) });
+		}
+
+		/// <summary>The loot as changes still to apply; the same random sequence always rolls the same loot.</summary>
+		public List<FMetaChange> Roll(FRandom random)
+		{
+			List<FMetaChange> loot = new List<FMetaChange>();
+			int totalWeight = mEntries.Sum(e => e.Weight);
+			for (int roll = 0; roll < Rolls && totalWeight > 0; ++roll)
+			{
+				int pick = random.RangeIntExclusive(0, totalWeight);
+				Entry entry = mEntries.First(e => (pick -= e.Weight) < 0);
+				int quantity = random.RangeInt(entry.Min, entry.Max);
+				if (entry.Type == "Resource")
+				{
+					loot.Add(new FMetaChangeResource { Verb = MetaChangeVerb.Decrement, ResourceName = entry.Name, Quantity = quantity });
+					continue;
+				}
+				List<FSimProtoCard> cards = entry.Name != null ? new List<FSimProtoCard> { FSimProtoCardManager.GetProtoCard(entry.Name) }
+					: FSimProtoCardManager.Cards.Where(c => c.UseableInPlayerDecks && c.Rarity == entry.Rarity).ToList();
+				FSimProtoCard card = cards.Count == 0 ? null : cards[random.RangeIntExclusive(0, cards.Count)];
+				if (card != null)
+					loot.Add(new FMetaChangeCard { Verb = MetaChangeVerb.Increment, CardName = card.Name, CardDBID = card.DBID, Quantity = quantity });
+			}
+			return loot;
+		}
+	}
+
+	public class FLootTableManager
+	{
+		readonly Dictionary<string, FLootTable> mTables = new Dictionary<string, FLootTable>();
+
+		public bool LoadXml(XmlElement root)
+		{
+			foreach (XmlElement element in FMeta.Elements(root, "LootTable"))
+				mTables[element.GetAttrib("Name")] = new FLootTable(element);
+			return mTables.Count > 0;
+		}
+
+		public FLootTable GetLootTable(string name)
+		{
+			FLootTable table = null;
+			if (name != null)
+				mTables.TryGetValue(name, out table);
+			return table;
+		}
+	}
+}

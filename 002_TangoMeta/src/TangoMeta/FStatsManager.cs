@@ -1,0 +1,103 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace TangoMeta
+{
+	/// <summary>A player's counted statistics: per-key counters and the first and last spend times.</summary>
+	public interface IPlayerStats
+	{
+		Dictionary<string, ulong> CardPacksBought { get; }
+		Dictionary<string, ulong> CardPacksOpened { get; }
+		Dictionary<string, ulong> MiscStats { get; }
+		DateTime FirstSoftCurrencySpendOnLocalTime { get; set; }
+		DateTime LastSoftCurrencySpendOnLocalTime { get; set; }
+		DateTime FirstHardCurrencySpendOnLocalTime { get; set; }
+		DateTime LastHardCurrencySpendOnLocalTime { get; set; }
+		DateTime FirstInkSpendOnLocalTime { get; set; }
+		DateTime LastInkSpendOnLocalTime { get; set; }
+	}
+
+	/// <summary>The statistics of one player, kept with the profile.</summary>
+	public class FPlayerStats : IPlayerStats, IBinReadWrite
+	{
+		public Dictionary<string, ulong> CardPacksBought { get; private set; }
+		public Dictionary<string, ulong> CardPacksOpened { get; private set; }
+		public Dictionary<string, ulong> MiscStats { get; private set; }
+		public DateTime FirstSoftCurrencySpendOnLocalTime { get; set; }
+		public DateTime LastSoftCurrencySpendOnLocalTime { get; set; }
+		public DateTime FirstHardCurrencySpendOnLocalTime { get; set; }
+		public DateTime LastHardCurrencySpendOnLocalTime { get; set; }
+		public DateTime FirstInkSpendOnLocalTime { get; set; }
+		public DateTime LastInkSpendOnLocalTime { get; set; }
+
+		public FPlayerStats()
+		{
+			CardPacksBought = new Dictionary<string, ulong>();
+			CardPacksOpened = new Dictionary<string, ulong>();
+			MiscStats = new Dictionary<string, ulong>();
+		}
+
+		public bool BinRead(FBinReader reader)
+		{
+			CardPacksBought = reader.ReadDictionary<string, ulong>();
+			CardPacksOpened = reader.ReadDictionary<string, ulong>();
+			MiscStats = reader.ReadDictionary<string, ulong>();
+			FirstSoftCurrencySpendOnLocalTime = reader.ReadDateTime();
+			LastSoftCurrencySpendOnLocalTime = reader.ReadDateTime();
+			FirstHardCurrencySpendOnLocalTime = reader.ReadDateTime();
+			LastHardCurrencySpendOnLocalTime = reader.ReadDateTime();
+			FirstInkSpendOnLocalTime = reader.ReadDateTime();
+			LastInkSpendOnLocalTime = reader.ReadDateTime();
+			return true;
+		}
+
+		public void BinWrite(FBinWriter writer)
+		{
+			writer.Write(CardPacksBought);
+			writer.Write(CardPacksOpened);
+			writer.Write(MiscStats);
+			writer.Write(FirstSoftCurrencySpendOnLocalTime);
+			writer.Write(LastSoftCurrencySpendOnLocalTime);
+			writer.Write(FirstHardCurrencySpendOnLocalTime);
+			writer.Write(LastHardCurrencySpendOnLocalTime);
+			writer.Write(FirstInkSpendOnLocalTime);
+			writer.Write(LastInkSpendOnLocalTime);
+		}
+	}
+
+	/// <summary>Changes a player's statistics by name: a counter collection and its key, or a timestamp.</summary>
+	public class FStatsManager
+	{
+		public IPlayerStats PlayerStatsReadable { get; private set; }
+
+		public FStatsManager(IPlayerStats stats) { PlayerStatsReadable = stats; }
+
+		/// <summary>Adds to the key's counter in the collection of that name, e.g. CardPacksBought.</summary>
+		public void Increment(string statName, string key, int amount)
+		{
+			Dictionary<string, ulong> collection = (Dictionary<string, ulong>)Stat(statName).GetValue(PlayerStatsReadable);
+			ulong count;
+			collection.TryGetValue(key, out count);
+			collection[key] = (ulong)((long)count + amount);
+		}
+
+		/// <summary>Adds to a counter of MiscStats.</summary>
+		public void Increment(string statName, ulong amount)
+		{
+			ulong count;
+			PlayerStatsReadable.MiscStats.TryGetValue(statName, out count);
+			PlayerStatsReadable.MiscStats[statName] = count + amount;
+		}
+
+		public void SetTimestamp(string statName, DateTime time) { Stat(statName).SetValue(PlayerStatsReadable, time); }
+
+		PropertyInfo Stat(string statName)
+		{
+			PropertyInfo stat = typeof(IPlayerStats).GetProperty(statName);
+			if (stat == null)
+				throw new ArgumentException("No player stat named " + statName);
+			return stat;
+		}
+	}
+}

@@ -1,0 +1,115 @@
+using System;
+using System.IO;
+
+namespace TangoMeta
+{
+	/// <summary>What a meta server offers a client, as bits.</summary>
+	[Flags]
+	public enum ServerCapabilities { None = 0, RestrictedMetaCommands = 1, BotNetMessages = 2 }
+
+	/// <summary>Why the server closes a connection.</summary>
+	public enum TangoCloseStatusCode { None, HelloError, BuildMismatch }
+}
+
+namespace TangoMeta.Messages
+{
+	/// <summary>A message between client and meta server: its type's full name, then its own fields.</summary>
+	public abstract class BaseMessage : IBinReadWrite
+	{
+		public abstract bool BinRead(FBinReader reader);
+
+		public abstract void BinWrite(FBinWriter writer);
+
+		public byte[] ToByteArray()
+		{
+			FBinWriter writer = new FBinWriter();
+			writer.Write(GetType().FullName);
+			BinWrite(writer);
+			return writer.ToArray();
+		}
+
+		/// <summary>The message in the data, or null when its type is unknown or the data is cut short.</summary>
+		public static BaseMessage BinRead(byte[] data)
+		{
+			try
+			{
+				FBinReader reader = new FBinReader(data);
+				Type type = typeof(BaseMessage).Assembly.GetType(reader.ReadString() ?? "");
+				if (type == null || !typeof(BaseMessage).IsAssignableFrom(type) || type.IsAbstract)
+					return null;
+				BaseMessage message = (BaseMessage)Activator.CreateInstance(type);
+				return message.BinRead(reader) ? message : null;
+			}
+			catch (Exception e) when (e is IOException || e is InvalidDataException)
+			{
+				return null;
+			}
+		}
+
+		public override string ToString() { return GetType().Name; }
+	}
+
+	/// <summary>Carries bot-net traffic; it has no fields of its own.</summary>
+	public class BotNetMessageCarrier : BaseMessage
+	{
+		public override bool BinRead(FBinReader reader) { return true; }
+
+		public override void BinWrite(FBinWriter writer) { }
+	}
+
+	/// <summary>The server's answer to a resume request: whether the session can go on.</summary>
+	public class SessionStateResult : BaseMessage
+	{
+		public bool CanResume { get; set; }
+
+		public override bool BinRead(FBinReader reader)
+		{
+			CanResume = reader.ReadBool();
+			return true;
+		}
+
+		public override void BinWrite(FBinWriter writer) { writer.Write(CanResume); }
+
+		public override string ToString() { return "SessionStateResult CanResume=" + CanResume; }
+	}
+
+	/// <summary>The client's hello: the build it runs.</summary>
+	public class FServerHello : BaseMessage
+	{
+		public int ClientVersion { get; set; }
+
+		public override bool BinRead(FBinReader reader)
+		{
+			ClientVersion = reader.ReadInt();
+			return true;
+		}
+
+		public override void BinWrite(FBinWriter writer) { writer.Write(ClientVersion); }
+	}
+
+	/// <summary>The server's answer to a hello.</summary>
+	public class FServerHelloAck : BaseMessage
+	{
+		public ServerCapabilities Capabilities { get; set; }
+		public string ConnectionId { get; set; }
+		public AuthSystem AuthSupported { get; set; }
+		public string ServerString { get; set; }
+
+		public override bool BinRead(FBinReader reader)
+		{
+			Capabilities = (ServerCapabilities)reader.ReadInt();
+			ConnectionId = reader.ReadString();
+			AuthSupported = (AuthSystem)reader.ReadUlong();
+			ServerString = reader.ReadString();
+			return true;
+		}
+
+		public override void BinWrite(FBinWriter writer)
+		{
+			writer.Write((int)Capabilities);
+			writer.Write(ConnectionId);
+			writer.Write((ulong)AuthSupported);
+			writer.Write(ServerString);
+		}
+	}
+}

@@ -1,0 +1,61 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml;
+using TangoMeta;
+
+namespace TangoSim
+{
+	/// <summary>A faction (Factions.xml).</summary>
+	public class FSimFaction
+	{
+		public string Name { get; set; }
+		public int DBID { get; set; }
+	}
+
+	public static class FSimFactionManager
+	{
+		static List<FSimFaction> sFactions = new List<FSimFaction>();
+
+		public static bool LoadXml(XmlElement root)
+		{
+			sFactions = FMeta.Elements(root, "Faction").Select(e => new FSimFaction { Name = e.GetAttrib("Name"), DBID = e.GetAttrib("DBID", 0) }).ToList();
+			return sFactions.Count > 0;
+		}
+
+		public static FSimFaction GetFactionByDBID(int dbid) { return sFactions.FirstOrDefault(f => f.DBID == dbid); }
+	}
+
+	/// <summary>A card (Cards.xml): its rarity (0 the commonest), faction and whether decks may hold it.</summary>
+	public class FSimProtoCard
+	{
+		public string Name { get; set; }
+		public int DBID { get; set; }
+		public int Rarity { get; set; }
+		public int FactionDBID { get; set; }
+		public bool UseableInPlayerDecks { get; set; }
+	}
+
+	public static class FSimProtoCardManager
+	{
+		static List<FSimProtoCard> sCards = new List<FSimProtoCard>();
+
+		public static List<FSimProtoCard> Cards { get { return sCards; } }
+
+		public static bool LoadXml(XmlElement root)
+		{
+			sCards = FMeta.Elements(root, "Card").Select(e => new FSimProtoCard
+			{
+				Name = e.GetAttrib("Name"),
+				DBID = e.GetAttrib("DBID", 0),
+				Rarity = e.GetAttrib("Rarity", 0),
+				FactionDBID = e.GetAttrib("Faction", 0),
+				UseableInPlayerDecks = e.GetAttrib("UseableInPlayerDecks", true),
+			}).ToList();
+			return sCards.Count > 0 && sCards.All(c => FSimFactionManager.GetFactionByDBID(c.FactionDBID) != null);
+		}
+
+		public static FSimProtoCard GetProtoCardByDBID(int dbid) { return sCards.FirstOrDefault(c => c.DBID == dbid); }
+
+		public static FSimProtoCard GetProtoCard(string name) { return sCards.FirstOrDefault(c => c.Name == name); }
+	}
+}
