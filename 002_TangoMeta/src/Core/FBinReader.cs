@@ -86,8 +86,6 @@ public class FBinReader
 	public List<bool> ReadBoolList(bool nullable) { return ReadList<bool>(nullable); }
 	public List<string> ReadStringList(bool nullable) { return ReadList<string>(nullable); }
 
-	public HashSet<T> ReadHashSet<T>() { return new HashSet<T>(ReadList<T>(false)); }
-
 	public Dictionary<TKey, TValue> ReadDictionary<TKey, TValue>()
 	{
 		Dictionary<TKey, TValue> dictionary = new Dictionary<TKey, TValue>();

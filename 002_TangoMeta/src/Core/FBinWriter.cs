@@ -80,13 +80,6 @@ public class FBinWriter
 				WriteValue(item, typeof(T));
 	}
 
-	public void Write<T>(HashSet<T> set)
-	{
-		Write(set.Count);
-		foreach (T item in set)
-			WriteValue(item, typeof(T));
-	}
-
 	public void Write<TKey, TValue>(Dictionary<TKey, TValue> dictionary)
 	{
 		Write(dictionary == null ? -1 : dictionary.Count);

@@ -104,8 +104,6 @@ namespace TangoMeta
 	{
 		HashSet<FNewThing> mThings = new HashSet<FNewThing>();
 
-		public bool Contains(FNewThing thing) { return mThings.Contains(thing); }
-
 		public void Set(FNewThing thing, bool isNew)
 		{
 			if (isNew)

@@ -19,7 +19,7 @@ namespace TangoMeta
 	}
 
 	/// <summary>The statistics of one player, kept with the profile.</summary>
-	public class FPlayerStats : IPlayerStats, IBinReadWrite
+	public class FPlayerStats : IPlayerStats
 	{
 		public Dictionary<string, ulong> CardPacksBought { get; private set; }
 		public Dictionary<string, ulong> CardPacksOpened { get; private set; }
@@ -36,33 +36,6 @@ namespace TangoMeta
 			CardPacksBought = new Dictionary<string, ulong>();
 			CardPacksOpened = new Dictionary<string, ulong>();
 			MiscStats = new Dictionary<string, ulong>();
-		}
-
-		public bool BinRead(FBinReader reader)
-		{
-			CardPacksBought = reader.ReadDictionary<string, ulong>();
-			CardPacksOpened = reader.ReadDictionary<string, ulong>();
-			MiscStats = reader.ReadDictionary<string, ulong>();
-			FirstSoftCurrencySpendOnLocalTime = reader.ReadDateTime();
-			LastSoftCurrencySpendOnLocalTime = reader.ReadDateTime();
-			FirstHardCurrencySpendOnLocalTime = reader.ReadDateTime();
-			LastHardCurrencySpendOnLocalTime = reader.ReadDateTime();
-			FirstInkSpendOnLocalTime = reader.ReadDateTime();
-			LastInkSpendOnLocalTime = reader.ReadDateTime();
-			return true;
-		}
-
-		public void BinWrite(FBinWriter writer)
-		{
-			writer.Write(CardPacksBought);
-			writer.Write(CardPacksOpened);
-			writer.Write(MiscStats);
-			writer.Write(FirstSoftCurrencySpendOnLocalTime);
-			writer.Write(LastSoftCurrencySpendOnLocalTime);
-			writer.Write(FirstHardCurrencySpendOnLocalTime);
-			writer.Write(LastHardCurrencySpendOnLocalTime);
-			writer.Write(FirstInkSpendOnLocalTime);
-			writer.Write(LastInkSpendOnLocalTime);
 		}
 	}
 

@@ -27,7 +27,6 @@ namespace TangoMeta
 	/// <summary>A sign-in request.</summary>
 	public class FTangoAuth
 	{
-		public AuthSystem AuthSystem { get; set; }
 		public string Username { get; set; }
 		public string HackMetaEmailAddress { get; set; }
 	}
