@@ -1,5 +1,6 @@
 using System;
 using TangoRules;
+using BXPCoreUtil;
 
 public class FTangoSession : IBinReadWrite {
   const uint cCurrentVersion = 5;

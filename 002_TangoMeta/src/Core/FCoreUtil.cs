@@ -68,3 +68,12 @@ public static partial class FCoreUtil
 		return BitConverter.ToInt32(four, 0);
 	}
 }
+
+// Files name these namespaces in a using; the classes they held in the larger program are not part of this one.
+namespace BXPCoreUtil
+{
+}
+
+namespace TangoMeta.CoreGlue
+{
+}

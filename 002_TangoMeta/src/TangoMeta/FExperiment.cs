@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using BXPCoreUtil;
+using TangoMeta.CoreGlue;
 using TangoRules;
 
 namespace TangoMeta {

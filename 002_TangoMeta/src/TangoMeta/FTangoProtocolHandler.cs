@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using BXPCoreUtil;
 using TangoRules;
 using TangoMeta.Messages;
 

@@ -1,3 +1,4 @@
+using BXPCoreUtil;
 using TangoMeta;
 using TangoRules;
 
