@@ -147,10 +147,10 @@ public class FSimSpellClientInfo : TangoSim.IClientInfo
             return;
         }
 
-        // These two use GetAttribute with XML names that differ from the property names,
+        // These two use XML names that differ from the property names,
         // SpellInvokeSound and SpellInvokeSoundVO.
-        SpellInvokeSoundSet = root.GetAttribute("SpellInvokeSound", SpellInvokeSoundSet);
-        SpellInvokeSoundSetVO = root.GetAttribute("SpellInvokeSoundVO", SpellInvokeSoundSetVO);
+        SpellInvokeSoundSet = root.GetAttrib("SpellInvokeSound", SpellInvokeSoundSet);
+        SpellInvokeSoundSetVO = root.GetAttrib("SpellInvokeSoundVO", SpellInvokeSoundSetVO);
         BuffEffect = root.GetAttrib("BuffEffect", BuffEffect);
         BuffEffectTag = root.GetAttrib("BuffEffectTag", BuffEffectTag);
         CustomProjectile = root.GetAttrib("CustomProjectile", CustomProjectile);

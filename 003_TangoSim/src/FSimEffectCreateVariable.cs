@@ -71,12 +71,6 @@ public class FSimEffectCreateVariable : FSimEffect
             FSim.Warning("CreateVariable: '" + VariableName + "' is already defined.");
             return false;
         }
-        var v2 = simWorld.Triggers.GetOrCreateVariable(VariableName);
-        if (v2 == null)
-        {
-            FSim.Warning("CreateVariable: '" + VariableName + "' creation failed.");
-            return false;
-        }
         var b = true;
         // The value string is resolved through GetValueAsInt, so it can be an expression over the
         // target data and not only a literal; b reports whether that resolution succeeded.
@@ -86,8 +80,12 @@ public class FSimEffectCreateVariable : FSimEffect
             FSim.Warning("CreateVariable: '" + VariableName + "' of Value '" + VariableValue + "', value is invalid. Creation failed.");
             return false;
         }
-        // The variable stays created even when this point is not reached, because the value check
-        // comes after GetOrCreateVariable.
+        var v2 = simWorld.Triggers.GetOrCreateVariable(VariableName);
+        if (v2 == null)
+        {
+            FSim.Warning("CreateVariable: '" + VariableName + "' creation failed.");
+            return false;
+        }
         v2.SetValue(val);
         return true;
     }

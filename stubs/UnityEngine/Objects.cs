@@ -145,6 +145,13 @@ namespace UnityEngine
 
 		public T[] GetComponentsInChildren<T>() where T : class { return GetComponentsInChildren<T>(false); }
 
+		/// <summary>The first T on this object or the nearest parent that has one.</summary>
+		public T GetComponentInParent<T>() where T : class
+		{
+			T found = GetComponent<T>();
+			return found != null || transform.parent == null ? found : transform.parent.gameObject.GetComponentInParent<T>();
+		}
+
 		public T[] GetComponentsInChildren<T>(bool includeInactive) where T : class
 		{
 			List<T> found = new List<T>();
@@ -358,6 +365,7 @@ namespace UnityEngine
 			set { localPosition = mParent == null ? value : mParent.InverseTransformPoint(value); }
 		}
 
+		public Matrix4x4 localToWorldMatrix { get { return Matrix4x4.TRS(position, rotation, lossyScale); } }
 		public Vector3 forward { get { return rotation * Vector3.forward; } }
 		public Vector3 up { get { return rotation * Vector3.up; } }
 		public Vector3 right { get { return rotation * Vector3.right; } }

@@ -6,7 +6,11 @@ namespace UnityEngine
 	{
 		public int width { get; protected set; }
 		public int height { get; protected set; }
+		public TextureWrapMode wrapMode { get; set; }
 	}
+
+	public enum TextureFormat { ARGB32, ARGB4444 }
+	public enum TextureWrapMode { Repeat, Clamp }
 
 	public class Texture2D : Texture
 	{
@@ -15,6 +19,11 @@ namespace UnityEngine
 			this.width = width;
 			this.height = height;
 		}
+
+		public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
+
+		public void LoadRawTextureData(byte[] data) { }
+		public void Apply() { }
 	}
 
 	public class Shader : Object
@@ -30,10 +39,19 @@ namespace UnityEngine
 		public Shader shader { get; set; }
 		public Color color { get; set; } = Color.white;
 		public Texture mainTexture { get; set; }
+
+		readonly System.Collections.Generic.Dictionary<string, object> mProperties = new System.Collections.Generic.Dictionary<string, object>();
+
+		public void SetTexture(string name, Texture value) { mProperties[name] = value; }
+		public void SetColor(string name, Color value) { mProperties[name] = value; }
+		public void SetVector(string name, Vector4 value) { mProperties[name] = value; }
+		public void SetFloat(string name, float value) { mProperties[name] = value; }
 	}
 
 	public class Mesh : Object
 	{
+		public Vector3[] vertices { get; set; } = new Vector3[0];
+		public int[] triangles { get; set; } = new int[0];
 	}
 
 	public class Renderer : Component

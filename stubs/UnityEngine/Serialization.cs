@@ -1,0 +1,47 @@
+// Stand-in for the Unity engine's asset and inspector types (ScriptableObject, the serialization callback,
+// the inspector attributes, Resources). Not the engine: no asset is shipped, so Resources gives a blank
+// placeholder texture named after its path and nothing for other types.
+using System;
+
+namespace UnityEngine
+{
+	public class ScriptableObject : Object
+	{
+		public static T CreateInstance<T>() where T : ScriptableObject, new() { return new T(); }
+	}
+
+	public interface ISerializationCallbackReceiver
+	{
+		void OnBeforeSerialize();
+		void OnAfterDeserialize();
+	}
+
+	[AttributeUsage(AttributeTargets.Field)]
+	public class HideInInspector : Attribute { }
+
+	[AttributeUsage(AttributeTargets.Field)]
+	public class RangeAttribute : Attribute
+	{
+		public RangeAttribute(float min, float max) { }
+	}
+
+	[AttributeUsage(AttributeTargets.Class)]
+	public class AddComponentMenu : Attribute
+	{
+		public AddComponentMenu(string menuName) { }
+	}
+
+	public static class Resources
+	{
+		public static T Load<T>(string path) where T : Object
+		{
+			return typeof(T) == typeof(Texture2D) ? new Texture2D(1, 1) { name = path } as T : null;
+		}
+	}
+}
+
+namespace UnityEngine.UI
+{
+	/// <summary>Layout sizes for the engine's UI layout; nothing is laid out here.</summary>
+	public class LayoutElement : Behaviour { }
+}
