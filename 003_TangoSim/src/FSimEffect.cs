@@ -83,8 +83,11 @@ namespace TangoSim
 			if (ok)
 				return result;
 			FSimTriggerVariable variable = world.Triggers.GetVariable(value);
-			if (ok = variable != null)
+			if (variable != null)
+			{
+				ok = true;
 				return variable.Value;
+			}
 			FSimTargetResult found = parms == null ? null : parms.Results.FindLast(r => r.Name == value && (id == FSimID.Invalid || r.ID == id));
 			ok = found != null && int.TryParse(found.Value, NumberStyles.Integer, CultureInfo.InvariantCulture, out result);
 			return ok ? result : 0;

@@ -22,8 +22,6 @@ namespace UnityEngine
 		{
 			return new Matrix4x4 { column0 = rotation * new Vector3(scale.x, 0f, 0f), column1 = rotation * new Vector3(0f, scale.y, 0f), column2 = rotation * new Vector3(0f, 0f, scale.z), column3 = position };
 		}
-
-		public Vector3 MultiplyPoint3x4(Vector3 p) { return column0 * p.x + column1 * p.y + column2 * p.z + column3; }
 	}
 
 	public struct Keyframe
@@ -67,6 +65,7 @@ namespace UnityEngine
 	}
 
 	public enum RenderTextureFormat { ARGB32 }
+	public enum TextureWrapMode { Repeat, Clamp }
 
 	public class RenderTexture : Texture
 	{

@@ -9,8 +9,7 @@ namespace UnityEngine
 		public TextureWrapMode wrapMode { get; set; }
 	}
 
-	public enum TextureFormat { ARGB32, ARGB4444 }
-	public enum TextureWrapMode { Repeat, Clamp }
+	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
 
 	public class Texture2D : Texture
 	{
@@ -20,7 +19,7 @@ namespace UnityEngine
 			this.height = height;
 		}
 
-		public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
+		public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height) { }
 
 		public void LoadRawTextureData(byte[] data) { }
 		public void Apply() { }
