@@ -112,6 +112,21 @@ public class TangoSimTests
 	}
 
 	[Fact]
+	public void TheAIsLookaheadAttackHitsItsCopyAndNotTheWorld()
+	{
+		FSimPlayer a, b;
+		FSimWorld world = World(out a, out b);
+		FSimUnit attacker = Summon(a, "Soldier", 0, 0), target = Summon(b, "Soldier", 1, 0);
+		FSimProtoGearManager.Add(new FSimProtoGear("Sword"));
+		FSimSpell swing = new FSimSpell("Swing") { OwnerType = FSimSpell.OwnerTypes.Gear, OwnerName = "Sword" };
+		swing.AddEffect(Effect<FSimEffectAnimation>("<Animation Animation='Attack' Attack='true'/>"));
+		FSimAIWorld ai = new FSimAIWorld(world);
+		ai.GetUnit(attacker.ID).DoSpell(attacker.SimID, target.SimID, swing, ai);
+		Assert.Equal(7, ai.GetUnit(target.ID).Hitpoints);
+		Assert.Equal(10, target.Hitpoints);
+	}
+
+	[Fact]
 	public void CreateVariableDefinesATriggerVariableAndRefusesABadValue()
 	{
 		FSimWorld world = new FSimWorld(4, 4, 1);
