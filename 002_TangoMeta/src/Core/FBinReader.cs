@@ -4,11 +4,21 @@ using System.IO;
 using System.Text;
 
 /// <summary>Reads the binary format FBinWriter writes; a read past the end throws EndOfStreamException.</summary>
-public class FBinReader
+public class FBinReader : IDisposable
 {
 	readonly BinaryReader mReader;
 
 	public FBinReader(byte[] data) { mReader = new BinaryReader(new MemoryStream(data)); }
+
+	public void Dispose() { mReader.Dispose(); }
+
+	/// <summary>False when the next section is not the named one or is newer than maxVersion.</summary>
+	public bool ReadTag(string tag, out int version, int maxVersion)
+	{
+		string found = ReadString();
+		version = ReadInt();
+		return found == tag && version <= maxVersion;
+	}
 
 	/// <summary>A new object read from the data, or the default when its BinRead fails.</summary>
 	public static T Deserialize<T>(byte[] data) where T : IBinReadWrite, new()

@@ -15,7 +15,7 @@ public interface IBinReadWrite
 /// UTF-8 bytes; a list or dictionary is an int count (-1 for null) and its items; an object written as
 /// nullable has a bool presence flag first.
 /// </summary>
-public class FBinWriter
+public class FBinWriter : IDisposable
 {
 	readonly MemoryStream mStream = new MemoryStream();
 	readonly BinaryWriter mWriter;
@@ -23,6 +23,18 @@ public class FBinWriter
 	public FBinWriter() { mWriter = new BinaryWriter(mStream); }
 
 	public byte[] ToArray() { mWriter.Flush(); return mStream.ToArray(); }
+
+	/// <summary>The memory written so far.</summary>
+	public Stream Stream { get { mWriter.Flush(); return mStream; } }
+
+	public void Dispose() { mWriter.Dispose(); }
+
+	/// <summary>A section header: the tag, then its version, checked by FBinReader.ReadTag.</summary>
+	public void WriteTag(string tag, int version)
+	{
+		Write(tag);
+		Write(version);
+	}
 
 	public static byte[] SerializeToBytes(IBinReadWrite value)
 	{
