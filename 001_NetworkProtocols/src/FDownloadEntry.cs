@@ -28,7 +28,7 @@ public class FDownloadEntry : MonoBehaviour
     
     public string URL
     {
-        get { return mDownloader.url; }
+        get { return mDownloader != null ? mDownloader.url : mOriginalURL; }
     }
     
     public float CacheTTL

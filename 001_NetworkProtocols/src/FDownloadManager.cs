@@ -68,9 +68,9 @@ public class FDownloadCacheEntry
             return false;
 
         this.Created = DateTime.FromFileTimeUtc(value);
-        // Written with the "R" round-trip format; parsing it as a long means a fractional TTL
-        // falls back to -1, which means never expire.
-        this.TTL = FParse.ParseLong(root.GetAttribute("TTL"), -1);
+        // Written with the "R" round-trip format; a missing TTL falls back to -1, which means never
+        // expire.
+        this.TTL = FParse.ParseFloat(root.GetAttribute("TTL"), -1);
 
         return true;
     }

@@ -404,6 +404,15 @@ namespace UnityEngine
 
 	public class WaitForEndOfFrame : YieldInstruction { }
 
+	/// <summary>A yield value the coroutine waits on while keepWaiting answers true.</summary>
+	public abstract class CustomYieldInstruction : IEnumerator
+	{
+		public abstract bool keepWaiting { get; }
+		public object Current { get { return null; } }
+		public bool MoveNext() { return keepWaiting; }
+		public void Reset() { }
+	}
+
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal readonly IEnumerator Routine;

@@ -8,6 +8,8 @@ namespace UnityEngine
 		public int height { get; protected set; }
 	}
 
+	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+
 	public class Texture2D : Texture
 	{
 		public Texture2D(int width, int height)
@@ -15,6 +17,11 @@ namespace UnityEngine
 			this.width = width;
 			this.height = height;
 		}
+
+		public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height) { }
+
+		/// <summary>Nothing is decoded: the texture stays a blank placeholder.</summary>
+		public bool LoadImage(byte[] data) { return data != null && data.Length > 0; }
 	}
 
 	public class Shader : Object

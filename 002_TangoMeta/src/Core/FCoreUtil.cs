@@ -18,7 +18,7 @@ public static partial class FCoreUtil
 	public static void Error(string format, params object[] args) { UnityEngine.Debug.LogError(Format(format, args)); }
 
 	/// <summary>True for a string with some text.</summary>
-	public static bool Valid(string text) { return !string.IsNullOrEmpty(text); }
+	public static bool Valid(this string text) { return !string.IsNullOrEmpty(text); }
 
 	public static void Swap<T>(ref T a, ref T b)
 	{
