@@ -17,11 +17,7 @@ public class UIFrameworkTests
 			EngineHost.Frame(1f / 60f);
 	}
 
-	static Vector2 ScreenCentre(string name)
-	{
-		FNode node = Futile.FindNode(name);
-		return node.LocalToScreen(node.LocalRect.center);
-	}
+	static Vector2 ScreenCentre(string name) { return Futile.FindNode(name).ScreenCenter; }
 
 	[Fact]
 	public void AButtonOnAPageRunsItsHandlerWhenTappedOnItAndEnabledOnly()

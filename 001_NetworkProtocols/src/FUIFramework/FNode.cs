@@ -90,6 +90,9 @@ public class FNode
 
 	public Vector2 Size { get { return mLocalRect.size; } }
 
+	/// <summary>Where the node's centre is on screen (the host taps there).</summary>
+	public Vector2 ScreenCenter { get { return LocalToScreen(mLocalRect.center); } }
+
 	public void SetExtents(float left, float bottom, float width, float height) { Extents = new Rect(left, bottom, width, height); }
 
 	public void SetParent(FNode parent)

@@ -34,6 +34,21 @@ public class FMaskedSprite : FSprite
 	public void SetMask(string element) { MaskName = element; }
 }
 
+/// <summary>A sprite shown only over a sector: percentage (0..1) of a full turn from its base angle, clockwise or not.</summary>
+public class FRadialWipeSprite : FSprite
+{
+	public FRadialWipeSprite(string element, bool clockwise, float baseAngle, float percentage) : base(element)
+	{
+		Clockwise = clockwise;
+		BaseAngle = baseAngle;
+		this.percentage = percentage;
+	}
+
+	public bool Clockwise { get; private set; }
+	public float BaseAngle { get; private set; }
+	public float percentage { get; set; }
+}
+
 /// <summary>Layout settings of a label's text.</summary>
 public class FTextParams
 {

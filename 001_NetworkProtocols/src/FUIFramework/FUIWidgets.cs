@@ -300,6 +300,16 @@ public class FNodeStack : FNode
 	}
 }
 
+/// <summary>A stack of text lines; lines added without their own size, font or point size take these.</summary>
+public class FLineStackNode : FNodeStack
+{
+	public FLineStackNode(string name, Modes mode) : base(name, mode) { }
+
+	public Vector2 DefaultSize { get; set; }
+	public float DefaultPointSize { get; set; } = 36f;
+	public string DefaultFont { get; set; } = "DefaultStyle";
+}
+
 /// <summary>An item of a scroll list: its list sizes it (ItemSize) and places it; Layout arranges its own nodes.</summary>
 public class FUIScrollListItem : FNode
 {
@@ -481,8 +491,8 @@ public class FUIScrollListGrid : FNode
 	public void ScrollToLeft() { SetScroll(0f); }
 	public void ScrollToBottom() { SetScroll(mContentLength); }
 	public void ScrollToPage(int page, bool animate = true) { SetScroll(page * PageLength); }
-	public void ScrollToPreviousPage() { ScrollToPage(CurrentPage - 1); }
-	public void ScrollToNextPage() { ScrollToPage(CurrentPage + 1); }
+	public void ScrollToPreviousPage(bool animate = true) { ScrollToPage(CurrentPage - 1, animate); }
+	public void ScrollToNextPage(bool animate = true) { ScrollToPage(CurrentPage + 1, animate); }
 
 	/// <summary>Scrolls so the item's line starts the visible part of the list.</summary>
 	public void ScrollToIndex(int index, bool animate = true)
