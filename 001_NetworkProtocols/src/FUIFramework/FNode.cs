@@ -95,6 +95,9 @@ public class FNode
 
 	public void SetExtents(float left, float bottom, float width, float height) { Extents = new Rect(left, bottom, width, height); }
 
+	/// <summary>Sets the rectangle around the position without a resize call (for constructors).</summary>
+	internal void SetLocalRect(Rect rect) { mLocalRect = rect; }
+
 	public void SetParent(FNode parent)
 	{
 		if (mParent == parent)

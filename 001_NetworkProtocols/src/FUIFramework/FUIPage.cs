@@ -23,7 +23,7 @@ public class FUIPage : FNode
 
 	public FUIPage(string name) : base(name)
 	{
-		SetExtents(-Futile.Screen.HalfWidth, -Futile.Screen.HalfHeight, Futile.Screen.Width, Futile.Screen.Height);
+		SetLocalRect(new Rect(-Futile.Screen.HalfWidth, -Futile.Screen.HalfHeight, Futile.Screen.Width, Futile.Screen.Height));
 	}
 
 	public bool Modal { get; set; }

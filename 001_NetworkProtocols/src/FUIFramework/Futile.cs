@@ -36,7 +36,7 @@ public class Futile : MonoBehaviour
 			if (sStage == null)
 			{
 				sStage = new FNode("Stage");
-				sStage.SetExtents(-Screen.HalfWidth, -Screen.HalfHeight, Screen.Width, Screen.Height);
+				sStage.SetLocalRect(new Rect(-Screen.HalfWidth, -Screen.HalfHeight, Screen.Width, Screen.Height));
 				sStage.SetOnStage(true);
 			}
 			return sStage;
