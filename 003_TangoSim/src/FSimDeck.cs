@@ -7,6 +7,9 @@ namespace TangoSim
 	/// <summary>A player's deck: its name, faction and card names (a name once per copy).</summary>
 	public class FSimDeck : IBinReadWrite
 	{
+		/// <summary>The number of cards a full deck holds.</summary>
+		public const int cDefaultCardLimit = 30;
+
 		public Guid DeckGUID { get; private set; }
 		public string Name { get; private set; }
 		public int FactionID { get; private set; }

@@ -10,6 +10,8 @@ namespace TangoSim
 	{
 		public string Name { get; set; }
 		public int DBID { get; set; }
+		/// <summary>The number of the faction's UI art.</summary>
+		public int UIFactionID { get; set; }
 	}
 
 	public static class FSimFactionManager
@@ -18,7 +20,7 @@ namespace TangoSim
 
 		public static bool LoadXml(XmlElement root)
 		{
-			sFactions = FMeta.Elements(root, "Faction").Select(e => new FSimFaction { Name = e.GetAttrib("Name"), DBID = e.GetAttrib("DBID", 0) }).ToList();
+			sFactions = FMeta.Elements(root, "Faction").Select(e => new FSimFaction { Name = e.GetAttrib("Name"), DBID = e.GetAttrib("DBID", 0), UIFactionID = e.GetAttrib("UIFactionID", 0) }).ToList();
 			return sFactions.Count > 0;
 		}
 
@@ -33,6 +35,18 @@ namespace TangoSim
 		public int Rarity { get; set; }
 		public int FactionDBID { get; set; }
 		public bool UseableInPlayerDecks { get; set; }
+		public string Icon { get; set; }
+		/// <summary>The card's kind and traits, e.g. "SummonCard", "SpellCard", "PowerCard", "GearCard".</summary>
+		public List<string> Tags { get; set; }
+
+		public bool IsTag(string tag) { return Tags != null && Tags.Contains(tag); }
+
+		/// <summary>The card's kind without the "Card" suffix ("Summon", "Spell", "Power", "Gear").</summary>
+		public string GetCardTypeString()
+		{
+			string kind = Tags == null ? null : Tags.FirstOrDefault(t => t.EndsWith("Card"));
+			return kind == null ? "Spell" : kind.Substring(0, kind.Length - "Card".Length);
+		}
 	}
 
 	public static class FSimProtoCardManager
@@ -50,6 +64,8 @@ namespace TangoSim
 				Rarity = e.GetAttrib("Rarity", 0),
 				FactionDBID = e.GetAttrib("Faction", 0),
 				UseableInPlayerDecks = e.GetAttrib("UseableInPlayerDecks", true),
+				Icon = e.GetAttrib("Icon"),
+				Tags = (e.GetAttrib("Tags") ?? "").Split(new[] { ',' }, System.StringSplitOptions.RemoveEmptyEntries).ToList(),
 			}).ToList();
 			return sCards.Count > 0 && sCards.All(c => FSimFactionManager.GetFactionByDBID(c.FactionDBID) != null);
 		}

@@ -23,6 +23,8 @@ namespace UnityEngine
 
 		public void LoadRawTextureData(byte[] data) { }
 		public void Apply() { }
+		/// <summary>Nothing is decoded: the texture stays a blank placeholder.</summary>
+		public bool LoadImage(byte[] data) { return data != null && data.Length > 0; }
 	}
 
 	public class Shader : Object

@@ -39,9 +39,3 @@ namespace UnityEngine
 		}
 	}
 }
-
-namespace UnityEngine.UI
-{
-	/// <summary>Layout sizes for the engine's UI layout; nothing is laid out here.</summary>
-	public class LayoutElement : Behaviour { }
-}
