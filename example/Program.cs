@@ -1,8 +1,10 @@
 // The start: does the host's part. It creates the app's root object (a GameObject with FApp), runs
 // frames and reads simple lines from standard input:
 //   frames N    run N frames (1/60 s each)
+//   tap Name    touch the named node at its on-screen centre
+//   type text   type into the focused text entry
 //   key Code    press a key (UnityEngine.KeyCode name) for the next frame
-//   show        print what is on screen
+//   show        print what is on screen: the scene's objects and the visible node tree with label texts
 //   quit        end (so does the end of input)
 using System;
 using UnityEngine;
@@ -28,6 +30,22 @@ static class Program
 				case "frames":
 					int count;
 					RunFrames(int.TryParse(rest, out count) ? count : 1);
+					break;
+				case "tap":
+					FNode node = Futile.FindNode(rest);
+					if (node == null)
+						Console.WriteLine("nothing on screen named " + rest);
+					else
+					{
+						if (Futile.TouchManager.Tap(node.ScreenCenter) == null)
+							Console.WriteLine("nothing to touch at " + rest);
+						RunFrames(1);
+					}
+					break;
+				case "type":
+					if (!Futile.TypeText(rest))
+						Console.WriteLine("no text entry on screen");
+					RunFrames(1);
 					break;
 				case "key":
 					KeyCode key;
@@ -65,6 +83,7 @@ static class Program
 		Console.WriteLine("frame " + Time.frameCount + ", time " + Time.time.ToString("F2") + " s");
 		foreach (GameObject go in EngineHost.RootObjects())
 			ShowObject(go, 0);
+		Console.Write(Futile.DescribeStage());
 	}
 
 	static void ShowObject(GameObject go, int depth)
