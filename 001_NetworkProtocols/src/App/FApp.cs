@@ -5,7 +5,7 @@ using UnityEngine;
 /// Start connects and pushes the first page, Update ticks them every frame. Its static members are the
 /// objects the rest of the client reads.
 /// </summary>
-public class FApp : MonoBehaviour
+public partial class FApp : MonoBehaviour
 {
 	public static FApp Instance { get; private set; }
 

@@ -12,7 +12,7 @@ namespace TangoMeta
 	/// factions, cards, packs, loot tables, crafting, reward cards, quests, avatars, taunts, player levels,
 	/// player features and the game variables.
 	/// </summary>
-	public static class FMeta
+	public static partial class FMeta
 	{
 		public static FQuestManager QuestManager { get; private set; }
 		public static FCraftingManager CraftingManager { get; private set; }
