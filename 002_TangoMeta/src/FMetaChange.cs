@@ -13,9 +13,9 @@ public enum MetaChangeVerb { Increment, Decrement, Set, Clear, Unlock, Update, C
 public enum MetaChangeEntity
 {
 	NumNewCards, Avatar, VanityCrystal, VanityOptionOwned, Taunt, Card, CardEarned, Feature, FlowProgress, Flag, MigrationStep,
-	FusionStation, CraftingStation, Level, Pack, PlayerLevel, RandomSeed, Resource, Shard, Deck, DeckCard, VanityOption, Quest,
+	FusionStation, CraftingStation, Level, Pack, PlayerLevel, RandomSeed, Resource = 10001, Shard, Deck, DeckCard, VanityOption, Quest,
 	RewardCooldown, PunchCard, StarterPackExpiration, WinStreakGoldTrickle, DuelChest, RewardVideo, Seal, Egg, RankedScore,
-	Internal, NewThing, GemPass,
+	Internal, NewThing, GemPass, GameRecord,
 }
 
 public enum MetaChangeInternalField { MinBuildNumber }
@@ -162,6 +162,12 @@ public class FMetaChangeResource : FMetaChange
 	public string ResourceName { get; set; }
 
 	public override string GetLootString() { return ResourceName; }
+
+	public ResourceType GetResourceType()
+	{
+		ResourceType type;
+		return Enum.TryParse(ResourceName, out type) ? type : ResourceType.None;
+	}
 }
 
 public class FMetaChangePack : FMetaChange
@@ -260,6 +266,7 @@ public class FMetaChangeGemPass : FMetaChange
 	public DateTime StartTime { get; set; }
 	public int PassID { get; set; }
 	public int DayToClaim { get; set; }
+	public bool HasShownRepurchaseFlow { get; set; }
 }
 
 /// <summary>A quest's whole state, so the other end can create, update or drop its copy.</summary>

@@ -21,6 +21,8 @@ public class FMetaCommandValidity
 	public static readonly FMetaCommandValidity GameCodeLimitReached = new FMetaCommandValidity("GameCodeLimitReached");
 	public static readonly FMetaCommandValidity GameCodePackLimitReached = new FMetaCommandValidity("GameCodePackLimitReached");
 	public static readonly FMetaCommandValidity GameCodePackLocked = new FMetaCommandValidity("GameCodePackLocked");
+	public static readonly FMetaCommandValidity InvalidRewardChest = new FMetaCommandValidity("InvalidRewardChest");
+	public static readonly FMetaCommandValidity InvalidRewardChestClaimTime = new FMetaCommandValidity("InvalidRewardChestClaimTime");
 	public static readonly FMetaCommandValidity Blocked = new FMetaCommandValidity("Blocked");
 	public static readonly FMetaCommandValidity RestrictedCommand = new FMetaCommandValidity("RestrictedCommand");
 

@@ -13,10 +13,13 @@ namespace TangoMeta
 		public int CraftSeconds { get; set; }
 	}
 
+	/// <summary>A fusion station: it fuses Shards shards of a card into the card in FuseSeconds.</summary>
 	public class FProtoFusionStation
 	{
 		public string Name { get; set; }
 		public uint DBID { get; set; }
+		public int Shards { get; set; }
+		public int FuseSeconds { get; set; }
 	}
 
 	/// <summary>One ingredient of a recipe: Count of a resource (Gold, Gems, Ink) or of the seals of a rarity.</summary>
@@ -59,7 +62,7 @@ namespace TangoMeta
 			foreach (XmlElement element in FMeta.Elements(root, "CraftingStation"))
 				mStations.Add(new FProtoCraftingStation { Name = element.GetAttrib("Name"), DBID = element.GetAttrib("DBID", 0u), Uses = element.GetAttrib("Uses", -1), CraftSeconds = element.GetAttrib("CraftSeconds", 0) });
 			foreach (XmlElement element in FMeta.Elements(root, "FusionStation"))
-				mFusionStations.Add(new FProtoFusionStation { Name = element.GetAttrib("Name"), DBID = element.GetAttrib("DBID", 0u) });
+				mFusionStations.Add(new FProtoFusionStation { Name = element.GetAttrib("Name"), DBID = element.GetAttrib("DBID", 0u), Shards = element.GetAttrib("Shards", 1), FuseSeconds = element.GetAttrib("FuseSeconds", 0) });
 			foreach (XmlElement element in FMeta.Elements(root, "Recipe"))
 				mRecipes.Add(new FProtoRecipe
 				{
@@ -74,8 +77,11 @@ namespace TangoMeta
 			return mStations.Count > 0;
 		}
 
+		public List<FProtoCraftingStation> CraftingStations { get { return mStations; } }
 		public FProtoCraftingStation GetProtoCraftingStation(uint dbid) { return mStations.FirstOrDefault(s => s.DBID == dbid); }
+		public FProtoCraftingStation GetProtoCraftingStation(string name) { return mStations.FirstOrDefault(s => s.Name == name); }
 		public FProtoFusionStation GetProtoFusionStation(uint dbid) { return mFusionStations.FirstOrDefault(s => s.DBID == dbid); }
+		public FProtoFusionStation GetProtoFusionStation(string name) { return mFusionStations.FirstOrDefault(s => s.Name == name); }
 		public FProtoRecipe GetProtoRecipeByDBID(int dbid) { return mRecipes.FirstOrDefault(r => r.DBID == dbid); }
 		public FProtoEgg GetProtoEggByDBID(int dbid) { return mEggs.FirstOrDefault(e => e.DBID == dbid); }
 	}

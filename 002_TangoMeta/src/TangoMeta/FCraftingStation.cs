@@ -61,6 +61,19 @@ namespace TangoMeta
 				--Uses;
 		}
 
+		/// <summary>The card a finished craft gives, picked from its choices.</summary>
+		public void SelectCard(int cardDBID) { CardDBID = cardDBID; }
+
+		public void FastForward(int seconds) { FinishTime = FinishTime.AddSeconds(-seconds); }
+
+		/// <summary>Empties the station once its craft is collected.</summary>
+		public void Clear()
+		{
+			RecipeDBID = -1;
+			EggDBID = -1;
+			CardDBID = 0;
+		}
+
 		/// <summary>Takes over the other copy's state.</summary>
 		public void Update(FCraftingStation other)
 		{
@@ -99,11 +112,15 @@ namespace TangoMeta
 		}
 	}
 
-	/// <summary>A fusion station the player owns.</summary>
+	/// <summary>A fusion station the player owns and the card's shards it is fusing (none: ready to use).</summary>
 	public class FFusionStation : IBinReadWrite
 	{
 		public string StationGUID { get; private set; }
 		public FProtoFusionStation ProtoFusionStation { get; private set; }
+		public string ShardName { get; private set; }
+		public DateTime FinishTime { get; private set; }
+
+		public bool ReadyToUse { get { return ShardName == null; } }
 
 		public FFusionStation()
 		{
@@ -120,12 +137,29 @@ namespace TangoMeta
 			return new FFusionStation(FMeta.CraftingManager.GetProtoFusionStation(change.FusionStationDBID), change.Guid.ToString());
 		}
 
-		public void Update(FFusionStation other) { ProtoFusionStation = other.ProtoFusionStation; }
+		/// <summary>Starts fusing the card's shards, finishing after the proto's fuse time; null stops.</summary>
+		public void StartFusing(string shardName, DateTime now)
+		{
+			ShardName = shardName;
+			FinishTime = now.AddSeconds(ProtoFusionStation.FuseSeconds);
+		}
+
+		public void FastForward(int seconds) { FinishTime = FinishTime.AddSeconds(-seconds); }
+
+		/// <summary>Takes over the other copy's state.</summary>
+		public void Update(FFusionStation other)
+		{
+			FBinWriter writer = new FBinWriter();
+			other.BinWrite(writer);
+			BinRead(new FBinReader(writer.ToArray()));
+		}
 
 		public bool BinRead(FBinReader reader)
 		{
 			StationGUID = reader.ReadString();
 			ProtoFusionStation = FMeta.CraftingManager.GetProtoFusionStation(reader.ReadUInt());
+			ShardName = reader.ReadString();
+			FinishTime = reader.ReadDateTime();
 			return ProtoFusionStation != null;
 		}
 
@@ -133,6 +167,8 @@ namespace TangoMeta
 		{
 			writer.Write(StationGUID);
 			writer.Write(ProtoFusionStation == null ? 0u : ProtoFusionStation.DBID);
+			writer.Write(ShardName);
+			writer.Write(FinishTime);
 		}
 	}
 }

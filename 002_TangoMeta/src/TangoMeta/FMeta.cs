@@ -37,14 +37,15 @@ namespace TangoMeta
 			PlayerFeatureManager = new FPlayerFeatureManager();
 			LootTableManager = new FLootTableManager();
 			PlayerLevelManager = new FPlayerLevelManager();
+			RewardChestManager = new FRewardChestManager();
 			// Cards come before the reward cards and loot tables that name them.
 			Func<XmlElement, bool>[] loaders =
 			{
 				FSimFactionManager.LoadXml, FSimProtoCardManager.LoadXml, FMetaProtoPackManager.LoadXml, LootTableManager.LoadXml,
 				CraftingManager.LoadXml, MetaCardManager.LoadXml, QuestManager.LoadXml, AvatarManager.LoadXml, TauntManager.LoadXml,
-				PlayerLevelManager.LoadXml, PlayerFeatureManager.LoadXml, GameVariables.LoadXml,
+				PlayerLevelManager.LoadXml, PlayerFeatureManager.LoadXml, GameVariables.LoadXml, RewardChestManager.LoadXml,
 			};
-			string[] files = { "Factions", "Cards", "Packs", "LootTables", "Crafting", "RewardCards", "Quests", "Avatars", "Taunts", "PlayerLevels", "PlayerFeatures", "GameVariables" };
+			string[] files = { "Factions", "Cards", "Packs", "LootTables", "Crafting", "RewardCards", "Quests", "Avatars", "Taunts", "PlayerLevels", "PlayerFeatures", "GameVariables", "RewardChests" };
 			bool success = true;
 			for (int i = 0; i < files.Length; ++i)
 			{
@@ -83,11 +84,36 @@ namespace TangoMeta
 		public Dictionary<string, int> SpecialPackReward { get; private set; }
 		public int RankedScoreResetFloor { get; private set; }
 		public float RankedScoreResetKeep { get; private set; }
+		/// <summary>How long the starter-pack offer lasts once shown.</summary>
+		public int StarterPackHours { get; private set; }
+		/// <summary>The gems that skip one minute of a craft or a fusion.</summary>
+		public float GemSkipCostPerMinute { get; private set; }
+		/// <summary>How many cards a finished craft offers to choose from.</summary>
+		public int CraftingChoices { get; private set; }
+		/// <summary>The copies of a card worth keeping; the rest convert to ink.</summary>
+		public int MaxCardCopies { get; private set; }
+		public int RankedWinScore { get; private set; }
+		public int RankedLossScore { get; private set; }
+		public int WinXp { get; private set; }
+		public int LossXp { get; private set; }
+		/// <summary>Rarity DBID to the ink a seal, or a spare card, of that rarity converts to.</summary>
+		public Dictionary<int, int> SealInk { get; private set; }
+		public Dictionary<int, int> CardInk { get; private set; }
 
 		public bool LoadXml(XmlElement root)
 		{
 			RankedScoreResetFloor = root.GetAttrib("RankedScoreResetFloor", 0);
 			RankedScoreResetKeep = root.GetAttrib("RankedScoreResetKeep", 1f);
+			StarterPackHours = root.GetAttrib("StarterPackHours", 0);
+			GemSkipCostPerMinute = root.GetAttrib("GemSkipCostPerMinute", 0f);
+			CraftingChoices = root.GetAttrib("CraftingChoices", 1);
+			MaxCardCopies = root.GetAttrib("MaxCardCopies", int.MaxValue);
+			RankedWinScore = root.GetAttrib("RankedWinScore", 0);
+			RankedLossScore = root.GetAttrib("RankedLossScore", 0);
+			WinXp = root.GetAttrib("WinXp", 0);
+			LossXp = root.GetAttrib("LossXp", 0);
+			SealInk = FMeta.Elements(root, "Ink").ToDictionary(e => e.GetAttrib("RarityDBID", 0), e => e.GetAttrib("Seal", 0));
+			CardInk = FMeta.Elements(root, "Ink").ToDictionary(e => e.GetAttrib("RarityDBID", 0), e => e.GetAttrib("Card", 0));
 			SpecialPackReward = FMeta.Elements(root, "SpecialPackReward").ToDictionary(e => e.GetAttrib("Pack"), e => e.GetAttrib("Value", 0));
 			return true;
 		}

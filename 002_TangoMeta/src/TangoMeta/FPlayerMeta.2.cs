@@ -200,6 +200,7 @@ public partial class FPlayerMeta
 		NewThingCollection = reader.ReadBinaryObject<FNewThingCollection>(true) ?? new FNewThingCollection();
 		mCardsEarned = reader.ReadDictionary<int, int>();
 		GemPass = reader.ReadBinaryObject<FGemPass>(false);
+		GameRecords = reader.ReadList<FGameRecord>(false);
 		return true;
 	}
 

@@ -108,6 +108,7 @@ public partial class FPlayerMeta : IBinReadWrite
         writer.Write(NewThingCollection, true);
         writer.Write(mCardsEarned);
         writer.Write(GemPass);
+        writer.Write(GameRecords);
     }
     #endregion // Binary Serialization
 
@@ -264,9 +265,7 @@ public partial class FPlayerMeta : IBinReadWrite
       if (change.Quantity > 0) {
         AddShard(shardName, change.Quantity);
       } else if (change.Quantity < 0) {
-        // Unlike the card and seal handlers, the negative Quantity is passed to RemoveShard
-        // unchanged, without flipping its sign.
-        RemoveShard(shardName, change.Quantity);
+        RemoveShard(shardName, -change.Quantity);
       }
     }
     /// <summary>
@@ -320,16 +319,9 @@ public partial class FPlayerMeta : IBinReadWrite
     /// </summary>
     [ChangeVerbHandler(MetaChangeVerb.Create), ChangeVerbHandler(MetaChangeVerb.Increment), ChangeVerbHandler(MetaChangeVerb.Decrement), UsedImplicitly]public void HandleChangeAddSeal(FMetaChangeSeal change) { if (change.Quantity > 0) { AddSeal(change.RarityDBID, -1, change.Quantity); } else if (change.Quantity < 0) { RemoveSeal(change.RarityDBID, -change.Quantity); } }
     [ChangeVerbHandler(MetaChangeVerb.Remove), UsedImplicitly]public void HandleChangeRemoveSeal(FMetaChangeSeal change) { RemoveSeal(change.RarityDBID, -1); }
-    /// <summary>
-    /// Ensure passes the shortfall as the second argument and 1 as the third, which is the reverse
-    /// of the argument pattern used by the add handler above.
-    /// </summary>
-    [ChangeVerbHandler(MetaChangeVerb.Ensure), UsedImplicitly]public void HandleChangeEnsureSeal(FMetaChangeSeal change) { int needToAdd = 0; Seals.TryGetValue(change.RarityDBID, out needToAdd); if (needToAdd < change.Quantity) { AddSeal(change.RarityDBID, change.Quantity - needToAdd, 1); } }
+    [ChangeVerbHandler(MetaChangeVerb.Ensure), UsedImplicitly]public void HandleChangeEnsureSeal(FMetaChangeSeal change) { int needToAdd = 0; Seals.TryGetValue(change.RarityDBID, out needToAdd); if (needToAdd < change.Quantity) { AddSeal(change.RarityDBID, -1, change.Quantity - needToAdd); } }
 
-    /// <summary>
-    /// A negative Quantity is passed to RemoveEgg as it is, in the same way as shards.
-    /// </summary>
-    [ChangeVerbHandler(MetaChangeVerb.Create), ChangeVerbHandler(MetaChangeVerb.Increment), ChangeVerbHandler(MetaChangeVerb.Decrement), ChangeVerbHandler(MetaChangeVerb.Remove), UsedImplicitly]public void HandleChangeAddEgg(FMetaChangeEgg change) { if (change.Quantity > 0) { AddEgg(change.DBID, change.Quantity); } else if (change.Quantity < 0) { RemoveEgg(change.DBID, change.Quantity); } }
+    [ChangeVerbHandler(MetaChangeVerb.Create), ChangeVerbHandler(MetaChangeVerb.Increment), ChangeVerbHandler(MetaChangeVerb.Decrement), ChangeVerbHandler(MetaChangeVerb.Remove), UsedImplicitly]public void HandleChangeAddEgg(FMetaChangeEgg change) { if (change.Quantity > 0) { AddEgg(change.DBID, change.Quantity); } else if (change.Quantity < 0) { RemoveEgg(change.DBID, -change.Quantity); } }
 
     [ChangeVerbHandler(MetaChangeVerb.Ensure), UsedImplicitly]public void HandleChangeEnsureEgg(FMetaChangeEgg change) { int needToAdd = 0; Eggs.TryGetValue(change.DBID, out needToAdd); if (needToAdd < change.Quantity) { AddEgg(change.DBID, change.Quantity - needToAdd); } }
 

@@ -140,8 +140,22 @@ namespace TangoMeta
 		public DateTime StartTime { get; set; }
 		public int PassID { get; set; }
 		public List<int> ClaimedDays { get; private set; }
+		public bool HasShownRepurchaseFlow { get; set; }
 
 		public FGemPass() { ClaimedDays = new List<int>(); }
+
+		/// <summary>
+		/// True when today's gems are unclaimed. day: the pass's day now (-1 once it has ended); secondsToNextDay: until
+		/// the next day starts (-1 without a pass). PassType is the pass's length in days.
+		/// </summary>
+		public bool DetermineClaimStatus(DateTime now, out int secondsToNextDay, out int day)
+		{
+			day = DBID == 0 ? -1 : (int)Math.Floor((now - StartTime).TotalDays);
+			if (day < 0 || day >= PassType)
+				day = -1;
+			secondsToNextDay = DBID == 0 ? -1 : day < 0 ? 0 : (int)Math.Ceiling((StartTime.AddDays(day + 1) - now).TotalSeconds);
+			return day >= 0 && !ClaimedDays.Contains(day);
+		}
 
 		public void ClaimDay(int day)
 		{
@@ -158,6 +172,7 @@ namespace TangoMeta
 			StartTime = reader.ReadDateTime();
 			PassID = reader.ReadInt();
 			ClaimedDays = reader.ReadIntList(false);
+			HasShownRepurchaseFlow = reader.ReadBool();
 			return true;
 		}
 
@@ -168,6 +183,7 @@ namespace TangoMeta
 			writer.Write(StartTime);
 			writer.Write(PassID);
 			writer.Write(ClaimedDays);
+			writer.Write(HasShownRepurchaseFlow);
 		}
 	}
 
