@@ -25,6 +25,8 @@ namespace TangoSim
 		}
 
 		public static FSimFaction GetFactionByDBID(int dbid) { return sFactions.FirstOrDefault(f => f.DBID == dbid); }
+
+		public static FSimFaction GetFactionByName(string name) { return sFactions.FirstOrDefault(f => f.Name == name); }
 	}
 
 	/// <summary>A card (Cards.xml): its rarity (0 the commonest), faction and whether decks may hold it.</summary>

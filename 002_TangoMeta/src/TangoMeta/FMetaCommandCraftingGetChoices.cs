@@ -6,7 +6,8 @@ namespace TangoMeta
 {
 	/// <summary>
 	/// The cards a craft that names no card offers to choose from: deck cards of the recipe's rarity (any for an egg),
-	/// rolled from the craft's transaction ID so both ends offer the same.
+	/// rolled from the craft's transaction ID, so asking again offers the same. The server answers, as its
+	/// transaction ID is the one that counts.
 	/// </summary>
 	public class FMetaCommandCraftingGetChoices : FMetaCommand
 	{
@@ -23,7 +24,7 @@ namespace TangoMeta
 			StationGUID = stationGUID;
 		}
 
-		public override ExecutionStrategy GetExecutionStrategy() { return ExecutionStrategy.Predicted; }
+		public override ExecutionStrategy GetExecutionStrategy() { return ExecutionStrategy.MasterOnly; }
 
 		protected override AwardProvider GetAwardProvider() { return AwardProvider.Crafting; }
 

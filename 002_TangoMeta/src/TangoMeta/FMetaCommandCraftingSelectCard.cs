@@ -20,7 +20,7 @@ namespace TangoMeta
 			CardDBID = cardDBID;
 		}
 
-		public override ExecutionStrategy GetExecutionStrategy() { return ExecutionStrategy.Predicted; }
+		public override ExecutionStrategy GetExecutionStrategy() { return ExecutionStrategy.MasterOnly; }
 
 		protected override AwardProvider GetAwardProvider() { return AwardProvider.Crafting; }
 
