@@ -49,13 +49,12 @@ namespace TangoMeta
 		public int PeriodHours { get; set; }
 		public List<string> LevelPacks { get; set; }
 
-		/// <summary>True when a punch is due; level is the punch level it gives (the punches made, round the levels).</summary>
+		/// <summary>True when a punch is due; level is the level it gives (FPlayerMeta.GetNextPunchLevel).</summary>
 		public bool DeterminePunchStatus(DateTime now, FPlayerMeta playerMeta, out int secondsUntilClaim, out int level)
 		{
 			DateTime lastPunch;
 			playerMeta.PunchCardChestLastPunchTime.TryGetValue(Name, out lastPunch);
-			playerMeta.PunchCardChestLastPunchLevel.TryGetValue(Name, out level);
-			level %= LevelPacks.Count;
+			level = playerMeta.GetNextPunchLevel(Name);
 			DateTime next = lastPunch.AddHours(PeriodHours);
 			secondsUntilClaim = now >= next ? 0 : (int)Math.Ceiling((next - now).TotalSeconds);
 			return secondsUntilClaim == 0;

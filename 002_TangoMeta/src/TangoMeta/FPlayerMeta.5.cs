@@ -66,6 +66,15 @@ public partial class FPlayerMeta
 		return cooldown;
 	}
 
+	/// <summary>The level of the punch-card chest the next punch gives: the punches made, round its levels.</summary>
+	public int GetNextPunchLevel(string chestName)
+	{
+		int punches;
+		PunchCardChestLastPunchLevel.TryGetValue(chestName, out punches);
+		FPunchCardChest chest = FMeta.RewardChestManager.GetPunchCardChest(chestName);
+		return chest == null ? punches : punches % chest.LevelPacks.Count;
+	}
+
 	/// <summary>The levels of the challenge group the player has won.</summary>
 	public int CountChallengeLevelsWon(string group) { return mChallengeLevels.Values.Count(l => l.Group == group && l.Wins > 0); }
 }
