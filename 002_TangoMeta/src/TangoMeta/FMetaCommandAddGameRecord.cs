@@ -5,14 +5,12 @@ namespace TangoMeta
 	/// <summary>One game in the player's record.</summary>
 	public class FGameRecord : IBinReadWrite
 	{
-		public Guid GameStateID { get; set; }
 		public DateTime PlayedOnUtc { get; set; }
 		public string OpponentName { get; set; }
 		public bool Won { get; set; }
 
 		public bool BinRead(FBinReader reader)
 		{
-			GameStateID = reader.ReadGuid();
 			PlayedOnUtc = reader.ReadDateTime();
 			OpponentName = reader.ReadString();
 			Won = reader.ReadBool();
@@ -21,7 +19,6 @@ namespace TangoMeta
 
 		public void BinWrite(FBinWriter writer)
 		{
-			writer.Write(GameStateID);
 			writer.Write(PlayedOnUtc);
 			writer.Write(OpponentName);
 			writer.Write(Won);

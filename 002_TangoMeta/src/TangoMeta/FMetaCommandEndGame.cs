@@ -5,7 +5,6 @@ namespace TangoMeta
 	/// <summary>How a game ended for the meta game: who won, whether it was ranked, and the campaign or challenge level played.</summary>
 	public class FGameEndData : IBinReadWrite
 	{
-		public Guid GameStateID { get; set; }
 		public int WinningPlayerID { get; set; }
 		public bool IsRanked { get; set; }
 		/// <summary>The enemy crystals the control player destroyed; they fill the duel chest.</summary>
@@ -18,7 +17,6 @@ namespace TangoMeta
 
 		public bool BinRead(FBinReader reader)
 		{
-			GameStateID = reader.ReadGuid();
 			WinningPlayerID = reader.ReadInt();
 			IsRanked = reader.ReadBool();
 			CrystalsDestroyed = reader.ReadInt();
@@ -31,7 +29,6 @@ namespace TangoMeta
 
 		public void BinWrite(FBinWriter writer)
 		{
-			writer.Write(GameStateID);
 			writer.Write(WinningPlayerID);
 			writer.Write(IsRanked);
 			writer.Write(CrystalsDestroyed);
