@@ -272,6 +272,7 @@ public class FMetaChangeQuest : FMetaChange
 	public Guid QuestInstanceID { get; set; }
 	public DateTime QuestCreatedOnUTC { get; set; }
 	public List<int> Baselines { get; set; }
+	public bool IsNew { get; set; }
 
 	public static FMetaChangeQuest CreateCreate(FQuest quest)
 	{

@@ -44,8 +44,14 @@ public class FMetaCommandValidity
 public class FMetaCommandDelta : IBinReadWrite
 {
 	public List<FMetaChange> Changes { get; private set; }
+	/// <summary>The new values of the statistics the command changed.</summary>
+	public List<FStatsChange> StatsChanges { get; private set; }
 
-	public FMetaCommandDelta() { Changes = new List<FMetaChange>(); }
+	public FMetaCommandDelta()
+	{
+		Changes = new List<FMetaChange>();
+		StatsChanges = new List<FStatsChange>();
+	}
 
 	public void AddNewPack(FPlayerPack pack)
 	{
@@ -64,10 +70,15 @@ public class FMetaCommandDelta : IBinReadWrite
 	public bool BinRead(FBinReader reader)
 	{
 		Changes = FMetaChange.ReadList(reader, false);
+		StatsChanges = reader.ReadBinaryObjectList<FStatsChange>();
 		return true;
 	}
 
-	public void BinWrite(FBinWriter writer) { FMetaChange.WriteList(writer, Changes); }
+	public void BinWrite(FBinWriter writer)
+	{
+		FMetaChange.WriteList(writer, Changes);
+		writer.WriteBinaryObjectList(StatsChanges);
+	}
 }
 
 /// <summary>What a command answered: its validity, a detail text, the changes for the other end and any output lines.</summary>

@@ -15,6 +15,8 @@ public class FProtoQuest
 	/// <summary>Among teaching quests on offer, a positive level wins over lower ones.</summary>
 	public int ImportanceLevel { get; private set; }
 	public int Slot { get; private set; }
+	/// <summary>Whether the player may skip the quest while it is unfinished.</summary>
+	public bool Skipable { get; private set; }
 	public FMetaChange Reward { get; private set; }
 	/// <summary>What the player must meet to be given the quest.</summary>
 	public List<FMetaRequirement> Requirements { get; private set; }
@@ -29,6 +31,7 @@ public class FProtoQuest
 		QuestType = element.GetAttrib("QuestType", QuestTypes.DailyQuest);
 		ImportanceLevel = element.GetAttrib("ImportanceLevel", 0);
 		Slot = element.GetAttrib("Slot", 0);
+		Skipable = element.GetAttrib("Skipable", true);
 		XmlElement reward = element.GetChild("Reward");
 		Reward = reward == null ? null : FMetaChange.LoadXml(reward);
 		Requirements = FMeta.Elements(element, "Requirement").Select(FMetaRequirement.LoadXml).ToList();
@@ -59,6 +62,8 @@ public class FQuest : IBinReadWrite
 	public DateTime QuestRefreshTime { get; private set; }
 	public Guid QuestInstanceID { get; private set; }
 	public DateTime QuestCreatedOnUTC { get; private set; }
+	/// <summary>True from when the quest is given until the player has seen it.</summary>
+	public bool IsNew { get; private set; }
 
 	public string Name { get { return Quest.Name; } }
 	public bool Complete { get { return State == States.Complete; } }
@@ -67,7 +72,7 @@ public class FQuest : IBinReadWrite
 
 	public event Action<FMetaChange> StateChangeEvent;
 
-	public static FQuest Create(FProtoQuest protoQuest) { return new FQuest { Quest = protoQuest, State = States.InProgress }; }
+	public static FQuest Create(FProtoQuest protoQuest) { return new FQuest { Quest = protoQuest, State = States.InProgress, IsNew = true }; }
 
 	public static FQuest CreateFromChange(FMetaChangeQuest change)
 	{
@@ -147,6 +152,7 @@ public class FQuest : IBinReadWrite
 		QuestRefreshTime = change.QuestRefreshTime;
 		QuestInstanceID = change.QuestInstanceID;
 		QuestCreatedOnUTC = change.QuestCreatedOnUTC;
+		IsNew = change.IsNew;
 		mBaselines = change.Baselines == null ? new List<int>() : new List<int>(change.Baselines);
 	}
 
@@ -155,7 +161,7 @@ public class FQuest : IBinReadWrite
 		return new FMetaChangeQuest
 		{
 			Verb = MetaChangeVerb.Update, QuestDBID = Quest.DBID, State = State, StoredProgress = StoredProgress, QuestRefreshTime = QuestRefreshTime,
-			QuestInstanceID = QuestInstanceID, QuestCreatedOnUTC = QuestCreatedOnUTC, Baselines = new List<int>(mBaselines),
+			QuestInstanceID = QuestInstanceID, QuestCreatedOnUTC = QuestCreatedOnUTC, Baselines = new List<int>(mBaselines), IsNew = IsNew,
 		};
 	}
 
@@ -167,6 +173,7 @@ public class FQuest : IBinReadWrite
 		element.AddAttribute("QuestInstanceID", QuestInstanceID);
 		element.AddAttribute("QuestCreatedOnUTC", QuestCreatedOnUTC.Ticks);
 		element.AddAttribute("Baselines", string.Join(",", mBaselines));
+		element.AddAttribute("IsNew", IsNew);
 	}
 
 	public void LoadXml(XmlElement element)
@@ -176,6 +183,7 @@ public class FQuest : IBinReadWrite
 		QuestRefreshTime = new DateTime(element.GetAttrib("QuestRefreshTime", 0L), DateTimeKind.Utc);
 		QuestInstanceID = Guid.Parse(element.GetAttrib("QuestInstanceID", Guid.Empty.ToString()));
 		QuestCreatedOnUTC = new DateTime(element.GetAttrib("QuestCreatedOnUTC", 0L), DateTimeKind.Utc);
+		IsNew = element.GetAttrib("IsNew", IsNew);
 		string baselines = element.GetAttrib("Baselines", "");
 		mBaselines = baselines.Length == 0 ? new List<int>() : baselines.Split(',').Select(int.Parse).ToList();
 	}

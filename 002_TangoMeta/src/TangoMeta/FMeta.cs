@@ -83,11 +83,22 @@ namespace TangoMeta
 		public Dictionary<string, int> SpecialPackReward { get; private set; }
 		public int RankedScoreResetFloor { get; private set; }
 		public float RankedScoreResetKeep { get; private set; }
+		/// <summary>The most decks a player may hold.</summary>
+		public int MaxDecks { get; private set; }
+		/// <summary>A card's rarity to the Gold it costs, and to the Gold selling one brings; a rarity not listed is not traded.</summary>
+		public Dictionary<int, int> CardBuyGold { get; private set; }
+		public Dictionary<int, int> CardSellGold { get; private set; }
+		/// <summary>The resources a teaching step hands out, once each, and how much of each.</summary>
+		public Dictionary<ResourceType, int> TeachingResources { get; private set; }
 
 		public bool LoadXml(XmlElement root)
 		{
 			RankedScoreResetFloor = root.GetAttrib("RankedScoreResetFloor", 0);
 			RankedScoreResetKeep = root.GetAttrib("RankedScoreResetKeep", 1f);
+			MaxDecks = root.GetAttrib("MaxDecks", 0);
+			CardBuyGold = FMeta.Elements(root, "CardPrice").ToDictionary(e => e.GetAttrib("Rarity", 0), e => e.GetAttrib("BuyGold", 0));
+			CardSellGold = FMeta.Elements(root, "CardPrice").ToDictionary(e => e.GetAttrib("Rarity", 0), e => e.GetAttrib("SellGold", 0));
+			TeachingResources = FMeta.Elements(root, "TeachingResource").ToDictionary(e => e.GetAttrib("Resource", ResourceType.None), e => e.GetAttrib("Quantity", 0));
 			SpecialPackReward = FMeta.Elements(root, "SpecialPackReward").ToDictionary(e => e.GetAttrib("Pack"), e => e.GetAttrib("Value", 0));
 			return true;
 		}

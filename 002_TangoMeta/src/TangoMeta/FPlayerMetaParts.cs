@@ -112,6 +112,8 @@ namespace TangoMeta
 				mThings.Remove(thing);
 		}
 
+		public bool Contains(FNewThing thing) { return mThings.Contains(thing); }
+
 		public bool BinRead(FBinReader reader)
 		{
 			mThings.Clear();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 namespace TangoMeta
@@ -10,6 +11,7 @@ namespace TangoMeta
 		Dictionary<string, ulong> CardPacksBought { get; }
 		Dictionary<string, ulong> CardPacksOpened { get; }
 		Dictionary<string, ulong> MiscStats { get; }
+		Dictionary<string, ulong> UIViewed { get; }
 		DateTime FirstSoftCurrencySpendOnLocalTime { get; set; }
 		DateTime LastSoftCurrencySpendOnLocalTime { get; set; }
 		DateTime FirstHardCurrencySpendOnLocalTime { get; set; }
@@ -18,12 +20,13 @@ namespace TangoMeta
 		DateTime LastInkSpendOnLocalTime { get; set; }
 	}
 
-	/// <summary>The statistics of one player, kept with the profile.</summary>
-	public class FPlayerStats : IPlayerStats
+	/// <summary>The statistics of one player, kept with the profile; written as each statistic in declaration order.</summary>
+	public class FPlayerStats : IPlayerStats, IBinReadWrite
 	{
 		public Dictionary<string, ulong> CardPacksBought { get; private set; }
 		public Dictionary<string, ulong> CardPacksOpened { get; private set; }
 		public Dictionary<string, ulong> MiscStats { get; private set; }
+		public Dictionary<string, ulong> UIViewed { get; private set; }
 		public DateTime FirstSoftCurrencySpendOnLocalTime { get; set; }
 		public DateTime LastSoftCurrencySpendOnLocalTime { get; set; }
 		public DateTime FirstHardCurrencySpendOnLocalTime { get; set; }
@@ -36,6 +39,48 @@ namespace TangoMeta
 			CardPacksBought = new Dictionary<string, ulong>();
 			CardPacksOpened = new Dictionary<string, ulong>();
 			MiscStats = new Dictionary<string, ulong>();
+			UIViewed = new Dictionary<string, ulong>();
+		}
+
+		static IEnumerable<PropertyInfo> Stats() { return typeof(FPlayerStats).GetProperties().OrderBy(p => p.MetadataToken); }
+
+		public bool BinRead(FBinReader reader)
+		{
+			foreach (PropertyInfo stat in Stats())
+				stat.SetValue(this, stat.PropertyType == typeof(DateTime) ? (object)reader.ReadDateTime() : reader.ReadDictionary<string, ulong>());
+			return true;
+		}
+
+		public void BinWrite(FBinWriter writer)
+		{
+			foreach (PropertyInfo stat in Stats())
+				if (stat.PropertyType == typeof(DateTime))
+					writer.Write((DateTime)stat.GetValue(this));
+				else
+					writer.Write((Dictionary<string, ulong>)stat.GetValue(this));
+		}
+	}
+
+	/// <summary>A statistic's new value: the Key's counter in the collection StatName, or the MiscStats counter StatName without a Key.</summary>
+	public class FStatsChange : IBinReadWrite
+	{
+		public string StatName { get; set; }
+		public string Key { get; set; }
+		public ulong Value { get; set; }
+
+		public bool BinRead(FBinReader reader)
+		{
+			StatName = reader.ReadString();
+			Key = reader.ReadNullableString();
+			Value = reader.ReadUlong();
+			return true;
+		}
+
+		public void BinWrite(FBinWriter writer)
+		{
+			writer.Write(StatName);
+			writer.WriteNullableString(Key);
+			writer.Write(Value);
 		}
 	}
 
@@ -61,6 +106,13 @@ namespace TangoMeta
 			ulong count;
 			PlayerStatsReadable.MiscStats.TryGetValue(statName, out count);
 			PlayerStatsReadable.MiscStats[statName] = count + amount;
+		}
+
+		/// <summary>Sets each changed counter to the value it carries, so applying a change twice does no harm.</summary>
+		public void ApplyChanges(List<FStatsChange> changes)
+		{
+			foreach (FStatsChange change in changes)
+				(change.Key == null ? PlayerStatsReadable.MiscStats : (Dictionary<string, ulong>)Stat(change.StatName).GetValue(PlayerStatsReadable))[change.Key ?? change.StatName] = change.Value;
 		}
 
 		public void SetTimestamp(string statName, DateTime time) { Stat(statName).SetValue(PlayerStatsReadable, time); }

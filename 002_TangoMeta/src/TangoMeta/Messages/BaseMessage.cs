@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 
 namespace TangoMeta
@@ -23,8 +24,7 @@ namespace TangoMeta.Messages
 		public byte[] ToByteArray()
 		{
 			FBinWriter writer = new FBinWriter();
-			writer.Write(GetType().FullName);
-			BinWrite(writer);
+			FTypedBinary.Write(writer, this);
 			return writer.ToArray();
 		}
 
@@ -33,17 +33,30 @@ namespace TangoMeta.Messages
 		{
 			try
 			{
-				FBinReader reader = new FBinReader(data);
-				Type type = typeof(BaseMessage).Assembly.GetType(reader.ReadString() ?? "");
-				if (type == null || !typeof(BaseMessage).IsAssignableFrom(type) || type.IsAbstract)
-					return null;
-				BaseMessage message = (BaseMessage)Activator.CreateInstance(type);
-				return message.BinRead(reader) ? message : null;
+				return FTypedBinary.Read<BaseMessage>(new FBinReader(data));
 			}
 			catch (Exception e) when (e is IOException || e is InvalidDataException)
 			{
 				return null;
 			}
+		}
+
+		/// <summary>A count (-1 for null), then each message as ToByteArray writes it.</summary>
+		public static void WriteList(FBinWriter writer, List<BaseMessage> messages)
+		{
+			writer.Write(messages == null ? -1 : messages.Count);
+			if (messages != null)
+				foreach (BaseMessage message in messages)
+					FTypedBinary.Write(writer, message);
+		}
+
+		public static List<BaseMessage> ReadList(FBinReader reader)
+		{
+			int count = reader.ReadInt();
+			List<BaseMessage> messages = count < 0 ? null : new List<BaseMessage>();
+			for (int i = 0; i < count; ++i)
+				messages.Add(FTypedBinary.Read<BaseMessage>(reader));
+			return messages;
 		}
 
 		public override string ToString() { return GetType().Name; }
@@ -57,18 +70,24 @@ namespace TangoMeta.Messages
 		public override void BinWrite(FBinWriter writer) { }
 	}
 
-	/// <summary>The server's answer to a resume request: whether the session can go on.</summary>
+	/// <summary>The server's answer to a resume request: whether the session can go on, and the messages it kept for the client.</summary>
 	public class SessionStateResult : BaseMessage
 	{
 		public bool CanResume { get; set; }
+		public List<BaseMessage> QueuedMessages { get; set; }
 
 		public override bool BinRead(FBinReader reader)
 		{
 			CanResume = reader.ReadBool();
+			QueuedMessages = ReadList(reader);
 			return true;
 		}
 
-		public override void BinWrite(FBinWriter writer) { writer.Write(CanResume); }
+		public override void BinWrite(FBinWriter writer)
+		{
+			writer.Write(CanResume);
+			WriteList(writer, QueuedMessages);
+		}
 
 		public override string ToString() { return "SessionStateResult CanResume=" + CanResume; }
 	}
