@@ -35,9 +35,15 @@ public class MetaCommandsATests
 
 	static FPlayerMeta Copy(FPlayerMeta playerMeta) { return FBinReader.Deserialize<FPlayerMeta>(FBinWriter.SerializeToBytes(playerMeta)); }
 
-	/// <summary>Runs the command as the server gets it and applies the answer's delta to the client's copy.</summary>
+	/// <summary>
+	/// Does what the client does: a predicted command runs on the client's copy first, and is sent only when that
+	/// succeeds; the server runs it as it gets it, and its answer's delta goes onto the client's copy.
+	/// </summary>
 	FMetaCommandResult Run(FMetaCommand command)
 	{
+		FMetaCommandResult local = command.GetExecutionStrategy() == ExecutionStrategy.Predicted ? TangoMetaTests.Run(Wire(command), TangoMetaTests.Manager(mClient)) : null;
+		if (local != null && !local.WasSuccessful())
+			return local;
 		FMetaCommandResult result = Wire(TangoMetaTests.Run(Wire(command), mManager));
 		if (result.PlayerDelta != null)
 			mClient.ApplyDelta(result.PlayerDelta, null);

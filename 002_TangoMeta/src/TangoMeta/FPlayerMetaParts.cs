@@ -87,8 +87,8 @@ namespace TangoMeta
 		public void BinWrite(FBinWriter writer) { writer.Write(mSeeds); }
 	}
 
-	/// <summary>Something the player has not looked at yet, by category and value.</summary>
-	public struct FNewThing
+	/// <summary>Something the player has not looked at yet, by category and value; two are equal when both match.</summary>
+	public class FNewThing
 	{
 		public NewThingCategory Category;
 		public int Value;
@@ -98,6 +98,14 @@ namespace TangoMeta
 			Category = category;
 			Value = value;
 		}
+
+		public override bool Equals(object other)
+		{
+			FNewThing thing = other as FNewThing;
+			return thing != null && thing.Category == Category && thing.Value == Value;
+		}
+
+		public override int GetHashCode() { return (int)Category * 397 ^ Value; }
 	}
 
 	public class FNewThingCollection : IBinReadWrite
