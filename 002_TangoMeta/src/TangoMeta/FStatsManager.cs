@@ -20,7 +20,7 @@ namespace TangoMeta
 		DateTime LastInkSpendOnLocalTime { get; set; }
 	}
 
-	/// <summary>The statistics of one player, kept with the profile; written as each statistic in declaration order.</summary>
+	/// <summary>The statistics of one player, kept with the profile; written as each statistic (a string-keyed counter collection or a time) in declaration order.</summary>
 	public class FPlayerStats : IPlayerStats, IBinReadWrite
 	{
 		public Dictionary<string, ulong> CardPacksBought { get; private set; }
@@ -112,7 +112,10 @@ namespace TangoMeta
 		public void ApplyChanges(List<FStatsChange> changes)
 		{
 			foreach (FStatsChange change in changes)
-				(change.Key == null ? PlayerStatsReadable.MiscStats : (Dictionary<string, ulong>)Stat(change.StatName).GetValue(PlayerStatsReadable))[change.Key ?? change.StatName] = change.Value;
+			{
+				Dictionary<string, ulong> collection = change.Key == null ? PlayerStatsReadable.MiscStats : (Dictionary<string, ulong>)Stat(change.StatName).GetValue(PlayerStatsReadable);
+				collection[change.Key ?? change.StatName] = change.Value;
+			}
 		}
 
 		public void SetTimestamp(string statName, DateTime time) { Stat(statName).SetValue(PlayerStatsReadable, time); }
