@@ -99,6 +99,13 @@ namespace TangoMeta
 		/// <summary>Rarity DBID to the ink a seal, or a spare card, of that rarity converts to.</summary>
 		public Dictionary<int, int> SealInk { get; private set; }
 		public Dictionary<int, int> CardInk { get; private set; }
+		/// <summary>The most decks a player may hold.</summary>
+		public int MaxDecks { get; private set; }
+		/// <summary>A card's rarity to the Gold it costs, and to the Gold selling one brings; a rarity not listed is not traded.</summary>
+		public Dictionary<int, int> CardBuyGold { get; private set; }
+		public Dictionary<int, int> CardSellGold { get; private set; }
+		/// <summary>The resources a teaching step hands out, once each, and how much of each.</summary>
+		public Dictionary<ResourceType, int> TeachingResources { get; private set; }
 
 		public bool LoadXml(XmlElement root)
 		{
@@ -114,6 +121,10 @@ namespace TangoMeta
 			LossXp = root.GetAttrib("LossXp", 0);
 			SealInk = FMeta.Elements(root, "Ink").ToDictionary(e => e.GetAttrib("RarityDBID", 0), e => e.GetAttrib("Seal", 0));
 			CardInk = FMeta.Elements(root, "Ink").ToDictionary(e => e.GetAttrib("RarityDBID", 0), e => e.GetAttrib("Card", 0));
+			MaxDecks = root.GetAttrib("MaxDecks", 0);
+			CardBuyGold = FMeta.Elements(root, "CardPrice").ToDictionary(e => e.GetAttrib("Rarity", 0), e => e.GetAttrib("BuyGold", 0));
+			CardSellGold = FMeta.Elements(root, "CardPrice").ToDictionary(e => e.GetAttrib("Rarity", 0), e => e.GetAttrib("SellGold", 0));
+			TeachingResources = FMeta.Elements(root, "TeachingResource").ToDictionary(e => e.GetAttrib("Resource", ResourceType.None), e => e.GetAttrib("Quantity", 0));
 			SpecialPackReward = FMeta.Elements(root, "SpecialPackReward").ToDictionary(e => e.GetAttrib("Pack"), e => e.GetAttrib("Value", 0));
 			return true;
 		}
