@@ -1,5 +1,6 @@
-// The start: does the host's part. It creates the app's root object (a GameObject with FApp), runs
-// frames and reads simple lines from standard input:
+// The start: does the host's part. It starts the stand-in servers on 127.0.0.1 (the meta server and the
+// game server, at the ports TANGO_META_PORT and TANGO_GAME_PORT), creates the app's root object (a
+// GameObject with FApp), runs frames at their real pace and reads simple lines from standard input:
 //   frames N    run N frames (1/60 s each)
 //   tap Name    touch the named node at its on-screen centre
 //   type text   type into the focused text entry
@@ -7,6 +8,9 @@
 //   show        print what is on screen: the scene's objects and the visible node tree with label texts
 //   quit        end (so does the end of input)
 using System;
+using System.Diagnostics;
+using System.Threading;
+using TangoServers;
 using UnityEngine;
 
 static class Program
@@ -14,6 +18,13 @@ static class Program
 	const float cFrameTime = 1f / 60f;
 
 	static int Main(string[] args)
+	{
+		using (new MetaServer())
+		using (new GameServer())
+			return Run();
+	}
+
+	static int Run()
 	{
 		new GameObject("App").AddComponent<FApp>();
 		RunFrames(1);
@@ -72,10 +83,17 @@ static class Program
 		return 0;
 	}
 
+	/// <summary>Runs the frames no faster than 60 a second, so the servers' answers come in as in a real run.</summary>
 	static void RunFrames(int count)
 	{
+		Stopwatch clock = Stopwatch.StartNew();
 		for (int i = 0; i < count && !EngineHost.QuitRequested; i++)
+		{
 			EngineHost.Frame(cFrameTime);
+			int ahead = (int)((i + 1) * cFrameTime * 1000 - clock.ElapsedMilliseconds);
+			if (ahead > 0)
+				Thread.Sleep(ahead);
+		}
 	}
 
 	static void Show()

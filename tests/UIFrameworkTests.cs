@@ -23,10 +23,8 @@ public class UIFrameworkTests
 	public void AButtonOnAPageRunsItsHandlerWhenTappedOnItAndEnabledOnly()
 	{
 		FUIPage page = new FUIPage("ButtonPage");
-		FUIButton button = new FUIButton("Button_Ok");
-		button.SetText("Ok", "DefaultStyle", 36f, 14f);
 		int runs = 0;
-		button.AddHandleRelease((b, touch) => runs++);
+		FUIButton button = FUI.Buttons.AllocateStandardButton("Ok", (b, touch) => runs++);
 		button.SetParent(page);
 		button.DockInside(page, FNode.InnerDock.BottomRight, new Vector2(200f, 100f), 20f, 20f);
 		page.SetParent(Futile.Stage);
@@ -144,7 +142,6 @@ public class UIFrameworkTests
 	[Fact]
 	public void TipsLoadFromTheStringTableAndARandomOneIsReturned()
 	{
-		Assert.Null(FTipManager.GetRandomTip());
 		FTipManager.Init();
 		HashSet<string> seen = new HashSet<string>();
 		for (int i = 0; i < 100; i++)

@@ -258,7 +258,7 @@ public class FCollectionEntry : FUIScrollListItem
 
 		// The pips drawn are the deck limit capped by mCardSlots' 4 entries. For example, a limit
 		// of 3 gives a stack 3*40+3*4 = 132 wide and 22 high.
-		int numDots = Mathf.Min(mSimProtoCard.DeckLimit); 
+		int numDots = Mathf.Min(mSimProtoCard.DeckLimit, mCardSlots.Length); 
 		Vector2 dotSize = new Vector2(40f, 18f);
 		Vector2 stackSize = new Vector2(dotSize.x * numDots + 4 * numDots, dotSize.y + 4f);
 		mCardSlotStack.DockInside(this, InnerDock.BottomCenter, stackSize, 0f, -6f);
@@ -357,7 +357,7 @@ public class FCollectionEntry : FUIScrollListItem
 
 		if (mSimProtoCard != null)
 		{
-			if(FApp.PlayerMeta != null && FApp.PlayerMeta.HasNewInventory(MetaChangeEntity.Card, mSimProtoCard.DBID))
+			if(FApp.PlayerMeta != null && FApp.PlayerMeta.HasNewInventory(TangoMeta.NewThingCategory.Card, mSimProtoCard.DBID))
 			{
 				mNewSprite.SetParent(this);
 				mNewSprite.MoveToTop();

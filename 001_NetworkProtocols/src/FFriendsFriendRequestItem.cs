@@ -118,8 +118,7 @@ public class FFriendsFriendRequestItem : FUIScrollListItem
         }
         else
         {
-            // Senders with no guild still get a guild line, filled with fixed text.
-            mGuildFullName.Text = FLoc.Format("Guild.List.Name", "XYZ", "Ex Why Zee Guild");
+            mGuildFullName.Text = string.Empty;
         }
         int RankLevel;
         // Both the rank icon and the level shown come from the ranked score.

@@ -960,7 +960,7 @@ public class FGuildManager
 
 		// Friendly games may only be requested while there is no connection to the game server,
 		// meaning the player is not already in a match.
-		if (serverGameManager.CurrentState != eServerConnectionState.NotConnectedToServer)
+		if (serverGameManager.CurrentState != GameServerState.None)
 		{
 			return false;
 		}
@@ -1032,7 +1032,7 @@ public class FGuildManager
 			return false;
 		}
 		
-		if (serverGameManager.CurrentState != eServerConnectionState.NotConnectedToServer)
+		if (serverGameManager.CurrentState != GameServerState.None)
 		{
 			return false;
 		}

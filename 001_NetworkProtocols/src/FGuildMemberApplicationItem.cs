@@ -51,14 +51,14 @@ public class FGuildMemberApplicationItem : FUIScrollListItem
         
         mApplicationName = new FLabel("ApplicationName", "DefaultStyleLightStroke", "_GuildName_");
         mApplicationName.SetParent(this);
-        mApplicationName.JustificationX = HorizSide.kLeft;
-        mApplicationName.JustificationY = VertSide.kMiddle;
+        mApplicationName.JustificationX = FNode.Sides.Left;
+        mApplicationName.JustificationY = FNode.Sides.Middle;
 
         mApplicationDesc = new FLabel("ApplicationLabel", "DefaultStyleLightStroke", FLoc.GetString("Guild.Application.Item.Label"));
         mApplicationDesc.SetParent(this);
         mApplicationDesc.Color = FUI.Colors.UIEmphasis;
-        mApplicationDesc.JustificationX = HorizSide.kLeft;
-        mApplicationDesc.JustificationY = VertSide.kMiddle;
+        mApplicationDesc.JustificationX = FNode.Sides.Left;
+        mApplicationDesc.JustificationY = FNode.Sides.Middle;
 
         MarkDirtyRecursive();
     }
@@ -155,7 +155,7 @@ public class FGuildMemberApplicationItem : FUIScrollListItem
                 mButtonAccept.Unparent();
             }
 
-            mApplicationDesc.Text = FLoc.GetString("Guild.Application.Outgoing.Label");
+            mApplicationDesc.Text = FLoc.GetString("Guild.Application.Incoming.Label");
         }
         else if (FApp.GuildManager.CurrentState == GuildManagerState.NoGuild)
         {
@@ -168,7 +168,7 @@ public class FGuildMemberApplicationItem : FUIScrollListItem
             mButtonAccept.Unparent();
             mButtonReject.Unparent();
 
-            mApplicationDesc.Text = FLoc.GetString("Guild.Application.Incoming.Label");
+            mApplicationDesc.Text = FLoc.GetString("Guild.Application.Outgoing.Label");
         }
     }
 

@@ -141,11 +141,9 @@ public class FMetaManagerClient : FMetaManager
                 if (sendingBatch != null)
                 {
                     TimeSpan timeSinceSend = sendingBatch.GetTimeSinceSend();
-                    // The log message shows the response timeout, but the comparison uses
-                    // sBatchResponseConcernTime.
                     if (timeSinceSend > sBatchResponseConcernTime)
                     {
-                        if (RaiseConcernLevel(ref result, ref cause, MetaConcernLevel.Concerned, () => String.Format("Batch {0} was sent {1} seconds ago, which is greater than {2}", sendingBatch.Id, timeSinceSend.TotalSeconds, sBatchResponseTimeout.TotalSeconds)))
+                        if (RaiseConcernLevel(ref result, ref cause, MetaConcernLevel.Concerned, () => String.Format("Batch {0} was sent {1} seconds ago, which is greater than {2}", sendingBatch.Id, timeSinceSend.TotalSeconds, sBatchResponseConcernTime.TotalSeconds)))
                         {
                             return result;
                         }
@@ -1210,6 +1208,7 @@ public class FMetaManagerClient : FMetaManager
         // only with a result.
         if ( canResume )
         {
+            mSendingBatch = mSendingBatch ?? mWasSendingBatch;
             if ( mSendingBatch != null )
             {
                 //Re-send the last batch if it was still awaiting a response

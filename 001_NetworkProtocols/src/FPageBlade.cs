@@ -1161,7 +1161,7 @@ public class FPageBlade : FPageShell
     {
         if (mMode == Modes.Store)
         {
-            if (FApp.HUD.PageStore.IsInGems == false)
+            if (FApp.HUD.PageStore.IsInChests == false)
             {
                 FApp.HUD.PageStore.SetMode("Chests", true);
             }
@@ -1389,7 +1389,7 @@ public class FPageBlade : FPageShell
         return page;
     }
 
-    public void SetMode(Modes newMode, bool force, string subModeString)
+    public void SetMode(Modes newMode, bool force = false, string subModeString = "")
     {
         // When the mode is unchanged, a forced call is the only way to rerun the page push,
         // analytics and pregame area setup.
@@ -2658,7 +2658,7 @@ public class FPageBlade : FPageShell
         }
 
         FApp.HUD.PageSolo.HackStuffCampaignMode("FTUECampaign", "MapStoryFTUE002", "Normal");
-        FApp.MetaManager.CallNewThingsClear(new FNewThing(NewThingCategory.Campaign, 1, null));
+        FApp.MetaManager.CallNewThingsClear(new FNewThing(NewThingCategory.Campaign, 1));
         FApp.HUD.PageSolo.PickLatestUnlockCampaignLevel();
         SetSubMode(Modes.Solo, "Campaign");
 
@@ -2999,7 +2999,7 @@ public class FPageBlade : FPageShell
     protected void PreviousDetentionPurchaseDialogComplete_Yes()
     {
         FApp.MetaManager.CallCompleteForcedFlowProgress(FlowProgress.PreviousDetentionCampaign);
-        FApp.MetaManager.CallNewThingsClear(new FNewThing(NewThingCategory.Dev, 62, null));
+        FApp.MetaManager.CallNewThingsClear(new FNewThing(NewThingCategory.Dev, 62));
     }
     
     protected FFlowDesc.FlowFuncReturnValue CheckGameModeAnnounce()
@@ -3578,7 +3578,7 @@ public class FPageBlade : FPageShell
 
         FApp.MetaManager.CallCompleteForcedFlowProgress(FlowProgress.DailyQuestAnnounce);
 
-        mCurrentFlow = FlowProgress.DuelChestAnnounce;
+        mCurrentFlow = FlowProgress.DailyQuestAnnounce;
         BeginTeaching("DailyQuestAnnounce", null);
 
         return FFlowDesc.FlowFuncReturnValue.FF_Success;

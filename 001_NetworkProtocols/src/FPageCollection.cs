@@ -1238,14 +1238,14 @@ public class FPageCollection : FPageGameMode
         }
 
 
-        if (FApp.PlayerMeta != null && FApp.PlayerMeta.HasNewInventory(MetaChangeEntity.Card, simProtoCard.DBID))
+        if (FApp.PlayerMeta != null && FApp.PlayerMeta.HasNewInventory(NewThingCategory.Card, simProtoCard.DBID))
         {
-            itemsToClear.Add(new FNewThing(MetaChangeEntity.Card, simProtoCard.DBID));
+            itemsToClear.Add(new FNewThing(NewThingCategory.Card, simProtoCard.DBID));
         }
 
-        if (FApp.PlayerMeta != null && FApp.PlayerMeta.HasNewInventory(MetaChangeEntity.CardVanity, simProtoCard.DBID))
+        if (FApp.PlayerMeta != null && FApp.PlayerMeta.HasNewInventory(NewThingCategory.CardVanity, simProtoCard.DBID))
         {
-            itemsToClear.Add(new FNewThing(MetaChangeEntity.CardVanity, simProtoCard.DBID));
+            itemsToClear.Add(new FNewThing(NewThingCategory.CardVanity, simProtoCard.DBID));
         }
 
         if (FApp.HUD.PageDeckBuilder != null && FApp.HUD.PageDeckBuilder.Inventory != null)
@@ -1438,8 +1438,8 @@ public class FPageCollection : FPageGameMode
     }
 
     /// <summary>
-    /// Shows one pip per deck-limit copy, filled for copies owned. Only up to mCardSlots.Length (4)
-    /// slots exist, so a limit above 4 sizes the stack wider than the pips shown.
+    /// Shows one pip per deck-limit copy, filled for copies owned, up to mCardSlots.Length (4)
+    /// slots.
     /// </summary>
     protected void LayoutCardSlots(FSimProtoCard card)
     {
@@ -1467,7 +1467,7 @@ public class FPageCollection : FPageGameMode
         int limit = card.DeckLimit;
 
 
-        int count = Mathf.Min(limit);
+        int count = Mathf.Min(limit, mCardSlots.Length);
 
         UnityEngine.Vector2 cardSize = new UnityEngine.Vector2(80, 36) * 0.75f;
         // Width counts 4 spacing per slot; e.g. limit 3 is 3*60 + 12 = 192 by 31.
@@ -1683,7 +1683,7 @@ public class FPageCollection : FPageGameMode
 
         AddTeachDialogueNonModal(FPageBlade.cTeachAvatar, FLoc.GetString("FTUE.Headmaster"),
             FLoc.GetString("FlowProgress.RewardCardFlow.Teach003.Details"), null, null, FNode.InnerDock.BottomRight);
-        AddTeachClick(entry, entry.Collider, null, true, true, false, bigArrow: true);
+        AddTeachClick(entry, entry.Collider, null, true, true, false);
         AddTeachDelay(0.1f);
         // The collect button only exists after the entry click has run SetSelected, so these steps
         // are queued lazily inside a method call rather than up front.

@@ -1,16 +1,10 @@
 using System;
 using UnityEngine;
 using Tango;
+using AndroidBackButtonType = FPageOkDialog.AndroidBackButtonType;
 
 public class FPageConversationDialog : FUIPage
 {
-    public enum AndroidBackButtonType
-    {
-        None = 0,
-        Button0 = 1,
-        Button1 = 2,
-    }
-
     public enum ConversationPlacements
     {
         None,
@@ -83,7 +77,7 @@ public class FPageConversationDialog : FUIPage
         string bodyText, InnerDock placement, string buttonText,
 
         float offX, float offY,
-        Action continueAction)
+        Action continueAction = null)
     {
         bool hasAvatar = !string.IsNullOrEmpty(avatarSprite);
         bool hasTitle = !string.IsNullOrEmpty(titleText);

@@ -170,13 +170,13 @@ public class FPageDeckEditorPicker : FPageGameMode
     }
     // The add-deck slot always comes first, which is why ScrollToEntry offsets deck indices by
     // one.
-    this.mDeckList.AddItem((FNode) this.mAddDeckEntry);
+    this.mDeckList.AddItem(this.mAddDeckEntry);
     using (List<FDeckPickerEntry2>.Enumerator enumerator = this.mListEntries.GetEnumerator())
     {
       while (enumerator.MoveNext())
       {
         FDeckPickerEntry2 current = enumerator.Current;
-        this.mDeckList.AddItem((FNode) current);
+        this.mDeckList.AddItem(current);
       }
     }
     // The total slot count is the deck limit plus one for the add slot. Example: a limit of 10
@@ -193,7 +193,7 @@ public class FPageDeckEditorPicker : FPageGameMode
         this.mExtraEntries.Add(new FDeckPickerEntry2("ExtraSpot", new Action<FUICollider, bool>(this.HandleAddDeckButton), true));
         this.mExtraEntries[index2].SetDummyData();
       }
-      this.mDeckList.AddItem((FNode) this.mExtraEntries[index2]);
+      this.mDeckList.AddItem(this.mExtraEntries[index2]);
     }
     this.mDeckList.LayoutListContents(true, true);
     this.mDeckList.ScrollToLeft();
@@ -284,7 +284,7 @@ public class FPageDeckEditorPicker : FPageGameMode
   {
     for (int index = 0; index < this.mListEntries.Count; ++index)
     {
-      if (this.mListEntries[index].Name == deck.Name)
+      if (this.mListEntries[index].Deck == deck)
         return this.mListEntries[index];
     }
     return (FDeckPickerEntry2) null;

@@ -62,12 +62,6 @@ public class FPageDirectBuy : FUIPage
     mBodyLabel.Color = FColorNames.Get("UIBody");
     mBodyLabel.SetParent(mDialog);
 
-    // This replaces the dialog node built above, so the background, button, title and body stay
-    // parented to the first node. Only the card and shadow go on this one, and transitions and
-    // layout use this one.
-    mDialog = new FNode(Name + ".Dialog");
-    mDialog.SetParent((FNode)this);
-
     mCardVis = new FVisCard(this.Name + ".SelectedCard", null, FVisCard.Modes.Self, FVisCard.DetailModes.Full, false);
     mCardVis.SetParent(mDialog);
 

@@ -210,6 +210,11 @@ public class FPageFancyMarketingDialog : FPageMarketingDialog
         mEntries.Add(entry);
     }
 
+    public void SetupTextBox(string name, FUILayoutData layoutData, bool stacked, List<FUITextLine> lines, float fTextBoxLineOffsetY)
+    {
+        SetupTextBox(name, layoutData, stacked, lines, fTextBoxLineOffsetY, fTextBoxLineOffsetY);
+    }
+
     public override void Layout()
     {
         base.Layout();

@@ -21,7 +21,6 @@ public class FPageFriendDetails : FPageSocialPlayerDetails
         mRemoveFriendButton = FUI.Buttons.AllocateStandardButton2("FriendDetails.RemoveFriendButton", HandleRemoveFriendButton);
         mRemoveFriendButton.SetParent(mDialog);
         mRemoveFriendButton.SetBackground("SpindleButtonRed.png");
-        mRemoveFriendButton.AddHandleRelease(HandleRemoveFriendButton);
     }
 
     public override void SetData(SocialPlayerData entry)

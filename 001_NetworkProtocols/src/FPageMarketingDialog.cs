@@ -74,7 +74,7 @@ public class FPageMarketingDialog : FUIPage
 	/// <summary>
 	/// An empty or null sprite name leaves that layer unset, and Layout then skips it.
 	/// </summary>
-	public void SetupBackground(Vector2 size, string backgroundName, string borderName, int borderMargin)
+	public void SetupBackground(Vector2 size, string backgroundName, string borderName, int borderMargin = 32)
 	{
 		mSize = size;
 		mBorderMargin = borderMargin;

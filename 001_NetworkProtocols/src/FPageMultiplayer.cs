@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using TangoSim;
 using TangoMeta;
+using Assets.Scripts;
 
 public class FPageMultiplayer : FPageGameMode
 {
@@ -595,7 +596,7 @@ public class FPageMultiplayer : FPageGameMode
             FPlayerMeta.DuelChestState chestState =
                 FApp.PlayerMeta.GetDuelChestState(out firstReadyChest);
 
-            if (chestState == FPlayerMeta.DuelChestState.Ready)
+            if (chestState == FPlayerMeta.DuelChestState.Complete)
             {
                 count++;
             }
@@ -764,6 +765,7 @@ public class FPageMultiplayer : FPageGameMode
 	public override void HandleAddedToStage()
 	{
 		base.HandleAddedToStage();
+		SetupWaitForNextAvatarItem();
 		
 		if (mNodeDebug.OnStage)
 		{
@@ -1243,7 +1245,7 @@ public class FPageMultiplayer : FPageGameMode
 	{
 		base.SetPageDepth(depth);
 		
-		mPlayDeck.SetPageDepth(mPageDepth);
+		mPlayDeck.SetPageDepth(PageDepth);
 	}
 
 	protected override void LayoutContent()
@@ -1614,7 +1616,7 @@ public class FPageMultiplayer : FPageGameMode
 			
 			mWatchVideoText.Text = FLoc.GetString("HomePage.WatchVideoReward");
 		}
-		else if (mWatchVideoCountBackground.HasParent)
+		else
 		{
 			mWatchVideoCountBackground.Unparent();
 			
@@ -1728,7 +1730,7 @@ public class FPageMultiplayer : FPageGameMode
 				changes
 						.Add(FMetaChangeGemPass.CreateCreate(FApp.PlayerMeta.GemPass.PassType,
 																 FApp.PlayerMeta.GemPass.StartTime,
-																 FApp.PlayerMeta.GemPass.ID));
+																 FApp.PlayerMeta.GemPass.PassID));
 		FApp.HUD.PageRewards.AddRewards(changes,
 										true);
 		FApp.HUD.PageRewards.SetupDisplay(FLoc.GetString("GemPass.VisibleName"), "Good");
@@ -1930,7 +1932,7 @@ public class FPageMultiplayer : FPageGameMode
 	public void HandleOpenPackResult(string name,
 									 FMetaCommand command,
 									 FMetaCommandResult result,
-									 bool showRewardPage)
+									 bool showRewardPage = true)
 	{
 		FMetaCommandOpenPackResult openPackResult = result as FMetaCommandOpenPackResult;
 		// A failed cast and a failed command are handled the same way: IAP packs are requeued and
@@ -2302,7 +2304,7 @@ public class FPageMultiplayer : FPageGameMode
 		picker.AddRandomChoice = false;
 		picker.AddChoiceChangedEvent(HandleSkirmishDifficultyChanged);
 		picker.SetTitle(FLoc.GetString("Solo.SkirmishDifficulties", true));
-		picker.CurrentChoice = mCampaignDifficultyName;
+		picker.CurrentChoice = mPVPDifficulty;
 
 		picker.ClearChoices();
 		picker.AddChoice("Normal",
@@ -2838,7 +2840,7 @@ public class FPageMultiplayer : FPageGameMode
 
 		AddTeachMethodCall(delegate()
 		{
-			FPageShell.FTutorialDialog dialog =
+			FTeachingDialogue dialog =
 					AddTeachDialogue(FPageBlade.cTeachAvatar,
 									 FLoc.GetString("FTUE.Headmaster"),
 									 FLoc.GetString("FlowProgress.VideoAdAnnounce.TeachDialog"),

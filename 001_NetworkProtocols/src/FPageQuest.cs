@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Futile;
+using static Futile;
 using UnityEngine;
 using TangoMeta;
 using BXPCoreUtil;
@@ -160,7 +160,7 @@ public class FPageQuest : FPageTabbed
 			return;
 		}
 
-		FApp.PlayerMeta.SortQuestBySlotOrder();
+		FApp.PlayerMeta.Quests.SortQuestBySlotOrder();
 
 		// Start debug logging
 		LogQuestsStatus("PageQuest.Pre-FillQuest():");

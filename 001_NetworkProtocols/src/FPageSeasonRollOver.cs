@@ -202,7 +202,7 @@ public class FPageSeasonRollOver : FUIPage
 		{
 			return;
 		}
-		FApp.PlayerMeta.HandleChangeSetRankedScore(lootResultsRankedScore as TangoMeta.FMetaChangeRankedScore);
+		FApp.PlayerMeta.HandleChangeSetRankedScore(lootResultsRankedScore as FMetaChangeRankedScore);
 	}
 
 

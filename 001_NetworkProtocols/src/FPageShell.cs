@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.Linq;
 
-public class FPageShell : FUIPage
+public partial class FPageShell : FUIPage
 {
 	public const float cPanelMargin = 16.0f;
 

@@ -229,6 +229,7 @@ public class FPageSocial : FPageTabbed
 
 		mBackButton = new FUIButton( "BackButton" );
         mBackButton.SetBackground("ButtonBack.png");
+		mBackButton.AddHandleRelease( HandleBackButton );
 
 		// create guild button in the join a guild node
 		mCreateButton = FUI.Buttons.AllocateStandardButton2( "Guild.ButtonCreate", HandleButtonCreate );
@@ -275,6 +276,8 @@ public class FPageSocial : FPageTabbed
         FApp.GuildManager.AddOnResponseApplyToGuild(HandleAttemptToJoinGuild);
         FApp.GuildManager.AddOnFriendlyGamesUpdated(FriendlyGamesUpdated);
         FApp.GuildManager.AddOnGuildPresenceChanged(PresenceChanged);
+        FApp.GuildManager.AddOnDonationsReceived(DonationReceived);
+        FApp.GuildManager.AddOnDonationsUpdated(DonationUpdated);
 		FApp.GuildManager.AddGuildDetailsChangedEvent(GuildDetailsChanged);
 		FApp.GuildManager.AddGuildRosterChangedEvent(GuildDetailsChanged);
 		FApp.GuildManager.AddGuildApplicationsChangedEvent(GuildDetailsChanged);
@@ -359,7 +362,7 @@ public class FPageSocial : FPageTabbed
         string locText = string.Empty;
 
         // Any other state keeps the empty text.
-        if (FApp.GuildManager.CurrentState == GuildManagerState.NoGuild || FApp.GuildManager.CurrentState == GuildManagerState.None)
+        if (FApp.GuildManager.CurrentState == GuildManagerState.NoGuild || FApp.GuildManager.CurrentState == GuildManagerState.Uninitialized)
         {
             locText = "Social.ButtonJoinAGuild";
         }
@@ -411,7 +414,7 @@ public class FPageSocial : FPageTabbed
 			{
 				LayoutChatLocked();
 			}
-			else if (FApp.GuildManager.CurrentState == GuildManagerState.None)
+			else if (FApp.GuildManager.CurrentState == GuildManagerState.Uninitialized)
 			{
 				LayoutChatUninitialized();
 			}
@@ -827,9 +830,6 @@ public class FPageSocial : FPageTabbed
 
 		mBackButton.SetParent( mGuildListNode);
 		mBackButton.DockInside( mGuildListNode, InnerDock.NorthWest, FUI.Buttons.BackButtonSize, FUI.Buttons.BackButtonOffset );
-		// The release handler is added on every layout of the list. If AddHandleRelease appends
-		// rather than replaces, repeated visits would run the back action more than once.
-		mBackButton.AddHandleRelease( HandleBackButton );
 
 		mLeaderboardButton.Unparent();
 		mLeaderboardButton.SetParent( mGuildListNode);
@@ -848,7 +848,7 @@ public class FPageSocial : FPageTabbed
 	{
 		mGuildChatTab.SetEnabled(FApp.GuildManager.CurrentState == GuildManagerState.HasGuild);
 
-        if (FApp.GuildManager.CurrentState == GuildManagerState.None)
+        if (FApp.GuildManager.CurrentState == GuildManagerState.Uninitialized)
         {
             LayoutGuildsUninitialized();
         }
@@ -1356,7 +1356,7 @@ public class FPageSocial : FPageTabbed
 		{
 			return;
 		}
-		if ( FApp.GuildManager.CurrentState == GuildManagerState.None )
+		if ( FApp.GuildManager.CurrentState == GuildManagerState.Uninitialized )
 		{
 			return;
 		}
@@ -1683,7 +1683,7 @@ public class FPageSocial : FPageTabbed
 		}
 		if (!globalChannelFound)
 		{
-			mGlobalChatTab.SetNewCount(0);			
+			mGlobalChatTab.SetTextWithCount(0);			
 		}
 
 		return unreadCount;

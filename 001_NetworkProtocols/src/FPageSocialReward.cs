@@ -4,6 +4,7 @@ using Assets.Scripts;
 using UnityEngine;
 using NetworkProtocols;
 using NetworkingShared;
+using TangoMeta;
 
 /// <summary>
 /// Modal dialog for a reward earned through a friend invitation; SetSocialReward must be called
@@ -79,7 +80,7 @@ public class FPageSocialReward : FUIPage
     {
         base.LayoutPage();
 
-        Vector2 fullsize = new Vector2( 900, 650 );
+        Vector2 fullsize = mSize = new Vector2( 900, 650 );
         Vector2 titleSize = new Vector2( fullsize.x, FUITitleBar.cDefaultHeight );
 
         mBackground.SetSize( Futile.Screen.Size );

@@ -881,9 +881,8 @@ public class FPageStore : FPageTabbed
 			mItemGrid.StopMovement();
 
 			// Subtracting two leaves a couple of cells to the left of the match, so the flashed
-			// item does not sit at the very edge. The index is the position in mItems, not in the
-			// filtered grid, so it lines up only when the two orders agree.
-			mItemGrid.ScrollToIndex(index - 2, false);
+			// item does not sit at the very edge. The index is the match's cell in the filtered grid.
+			mItemGrid.ScrollToIndex(mItemGrid.ListItems.IndexOf(itemMatch) - 2, false);
 			itemMatch.Flash();
 		}
 	}

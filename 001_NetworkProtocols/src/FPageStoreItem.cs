@@ -1,4 +1,5 @@
 using System;
+using Assets.Scripts;
 using UnityEngine;
 using TangoSim;
 using TangoTiles;
@@ -419,9 +420,9 @@ public class FPageStoreItem : FUIScrollListItemButton
         {
             FApp.SoundManager.PlaySoundSet("UIButton");
 
-            // A video is started only when its status is Static. Otherwise the press just plays
+            // A video is started only when it is ready to launch. Otherwise the press just plays
             // the button sound.
-            if (FPageIronSourceVideoBackground.GetIronSourceVideoStatus("GoldVideo") == FPageIronSourceVideoBackground.IronSourceVideoStatus.Static)
+            if (FPageIronSourceVideoBackground.GetIronSourceVideoStatus("GoldVideo") == IronSourceVideoStatus.ReadyToLaunch)
             {
                 FPageIronSourceVideoBackground.LaunchIronSourceVideo("GoldVideo");
             }
@@ -1430,9 +1431,7 @@ public class FPageStoreItem : FUIScrollListItemButton
                 }
                 else if (normalGold > 0 && normalGems > 0)
                 {
-                    // Both numbers use index {0}, so this shows the gold amount twice. normalGems
-                    // is passed but not shown.
-                    buttonText = string.Format("{0} <image name='IconGold.32.png'/>, {0} <image name='IconGems.32.png'/>", normalGold, normalGems);
+                    buttonText = string.Format("{0} <image name='IconGold.32.png'/>, {1} <image name='IconGems.32.png'/>", normalGold, normalGems);
                 }
                 else if (normalGold > 0)
                 {
@@ -1588,8 +1587,9 @@ public class FPageStoreItem : FUIScrollListItemButton
                     mBuyButton.SetBackground("SpindleButtonBlue.png");
                     mBuyButton.Enable    (true, false);
 
-                    // The handler is added again on every refresh that reaches this branch.
-                    // Nothing here clears earlier registrations first.
+                    // The handler is removed before it is added, so refreshes keep a single
+                    // registration.
+                    mBuyButton.RemoveHandleRelease(HandleBuyButton);
                     mBuyButton.AddHandleRelease(HandleBuyButton);
                 }
 
@@ -2077,7 +2077,7 @@ public class FPageStoreItem : FUIScrollListItemButton
                                 {
                                     FApp.HUD.PageMultiplayer.HandleOpenPack(result.PlayerDelta.NewPacks[i], (FMetaCommand c, FMetaCommandResult r) =>
                                     {
-                                        FApp.HUD.PageMultiplayer.HandleOpenPackResult(this.Name + ".StoreRewardNode.", c, r);
+                                        FApp.HUD.PageMultiplayer.HandleOpenPackResult(this.Name + ".StoreRewardNode.", c, r, true);
                                     }, false);
                                 }
                                 else

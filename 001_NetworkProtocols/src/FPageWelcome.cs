@@ -732,7 +732,7 @@ public class FPageWelcome : FUIPage
 	
 	protected Vector2 mSize = Vector2.zero;
 	
-	protected bool mAdvanceButtonIdle;
+	protected bool mAdvanceButtonIdle = true;
 	
 	protected List<States> mFlowStates = new List<States>();
 	

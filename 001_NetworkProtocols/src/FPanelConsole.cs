@@ -173,6 +173,7 @@ public class FPanelConsole : FNode
 		this.mHistorySize = new Vector2(Futile.Screen.Width - FPanelConsole.cDefaultMargin.x * 2f, this.mSize.y - this.mButtonStackSize.y - 36f - FPanelConsole.cDefaultMargin.y * 4f);
 		this.mCommandLineSize = new Vector2(Futile.Screen.Width - FPanelConsole.cDefaultMargin.x * 2f, 36f);
 		this.HistoryDirty = true;
+		this.SetExtents(-this.mSize.x / 2f, -this.mSize.y / 2f, this.mSize.x, this.mSize.y);
 		this.mBackground = new FSlicedSprite("WhiteSquare.png", -1f);
 		this.mBackground.SetParent(this);
 		this.mBackground.Color = new Color(0.3f, 0.3f, 0.3f);
@@ -275,7 +276,7 @@ public class FPanelConsole : FNode
 		}
 		foreach (FConsoleHistoryEntry item in FConsoleCore.History)
 		{
-			FConsoleHistoryItem historyItem = new FConsoleHistoryItem(this.mSize, item.Text, item.TextType);
+			FConsoleHistoryItem historyItem = new FConsoleHistoryItem(new Vector2(this.mHistorySize.x - 32f, 32f), item.Text, item.TextType);
 			this.mHistoryList.AddItem(historyItem);
 		}
 		this.mHistoryList.LayoutListContents(true, false);

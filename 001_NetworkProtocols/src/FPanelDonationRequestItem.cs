@@ -5,6 +5,7 @@ using System.Text;
 using UnityEngine;
 
 using NetworkProtocols;
+using TangoMeta;
 using TangoSim;
 
 /// <summary>

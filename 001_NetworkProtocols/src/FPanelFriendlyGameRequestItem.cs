@@ -4,6 +4,7 @@ using System.Text;
 using UnityEngine;
 
 using NetworkProtocols;
+using TangoMeta;
 
 /// <summary>
 /// A sub panel belonging to the guild chat panel

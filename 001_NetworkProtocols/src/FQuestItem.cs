@@ -308,7 +308,7 @@ public class FQuestItem : FNode
     }
 
     //Size: Width / height of the parent. From the Page display.
-    public void Layout(Vector2 size, bool fromRewardPage)
+    public void Layout(Vector2 size, bool fromRewardPage = false)
     {
         Size = size;
         //******** USING PERCENTAGES ********
@@ -508,7 +508,7 @@ public class FQuestItem : FNode
     /// parents the nodes it shows and unparents the rest, so every visible node has to be handled
     /// in every branch or it stays from the previous quest.
     /// </summary>
-    public void SetQuest(FQuest userQuest, bool fromRewardScreen)
+    public void SetQuest(FQuest userQuest, bool fromRewardScreen = false)
     {
         // Should only be executed in Online mode.
         if (FApp.PlayerMeta == null) { return; }

@@ -158,7 +158,7 @@ public class FRewardRankedUpNode : FNode {
                 new FEntityActionTweenPropertyToFloat(0.5f, "Percentage", mBeforePoints/100f, 0f),
                 new FEntityActionCallMethod(
                     () => { mRankLabel.Text = FLoc.Format("RankedScore.Rank", mAfterRank); }),
-                new FEntityActionTweenPropertyToFloat(0.5f, "Percentage", 100f, mAfterPoints/100f));
+                new FEntityActionTweenPropertyToFloat(0.5f, "Percentage", 1f, mAfterPoints/100f));
         } else {
             seq = new FEntityActionSequence(
                 new FEntityActionTweenPropertyToFloat(1f, "Percentage", mBeforePoints/100f, mAfterPoints/100f));
@@ -177,7 +177,7 @@ public class FRewardRankedUpNode : FNode {
 
         if (mScoreDelta > 0) {
             // Check to see if we've reached season highest rank
-            int before = FMeta.GetRank(FApp.PlayerMeta.RankedScore - (mScoreDelta + mBonus));
+            int before = FMeta.GetRank(FApp.PlayerMeta.RankedScore - mScoreDelta);
             int after = FMeta.GetRank(FApp.PlayerMeta.RankedScore);
             // A new season best only counts when the current score equals the peak and the rank
             // changed.

@@ -9,14 +9,15 @@ using UnityEngine;
 public class ExistSoundEntry
 {
 	/// <summary>
-	/// The set's maximum volume is read once here. The constructor dereferences the set without
-	/// checking it, so a name with no loaded set fails at this line.
+	/// The set's maximum volume is read once here. A name with no loaded set keeps volume 1, and
+	/// AddRef then plays nothing.
 	/// </summary>
 	public ExistSoundEntry( string soundSetName )
 	{
 		mSoundSetName = soundSetName;
 		FSoundSet soundSet = FApp.SoundManager.GetSoundSet( mSoundSetName );
-		mSoundSetVolume = soundSet.PlaybackInfo.MaxVolume;
+		if( soundSet != null )
+			mSoundSetVolume = soundSet.PlaybackInfo.MaxVolume;
 	}
 	
 	public void AddRef()
@@ -858,11 +859,7 @@ public class FSoundManager
 
 
 	public Dictionary< string, FSoundSet > SoundSets = new Dictionary< string, FSoundSet >();
-	/// <summary>
-	/// Master volume has no initializer, so it stays 0 until set. Until then every product that
-	/// uses it is silent.
-	/// </summary>
-	protected float mMasterVolume;
+	protected float mMasterVolume = 1.0f;
 	protected float mMusicVolume = 0.5f;
 	protected float mEffectVolume = 1.0f;
 	

@@ -259,7 +259,7 @@ public class FMetaChangeRankedScore : FMetaChange
 	public int StreakDelta { get; set; }
 }
 
-public class FMetaChangeGemPass : FMetaChange
+public partial class FMetaChangeGemPass : FMetaChange
 {
 	public int DBID { get; set; }
 	public int PassType { get; set; }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using TangoMeta;
 
@@ -59,6 +60,9 @@ public class FMetaCommandDelta : IBinReadWrite
 	{
 		Changes.Add(new FMetaChangePack { Verb = MetaChangeVerb.Create, PackName = pack.Name, Seed = pack.Seed, Quantity = 1 });
 	}
+
+	/// <summary>The packs the command gave the player, in order.</summary>
+	public List<FPlayerPack> NewPacks { get { return Changes.OfType<FMetaChangePack>().Where(c => c.Verb == MetaChangeVerb.Create).Select(c => new FPlayerPack(FMetaProtoPackManager.GetProtoPack(c.PackName), c.Seed)).ToList(); } }
 
 	public void AddGoldChange(int amount) { AddResourceChange("Gold", amount); }
 

@@ -5,9 +5,9 @@ using System.Xml;
 using TangoMeta;
 
 /// <summary>A quest in the catalogue (Quests.xml): who may get it, what completes it and what it rewards.</summary>
-public class FProtoQuest
+public partial class FProtoQuest
 {
-	public enum QuestTypes { DailyQuest, Teaching }
+	public enum QuestTypes { DailyQuest, Teaching, ModuleprogressTeaching, TeachingQuest = Teaching }
 
 	public string Name { get; private set; }
 	public int DBID { get; private set; }
@@ -36,6 +36,7 @@ public class FProtoQuest
 		Reward = reward == null ? null : FMetaChange.LoadXml(reward);
 		Requirements = FMeta.Elements(element, "Requirement").Select(FMetaRequirement.LoadXml).ToList();
 		QuestCompletionRequirement = FMeta.Elements(element, "Complete").Select(FMetaRequirement.LoadXml).ToList();
+		LoadClientXml(element);
 		return FCoreUtil.Valid(Name) && DBID > 0 && Reward != null && QuestCompletionRequirement.Count > 0
 			&& !Requirements.Contains(null) && !QuestCompletionRequirement.Contains(null);
 	}
@@ -48,9 +49,9 @@ public class FProtoQuest
 /// (each capped at its Value); StoredProgress is the progress last taken in. Changes to its state are
 /// raised on StateChangeEvent.
 /// </summary>
-public class FQuest : IBinReadWrite
+public partial class FQuest : IBinReadWrite
 {
-	public enum States { None, InProgress, Complete, Cooldown }
+	public enum States { None, InProgress, Complete, Cooldown, Redeemable = Complete }
 
 	const uint cCurrentBinaryVersion = 0;
 
@@ -63,7 +64,7 @@ public class FQuest : IBinReadWrite
 	public Guid QuestInstanceID { get; private set; }
 	public DateTime QuestCreatedOnUTC { get; private set; }
 	/// <summary>True from when the quest is given until the player has seen it.</summary>
-	public bool IsNew { get; private set; }
+	public bool IsNew { get; set; }
 
 	public string Name { get { return Quest.Name; } }
 	public bool Complete { get { return State == States.Complete; } }
@@ -154,6 +155,7 @@ public class FQuest : IBinReadWrite
 		QuestCreatedOnUTC = change.QuestCreatedOnUTC;
 		IsNew = change.IsNew;
 		mBaselines = change.Baselines == null ? new List<int>() : new List<int>(change.Baselines);
+		IsNew = change.IsNew;
 	}
 
 	public FMetaChangeQuest ToChange()

@@ -5,7 +5,7 @@ using System.Linq;
 namespace TangoSim
 {
 	/// <summary>A player's deck: its name, faction and card names (a name once per copy).</summary>
-	public class FSimDeck : IBinReadWrite
+	public partial class FSimDeck : IBinReadWrite
 	{
 		/// <summary>The number of cards a full deck holds.</summary>
 		public const int cDefaultCardLimit = 30;
@@ -27,6 +27,9 @@ namespace TangoSim
 		public void SetName(string name) { Name = name; }
 
 		public void AddCard(string cardName) { Cards.Add(cardName); }
+
+		/// <summary>The copies of that card in the deck.</summary>
+		public int GetCardCount(string cardName) { return Cards.Count(c => c == cardName); }
 
 		public void RemoveCard(string cardName) { Cards.Remove(cardName); }
 

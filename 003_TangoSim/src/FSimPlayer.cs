@@ -1,7 +1,7 @@
 namespace TangoSim
 {
 	/// <summary>A side in the match. Each player is its own team.</summary>
-	public class FSimPlayer
+	public partial class FSimPlayer
 	{
 		/// <summary>Joins the world; the ID is the player's index in it.</summary>
 		public FSimPlayer(FSimWorld world, string name)

@@ -15,7 +15,7 @@ namespace TangoSim
 	/// A unit on the board. At 0 hitpoints a unit is knocked out (KO) and stays on its tile, unless the
 	/// hit executes it, which kills it and takes it off the board.
 	/// </summary>
-	public class FSimUnit
+	public partial class FSimUnit
 	{
 		bool mAttackedThisTurn;
 

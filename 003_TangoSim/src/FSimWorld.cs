@@ -7,7 +7,7 @@ namespace TangoSim
 	/// The board and everything on it: players, units, trigger variables, the random source and the
 	/// queue of commands for the visualizer.
 	/// </summary>
-	public class FSimWorld
+	public partial class FSimWorld
 	{
 		public enum SlideUnitDirections { None, Left, Right, Up, Down }
 

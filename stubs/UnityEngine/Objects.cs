@@ -336,6 +336,9 @@ namespace UnityEngine
 			}
 		}
 
+		/// <summary>Turns the object by angle degrees about a local axis.</summary>
+		public void Rotate(Vector3 axis, float angle) { localRotation = localRotation * Quaternion.AngleAxis(angle, axis); }
+
 		public Vector3 localEulerAngles
 		{
 			get { return localRotation.eulerAngles; }

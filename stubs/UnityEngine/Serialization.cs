@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's asset and inspector types (ScriptableObject, the serialization callback,
 // the inspector attributes, Resources). Not the engine: no asset is shipped, so Resources gives a blank
-// placeholder texture named after its path and nothing for other types.
+// placeholder texture or audio clip named after its path and nothing for other types.
 using System;
 
 namespace UnityEngine
@@ -35,6 +35,8 @@ namespace UnityEngine
 	{
 		public static T Load<T>(string path) where T : Object
 		{
+			if (typeof(T) == typeof(AudioClip))
+				return new AudioClip { name = path } as T;
 			return typeof(T) == typeof(Texture2D) ? new Texture2D(1, 1) { name = path } as T : null;
 		}
 	}

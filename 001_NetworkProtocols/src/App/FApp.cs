@@ -1,3 +1,7 @@
+using Assets.Scripts;
+using Assets.Scripts.Social;
+using RobotAnalyticsUnitySDK;
+using TangoMeta;
 using UnityEngine;
 
 /// <summary>
@@ -9,23 +13,81 @@ public partial class FApp : MonoBehaviour
 {
 	public static FApp Instance { get; private set; }
 
+	/// <summary>
+	/// Creates what the pages read, in the order they need it: the catalogue and the device's data, the
+	/// services, the connection with its meta manager and sign-in, the social managers, then the HUD.
+	/// </summary>
 	void Awake()
 	{
 		Instance = this;
 		Debug.Log("FApp: awake");
+		if (FMeta.PlayerLevelManager == null)
+			FMeta.Load();
+		PlayerData = PlayerData.Load();
+		AnalyticsClient = new RobotAnalyticsClient();
+		PrefabPool = new FPrefabPool();
+		ResourceManager = new FResourceManager();
+		NameGenerator = new FNameGenerator();
+		DLCManager = new FDLCManager();
+		SeasonManager = new FSeasonManager();
+		SoundManager = new FSoundManager();
+		MetaConnection = new FMetaConnection(FConfig.MetaServerURL);
+		MetaManager = new FMetaManagerClient(MetaConnection);
+		MetaManager.PlayerMetaSet += playerMeta => PlayerMeta = playerMeta;
+		PlayerMeta = null;
+		InitComplete = false;
+		AuthManager = new FAuthManager(MetaConnection, PlayerData.GetUniqueIdentifier());
+		AuthManager.LogOutResultEvent += OnLogOutResult;
+		RouterManager = new FRouterManager();
+		ServerGameManager = new FServerGameManager();
+		GuildManager = new FGuildManager();
+		GuildManager.Init();
+		ChatManager = new FChatManager();
+		ChatManager.Init();
+		SocialManager = new FSocialManager();
+		SocialManager.Init();
+		LeaderboardManager = new FLeaderboardManager();
+		ToastManager = new FToastManager();
+		FSteamManager.Init();
+		HUD = new FHUD();
 	}
 
+	/// <summary>Shows the hub and connects to the meta server.</summary>
 	void Start()
 	{
+		HUD.PushPage(HUD.PageBlade);
+		MetaConnection.Connect();
 	}
 
 	void Update()
 	{
+		MetaConnection.Update();
+		MetaManager.OnUpdate();
+		ToastManager.UpdateActiveToast();
 	}
 
+	/// <summary>The app ends: its connection closes, its meta manager drops the session, and its pages stop and leave the stage.</summary>
 	void OnDestroy()
 	{
-		if (Instance == this)
-			Instance = null;
+		if (Instance != this)
+			return;
+		MetaConnection.Disconnect();
+		MetaManager.Reset();
+		foreach (FUIPage page in HUD.Pages)
+		{
+			page.StopAllTransitions();
+			HUD.RemovePage(page);
+		}
+		Instance = null;
+	}
+
+	/// <summary>Signed out: the account's local marks go, and the pages are told.</summary>
+	static void OnLogOutResult(LogoutOutcome outcome)
+	{
+		if (outcome != LogoutOutcome.Success)
+			return;
+		PlayerData.ResetUIFlow();
+		if (sClearDataEvent != null)
+			sClearDataEvent();
 	}
 }

@@ -169,7 +169,7 @@ public class FNode
 	protected Rect GetExtentsForSelfResizeOverload() { return Extents; }
 
 	public void SetDebugMeRecursive(bool debug) { }
-	public void SetNestedClippingRecursive() { }
+	public void SetNestedClippingRecursive(bool nestedClipping = true) { }
 	public void MarkDirtyRecursive() { Dirty = true; foreach (FNode child in mChildren) child.MarkDirtyRecursive(); }
 	public void ResizeConstraintsInGraph() { Dirty = false; foreach (FNode child in mChildren) child.ResizeConstraintsInGraph(); }
 	public void ClearPosition() { mPosition = Vector2.zero; }

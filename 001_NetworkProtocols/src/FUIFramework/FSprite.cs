@@ -53,6 +53,8 @@ public class FRadialWipeSprite : FSprite
 public class FTextParams
 {
 	public float ClipWidth;
+	/// <summary>The curve the text's baseline follows, or null for a straight line.</summary>
+	public FHermiteSpline<Vector2> Spline;
 }
 
 /// <summary>A text node in a named font style. TextHeight is estimated from the point size (no glyph metrics here).</summary>
@@ -74,6 +76,7 @@ public class FLabel : FNode
 	}
 
 	public string FontName { get; private set; }
+	public FFont Font { get { return new FFont(FontName); } }
 	public float PointSize { get; set; }
 	public string Text { get; set; }
 	public bool Wrap { get; set; }

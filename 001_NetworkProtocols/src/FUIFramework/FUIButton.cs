@@ -26,8 +26,8 @@ public class FUICollider : FNode
 	/// <summary>The touchable rectangle in the global space.</summary>
 	public Rect HitRect { get { return LocalRect.size == Vector2.zero && HasParent ? Parent.RectIn(null) : RectIn(null); } }
 
-	/// <summary>Whether a screen point lies on the collider.</summary>
-	public bool ContainsPoint(Vector2 screenPosition) { return HitRect.Contains(screenPosition - Futile.Screen.Size / 2f); }
+	/// <summary>Whether a point of the stage's space (a touch's position) lies on the collider.</summary>
+	public bool ContainsPoint(Vector2 position) { return HitRect.Contains(position); }
 
 	public void SetSize(Vector2 size) { SetExtents(Position.x - size.x / 2f, Position.y - size.y / 2f, size.x, size.y); }
 

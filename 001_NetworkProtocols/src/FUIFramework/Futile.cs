@@ -161,7 +161,7 @@ public class FScreen
 
 public class FTouch
 {
-	/// <summary>Where the touch is, in screen space.</summary>
+	/// <summary>Where the touch is, in the stage's space (the origin at the screen's centre).</summary>
 	public Vector2 Position { get; set; }
 }
 
@@ -176,23 +176,29 @@ public class FTouchManager
 	public void RemoveSingleTouchEndedAction(Action<FTouch> action) { mSingleTouchEnded -= action; }
 
 	/// <summary>
-	/// Host: a touch pressed and released at a screen point. It goes to the topmost enabled collider under the
-	/// point (and to pass-through colliders above it); answers that collider, or null.
+	/// Host: a touch pressed and released at a screen point. It is pressed on the enabled colliders under the
+	/// point from the topmost down, until one that is not pass-through once pressed (a press handler may let
+	/// the touch through); those pressed are released. Answers the collider that took it, or null.
 	/// </summary>
 	public FUICollider Tap(Vector2 screenPosition)
 	{
-		FTouch touch = new FTouch { Position = screenPosition };
-		Vector2 global = screenPosition - Futile.Screen.Size / 2f;
+		FTouch touch = new FTouch { Position = screenPosition - Futile.Screen.Size / 2f };
 		List<FUICollider> hits = new List<FUICollider>();
-		Futile.Visit(Futile.Stage, node => Hit(node, global, hits));
+		Futile.Visit(Futile.Stage, node => Hit(node, touch.Position, hits));
+		List<FUICollider> pressed = new List<FUICollider>();
 		foreach (FUICollider collider in hits)
+		{
 			collider.Press(touch);
-		foreach (FUICollider collider in hits)
+			pressed.Add(collider);
+			if (!collider.PassThrough)
+				break;
+		}
+		foreach (FUICollider collider in pressed)
 			collider.Release(touch);
 		TheSingleTouchable = null;
 		if (mSingleTouchEnded != null)
 			mSingleTouchEnded(touch);
-		return hits.Count > 0 && !hits[hits.Count - 1].PassThrough ? hits[hits.Count - 1] : null;
+		return pressed.Count > 0 && !pressed[pressed.Count - 1].PassThrough ? pressed[pressed.Count - 1] : null;
 	}
 
 	static bool Hit(FNode node, Vector2 global, List<FUICollider> hits)
@@ -204,7 +210,7 @@ public class FTouchManager
 			if (clip.ClipToExtents && !clip.RectIn(null).Contains(global))
 				return false;
 		hits.Add(collider);
-		return !collider.PassThrough;
+		return false;
 	}
 }
 

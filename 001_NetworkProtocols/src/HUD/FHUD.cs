@@ -2,7 +2,7 @@
 /// The HUD: the page stack on Futile's stage, the dialogs, and every page the client opens. Each page is
 /// created once, on first use.
 /// </summary>
-public class FHUD
+public partial class FHUD
 {
 	FPageBlade mPageBlade;
 	FPageStore mPageStore;

@@ -4,6 +4,8 @@ public enum MetaConcernLevel
 	OK,
 	Startup,
 	Concerned,
+	/// <summary>The connection is down and being tried again (the Facebook manager's name for Concerned).</summary>
+	WaitingReconnect = Concerned,
 	Modal,
 	Block,
 }

@@ -30,6 +30,8 @@ namespace NetworkProtocols
 
 		public Int32 MemberCount { set; get; }
 
+		public eGuildOpenStatus OpenStatus { set; get; }
+
 		public override byte[] SerializeMessage ()
 		{
 			byte[] _arr = WriteHeader ( out int _index );
@@ -39,6 +41,7 @@ namespace NetworkProtocols
 			ArrayManager.WriteInt32 ( ref _arr, ref _index, Rank );
 			ArrayManager.WriteInt32 ( ref _arr, ref _index, RankedScore );
 			ArrayManager.WriteInt32 ( ref _arr, ref _index, MemberCount );
+			ArrayManager.WriteeGuildOpenStatus ( ref _arr, ref _index, OpenStatus );
 			return TrimArray ( _arr, _index );
 		}
 
@@ -51,6 +54,7 @@ namespace NetworkProtocols
 			Rank = ArrayManager.ReadInt32 ( data, ref _index );
 			RankedScore = ArrayManager.ReadInt32 ( data, ref _index );
 			MemberCount = ArrayManager.ReadInt32 ( data, ref _index );
+			OpenStatus = ArrayManager.ReadeGuildOpenStatus ( data, ref _index );
 		}
 	}
 

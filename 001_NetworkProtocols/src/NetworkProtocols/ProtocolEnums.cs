@@ -141,4 +141,59 @@ namespace NetworkProtocols
 		PlayerPresence_Offline,
 		PlayerPresence_Online
 	}
+
+	public enum eChatRoomType
+	{
+		Global,
+		Guild
+	}
+
+	public enum eChatEntryType
+	{
+		Text,
+		DonationNotice,
+		GuildOperation,
+		SystemMessage,
+		FriendlyGameNotice
+	}
+
+	public enum eChatSystemMessageType
+	{
+		GlobalChatMuted,
+		GlobalChatShadowMuted
+	}
+
+	public enum eChatReportReason
+	{
+		Harassment,
+		Spam,
+		Cheating
+	}
+
+	public enum eChatReportStatus
+	{
+		Success,
+		Failure
+	}
+
+	/// <summary>
+	/// What a guild notice in chat tells; the client builds the text key from the name.
+	/// </summary>
+	public enum eGuildOperationType
+	{
+		Joined,
+		Left,
+		Kicked,
+		Promoted,
+		Demoted,
+		LeaderAssigned,
+		OpenStatusChanged
+	}
+
+	public enum eFriendlyGameRequestStatus
+	{
+		Created,
+		Cancelled,
+		Accepted
+	}
 }

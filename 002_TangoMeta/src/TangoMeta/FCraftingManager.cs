@@ -38,6 +38,15 @@ namespace TangoMeta
 		public bool SpecificCard { get; set; }
 		public int SpecificRarity { get; set; }
 		public List<FProtoRecipeSlot> RecipeSlots { get; set; }
+
+		/// <summary>The text between two ingredients of a cost.</summary>
+		public const string cIngredientSpacing = "  ";
+
+		/// <summary>The ingredients as rich text, e.g. "3 &lt;image name='SealRarity1.32.png'/&gt;  10 &lt;image name='IconInk.32.png'/&gt;".</summary>
+		public string GetCraftingItemCostString()
+		{
+			return string.Join(cIngredientSpacing, RecipeSlots.Select(s => string.Format("{0} <image name='{1}.32.png'/>", s.Count, s.ResourceName == "Seal" ? "SealRarity" + s.RarityDBID : "Icon" + s.ResourceName)));
+		}
 	}
 
 	/// <summary>An egg; StationDBID names the station proto it hatches at (0: any).</summary>
@@ -47,6 +56,16 @@ namespace TangoMeta
 		public int DBID { get; set; }
 		public uint StationDBID { get; set; }
 		public bool SpecificCard { get; set; }
+
+		/// <summary>How long the egg takes: its station's craft time (0 when it may hatch at any station).</summary>
+		public int HatchTimeInSeconds
+		{
+			get
+			{
+				FProtoCraftingStation station = StationDBID == 0 ? null : FMeta.CraftingManager.GetProtoCraftingStation(StationDBID);
+				return station == null ? 0 : station.CraftSeconds;
+			}
+		}
 	}
 
 	/// <summary>The crafting catalogue (Crafting.xml): stations, fusion stations, recipes and eggs.</summary>

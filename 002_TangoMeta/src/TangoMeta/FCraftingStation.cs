@@ -6,7 +6,7 @@ namespace TangoMeta
 	/// A crafting station the player owns: its proto, the uses left (below 0: unlimited) and what it is making.
 	/// It is ready to use while it holds no recipe or egg; a finished craft stays until collected.
 	/// </summary>
-	public class FCraftingStation : IBinReadWrite
+	public partial class FCraftingStation : IBinReadWrite
 	{
 		public string StationGUID { get; private set; }
 		public FProtoCraftingStation ProtoCraftingStation { get; private set; }
@@ -17,9 +17,18 @@ namespace TangoMeta
 		public int CraftingSlot { get; private set; }
 		public ulong TransactionID { get; private set; }
 		public DateTime StartTime { get; private set; }
-		public DateTime FinishTime { get; private set; }
+		public DateTime EndTime { get; private set; }
 
 		public bool ReadyToUse { get { return RecipeDBID < 0 && EggDBID < 0; } }
+		public bool IsCrafting { get { return !ReadyToUse; } }
+		/// <summary>The transaction that started the station's recipe, or none while no recipe runs.</summary>
+		public ulong? RecipeStartedTransactionID { get { return RecipeDBID < 0 ? (ulong?)null : TransactionID; } }
+
+		/// <summary>The gems that finish the craft now: the rate per started minute of the time left.</summary>
+		public int GetCraftingFastForwardGemCost(FPlayerMeta playerMeta, int secondsRemaining)
+		{
+			return (int)System.Math.Ceiling(System.Math.Ceiling(secondsRemaining / 60.0) * FMeta.GameVariables.GemSkipCostPerMinute);
+		}
 
 		public FCraftingStation()
 		{
@@ -56,7 +65,7 @@ namespace TangoMeta
 			CraftingSlot = craftingSlot;
 			TransactionID = transactionID;
 			StartTime = DateTime.UtcNow;
-			FinishTime = StartTime.AddSeconds(ProtoCraftingStation.CraftSeconds);
+			EndTime = StartTime.AddSeconds(ProtoCraftingStation.CraftSeconds);
 			if (Uses > 0)
 				--Uses;
 		}
@@ -64,7 +73,7 @@ namespace TangoMeta
 		/// <summary>The card a finished craft gives, picked from its choices.</summary>
 		public void SelectCard(int cardDBID) { CardDBID = cardDBID; }
 
-		public void FastForward(int seconds) { FinishTime = FinishTime.AddSeconds(-seconds); }
+		public void FastForward(int seconds) { EndTime = EndTime.AddSeconds(-seconds); }
 
 		/// <summary>Empties the station once its craft is collected.</summary>
 		public void Clear()
@@ -93,7 +102,7 @@ namespace TangoMeta
 			CraftingSlot = reader.ReadInt();
 			TransactionID = reader.ReadUlong();
 			StartTime = reader.ReadDateTime();
-			FinishTime = reader.ReadDateTime();
+			EndTime = reader.ReadDateTime();
 			return ProtoCraftingStation != null;
 		}
 
@@ -108,7 +117,7 @@ namespace TangoMeta
 			writer.Write(CraftingSlot);
 			writer.Write(TransactionID);
 			writer.Write(StartTime);
-			writer.Write(FinishTime);
+			writer.Write(EndTime);
 		}
 	}
 
@@ -118,7 +127,7 @@ namespace TangoMeta
 		public string StationGUID { get; private set; }
 		public FProtoFusionStation ProtoFusionStation { get; private set; }
 		public string ShardName { get; private set; }
-		public DateTime FinishTime { get; private set; }
+		public DateTime EndTime { get; private set; }
 
 		public bool ReadyToUse { get { return ShardName == null; } }
 
@@ -141,10 +150,10 @@ namespace TangoMeta
 		public void StartFusing(string shardName, DateTime now)
 		{
 			ShardName = shardName;
-			FinishTime = now.AddSeconds(ProtoFusionStation.FuseSeconds);
+			EndTime = now.AddSeconds(ProtoFusionStation.FuseSeconds);
 		}
 
-		public void FastForward(int seconds) { FinishTime = FinishTime.AddSeconds(-seconds); }
+		public void FastForward(int seconds) { EndTime = EndTime.AddSeconds(-seconds); }
 
 		/// <summary>Takes over the other copy's state.</summary>
 		public void Update(FFusionStation other)
@@ -159,7 +168,7 @@ namespace TangoMeta
 			StationGUID = reader.ReadString();
 			ProtoFusionStation = FMeta.CraftingManager.GetProtoFusionStation(reader.ReadUInt());
 			ShardName = reader.ReadString();
-			FinishTime = reader.ReadDateTime();
+			EndTime = reader.ReadDateTime();
 			return ProtoFusionStation != null;
 		}
 
@@ -168,7 +177,7 @@ namespace TangoMeta
 			writer.Write(StationGUID);
 			writer.Write(ProtoFusionStation == null ? 0u : ProtoFusionStation.DBID);
 			writer.Write(ShardName);
-			writer.Write(FinishTime);
+			writer.Write(EndTime);
 		}
 	}
 }

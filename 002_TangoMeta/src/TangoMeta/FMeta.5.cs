@@ -40,6 +40,10 @@ namespace TangoMeta
 		public string StoreName { get; set; }
 		public string Pack { get; set; }
 		public int CooldownHours { get; set; }
+		public string StoreImage { get; set; }
+
+		/// <summary>Whether the player can see the chest: it is in the catalogue.</summary>
+		public static bool GetIsAvailable(FPlayerMeta playerMeta, string name) { return playerMeta != null && FMeta.RewardChestManager.GetRewardChest(name) != null; }
 	}
 
 	/// <summary>A daily chest: each claim (a punch) gives the next level's pack, at most one a period.</summary>
@@ -48,6 +52,18 @@ namespace TangoMeta
 		public string Name { get; set; }
 		public int PeriodHours { get; set; }
 		public List<string> LevelPacks { get; set; }
+		/// <summary>The art of the chest's levels: Art followed by the level's index.</summary>
+		public string Art { get; set; }
+		public string StoreName { get; set; }
+		public string StoreImage { get; set; }
+
+		/// <summary>The pack a punch of that level gives; levels past the last give the last one's.</summary>
+		public string GetPackNameForLevel(int level) { return LevelPacks[Math.Max(0, Math.Min(level, LevelPacks.Count) - 1)]; }
+
+		public static bool GetIsAvailable(FPlayerMeta playerMeta, string name) { return playerMeta != null && FMeta.RewardChestManager.GetPunchCardChest(name) != null; }
+
+		/// <summary>The art of a level, e.g. "DailyChest2"; levels past the last use the last art.</summary>
+		public string GetArtNameForLevel(int level) { return string.IsNullOrEmpty(Art) ? null : Art + Math.Max(0, Math.Min(level, LevelPacks.Count) - 1); }
 
 		/// <summary>True when a punch is due; level is the level it gives (FPlayerMeta.GetNextPunchLevel).</summary>
 		public bool DeterminePunchStatus(DateTime now, FPlayerMeta playerMeta, out int secondsUntilClaim, out int level)
@@ -129,6 +145,9 @@ namespace TangoMeta
 			{
 				Name = e.GetAttrib("Name"),
 				PeriodHours = e.GetAttrib("PeriodHours", 24),
+				Art = e.GetAttrib("Art"),
+				StoreName = e.GetAttrib("StoreName", "Store.VisibleName." + e.GetAttrib("Name")),
+				StoreImage = e.GetAttrib("StoreImage"),
 				LevelPacks = FMeta.Elements(e, "Level").Select(l => l.GetAttrib("Pack")).ToList(),
 			}).ToList();
 			DuelChests = FMeta.LoadEntries<FDuelChest>(root, "DuelChest");

@@ -18,11 +18,11 @@ namespace TangoMeta
 		public static FCraftingManager CraftingManager { get; private set; }
 		public static FMetaCardManager MetaCardManager { get; private set; }
 		public static FGameVariables GameVariables { get; private set; }
-		public static FNamedProtoManager AvatarManager { get; private set; }
+		public static FMetaAvatarManager AvatarManager { get; private set; }
 		public static FNamedProtoManager TauntManager { get; private set; }
 		public static FPlayerFeatureManager PlayerFeatureManager { get; private set; }
 		public static FLootTableManager LootTableManager { get; private set; }
-		public static FPlayerLevelManager PlayerLevelManager { get; private set; }
+		public static FMetaProtoPlayerLevelManager PlayerLevelManager { get; private set; }
 
 		/// <summary>Loads every catalogue file; false, with an error logged, when one is missing or does not load.</summary>
 		public static bool Load(string folder = null)
@@ -32,20 +32,21 @@ namespace TangoMeta
 			CraftingManager = new FCraftingManager();
 			MetaCardManager = new FMetaCardManager();
 			GameVariables = new FGameVariables();
-			AvatarManager = new FNamedProtoManager("Avatar");
+			AvatarManager = new FMetaAvatarManager();
 			TauntManager = new FNamedProtoManager("Taunt");
 			PlayerFeatureManager = new FPlayerFeatureManager();
 			LootTableManager = new FLootTableManager();
-			PlayerLevelManager = new FPlayerLevelManager();
+			PlayerLevelManager = new FMetaProtoPlayerLevelManager();
+			LevelDefManager = new FMetaLevelDefManager();
 			RewardChestManager = new FRewardChestManager();
 			// Cards come before the reward cards and loot tables that name them.
 			Func<XmlElement, bool>[] loaders =
 			{
 				FSimFactionManager.LoadXml, FSimProtoCardManager.LoadXml, FMetaProtoPackManager.LoadXml, LootTableManager.LoadXml,
 				CraftingManager.LoadXml, MetaCardManager.LoadXml, QuestManager.LoadXml, AvatarManager.LoadXml, TauntManager.LoadXml,
-				PlayerLevelManager.LoadXml, PlayerFeatureManager.LoadXml, GameVariables.LoadXml, RewardChestManager.LoadXml,
+				PlayerLevelManager.LoadXml, PlayerFeatureManager.LoadXml, GameVariables.LoadXml, RewardChestManager.LoadXml, MetaCardManager.LoadVanityXml, LevelDefManager.LoadXml,
 			};
-			string[] files = { "Factions", "Cards", "Packs", "LootTables", "Crafting", "RewardCards", "Quests", "Avatars", "Taunts", "PlayerLevels", "PlayerFeatures", "GameVariables", "RewardChests" };
+			string[] files = { "Factions", "Cards", "Packs", "LootTables", "Crafting", "RewardCards", "Quests", "Avatars", "Taunts", "PlayerLevels", "PlayerFeatures", "GameVariables", "RewardChests", "VanityCards", "Levels" };
 			bool success = true;
 			for (int i = 0; i < files.Length; ++i)
 			{
@@ -78,7 +79,7 @@ namespace TangoMeta
 	}
 
 	/// <summary>Tuning values of the rules (GameVariables.xml).</summary>
-	public class FGameVariables
+	public partial class FGameVariables
 	{
 		/// <summary>Pack name to the player XP opening it grants.</summary>
 		public Dictionary<string, int> SpecialPackReward { get; private set; }
@@ -99,13 +100,14 @@ namespace TangoMeta
 		/// <summary>Rarity DBID to the ink a seal, or a spare card, of that rarity converts to.</summary>
 		public Dictionary<int, int> SealInk { get; private set; }
 		public Dictionary<int, int> CardInk { get; private set; }
-		/// <summary>The most decks a player may hold.</summary>
-		public int MaxDecks { get; private set; }
 		/// <summary>A card's rarity to the Gold it costs, and to the Gold selling one brings; a rarity not listed is not traded.</summary>
 		public Dictionary<int, int> CardBuyGold { get; private set; }
 		public Dictionary<int, int> CardSellGold { get; private set; }
 		/// <summary>The resources a teaching step hands out, once each, and how much of each.</summary>
 		public Dictionary<ResourceType, int> TeachingResources { get; private set; }
+		/// <summary>How many shards a player may give to guild donation requests within the rolling window.</summary>
+		public int PlayerRollingDonationCap { get; private set; }
+		public float PlayerRollingDonationHours { get; private set; }
 
 		public bool LoadXml(XmlElement root)
 		{
@@ -121,17 +123,19 @@ namespace TangoMeta
 			LossXp = root.GetAttrib("LossXp", 0);
 			SealInk = FMeta.Elements(root, "Ink").ToDictionary(e => e.GetAttrib("RarityDBID", 0), e => e.GetAttrib("Seal", 0));
 			CardInk = FMeta.Elements(root, "Ink").ToDictionary(e => e.GetAttrib("RarityDBID", 0), e => e.GetAttrib("Card", 0));
-			MaxDecks = root.GetAttrib("MaxDecks", 0);
+			MaxPlayerDecks = root.GetAttrib("MaxPlayerDecks", 0);
 			CardBuyGold = FMeta.Elements(root, "CardPrice").ToDictionary(e => e.GetAttrib("Rarity", 0), e => e.GetAttrib("BuyGold", 0));
 			CardSellGold = FMeta.Elements(root, "CardPrice").ToDictionary(e => e.GetAttrib("Rarity", 0), e => e.GetAttrib("SellGold", 0));
 			TeachingResources = FMeta.Elements(root, "TeachingResource").ToDictionary(e => e.GetAttrib("Resource", ResourceType.None), e => e.GetAttrib("Quantity", 0));
+			PlayerRollingDonationCap = root.GetAttrib("PlayerRollingDonationCap", 0);
+			PlayerRollingDonationHours = root.GetAttrib("PlayerRollingDonationHours", 0f);
 			SpecialPackReward = FMeta.Elements(root, "SpecialPackReward").ToDictionary(e => e.GetAttrib("Pack"), e => e.GetAttrib("Value", 0));
 			return true;
 		}
 	}
 
 	/// <summary>Protos known by name and DBID, such as avatars and taunts; a profile stores their DBIDs.</summary>
-	public class FNamedProtoManager
+	public partial class FNamedProtoManager
 	{
 		readonly string mElementName;
 		readonly Dictionary<string, int> mDBIDs = new Dictionary<string, int>();
@@ -162,11 +166,13 @@ namespace TangoMeta
 		public List<string> DBIDsToNames(List<int> dbids) { return dbids.Select(GetName).Where(n => n != null).ToList(); }
 	}
 
-	public class FProtoPlayerFeature
+	public partial class FProtoPlayerFeature
 	{
 		public PlayerFeatures Name { get; set; }
 		/// <summary>The loot unlocking the feature grants, or null.</summary>
 		public string LootTable { get; set; }
+		/// <summary>What unlocks the feature by itself (a Requirement child), or null.</summary>
+		public FMetaRequirement Requirement { get; set; }
 	}
 
 	public class FPlayerFeatureManager
@@ -176,15 +182,20 @@ namespace TangoMeta
 		public bool LoadXml(XmlElement root)
 		{
 			foreach (XmlElement element in FMeta.Elements(root, "PlayerFeature"))
-				mFeatures.Add(new FProtoPlayerFeature { Name = element.GetAttrib("Name", PlayerFeatures.None), LootTable = element.GetAttrib("LootTable") });
+			{
+				XmlElement requirement = element["Requirement"];
+				mFeatures.Add(new FProtoPlayerFeature { Name = element.GetAttrib("Name", PlayerFeatures.None), LootTable = element.GetAttrib("LootTable"), Level = element.GetAttrib("Level", 0), Requirement = requirement == null ? null : FMetaRequirement.LoadXml(requirement) });
+			}
 			return true;
 		}
 
 		public FProtoPlayerFeature GetProtoPlayerFeature(PlayerFeatures feature) { return mFeatures.FirstOrDefault(f => f.Name == feature); }
+
+		public List<FProtoPlayerFeature> Features { get { return mFeatures; } }
 	}
 
 	/// <summary>The XP each player level needs to reach the next (PlayerLevels.xml).</summary>
-	public class FPlayerLevelManager
+	public class FMetaProtoPlayerLevelManager
 	{
 		readonly Dictionary<int, int> mXpToNextLevel = new Dictionary<int, int>();
 
@@ -194,6 +205,9 @@ namespace TangoMeta
 				mXpToNextLevel[element.GetAttrib("Level", 0)] = element.GetAttrib("Xp", 0);
 			return mXpToNextLevel.Count > 0;
 		}
+
+		/// <summary>The top player level of the loaded catalogue.</summary>
+		public static int MaxLevel { get { return FMeta.PlayerLevelManager.mXpToNextLevel.Keys.DefaultIfEmpty(1).Max(); } }
 
 		/// <summary>0 at the top level, where no next level exists.</summary>
 		public int GetXpToNextLevel(int level)
@@ -207,7 +221,7 @@ namespace TangoMeta
 	/// A loot table: Rolls draws, each picking one entry by weight. An entry gives a named card, or a random
 	/// deck card of a rarity, or a resource amount between Min and Max.
 	/// </summary>
-	public class FLootTable
+	public partial class FMetaLootTable
 	{
 		class Entry
 		{
@@ -224,7 +238,7 @@ namespace TangoMeta
 		public string Name { get; private set; }
 		public int Rolls { get; private set; }
 
-		public FLootTable(XmlElement element)
+		public FMetaLootTable(XmlElement element)
 		{
 			Name = element.GetAttrib("Name");
 			Rolls = element.GetAttrib("Rolls", 1);
@@ -259,18 +273,18 @@ namespace TangoMeta
 
 	public class FLootTableManager
 	{
-		readonly Dictionary<string, FLootTable> mTables = new Dictionary<string, FLootTable>();
+		readonly Dictionary<string, FMetaLootTable> mTables = new Dictionary<string, FMetaLootTable>();
 
 		public bool LoadXml(XmlElement root)
 		{
 			foreach (XmlElement element in FMeta.Elements(root, "LootTable"))
-				mTables[element.GetAttrib("Name")] = new FLootTable(element);
+				mTables[element.GetAttrib("Name")] = new FMetaLootTable(element);
 			return mTables.Count > 0;
 		}
 
-		public FLootTable GetLootTable(string name)
+		public FMetaLootTable GetLootTable(string name)
 		{
-			FLootTable table = null;
+			FMetaLootTable table = null;
 			if (name != null)
 				mTables.TryGetValue(name, out table);
 			return table;

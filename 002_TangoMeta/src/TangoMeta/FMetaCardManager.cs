@@ -6,7 +6,7 @@ using TangoSim;
 namespace TangoMeta
 {
 	/// <summary>One level of a reward card: the requirement whose progress must be complete to collect a copy.</summary>
-	public class FMetaRewardCardLevel
+	public partial class FMetaRewardCardLevel
 	{
 		public FMetaRequirement Requirement { get; set; }
 
@@ -23,14 +23,14 @@ namespace TangoMeta
 	}
 
 	/// <summary>A card earned by progress rather than packs: each level collected gives one copy.</summary>
-	public class FMetaRewardCard
+	public partial class FMetaRewardCard
 	{
 		public string CardName { get; set; }
 		public List<FMetaRewardCardLevel> Levels { get; set; }
 	}
 
 	/// <summary>The reward cards (RewardCards.xml).</summary>
-	public class FMetaCardManager
+	public partial class FMetaCardManager
 	{
 		readonly List<FMetaRewardCard> mRewardCards = new List<FMetaRewardCard>();
 
@@ -41,7 +41,7 @@ namespace TangoMeta
 				List<FMetaRewardCardLevel> levels = FMeta.Elements(element, "Level").Select(l => new FMetaRewardCardLevel { Requirement = FMetaRequirement.LoadXml(l) }).ToList();
 				if (FSimProtoCardManager.GetProtoCard(element.GetAttrib("Card")) == null || levels.Any(l => l.Requirement == null))
 					return false;
-				mRewardCards.Add(new FMetaRewardCard { CardName = element.GetAttrib("Card"), Levels = levels });
+				mRewardCards.Add(new FMetaRewardCard { CardName = element.GetAttrib("Card"), Levels = levels, ImportanceLevel = element.GetAttrib("Importance", 0) });
 			}
 			return true;
 		}

@@ -28,8 +28,8 @@ namespace TangoMeta
 			FCraftingStation station = playerMeta.GetCraftingStation(StationGUID);
 			if (station == null || station.ReadyToUse)
 				return Result(FMetaCommandValidity.InvalidCraftingStation, "Crafting station '{0}' crafts nothing", StationGUID);
-			if (station.FinishTime > DateTime.UtcNow)
-				return Result(FMetaCommandValidity.InvalidCraftData, "Crafting station '{0}' finishes at {1}", StationGUID, station.FinishTime);
+			if (station.EndTime > DateTime.UtcNow)
+				return Result(FMetaCommandValidity.InvalidCraftData, "Crafting station '{0}' finishes at {1}", StationGUID, station.EndTime);
 			if (station.CardDBID == 0)
 				return Result(FMetaCommandValidity.InvalidCraftData, "Crafting station '{0}' has no card chosen", StationGUID);
 

@@ -32,8 +32,8 @@ namespace TangoMeta
 			if (station == null || station.ShardName == null || station.ShardName != ShardName)
 				return Result(FMetaCommandValidity.InvalidCraftingStation, "Fusion station '{0}' is not fusing '{1}'", StationGUID, ShardName);
 			DateTime now = DateTime.UtcNow;
-			if (station.FinishTime > now)
-				return Result(FMetaCommandValidity.InvalidCraftData, "Fusion station '{0}' finishes at {1}", StationGUID, station.FinishTime);
+			if (station.EndTime > now)
+				return Result(FMetaCommandValidity.InvalidCraftData, "Fusion station '{0}' finishes at {1}", StationGUID, station.EndTime);
 
 			FMetaCommandDelta delta = new FMetaCommandDelta();
 			GetAwardContext().PushSource(FAwardSource.CreateGeneric(AwardSource.Crafting));

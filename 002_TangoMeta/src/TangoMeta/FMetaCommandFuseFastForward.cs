@@ -30,7 +30,7 @@ namespace TangoMeta
 			FFusionStation station = playerMeta.GetFusionStation(StationGUID);
 			if (station == null || station.ReadyToUse)
 				return Result(FMetaCommandValidity.InvalidCraftingStation, "Fusion station '{0}' fuses nothing", StationGUID);
-			int seconds = Math.Min(SecondsToFastForward, (int)Math.Ceiling((station.FinishTime - DateTime.UtcNow).TotalSeconds));
+			int seconds = Math.Min(SecondsToFastForward, (int)Math.Ceiling((station.EndTime - DateTime.UtcNow).TotalSeconds));
 			if (seconds <= 0)
 				return Result(FMetaCommandValidity.InvalidCraftData, "Fusion station '{0}' has no time to skip", StationGUID);
 			int minutes;

@@ -16,11 +16,11 @@ namespace TangoMeta.MetaCommands.Restricted
 		protected override FMetaCommandResult ExecuteInternal()
 		{
 			FPlayerMeta playerMeta = GetMetaManager().GetPlayerMeta();
-			FSimFaction council = FSimFactionManager.GetFactionByName("Council");
+			FSimFaction council = FSimFactionManager.GetFaction("Council");
 			if (council == null)
 				return Result(FMetaCommandValidity.GenericError, "There is no Council faction");
 			FMetaCommandDelta delta = new FMetaCommandDelta();
-			FSimProtoCard[] cards = FSimProtoCardManager.Cards.Where(c => c.UseableInPlayerDecks && c.FactionDBID == council.DBID).ToArray();
+			FSimProtoCard[] cards = FSimProtoCardManager.Cards.Where(c => c.UseableInPlayerDecks && c.FactionID == council.DBID).ToArray();
 			foreach (FSimProtoCard card in cards)
 				playerMeta.ApplyChange(new FMetaChangeCard { Verb = MetaChangeVerb.Ensure, CardName = card.Name, CardDBID = card.DBID, Quantity = 1 }, delta);
 			if (playerMeta.SimDecks.GetDeck(council.Name) == null)

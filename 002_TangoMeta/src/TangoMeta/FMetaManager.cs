@@ -22,7 +22,7 @@ namespace TangoMeta
 
 		public FMetaManager(FPlayerMeta playerMeta, IPlayerStats playerStats, FTangoSession session, FServerPlatformManager serverPlatformManager, ITangoMetaDatabase metaDatabase = null)
 		{
-			mPlayerMeta = playerMeta;
+			SetPlayerMeta(playerMeta, true);
 			mPlayerStats = playerStats;
 			mSession = session;
 			mServerPlatformManager = serverPlatformManager;
@@ -58,11 +58,19 @@ namespace TangoMeta
 
 		public virtual ITangoMetaDatabase GetMetaDatabase() { return mMetaDatabase; }
 
+		/// <summary>Raised with the profile when SetPlayerMeta takes one.</summary>
+		public event System.Action<FPlayerMeta> PlayerMetaSet;
+
 		/// <summary>With replace false, a profile already held is kept.</summary>
 		public void SetPlayerMeta(FPlayerMeta playerMeta, bool replace)
 		{
-			if (replace || mPlayerMeta == null)
-				mPlayerMeta = playerMeta;
+			if (!replace && mPlayerMeta != null)
+				return;
+			mPlayerMeta = playerMeta;
+			if (mPlayerMeta != null)
+				mPlayerMeta.MetaManager = this;
+			if (PlayerMetaSet != null)
+				PlayerMetaSet(playerMeta);
 		}
 
 		public void SetPlayerStats(IPlayerStats playerStats, bool replace)

@@ -5,7 +5,7 @@ using System.Xml;
 namespace TangoMeta
 {
 	/// <summary>A pack in the store (Packs.xml): its costs, web-shop product, purchase limits and loot table.</summary>
-	public class FMetaProtoPack
+	public partial class FMetaProtoPack
 	{
 		public string Name { get; set; }
 		public uint DBID { get; set; }
@@ -18,9 +18,9 @@ namespace TangoMeta
 		public int USDCost { get; set; }
 		public bool SinglePurchase { get; set; }
 		/// <summary>How many one player may buy; 0 for no limit.</summary>
-		public int PurchaseLimit { get; set; }
+		public uint PurchaseLimit { get; set; }
 		public int UnlockedAtLevel { get; set; }
-		public string LootTable { get; set; }
+		public string LootTableName { get; set; }
 
 		public bool HasCostSpecified { get { return GoldCost > 0 || GemsCost > 0; } }
 
@@ -31,7 +31,7 @@ namespace TangoMeta
 		public static string GetServerTunedVariableNameForSalePrice(string packName) { return "SalePrice." + packName; }
 	}
 
-	public static class FMetaProtoPackManager
+	public static partial class FMetaProtoPackManager
 	{
 		static List<FMetaProtoPack> sPacks = new List<FMetaProtoPack>();
 
@@ -49,10 +49,10 @@ namespace TangoMeta
 				IsIAP = e.GetAttrib("IsIAP", false),
 				USDCost = e.GetAttrib("USDCost", 0),
 				SinglePurchase = e.GetAttrib("SinglePurchase", false),
-				PurchaseLimit = e.GetAttrib("PurchaseLimit", 0),
+				PurchaseLimit = e.GetAttrib("PurchaseLimit", 0u),
 				UnlockedAtLevel = e.GetAttrib("UnlockedAtLevel", 0),
-				LootTable = e.GetAttrib("LootTable"),
-			}).ToList();
+				LootTableName = e.GetAttrib("LootTable"),
+			}.LoadStoreXml(e)).ToList();
 			return sPacks.Count > 0;
 		}
 

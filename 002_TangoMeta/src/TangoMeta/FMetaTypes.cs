@@ -55,6 +55,7 @@ namespace TangoMeta
 		WardenAnnounce = 1UL << 45,
 		WardenAnnounceFlow = 1UL << 46,
 		WelcomeWeek = 1UL << 47,
+		FirstPackOpenAnnounceComplete = 1UL << 48,
 	}
 
 	/// <summary>The features a player has unlocked, as one set of bits.</summary>
@@ -109,7 +110,7 @@ namespace TangoMeta
 		HasLootedRandomCraftingInk = 1UL << 7,
 	}
 
-	public enum NewThingCategory { Misc, Campaign, Dev, Card }
+	public enum NewThingCategory { Misc, Campaign, Dev, Card, CardVanity }
 
 	public enum ResourceType { None, Gems, Gold, Ink }
 

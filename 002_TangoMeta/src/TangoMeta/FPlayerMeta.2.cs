@@ -13,18 +13,18 @@ public partial class FPlayerMeta
 	const uint cCurrentBinaryVersion = 0;
 
 	public string UserName { get; set; }
-	public string FacebookID { get; set; }
+	public ulong FacebookID { get; set; }
 	public int MinBuildNumber { get; private set; }
-	public int Gold { get; private set; }
-	public int Gems { get; private set; }
-	public int Ink { get; private set; }
-	public int RankedScore { get; private set; }
+	public int Gold { get { return mGold; } private set { mGold = value; Fire(mGoldChanged); } }
+	public int Gems { get { return mGems; } private set { mGems = value; Fire(mGemsChanged); } }
+	public int Ink { get { return mInk; } private set { mInk = value; Fire(mInkChanged); } }
+	public int RankedScore { get { return mRankedScore; } private set { mRankedScore = value; PeakScore = Math.Max(PeakScore, value); Fire(mRankChanged); } }
 	public uint RankedSeasonID { get; private set; }
 	public DateTime RankedSeasonEndOn { get; set; }
 	public int RankedWinStreak { get; private set; }
-	public int PlayerLevel { get; private set; }
+	public int PlayerLevel { get { return mPlayerLevel; } private set { bool changed = mPlayerLevel != value; mPlayerLevel = value; FireXpChanged(changed); } }
 	/// <summary>The XP still needed to reach the next level; 0 at the top level.</summary>
-	public int NextLevelXp { get; private set; }
+	public int NextLevelXp { get { return mNextLevelXp; } private set { mNextLevelXp = value; FireXpChanged(false); } }
 	public int NumSessions { get; set; }
 	public int TotalLevelAttempts { get; set; }
 	public int TotalWins { get; set; }
@@ -63,7 +63,7 @@ public partial class FPlayerMeta
 	public PlayerFeatures UnlockedPlayerFeatures { get; private set; }
 	public FlowProgress ForcedFlowProgress { get; private set; }
 	public List<string> UnlockedAvatars { get; private set; }
-	public string CurrentAvatar { get; private set; }
+	public string CurrentAvatar { get { return mCurrentAvatar; } private set { mCurrentAvatar = value; if (mAvatarChanged != null) mAvatarChanged(value); } }
 	public List<int> UnlockedVanityCrystals { get; private set; }
 	public int CurrentVanityCrystalDBID { get; private set; }
 	public Dictionary<string, FFusionStation> OwnedFusionStations { get; private set; }
@@ -131,7 +131,7 @@ public partial class FPlayerMeta
 			return false;
 		}
 		UserName = reader.ReadString();
-		FacebookID = reader.ReadString();
+		FacebookID = reader.ReadUlong();
 		MinBuildNumber = reader.ReadInt();
 		Gold = reader.ReadInt();
 		Gems = reader.ReadInt();
@@ -339,7 +339,7 @@ public partial class FPlayerMeta
 		FPlayerPack pack = GetPack(dbid, seed);
 		if (pack == null)
 			return null;
-		FLootTable lootTable = FMeta.LootTableManager.GetLootTable(pack.GetProtoPack().LootTable);
+		FMetaLootTable lootTable = FMeta.LootTableManager.GetLootTable(pack.GetProtoPack().LootTableName);
 		List<FMetaChange> loot = lootTable == null ? new List<FMetaChange>() : lootTable.Roll(new FRandom(seed));
 		mPacks.Remove(pack);
 		foreach (FMetaChange change in loot)
@@ -377,10 +377,10 @@ public partial class FPlayerMeta
 			SetNewThing(NewThingCategory.Card, protoCard.DBID, true, false);
 	}
 
-	public void AddCardSimple(string cardName, int quantity) { AddCount(mCards, cardName, quantity); }
+	public void AddCardSimple(string cardName, int quantity) { AddCount(mCards, cardName, quantity); RaiseCardEvent(cardName, quantity); }
 
 	/// <summary>Removes that many cards, or all of them for a count below 0.</summary>
-	public void RemoveCard(string cardName, int count) { RemoveCount(mCards, cardName, count); }
+	public void RemoveCard(string cardName, int count) { RemoveCount(mCards, cardName, count); RaiseCardEvent(cardName, -count); }
 
 	public void AddCardEarned(int cardDBID, int quantity) { AddCount(mCardsEarned, cardDBID, quantity); }
 
@@ -397,7 +397,7 @@ public partial class FPlayerMeta
 		return owned < rewardCard.Levels.Count ? rewardCard.Levels[owned] : null;
 	}
 
-	public void AddShard(string shardName, int quantity) { AddCount(mShards, shardName, quantity); }
+	public void AddShard(string shardName, int quantity) { AddCount(mShards, shardName, quantity); RaiseShardEvent(shardName, quantity); }
 	public void RemoveShard(string shardName, int count) { RemoveCount(mShards, shardName, count); }
 
 	/// <summary>Adds seals of the rarity; fromCardDBID names the card they came from (-1 for none).</summary>

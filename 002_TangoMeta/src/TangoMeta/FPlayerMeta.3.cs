@@ -207,7 +207,7 @@ public partial class FPlayerMeta
 	public void UnlockPlayerFeature(PlayerFeatures feature, string lootTable = null)
 	{
 		UnlockedPlayerFeatures |= feature;
-		FLootTable table = FCoreUtil.Valid(lootTable) ? FMeta.LootTableManager.GetLootTable(lootTable) : null;
+		FMetaLootTable table = FCoreUtil.Valid(lootTable) ? FMeta.LootTableManager.GetLootTable(lootTable) : null;
 		if (table != null)
 			foreach (FMetaChange change in table.Roll(new FRandom((int)(ulong)feature)))
 				ApplyChange(change);

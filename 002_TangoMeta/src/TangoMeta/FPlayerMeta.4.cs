@@ -5,7 +5,7 @@ namespace TangoMeta
 public partial class FPlayerMeta
 {
 	/// <summary>False when the player holds the catalogue's most decks, unless the deck limit is lifted.</summary>
-	public bool CanCreateDeck() { return IgnoreDeckLimit || mSimDecks.Decks.Count < FMeta.GameVariables.MaxDecks; }
+	public bool CanCreateDeck() { return IgnoreDeckLimit || mSimDecks.Decks.Count < FMeta.GameVariables.MaxPlayerDecks; }
 
 	public bool IsNewThing(FNewThing thing) { return NewThingCollection.Contains(thing); }
 

@@ -108,7 +108,7 @@ namespace TangoMeta
 		public override int GetHashCode() { return (int)Category * 397 ^ Value; }
 	}
 
-	public class FNewThingCollection : IBinReadWrite
+	public partial class FNewThingCollection : IBinReadWrite
 	{
 		HashSet<FNewThing> mThings = new HashSet<FNewThing>();
 
@@ -143,7 +143,7 @@ namespace TangoMeta
 	}
 
 	/// <summary>The player's gem pass (DBID 0: none): when it started and the days claimed.</summary>
-	public class FGemPass : IBinReadWrite
+	public partial class FGemPass : IBinReadWrite
 	{
 		public int DBID { get; set; }
 		public int PassType { get; set; }
@@ -153,19 +153,6 @@ namespace TangoMeta
 		public bool HasShownRepurchaseFlow { get; set; }
 
 		public FGemPass() { ClaimedDays = new List<int>(); }
-
-		/// <summary>
-		/// True when today's gems are unclaimed. day: the pass's day now (-1 once it has ended); secondsToNextDay: until
-		/// the next day starts (-1 without a pass). PassType is the pass's length in days.
-		/// </summary>
-		public bool DetermineClaimStatus(DateTime now, out int secondsToNextDay, out int day)
-		{
-			day = DBID == 0 ? -1 : (int)Math.Floor((now - StartTime).TotalDays);
-			if (day < 0 || day >= PassType)
-				day = -1;
-			secondsToNextDay = DBID == 0 ? -1 : day < 0 ? 0 : (int)Math.Ceiling((StartTime.AddDays(day + 1) - now).TotalSeconds);
-			return day >= 0 && !ClaimedDays.Contains(day);
-		}
 
 		public void ClaimDay(int day)
 		{

@@ -5,13 +5,37 @@ using System.Reflection;
 
 namespace TangoMeta
 {
-	/// <summary>A player's counted statistics: per-key counters and the first and last spend times.</summary>
+	/// <summary>A player's counted statistics: per-key counters (games, cards, factions, quests, UI views...) and the first and last spend times.</summary>
 	public interface IPlayerStats
 	{
 		Dictionary<string, ulong> CardPacksBought { get; }
 		Dictionary<string, ulong> CardPacksOpened { get; }
 		Dictionary<string, ulong> MiscStats { get; }
+		Dictionary<string, ulong> GamesPlayed { get; }
+		Dictionary<string, ulong> GamesPlayedUntilWin { get; }
+		Dictionary<string, ulong> GamesWon { get; }
+		Dictionary<string, ulong> CardsEncountered { get; }
+		Dictionary<string, ulong> CardsPlayed { get; }
+		Dictionary<string, ulong> FactionsPlayed { get; }
+		Dictionary<string, ulong> FactionsWon { get; }
+		Dictionary<string, ulong> CardsDiscarded { get; }
+		Dictionary<string, ulong> QuestsCompleted { get; }
 		Dictionary<string, ulong> UIViewed { get; }
+		Dictionary<string, ulong> CardsEarned { get; }
+		Dictionary<string, ulong> EggsHatched { get; }
+		Dictionary<string, ulong> RecipesCrafted { get; }
+		Dictionary<string, ulong> LevelGroupStartTime { get; }
+		Dictionary<string, ulong> LevelGroupFinishCount { get; }
+		Dictionary<string, ulong> QuestGamesPlayed { get; }
+		Dictionary<string, ulong> QuestGamesPlayedUntilWin { get; }
+		Dictionary<string, ulong> QuestGamesWon { get; }
+		Dictionary<string, ulong> QuestFirstWins { get; }
+		Dictionary<string, ulong> QuestCardsEncountered { get; }
+		Dictionary<string, ulong> QuestCardsPlayed { get; }
+		Dictionary<string, ulong> QuestFactionsPlayed { get; }
+		Dictionary<string, ulong> QuestFactionsWon { get; }
+		Dictionary<string, ulong> QuestCardsDiscarded { get; }
+		Dictionary<string, ulong> QuestMiscStats { get; }
 		DateTime FirstSoftCurrencySpendOnLocalTime { get; set; }
 		DateTime LastSoftCurrencySpendOnLocalTime { get; set; }
 		DateTime FirstHardCurrencySpendOnLocalTime { get; set; }
@@ -26,7 +50,31 @@ namespace TangoMeta
 		public Dictionary<string, ulong> CardPacksBought { get; private set; }
 		public Dictionary<string, ulong> CardPacksOpened { get; private set; }
 		public Dictionary<string, ulong> MiscStats { get; private set; }
-		public Dictionary<string, ulong> UIViewed { get; private set; }
+		public Dictionary<string, ulong> GamesPlayed { get; private set; } = new Dictionary<string, ulong>();
+		public Dictionary<string, ulong> GamesPlayedUntilWin { get; private set; } = new Dictionary<string, ulong>();
+		public Dictionary<string, ulong> GamesWon { get; private set; } = new Dictionary<string, ulong>();
+		public Dictionary<string, ulong> CardsEncountered { get; private set; } = new Dictionary<string, ulong>();
+		public Dictionary<string, ulong> CardsPlayed { get; private set; } = new Dictionary<string, ulong>();
+		public Dictionary<string, ulong> FactionsPlayed { get; private set; } = new Dictionary<string, ulong>();
+		public Dictionary<string, ulong> FactionsWon { get; private set; } = new Dictionary<string, ulong>();
+		public Dictionary<string, ulong> CardsDiscarded { get; private set; } = new Dictionary<string, ulong>();
+		public Dictionary<string, ulong> QuestsCompleted { get; private set; } = new Dictionary<string, ulong>();
+		public Dictionary<string, ulong> UIViewed { get; private set; } = new Dictionary<string, ulong>();
+		public Dictionary<string, ulong> CardsEarned { get; private set; } = new Dictionary<string, ulong>();
+		public Dictionary<string, ulong> EggsHatched { get; private set; } = new Dictionary<string, ulong>();
+		public Dictionary<string, ulong> RecipesCrafted { get; private set; } = new Dictionary<string, ulong>();
+		public Dictionary<string, ulong> LevelGroupStartTime { get; private set; } = new Dictionary<string, ulong>();
+		public Dictionary<string, ulong> LevelGroupFinishCount { get; private set; } = new Dictionary<string, ulong>();
+		public Dictionary<string, ulong> QuestGamesPlayed { get; private set; } = new Dictionary<string, ulong>();
+		public Dictionary<string, ulong> QuestGamesPlayedUntilWin { get; private set; } = new Dictionary<string, ulong>();
+		public Dictionary<string, ulong> QuestGamesWon { get; private set; } = new Dictionary<string, ulong>();
+		public Dictionary<string, ulong> QuestFirstWins { get; private set; } = new Dictionary<string, ulong>();
+		public Dictionary<string, ulong> QuestCardsEncountered { get; private set; } = new Dictionary<string, ulong>();
+		public Dictionary<string, ulong> QuestCardsPlayed { get; private set; } = new Dictionary<string, ulong>();
+		public Dictionary<string, ulong> QuestFactionsPlayed { get; private set; } = new Dictionary<string, ulong>();
+		public Dictionary<string, ulong> QuestFactionsWon { get; private set; } = new Dictionary<string, ulong>();
+		public Dictionary<string, ulong> QuestCardsDiscarded { get; private set; } = new Dictionary<string, ulong>();
+		public Dictionary<string, ulong> QuestMiscStats { get; private set; } = new Dictionary<string, ulong>();
 		public DateTime FirstSoftCurrencySpendOnLocalTime { get; set; }
 		public DateTime LastSoftCurrencySpendOnLocalTime { get; set; }
 		public DateTime FirstHardCurrencySpendOnLocalTime { get; set; }
@@ -39,7 +87,6 @@ namespace TangoMeta
 			CardPacksBought = new Dictionary<string, ulong>();
 			CardPacksOpened = new Dictionary<string, ulong>();
 			MiscStats = new Dictionary<string, ulong>();
-			UIViewed = new Dictionary<string, ulong>();
 		}
 
 		static IEnumerable<PropertyInfo> Stats() { return typeof(FPlayerStats).GetProperties().OrderBy(p => p.MetadataToken); }

@@ -22,14 +22,44 @@ namespace TangoMeta
 		AUTH_SERENITY = 4,
 		AUTH_SERENITY_APP = 8,
 		AUTH_SERENTIY_BROWSER = 16,
+		/// <summary>Any of the account service's sign-ins.</summary>
+		Serenity = AUTH_SERENITY | AUTH_SERENITY_APP | AUTH_SERENTIY_BROWSER,
 	}
 
-	/// <summary>A sign-in request.</summary>
-	public class FTangoAuth
+	/// <summary>A sign-in request: the sign-in system and what it signs in with (this device's id, an e-mail address).</summary>
+	public class FTangoAuth : IBinReadWrite
 	{
+		public AuthSystem AuthSystem { get; set; }
 		public string Username { get; set; }
+		public string DeviceId { get; set; }
 		public string HackMetaEmailAddress { get; set; }
+		public string SerenityEmail { get; set; }
+		public string SerenityPassword { get; set; }
+
+		public bool BinRead(FBinReader reader)
+		{
+			AuthSystem = (AuthSystem)reader.ReadUlong();
+			Username = reader.ReadString();
+			DeviceId = reader.ReadString();
+			HackMetaEmailAddress = reader.ReadString();
+			SerenityEmail = reader.ReadString();
+			SerenityPassword = reader.ReadString();
+			return true;
+		}
+
+		public void BinWrite(FBinWriter writer)
+		{
+			writer.Write((ulong)AuthSystem);
+			writer.Write(Username);
+			writer.Write(DeviceId);
+			writer.Write(HackMetaEmailAddress);
+			writer.Write(SerenityEmail);
+			writer.Write(SerenityPassword);
+		}
 	}
+
+	/// <summary>How a nickname request ended.</summary>
+	public enum NicknameResultStatus { Success, NameTaken, NameRestricted, NotConnected, NotSessionOwner, UnknownError, NICKNAME_RESULT_STATUS_AVAILABLE = Success }
 
 	/// <summary>A player's account on the meta server.</summary>
 	public class FTangoAccount
@@ -42,15 +72,21 @@ namespace TangoMeta
 	/// <summary>The answer to a nickname request; SuggestedName is the name the account got.</summary>
 	public class FNicknameResultData : IBinReadWrite
 	{
+		public NicknameResultStatus Status { get; set; }
 		public string SuggestedName { get; set; }
 
 		public bool BinRead(FBinReader reader)
 		{
+			Status = (NicknameResultStatus)reader.ReadInt();
 			SuggestedName = reader.ReadString();
 			return true;
 		}
 
-		public void BinWrite(FBinWriter writer) { writer.Write(SuggestedName); }
+		public void BinWrite(FBinWriter writer)
+		{
+			writer.Write((int)Status);
+			writer.Write(SuggestedName);
+		}
 	}
 
 	/// <summary>The bans on a player's account.</summary>

@@ -23,6 +23,10 @@ public struct Fix64 : IEquatable<Fix64>, IComparable<Fix64>
 	public static Fix64 Abs(Fix64 value) { return value.RawValue < 0 ? -value : value; }
 	public static Fix64 Min(Fix64 a, Fix64 b) { return a < b ? a : b; }
 	public static Fix64 Max(Fix64 a, Fix64 b) { return a > b ? a : b; }
+	public static Fix64 Floor(Fix64 value) { return new Fix64(value.RawValue & ~(cOneRaw - 1)); }
+	public static Fix64 Ceiling(Fix64 value) { return -Floor(-value); }
+	public static int FloorToInt(Fix64 value) { return (int)(Floor(value).RawValue >> cFractionBits); }
+	public static int CeilToInt(Fix64 value) { return (int)(Ceiling(value).RawValue >> cFractionBits); }
 
 	/// <summary>Parses a decimal number written in the invariant culture, e.g. "-1.25".</summary>
 	public static Fix64 Parse(string text)
@@ -46,6 +50,7 @@ public struct Fix64 : IEquatable<Fix64>, IComparable<Fix64>
 	public static bool operator <=(Fix64 a, Fix64 b) { return a.RawValue <= b.RawValue; }
 	public static bool operator >=(Fix64 a, Fix64 b) { return a.RawValue >= b.RawValue; }
 
+	public static implicit operator Fix64(int value) { return new Fix64((long)value << cFractionBits); }
 	public static explicit operator Fix64(long value) { return new Fix64(value << cFractionBits); }
 	public static explicit operator Fix64(float value) { return new Fix64((long)Math.Round((double)value * cOneRaw)); }
 	public static explicit operator float(Fix64 value) { return (float)((double)value.RawValue / cOneRaw); }

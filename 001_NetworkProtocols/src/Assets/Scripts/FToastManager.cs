@@ -236,10 +236,7 @@ namespace Assets.Scripts
                 // Rare Cards
                 case 1:
                     var username2 = GenerateRandomString(rnd);
-                    // Asks for cards with rarity exactly 3, but CreateRarecardNotification
-                    // requires a rarity above 3, so these test entries produce null and are
-                    // skipped.
-                    var rareCard = FSimProtoCardManager.GetProtoCardsByRarity(cCardRarityThresholdDBID).FirstOrDefault();
+                    var rareCard = FSimProtoCardManager.GetProtoCardsByRarity(cCardRarityThresholdDBID + 1).FirstOrDefault();
                     if (rareCard != null)
                     {
                         newPayload = CreateRarecardNotification(0, username2, new List<int> { rareCard.DBID });

@@ -6,10 +6,10 @@ namespace TangoMeta
 {
 	/// <summary>What a meta server offers a client, as bits.</summary>
 	[Flags]
-	public enum ServerCapabilities { None = 0, RestrictedMetaCommands = 1, BotNetMessages = 2 }
+	public enum ServerCapabilities { None = 0, RestrictedMetaCommands = 1, BotNetMessages = 2, HackMetaGameList = 4, GameServerCheats = 8 }
 
 	/// <summary>Why the server closes a connection.</summary>
-	public enum TangoCloseStatusCode { None, HelloError, BuildMismatch }
+	public enum TangoCloseStatusCode { None, HelloError, BuildMismatch, SessionInvalidated }
 }
 
 namespace TangoMeta.Messages
@@ -62,12 +62,18 @@ namespace TangoMeta.Messages
 		public override string ToString() { return GetType().Name; }
 	}
 
-	/// <summary>Carries bot-net traffic; it has no fields of its own.</summary>
-	public class BotNetMessageCarrier : BaseMessage
+	/// <summary>Carries bot-net traffic: one NetworkProtocols message in its own binary form.</summary>
+	public partial class BotNetMessageCarrier : BaseMessage
 	{
-		public override bool BinRead(FBinReader reader) { return true; }
+		public byte[] Payload { get; set; }
 
-		public override void BinWrite(FBinWriter writer) { }
+		public override bool BinRead(FBinReader reader)
+		{
+			Payload = Convert.FromBase64String(reader.ReadString() ?? "");
+			return true;
+		}
+
+		public override void BinWrite(FBinWriter writer) { writer.Write(Convert.ToBase64String(Payload ?? new byte[0])); }
 	}
 
 	/// <summary>The server's answer to a resume request: whether the session can go on, and the messages it kept for the client.</summary>

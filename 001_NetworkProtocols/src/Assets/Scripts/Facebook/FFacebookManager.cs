@@ -635,9 +635,9 @@ namespace Assets.Scripts.Facebook {
     }
 
     private void OnConnectivityStatusChanged() {
-      // Any concern level at or above WaitingReconnect aborts the pending link and counts as an
+      // Any concern level at or above Concerned aborts the pending link and counts as an
       // error.
-      if (FApp.MetaManager.GetConcernLevel() >= EConcernLevel.WaitingReconnect) {
+      if (FApp.MetaManager.GetConcernLevel() >= MetaConcernLevel.Concerned) {
         HandleConnectionError();
       }
     }

@@ -94,13 +94,12 @@ namespace Assets.Scripts.Social
 		{
 			this.FacebookManager.Init();
 
-			// The event delegates are read and passed at this moment, so handlers added through
-			// AddOn... after Init are not forwarded to the sub-managers. Register listeners before
-			// calling Init.
-			this.FacebookManager.AddOnFacebookDataChanged(this.OnFacebookStateChanged);
-			this.FacebookManager.AddOnFriendsChanged(this.OnFriendsChanged);
+			// The sub-managers raise this manager's events as they stand when a change comes, so
+			// listeners added after Init are told too.
+			this.FacebookManager.AddOnFacebookDataChanged(() => { if (this.OnFacebookStateChanged != null) this.OnFacebookStateChanged(); });
+			this.FacebookManager.AddOnFriendsChanged(() => { if (this.OnFriendsChanged != null) this.OnFriendsChanged(); });
 
-			this.FriendsManager.AddOnFriendsChanged(this.OnFriendsChanged);
+			this.FriendsManager.AddOnFriendsChanged(() => { if (this.OnFriendsChanged != null) this.OnFriendsChanged(); });
 
 			//Cross manager functionality
 			this.FriendsManager.AddOnFriendAdded(this.FacebookManager.OnFriendAdded);
