@@ -6,6 +6,7 @@
 //   type text   type into the focused text entry
 //   key Code    press a key (UnityEngine.KeyCode name) for the next frame
 //   show        print what is on screen: the scene's objects and the visible node tree with label texts
+//   meta stop   stop the meta server (its accounts are kept); meta start starts it again
 //   quit        end (so does the end of input)
 using System;
 using System.Diagnostics;
@@ -17,11 +18,22 @@ static class Program
 {
 	const float cFrameTime = 1f / 60f;
 
+	static readonly MetaAccountStore sAccounts = new MetaAccountStore();
+	static MetaServer sMetaServer;
+
 	static int Main(string[] args)
 	{
-		using (new MetaServer())
+		sMetaServer = new MetaServer(0, sAccounts);
 		using (new GameServer())
-			return Run();
+			try
+			{
+				return Run();
+			}
+			finally
+			{
+				if (sMetaServer != null)
+					sMetaServer.Dispose();
+			}
 	}
 
 	static int Run()
@@ -70,6 +82,15 @@ static class Program
 					break;
 				case "show":
 					Show();
+					break;
+				case "meta":
+					if (rest == "stop" && sMetaServer != null)
+					{
+						sMetaServer.Dispose();
+						sMetaServer = null;
+					}
+					else if (rest == "start" && sMetaServer == null)
+						sMetaServer = new MetaServer(0, sAccounts);
 					break;
 				case "quit":
 					EngineHost.QuitRequested = true;

@@ -347,6 +347,7 @@ public class FPanelPersona : FNode
 		}
 
 		mNickNameLabel.Text = nickName;
+		mEmailLabel.Text = FApp.PlayerData.EmailAddress;
 
 		UpdateServerLabel();
 	}

@@ -3,7 +3,8 @@
 // hello and its build check, then dispatch). It signs accounts in (device accounts; e-mail through
 // HackEmailAuthHandler), keeps each account's profile and statistics in memory (MetaAccountStore), runs each
 // command of a batch with a server-side FMetaManager on that profile and answers with the results in
-// order, and answers session-state requests. Restricted (cheat) commands are allowed only when the setting
+// order, and answers session-state requests; its platform data and router notice come from settings
+// (PlatformSettings). Restricted (cheat) commands are allowed only when the setting
 // TANGO_SERVER_CHEATS is 1 or a test turns AllowRestrictedMetaCommands on.
 using System;
 using System.Collections.Generic;
@@ -126,6 +127,8 @@ namespace TangoServers
 			AllowRestrictedMetaCommands = FConfig.Setting("TANGO_SERVER_CHEATS", "0") == "1";
 			if (FMeta.PlayerLevelManager == null)
 				FMeta.Load();
+			PlatformSettings.AddGameCodes(PlatformManager);
+			RouterNotice = PlatformSettings.RouterNotice();
 			mListener.Prefixes.Add("http://127.0.0.1:" + Port + "/");
 			mListener.Start();
 			Task.Run(AcceptLoop);
@@ -136,6 +139,8 @@ namespace TangoServers
 		public MetaAccountStore Store { get; private set; }
 		public FServerPlatformManager PlatformManager { get; } = new FServerPlatformManager();
 		public bool AllowRestrictedMetaCommands { get; set; }
+		/// <summary>The router's notice each client gets after its hello; none when null.</summary>
+		public RouterNotice RouterNotice { get; set; }
 
 		/// <summary>Where NetworkProtocols requests (friends, guilds, chat...) go, with the sender's account; none yet.</summary>
 		public Action<ulong, BotNetMessage> BotNetMessageHandler { get; set; }
@@ -263,6 +268,8 @@ namespace TangoServers
 					}
 					mHelloDone = true;
 					mHandler.SendMessageToClient(ack);
+					if (mServer.RouterNotice != null)
+						mHandler.SendMessageToClient(mServer.RouterNotice);
 				}
 				else if (mSession == null)
 					mHandler.HandleMessageFromUnauthenticatedClient(mHandler.ConnectionId, data);

@@ -50,6 +50,7 @@ public partial class FApp : MonoBehaviour
 		ToastManager = new FToastManager();
 		FSteamManager.Init();
 		HUD = new FHUD();
+		FMetaManagerClient.AddConcernLevelChangedHandler(OnConcernLevelChanged);
 	}
 
 	/// <summary>Shows the hub and connects to the meta server.</summary>
@@ -71,6 +72,7 @@ public partial class FApp : MonoBehaviour
 	{
 		if (Instance != this)
 			return;
+		FMetaManagerClient.RemoveConcernLevelChangedHandler(OnConcernLevelChanged);
 		MetaConnection.Disconnect();
 		MetaManager.Reset();
 		foreach (FUIPage page in HUD.Pages)
@@ -79,6 +81,21 @@ public partial class FApp : MonoBehaviour
 			HUD.RemovePage(page);
 		}
 		Instance = null;
+	}
+
+	/// <summary>From Concerned up the connection alert shows the meta connection's concern level; below that it goes.</summary>
+	static void OnConcernLevelChanged()
+	{
+		MetaConcernLevel level = MetaManager.GetConcernLevel();
+		FPageConnectionAlert alert = HUD.PageConnectionAlert;
+		if (level >= MetaConcernLevel.Concerned)
+		{
+			alert.SetAlertLevel(level);
+			if (!alert.OnStage)
+				HUD.PushPage(alert);
+		}
+		else if (alert.OnStage)
+			HUD.PopPage(alert);
 	}
 
 	/// <summary>Signed out: the account's local marks go, and the pages are told.</summary>

@@ -16,7 +16,7 @@ public class PlayerData
 	[JsonProperty] string mUniqueIdentifier;
 	[JsonProperty] List<string> mRewardVideosToClaim = new List<string>();
 
-	public string EmailAddress { get; set; }
+	public string EmailAddress { get; set; } = string.Empty;
 	public bool HasBeenAskedForRating { get; set; }
 	public string LastCampaignLevelSetName { get; set; }
 	public DateTime NextQuestAnnounceFlowTime { get; set; }

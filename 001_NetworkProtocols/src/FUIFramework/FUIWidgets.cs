@@ -273,7 +273,7 @@ public class FNodeStack : FNode
 		Restack();
 	}
 
-	bool Horizontal { get { return mMode == Modes.Horizontal || mMode == Modes.Hbox || mMode == Modes.RightToLeft || mMode == Modes.Even; } }
+	bool Horizontal { get { return mMode == Modes.Horizontal || mMode == Modes.Hbox || mMode == Modes.RightToLeft; } }
 
 	/// <summary>Places the children along the stack's axis and sizes the stack around them, keeping its centre.</summary>
 	void Restack()
@@ -288,7 +288,7 @@ public class FNodeStack : FNode
 		Vector2 size = horizontal ? new Vector2(length, across) : new Vector2(across, length);
 		Vector2 center = Extents.center;
 		SetExtents(center.x - size.x / 2f, center.y - size.y / 2f, size.x, size.y);
-		float sign = mMode == Modes.RightToLeft || mMode == Modes.Vertical || mMode == Modes.Vbox || mMode == Modes.DownLeft || mMode == Modes.SideTop ? -1f : 1f;
+		float sign = mMode == Modes.RightToLeft || mMode == Modes.Vertical || mMode == Modes.Vbox || mMode == Modes.DownLeft || mMode == Modes.SideTop || mMode == Modes.Even ? -1f : 1f;
 		float at = -length / 2f;
 		for (int i = 0; i < mStacked.Count; i++)
 		{

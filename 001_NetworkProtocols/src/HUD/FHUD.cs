@@ -44,6 +44,7 @@ public partial class FHUD
 	FPageGameModePicker mPageGameModePicker;
 	FPageGameCode mPageGameCode;
 	FPageFriendRequestCreate mPageAddFriend;
+	FPageConnectionAlert mPageConnectionAlert;
 
 	public FPageBlade PageBlade { get { return mPageBlade ?? (mPageBlade = new FPageBlade("PageBlade")); } }
 	public FPageStore PageStore { get { return mPageStore ?? (mPageStore = new FPageStore("PageStore")); } }
@@ -85,6 +86,8 @@ public partial class FHUD
 	public FPageGameModePicker PageGameModePicker { get { return mPageGameModePicker ?? (mPageGameModePicker = new FPageGameModePicker("PageGameModePicker")); } }
 	public FPageGameCode PageGameCode { get { return mPageGameCode ?? (mPageGameCode = new FPageGameCode("PageGameCode")); } }
 	public FPageFriendRequestCreate PageAddFriend { get { return mPageAddFriend ?? (mPageAddFriend = new FPageFriendRequestCreate()); } }
+	/// <summary>The connection alert: an icon over the pages that lets touches through to them (the hub's reconnect button).</summary>
+	public FPageConnectionAlert PageConnectionAlert { get { return mPageConnectionAlert ?? (mPageConnectionAlert = new FPageConnectionAlert("PageConnectionAlert") { Blocking = false }); } }
 
 	/// <summary>Set by the page that shows a guild's details.</summary>
 	public FPageGuildDetails PageGuildDetails { get; set; }

@@ -69,4 +69,13 @@ public class FPageBackground : FUIPage
 		base.HandleAddedToStage();
 		LayoutPage();
 	}
+
+	/// <summary>The back key no page above took: on the hub it asks whether to quit.</summary>
+	public override bool HandleInput()
+	{
+		if (!Input.GetKeyDown(KeyCode.Escape) || FApp.HUD.TopPage != FApp.HUD.PageBlade)
+			return false;
+		FApp.HUD.PageBlade.PromptQuitApp();
+		return true;
+	}
 }

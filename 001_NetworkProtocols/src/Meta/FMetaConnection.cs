@@ -68,8 +68,8 @@ public class FMetaConnection
 	public bool IsConnecting { get { return ConnectionState == MetaConnectionState.Connecting || ConnectionState == MetaConnectionState.HaveSocket; } }
 	public bool IsLoggedIn { get { return ConnectionState == MetaConnectionState.Connected; } }
 	public bool IsEmbedded { get { return this is FMetaConnectionEmbedded; } }
-	/// <summary>The account signs in with an e-mail address, not only this device.</summary>
-	public bool IsRegistered { get { return (GetSessionAuthSystem() & (AuthSystem.HackMeta | AuthSystem.Serenity)) != 0; } }
+	/// <summary>The account is registered (signs in with an e-mail address, not only a device): the profile's mark.</summary>
+	public bool IsRegistered { get { return FApp.PlayerMeta != null && FApp.PlayerMeta.IsRegistered; } }
 	public bool AllowRestrictedMetaCommands { get { return (mCapabilities & ServerCapabilities.RestrictedMetaCommands) != 0; } }
 	public bool AllowGameServerCheats { get { return (mCapabilities & ServerCapabilities.GameServerCheats) != 0; } }
 	public bool SupportsBotNetMessages { get { return (mCapabilities & ServerCapabilities.BotNetMessages) != 0; } }
@@ -256,6 +256,8 @@ public class FMetaConnection
 		}
 		else if (message is LogOutResult)
 			FApp.AuthManager.HandleLogOutResult((LogOutResult)message);
+		else if (message is RouterNotice)
+			FApp.RouterManager.HandleRouterNotice((RouterNotice)message);
 		else if (carrier != null)
 			DeliverBotNetMessage(carrier.GetMessage());
 		else

@@ -17,7 +17,7 @@ public class FPageReportUser : FPageSocialDialog
 	{
 		mInstructions = AddLabel("Instructions", FLoc.GetString("ReportUser.Instructions"));
 		mNameEntry = AddTextEntry("NameEntry", 64);
-		mReasonButtons = new FNodeStack(Name + ".ReasonButtons", FNodeStack.Modes.Even, 16f);
+		mReasonButtons = new FNodeStack(Name + ".ReasonButtons", FNodeStack.Modes.Hbox, 16f);
 		mReasonButtons.SetParent(mDialog);
 		foreach (eChatReportReason reason in Enum.GetValues(typeof(eChatReportReason)))
 		{

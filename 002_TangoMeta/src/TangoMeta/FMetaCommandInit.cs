@@ -65,7 +65,8 @@ namespace TangoMeta
 
 	/// <summary>
 	/// Starts a session: the server answers with the player's whole state, making a new profile under the
-	/// nickname when the account has none yet. Server only, and sent whatever the connection's state.
+	/// nickname when the account has none yet, and marking it registered once a session signs in with an
+	/// e-mail address. Server only, and sent whatever the connection's state.
 	/// </summary>
 	public class FMetaCommandInit : FMetaCommand
 	{
@@ -95,6 +96,9 @@ namespace TangoMeta
 				playerMeta = new FPlayerMeta { UserName = Nickname };
 				metaManager.SetPlayerMeta(playerMeta, true);
 			}
+			FTangoSession session = metaManager.GetSession();
+			if (session != null && (session.SessionAuthSystem & (AuthSystem.HackMeta | AuthSystem.Serenity)) != 0)
+				playerMeta.IsRegistered = true;
 			metaManager.SetPlayerStats(new FPlayerStats(), isNew);
 			playerMeta.NumSessions++;
 			playerMeta.SessionStartDateTime = DateTime.UtcNow;
