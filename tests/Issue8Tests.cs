@@ -91,7 +91,7 @@ public class Issue8Tests
 	/// <summary>The page on top once it has come in, when it is the one named.</summary>
 	static FUIPage Top(string name)
 	{
-		Assert.True(Frames(() => FApp.HUD.TopPage != null && FApp.HUD.TopPage.Name == name && !FApp.HUD.TopPage.IsTransitioning), "no " + name + " on top: " + string.Join(", ", FApp.HUD.Pages.Select(p => p.Name + (p.IsTransitioning ? "~" : ""))));
+		Assert.True(Frames(() => FApp.HUD.TopPage != null && FApp.HUD.TopPage.Name == name && !FApp.HUD.TopPage.IsTransitioning), "no " + name + " on top: " + Stack());
 		return FApp.HUD.TopPage;
 	}
 
@@ -122,8 +122,11 @@ public class Issue8Tests
 	{
 		Assert.True(Frames(() => FApp.HUD.PageBlade.Mode == FPageBlade.Modes.Multiplayer && !FApp.HUD.Pages.Any(p => p.IsTransitioning)));
 		Tap("PageBlade.ButtonOptions");
-		Assert.True(Frames(() => FApp.HUD.PagePregameOptions.OnStage && !FApp.HUD.PagePregameOptions.IsTransitioning), string.Join(", ", FApp.HUD.Pages.Select(p => p.Name + (p.IsTransitioning ? "~" : ""))));
+		Assert.True(Frames(() => FApp.HUD.PagePregameOptions.OnStage && !FApp.HUD.PagePregameOptions.IsTransitioning), Stack());
 	}
+
+	/// <summary>The page stack, bottom first; a page coming in or going out is marked ~.</summary>
+	static string Stack() { return string.Join(", ", FApp.HUD.Pages.Select(p => p.Name + (p.IsTransitioning ? "~" : ""))); }
 
 	static string Texts(FNode node) { return (node is FLabel ? ((FLabel)node).Text + "\n" : "") + string.Concat(node.Children.Select(Texts)); }
 
