@@ -28,7 +28,7 @@ public class FDeckBuilderDeckEntryFake : FNode
         mSimProtoCard = simProtoCard;
 
         SetParent(parentNode);
-        SetExtents(-size.x / 2.0f, size.y / 2.0f, size.x, size.y);
+        SetExtents(-size.x / 2.0f, -size.y / 2.0f, size.x, size.y);
 
         mCollider = new FUICollider("DeckBuilderCardEntryFake.", false);
         mCollider.SetParent(this);

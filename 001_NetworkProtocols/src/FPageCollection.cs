@@ -895,7 +895,7 @@ public class FPageCollection : FPageGameMode
                 {
                     if (mVanityButton == null)
                     {
-                        mVanityButton = new FUIButton(Name + "BackButton");
+                        mVanityButton = new FUIButton(Name + ".VanityButton");
                         mVanityButton.SetBackground("SpindleButtonBlue.png");
                         mVanityButton.AddHandleRelease(HandleVanityButton);
                         mVanityButton.SetText(FLoc.GetString("VanityButton"), "DefaultStyleStroke", 36, 14f);

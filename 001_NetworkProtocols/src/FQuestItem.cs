@@ -620,10 +620,12 @@ public class FQuestItem : FNode
                     if (q.ShowGoToButton)
                     {
                         mGoToButton.SetParent(mQuestNode);
+                        mPlayButton.Unparent();
                     }
                     else if (q.ShowPlayButton)
                     {
                         mPlayButton.SetParent(mQuestNode);
+                        mGoToButton.Unparent();
                     }
 
                     mCancelButton.Unparent();
@@ -672,6 +674,7 @@ public class FQuestItem : FNode
                 {
                     mBackground.SetSprite("PosterQuestActive.png");
                     mRedeemButton.Unparent();
+                    mCompletedRewardIcon.Unparent();
                     FApp.HUD.PageQuest.SetCompleteFXs(this, false);
                 }
             }
@@ -1067,6 +1070,8 @@ public class FQuestItem : FNode
         {
             return;
         }
+        mNumberProjectilesSpawned++;
+        mLastProjectileSpawn = Time.time;
 
         FApp.HUD.PageBlade.MoveToBottom();
         FApp.HUD.PageBackground.MoveToBottom();
@@ -1134,6 +1139,15 @@ public class FQuestItem : FNode
                 //Animates the collection of resource/rewards
 
                 mRedeeming = true;
+                FMetaChangeResource reward = Quest.Quest.Reward as FMetaChangeResource;
+                if (reward != null)
+                {
+                    mRewardResourceName = reward.ResourceName;
+                    RewardQuantity = mNumberProjectilesToSpawn = Math.Abs(reward.Quantity);
+                    mEndQuantity = reward.ResourceName == "Gold" ? FApp.PlayerMeta.Gold : FApp.PlayerMeta.Gems;
+                    mNumberProjectilesSpawned = 0;
+                    mProjectileStartTime = Time.time;
+                }
                 // Flow checks on the main page are held off during the collect animation;
                 // RemoveSwappingFXs turns them back on.
                 FApp.HUD.PageBlade.FlowManager.SkipFlowCheck = true;

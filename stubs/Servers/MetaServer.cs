@@ -3,8 +3,8 @@
 // hello and its build check, then dispatch). It signs accounts in (device accounts; e-mail through
 // HackEmailAuthHandler), keeps each account's profile and statistics in memory (MetaAccountStore), runs each
 // command of a batch with a server-side FMetaManager on that profile and answers with the results in
-// order, and answers session-state requests. Restricted (cheat) commands are allowed only when the setting
-// TANGO_SERVER_CHEATS is 1 or a test turns AllowRestrictedMetaCommands on.
+// order, answers session-state requests and pushes ranked-season rollovers (Seasons.cs). Restricted (cheat)
+// commands are allowed only when the setting TANGO_SERVER_CHEATS is 1 or a test turns AllowRestrictedMetaCommands on.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -136,6 +136,9 @@ namespace TangoServers
 		public MetaAccountStore Store { get; private set; }
 		public FServerPlatformManager PlatformManager { get; } = new FServerPlatformManager();
 		public bool AllowRestrictedMetaCommands { get; set; }
+
+		/// <summary>The ranked seasons: the rollover pushes due after an account's batches.</summary>
+		public SeasonRollovers Seasons { get; } = new SeasonRollovers();
 
 		/// <summary>Where NetworkProtocols requests (friends, guilds, chat...) go, with the sender's account; none yet.</summary>
 		public Action<ulong, BotNetMessage> BotNetMessageHandler { get; set; }
@@ -336,6 +339,8 @@ namespace TangoServers
 					Account.LastBatchResult = new MetaBatchResultMessage { BatchResult = result };
 				}
 				mHandler.SendMessageToClient(Account.LastBatchResult);
+				foreach (BotNetMessage push in mServer.Seasons.AfterBatch(Account, batch))
+					mHandler.SendMessageToClient(new BotNetMessageCarrier(push));
 			}
 
 			/// <summary>A session resumes when the account's profile is here; the answer to a batch the client missed comes queued.</summary>

@@ -67,6 +67,8 @@ public partial class FApp
 		sServerClockOffset = (DateTime)result.UtcNow - DateTime.UtcNow;
 		InitComplete = true;
 		FCoreUtil.Log("FApp: profile of account {0} loaded (new: {1})", MetaConnection.GetAccountId(), result.IsNew);
+		// The server takes in the quests' progress and fills free quest slots at the start of each session.
+		MetaManager.CallUpdateQuests();
 	}
 
 	/// <summary>

@@ -146,6 +146,7 @@ public class FPageDeckBuilder : FPageTabbed
 		}
 		FApp.SoundManager.PlaySoundSet("UISelect");
 		Inventory.ClearNewFlag(card);
+		FApp.MetaManager.CallNewThingsClear(new FNewThing(NewThingCategory.Card, card.DBID));
 		FApp.MetaManager.CallAddCardToDeck(card.Name, deck.Name, (command, result) =>
 		{
 			if (result.WasSuccessful() && mIsTeaching)
@@ -255,13 +256,11 @@ public class FDeckBuilderInventory
 		mList.LayoutListContents(true, false);
 	}
 
-	/// <summary>Clears the card's "new" mark (locally; the collection sends the clear to the server).</summary>
+	/// <summary>Hides the card's "new" mark on its entries; the caller clears the mark on the profile through CallNewThingsClear.</summary>
 	public void ClearNewFlag(FSimProtoCard card)
 	{
-		if (FApp.PlayerMeta != null)
-			FApp.PlayerMeta.SetNewThing(NewThingCategory.Card, card.DBID, false, false);
 		foreach (FDeckBuilderInventoryEntry entry in mList.ListItems.OfType<FDeckBuilderInventoryEntry>().Where(e => e.SimProtoCard == card))
-			entry.Layout();
+			entry.ClearNew();
 	}
 }
 
@@ -287,6 +286,8 @@ public class FDeckBuilderInventoryEntry : FUIScrollListItem
 	public FSimProtoCard SimProtoCard { get; private set; }
 	public FUICollider Collider { get { return mCard.Collider; } }
 
+	public void ClearNew() { mNewSprite.Unparent(); }
+
 	public override void Layout()
 	{
 		if (FApp.PlayerMeta != null && FApp.PlayerMeta.HasNewInventory(NewThingCategory.Card, SimProtoCard.DBID))
@@ -307,10 +308,11 @@ public class FDeckBuilderInventoryEntry : FUIScrollListItem
 	}
 }
 
-/// <summary>A card in the deck being built, with its copies.</summary>
+/// <summary>A card in the deck being built: its icon with the rarity border, its name and copies.</summary>
 public class FDeckBuilderDeckEntry : FUIScrollListItem
 {
 	readonly FLabel mLabel;
+	readonly FDeckBuilderDeckEntryFake mIcon;
 	readonly FUICollider mCollider;
 
 	public FDeckBuilderDeckEntry(string name, FSimProtoCard card, int copies, Action<FSimProtoCard> selectAction) : base(name)
@@ -318,6 +320,7 @@ public class FDeckBuilderDeckEntry : FUIScrollListItem
 		SimProtoCard = card;
 		mLabel = new FLabel(name + ".Label", "DefaultStyle", FLoc.GetString(card.Name + ".VisibleName") + " x" + copies, 32f, false, true);
 		mLabel.SetParent(this);
+		mIcon = new FDeckBuilderDeckEntryFake(this, card, new Vector2(64f, 64f));
 		mCollider = new FUICollider(name + ".Collider");
 		mCollider.SetParent(this);
 		mCollider.AddSignalRelease((collider, touch) => selectAction(card));
@@ -329,6 +332,7 @@ public class FDeckBuilderDeckEntry : FUIScrollListItem
 	public override void SelfResizeExtents()
 	{
 		base.SelfResizeExtents();
+		mIcon.DockInside(this, InnerDock.Right, new Vector2(64f, 64f));
 		mLabel.ExpandToFill(this, 16f, 0f);
 		mCollider.ExpandToFill(this);
 	}

@@ -77,10 +77,12 @@ public class FUIPage : FNode
 
 	public virtual void StopAllTransitions() { Go.killAllTweensWithTarget(this); }
 
-	/// <summary>Brings the node in with the in-style; OnCompleteTransitionIn runs at the end.</summary>
+	/// <summary>Brings the node in with the in-style; OnCompleteTransitionIn runs at the end. Called again while it runs, it starts over from the same rest.</summary>
 	protected virtual void TransitionIn(FNode node)
 	{
 		Go.killAllTweensWithTarget(node);
+		if (TransitionInInProgress)
+			node.Position = mRestPosition;
 		TransitionInInProgress = true;
 		TransitionOutInProgress = false;
 		mRestPosition = node.Position;
@@ -88,7 +90,7 @@ public class FUIPage : FNode
 		Go.to(node, Duration(mTransitionInStyle, TransitionFadeInTime, TransitionDialogInTime), config);
 	}
 
-	/// <summary>Takes the node out with the out-style; OnCompleteTransitionOut runs at the end.</summary>
+	/// <summary>Takes the node out with the out-style; OnCompleteTransitionOut runs at the end, with the node back at its rest place and size.</summary>
 	protected virtual void TransitionOut(FNode node)
 	{
 		Go.killAllTweensWithTarget(node);
@@ -98,6 +100,7 @@ public class FUIPage : FNode
 		GoTweenConfig config = Transition(node, mTransitionOutStyle, false).onComplete(tween =>
 		{
 			node.Position = mRestPosition;
+			node.Scale = 1f;
 			OnCompleteTransitionOut(tween);
 		});
 		Go.to(node, Duration(mTransitionOutStyle, TransitionFadeOutTime, TransitionDialogOutTime), config);

@@ -17,8 +17,15 @@ public partial class FHUD
 	FPageLoad mPageLoad;
 	bool mHackPageDepths;
 
-	/// <summary>The debug overlay is on the stage from the start, so its key opens the console.</summary>
-	public FHUD() { PushPage(PageDebug); }
+	/// <summary>
+	/// The debug overlay is on the stage from the start, so its key opens the console; the season rollover page
+	/// is made at once, as it listens for the server's rollover push.
+	/// </summary>
+	public FHUD()
+	{
+		PushPage(PageDebug);
+		mPageSeasonRollOver = new FPageSeasonRollOver("PageSeasonRollOver");
+	}
 
 	/// <summary>The pages on the stage, the bottom one first.</summary>
 	public List<FUIPage> Pages { get { return Futile.Stage.Children.OfType<FUIPage>().ToList(); } }

@@ -219,7 +219,7 @@ namespace TangoMeta
 
 	/// <summary>
 	/// A loot table: Rolls draws, each picking one entry by weight. An entry gives a named card, or a random
-	/// deck card of a rarity, or a resource amount between Min and Max.
+	/// deck card of a rarity, or a resource amount between Min and Max, or unlocks the named avatar.
 	/// </summary>
 	public partial class FMetaLootTable
 	{
@@ -259,6 +259,11 @@ namespace TangoMeta
 				if (entry.Type == "Resource")
 				{
 					loot.Add(new FMetaChangeResource { Verb = MetaChangeVerb.Decrement, ResourceName = entry.Name, Quantity = quantity });
+					continue;
+				}
+				if (entry.Type == "Avatar")
+				{
+					loot.Add(new FMetaChangeAvatar { Verb = MetaChangeVerb.Unlock, AvatarName = entry.Name });
 					continue;
 				}
 				List<FSimProtoCard> cards = entry.Name != null ? new List<FSimProtoCard> { FSimProtoCardManager.GetProtoCard(entry.Name) }

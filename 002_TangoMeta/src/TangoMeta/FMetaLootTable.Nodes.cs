@@ -26,6 +26,8 @@ namespace TangoMeta
 		{
 			if (entry.Type == "Resource")
 				return new FMetaLootNodeString { Result = new FMetaChangeResource { Verb = MetaChangeVerb.Decrement, ResourceName = entry.Name, Quantity = entry.Min } };
+			if (entry.Type == "Avatar")
+				return new FMetaLootNodeString { Result = new FMetaChangeAvatar { Verb = MetaChangeVerb.Unlock, AvatarName = entry.Name } };
 			IEnumerable<FSimProtoCard> cards = entry.Name != null ? new[] { FSimProtoCardManager.GetProtoCard(entry.Name) }
 				: FSimProtoCardManager.Cards.Where(c => c.UseableInPlayerDecks && c.Rarity == entry.Rarity);
 			FLootNodeList<FMetaRequirementData, FMetaChange> list = new FLootNodeList<FMetaRequirementData, FMetaChange>();
