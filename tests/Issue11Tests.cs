@@ -194,4 +194,127 @@ public class Issue11Tests : IDisposable
 		Tap(Descendants(Futile.FindNode("PageMultiplayer.PlayDeck.DeckPicker")).First(n => n.Name == "0"));
 		Assert.Equal("DeckPicker.InvalidDeck", Text("PageGenericError.Label"));
 	}
+
+	[Fact]
+	public void QuestsShowTheirProgressCollectIntoTheResourceBarSkipAfterConfirmingPlayTheirLevelAndNewOnesArrive()
+	{
+		Returning(cb => FApp.MetaManager.CallGrantLevelUnlocks(cb), cb => FApp.MetaManager.CallUpdateQuests(cb),
+			cb => FApp.MetaManager.CallCheatQuest("FirstSteps", cb, false),
+			cb => FApp.MetaManager.CallEndGame(new FGameEndData { WinningPlayerID = 1, LevelMode = "Campaign", LevelGroup = "CouncilCampaign", LevelName = "MapStoryFTUE001" }, 0, cb));
+		Assert.Equal("3", Text("PageBlade.DailyQuests.New.Text"));
+		if (!FApp.HUD.PageQuest.OnStage)
+			Tap("PageBlade.DailyQuests.Button");
+		Frames(400);
+		Dictionary<string, FQuestItem> cards = FApp.HUD.PageQuest.QuestItems.ToDictionary(q => q.Quest.Name);
+		Assert.Equal(new[] { "BuyAChest", "FirstSteps", "OpenTwoPacks" }, cards.Keys.OrderBy(k => k));
+		Assert.Contains(Descendants(cards["OpenTwoPacks"]).OfType<FLabel>(), l => l.Text == "0/2");
+		Assert.True(cards["OpenTwoPacks"].PlayButton.HasParent && !cards["OpenTwoPacks"].GoToButton.HasParent);
+		Assert.True(cards["BuyAChest"].GoToButton.HasParent && !cards["BuyAChest"].PlayButton.HasParent);
+
+		int gold = FApp.PlayerMeta.Gold;
+		Tap(cards["FirstSteps"].RedeemButton);
+		Settle();
+		Frames(10);
+		Assert.Equal(gold + 25, ServerProfile().Gold);
+		Assert.Contains(Descendants(cards["FirstSteps"]).OfType<FSprite>(), sprite => sprite.ElementName == "IconGold.64.png");
+
+		Tap(Descendants(cards["BuyAChest"]).First(n => n.Name == "SkipButton"));
+		Assert.False(ServerProfile().Quests["BuyAChest"].OnCooldown);
+		Tap("YesNoDialog.Button0");
+		Settle();
+		Assert.True(ServerProfile().Quests["BuyAChest"].OnCooldown);
+		Assert.Equal("1", Text("PageBlade.DailyQuests.New.Text"));
+
+		Tap(cards["OpenTwoPacks"].PlayButton);
+		Assert.True(FApp.HUD.PageSolo.OnStage);
+		Assert.Equal("MapStoryFTUE001", FApp.HUD.PageSolo.SelectedMapName);
+
+		Until(() => FApp.PlayerMeta.Quests.Count(q => !q.OnCooldown) == FQuestManager.MaxActiveQuests, 3000);
+		Assert.Equal(FApp.PlayerMeta.Quests.Select(q => q.Name).OrderBy(n => n), ServerProfile().Quests.Select(q => q.Name).OrderBy(n => n));
+	}
+
+	[Fact]
+	public void TheResourceBarFollowsTheProfileSetsTheAvatarThroughItsPickerAndARewardRevealCountsItUp()
+	{
+		Returning(cb => FApp.MetaManager.CallGrantPack("PortraitChest", -1, cb), OpenFirstPack);
+		Run(cb => FApp.MetaManager.CallGrantGold(300, cb));
+		Run(cb => FApp.MetaManager.CallGrantGems(40, cb));
+		Run(cb => FApp.MetaManager.CallGrantInk(20, cb));
+		Run(cb => FApp.MetaManager.CallGrantPlayerLevel(2, false, cb));
+		Run(cb => FApp.MetaManager.CallChangeRankedScore(true, 250, cb));
+		Frames(5);
+		FResourceNode bar = FApp.HUD.PageBlade.ResourceNode;
+		Assert.Equal(new[] { "300", "40", "20", "2", "3" }, new[] { bar.GoldLabel.Text, bar.GemsLabel.Text, bar.InksLabel.Text, bar.XPLabel.Text, Text("PageBlade.ResourceNode.ButtonPlayerRank.Label") });
+
+		// The level button covers the avatar's middle, so the avatar is touched above it.
+		Assert.NotNull(Futile.TouchManager.Tap(Futile.FindNode("PageBlade.ResourceNode.Button.Avatar").ScreenCenter + new Vector2(0f, 60f)));
+		Frames(30);
+		Tap("Button.ShadePortrait");
+		Settle();
+		Assert.Equal("ShadePortrait", ServerProfile().CurrentAvatar);
+
+		Run(cb => FApp.MetaManager.CallGrantPack("GoldPile", -1, cb));
+		FApp.HUD.PageMultiplayer.HandleOpenPack(FApp.PlayerMeta.Packs[0]);
+		Settle();
+		Until(() => FApp.HUD.PageRewards.OnStage);
+		Frames(60);
+		Assert.Equal("250 gold", Text("PageRewards.Pile1.GoldLabel"));
+		Assert.Equal("300", bar.GoldLabel.Text);
+		Tap("Button.PageRewards.ButtonContinue");
+		List<int> shown = new List<int>();
+		for (int i = 0; i < 150; i++)
+		{
+			shown.Add(int.Parse(bar.GoldLabel.Text));
+			Frames(1);
+		}
+		Assert.Contains(shown, gold => gold > 300 && gold < 550);
+		Assert.Equal(550, shown.Last());
+		Assert.Equal(shown.OrderBy(gold => gold), shown);
+	}
+
+	[Fact]
+	public void ASeasonRolloverPushShowsThePeakRankAndItsButtonMovesTheProfileToTheNewSeasonWithItsRewards()
+	{
+		Returning(cb => FApp.MetaManager.CallChangeRankedScore(true, 1650, cb));
+		FApp.MetaManager.CallTriggerSeasonRollover();
+		Settle();
+		Until(() => FApp.HUD.PageSeasonRollOver.OnStage);
+		Frames(30);
+		Assert.Equal("Season 0 is over", Text("PageSeasonRollOver.TitleBar.Title"));
+		Assert.Equal("17", Text("PageSeasonRollOver.Rank"));
+
+		Tap("Button.PageSeasonRollOver.ButtonRewards");
+		Settle();
+		Until(() => FApp.HUD.PageRewards.OnStage);
+		FPlayerMeta server = ServerProfile();
+		Assert.Equal(1u, server.RankedSeasonID);
+		Assert.Equal((int)FMeta.RankedScoreReset(1650), server.RankedScore);
+		Assert.Equal(new[] { "GemChest" }, server.Packs.Select(p => p.Name));
+		Frames(90);
+		Assert.Equal("Rank 14", Text("PageRewards.Rank1.RankLabel"));
+		Assert.Equal("14", Text("PageBlade.ResourceNode.ButtonPlayerRank.Label"));
+	}
+
+	[Fact]
+	public void ARolloverNotAppliedIsPushedAgainAtTheNextSignInAndNoLongerOnceApplied()
+	{
+		Returning(cb => FApp.MetaManager.CallChangeRankedScore(true, 400, cb));
+		Frames(30);
+		Assert.False(FSeasonManager.mHasRollOver);
+		FApp.MetaManager.CallTriggerSeasonRollover();
+		Settle();
+		Until(() => FApp.HUD.PageSeasonRollOver.OnStage);
+
+		Restart();
+		Until(() => FApp.HUD.PageSeasonRollOver.OnStage);
+		Assert.Equal("5", Text("PageSeasonRollOver.Rank"));
+		Tap("Button.PageSeasonRollOver.ButtonRewards");
+		Settle();
+		Assert.Equal(1u, ServerProfile().RankedSeasonID);
+
+		Restart();
+		Frames(60);
+		Assert.False(FSeasonManager.mHasRollOver);
+		Assert.False(FApp.HUD.PageSeasonRollOver.OnStage);
+	}
 }

@@ -66,18 +66,18 @@ public partial class FApp : MonoBehaviour
 		ToastManager.UpdateActiveToast();
 	}
 
-	/// <summary>The app ends: its connection closes, its meta manager drops the session, and its pages stop and leave the stage.</summary>
+	/// <summary>The app ends: its pages stop and leave the stage (while the profile they read is still there), its connection closes and its meta manager drops the session.</summary>
 	void OnDestroy()
 	{
 		if (Instance != this)
 			return;
-		MetaConnection.Disconnect();
-		MetaManager.Reset();
 		foreach (FUIPage page in HUD.Pages)
 		{
 			page.StopAllTransitions();
 			HUD.RemovePage(page);
 		}
+		MetaConnection.Disconnect();
+		MetaManager.Reset();
 		Instance = null;
 	}
 
