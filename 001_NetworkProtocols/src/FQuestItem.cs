@@ -1140,7 +1140,7 @@ public class FQuestItem : FNode
 
                 mRedeeming = true;
                 FMetaChangeResource reward = Quest.Quest.Reward as FMetaChangeResource;
-                if (reward != null)
+                if (reward != null && (reward.ResourceName == "Gold" || reward.ResourceName == "Gems"))
                 {
                     mRewardResourceName = reward.ResourceName;
                     RewardQuantity = mNumberProjectilesToSpawn = Math.Abs(reward.Quantity);
