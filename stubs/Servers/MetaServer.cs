@@ -3,9 +3,9 @@
 // hello and its build check, then dispatch). It signs accounts in (device accounts; e-mail through
 // HackEmailAuthHandler), keeps each account's profile and statistics in memory (MetaAccountStore), runs each
 // command of a batch with a server-side FMetaManager on that profile and answers with the results in
-// order, and answers session-state requests; its platform data and router notice come from settings
-// (PlatformSettings). Restricted (cheat) commands are allowed only when the setting
-// TANGO_SERVER_CHEATS is 1 or a test turns AllowRestrictedMetaCommands on.
+// order, answers session-state requests and pushes ranked-season rollovers (Seasons.cs); its platform data and
+// router notice come from settings (PlatformSettings). Restricted (cheat) commands are allowed only when the
+// setting TANGO_SERVER_CHEATS is 1 or a test turns AllowRestrictedMetaCommands on.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -141,6 +141,9 @@ namespace TangoServers
 		public bool AllowRestrictedMetaCommands { get; set; }
 		/// <summary>The router's notice each client gets after its hello; none when null.</summary>
 		public RouterNotice RouterNotice { get; set; }
+
+		/// <summary>The ranked seasons: the rollover pushes due after an account's batches.</summary>
+		public SeasonRollovers Seasons { get; } = new SeasonRollovers();
 
 		/// <summary>Where NetworkProtocols requests (friends, guilds, chat...) go, with the sender's account; none yet.</summary>
 		public Action<ulong, BotNetMessage> BotNetMessageHandler { get; set; }
@@ -343,6 +346,8 @@ namespace TangoServers
 					Account.LastBatchResult = new MetaBatchResultMessage { BatchResult = result };
 				}
 				mHandler.SendMessageToClient(Account.LastBatchResult);
+				foreach (BotNetMessage push in mServer.Seasons.AfterBatch(Account, batch))
+					mHandler.SendMessageToClient(new BotNetMessageCarrier(push));
 			}
 
 			/// <summary>A session resumes when the account's profile is here; the answer to a batch the client missed comes queued.</summary>
