@@ -162,6 +162,7 @@ namespace UnityEngine
 			Console.Out.WriteLine(type == LogType.Log ? text : type + ": " + text);
 			if (LogWritten != null)
 				LogWritten(type, text);
+			Application.RaiseLogMessage(text, type);
 		}
 
 		public static void Log(object message) { Write(LogType.Log, message); }
@@ -188,6 +189,11 @@ namespace UnityEngine
 		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
 		public static string version { get { return "1.0"; } }
 		public static int targetFrameRate { get; set; }
+
+		public delegate void LogCallback(string condition, string stackTrace, LogType type);
+		/// <summary>Raised with each log line (no stack traces here).</summary>
+		public static event LogCallback logMessageReceived;
+		internal static void RaiseLogMessage(string text, LogType type) { if (logMessageReceived != null) logMessageReceived(text, string.Empty, type); }
 
 		/// <summary>The setting TANGO_DATA_DIR, or a folder under the temp folder.</summary>
 		public static string persistentDataPath

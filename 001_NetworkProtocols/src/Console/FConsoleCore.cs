@@ -22,7 +22,7 @@ public class FConsoleHistoryEntry
 /// The debug console's core: the history of commands and output, and the commands it runs. A command is a
 /// name and an argument: "flow NAME" starts a forced flow on the hub (a part of its key will do),
 /// "cheatquest QUEST" completes a quest through the meta server (which refuses it unless it allows
-/// restricted commands). An unknown command is reported as an error.
+/// restricted commands). An unknown command is reported as an error; warnings logged while a command runs are its warnings.
 /// </summary>
 public static class FConsoleCore
 {
@@ -58,7 +58,11 @@ public static class FConsoleCore
 		string argument = space < 0 ? string.Empty : line.Substring(space + 1).Trim();
 		Action<string> command;
 		if (sCommands.TryGetValue(name, out command))
+		{
+			Application.logMessageReceived += AddLoggedWarning;
 			command(argument);
+			Application.logMessageReceived -= AddLoggedWarning;
+		}
 		else
 			Error("Unknown command: " + name);
 		if (CommandExecutedEvent != null)
@@ -66,8 +70,14 @@ public static class FConsoleCore
 	}
 
 	public static void Output(string text) { Add(text, FConsoleHistoryType.Output, OutputEvent); Debug.Log(text); }
-	public static void Warning(string text) { Add(text, FConsoleHistoryType.Warning, WarningEvent); Debug.LogWarning(text); }
 	public static void Error(string text) { Add(text, FConsoleHistoryType.Error, ErrorEvent); Debug.LogError(text); }
+
+	/// <summary>A warning the game logs while a command runs goes into the history as the command's warning.</summary>
+	static void AddLoggedWarning(string condition, string stackTrace, LogType type)
+	{
+		if (type == LogType.Warning)
+			Add(condition, FConsoleHistoryType.Warning, WarningEvent);
+	}
 
 	static void Add(string text, FConsoleHistoryType type, Action<string> handler)
 	{

@@ -17,7 +17,7 @@ public partial class FHUD
 	FPageLoad mPageLoad;
 	bool mHackPageDepths;
 
-	/// <summary>The debug overlay is on the stage from the start, so its key opens the console.</summary>
+	/// <summary>The debug overlay is on the stage from the start and stays above the pages pushed later, so its key opens the console.</summary>
 	public FHUD() { PushPage(PageDebug); }
 
 	/// <summary>The pages on the stage, the bottom one first.</summary>
@@ -41,6 +41,8 @@ public partial class FHUD
 			page.LayoutPage();
 		page.SetParent(Futile.Stage);
 		page.MoveToTop();
+		if (page != mPageDebug && PageOpen(mPageDebug))
+			mPageDebug.MoveToTop();
 		SyncPageDepths();
 	}
 

@@ -21,7 +21,8 @@ public class FPageTabbed : FPageShell
 	Vector2 mTabSize = new Vector2(256f, 96f);
 
 	protected FNode mContents;
-	protected Vector2 mContentsSize;
+	/// <summary>The contents area: the screen less the tab strip, the bottom margin and (unless full width) the hub's spindle; known before the first layout, as SetFocusItem-style callers lay out contents early.</summary>
+	protected Vector2 mContentsSize { get { return new Vector2(Futile.Screen.Width - (mFullWidth || FApp.HUD == null ? 0f : FApp.HUD.PageBlade.SpindleSize.x), Futile.Screen.Height - TabHeight - cBottomMargin); } }
 	protected FNode mButtonTabNode;
 	protected FSlicedSprite mButtonTabBackground;
 	protected List<FPageTabbedTab> mButtonTabs = new List<FPageTabbedTab>();
@@ -43,6 +44,7 @@ public class FPageTabbed : FPageShell
 	}
 
 	public int Mode { get { return mMode; } }
+	float TabHeight { get { return mButtonTabs.Count > 0 ? mTabSize.y : 0f; } }
 	public string ModeName { get { return mMode >= 0 && mMode < mModes.Count ? mModes[mMode] : string.Empty; } }
 
 	/// <summary>Registers the page's modes and tabs.</summary>
@@ -111,11 +113,8 @@ public class FPageTabbed : FPageShell
 	{
 		base.LayoutPage();
 		EnsureTabs();
-		float tabHeight = mButtonTabs.Count > 0 ? mTabSize.y : 0f;
-		float left = mFullWidth || FApp.HUD == null ? 0f : FApp.HUD.PageBlade.SpindleSize.x;
-		mContentsSize = new Vector2(Futile.Screen.Width - left, Futile.Screen.Height - tabHeight - cBottomMargin);
-		mContents.DockInside(mDialog, InnerDock.TopRight, mContentsSize, 0f, tabHeight);
-		mButtonTabNode.DockInside(mDialog, InnerDock.TopRight, mContentsSize.x, tabHeight);
+		mContents.DockInside(mDialog, InnerDock.TopRight, mContentsSize, 0f, TabHeight);
+		mButtonTabNode.DockInside(mDialog, InnerDock.TopRight, mContentsSize.x, TabHeight);
 		LayoutTabs();
 		LayoutContent();
 	}

@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// A punch card chest: its art, whether today's reward is ready or how long until it is, and Claim. A claimed
-/// reward pack opens on the rewards page; claimed from the store, it also finishes the daily chest flow.
+/// reward pack opens on the rewards page; the first claim also marks the hub's daily chest tour done.
 /// </summary>
 public class FPagePunchCardChest : FUIPage
 {
@@ -15,7 +15,6 @@ public class FPagePunchCardChest : FUIPage
 	readonly FSprite mChestArt;
 	readonly FLabel mStatusLabel;
 	readonly FUIButton mClaimButton;
-	bool mCompleteFlow;
 
 	public FPagePunchCardChest(string name) : base(name)
 	{
@@ -39,11 +38,10 @@ public class FPagePunchCardChest : FUIPage
 
 	public string PunchCardChestID { get; private set; }
 
-	/// <summary>Shows that chest; completeFlow also finishes the daily chest flow when its reward is claimed.</summary>
-	public void SetPunchCardChest(string punchCardChestID, bool completeFlow = true)
+	/// <summary>Shows that chest; fromStore tells a store item's opening from the hub button's (the daily chest tour leads through the latter), which changes nothing here.</summary>
+	public void SetPunchCardChest(string punchCardChestID, bool fromStore = true)
 	{
 		PunchCardChestID = punchCardChestID;
-		mCompleteFlow = completeFlow;
 	}
 
 	public override void HandleAddedToStage()
@@ -90,7 +88,6 @@ public class FPagePunchCardChest : FUIPage
 			return;
 		FApp.SoundManager.PlaySoundSet("UIButton");
 		string chestID = PunchCardChestID;
-		bool completeFlow = mCompleteFlow;
 		FApp.MetaManager.CallClaimPunchCardChest(chestID, (command, result) =>
 		{
 			if (!result.WasSuccessful())
@@ -100,11 +97,11 @@ public class FPagePunchCardChest : FUIPage
 			}
 			FApp.HUD.PageMultiplayer.RefreshOpenPackButton();
 			FApp.HUD.PageMultiplayer.HandleOpenPack();
-			if (completeFlow && FApp.HUD.PageBlade.CurrentFlow == FlowProgress.DailyChestAnnounce)
-			{
+			// The first claim ends the daily chest tour, which has left the screen by the time the player claims.
+			if (!FApp.PlayerMeta.IsFlowProgressComplete(FlowProgress.DailyChestAnnounce))
 				FApp.MetaManager.CallCompleteForcedFlowProgress(FlowProgress.DailyChestAnnounce);
+			if (FApp.HUD.PageBlade.CurrentFlow == FlowProgress.DailyChestAnnounce)
 				FApp.HUD.PageBlade.FinishFlow();
-			}
 		});
 		TransitionOut(mDialog);
 	}
