@@ -18,8 +18,8 @@ public partial class FHUD
 	bool mHackPageDepths;
 
 	/// <summary>
-	/// The debug overlay is on the stage from the start, so its key opens the console; the season rollover page
-	/// is made at once, as it listens for the server's rollover push.
+	/// The debug overlay is on the stage from the start and stays above the pages pushed later, so its key opens
+	/// the console; the season rollover page is made at once, as it listens for the server's rollover push.
 	/// </summary>
 	public FHUD()
 	{
@@ -48,6 +48,8 @@ public partial class FHUD
 			page.LayoutPage();
 		page.SetParent(Futile.Stage);
 		page.MoveToTop();
+		if (page != mPageDebug && PageOpen(mPageDebug))
+			mPageDebug.MoveToTop();
 		SyncPageDepths();
 	}
 
