@@ -76,12 +76,14 @@ public partial class FPageVisWorld
 		FVisWorld visWorld = FApp.VisWorld;
 		if (visWorld == null || visWorld.SimWorld == null)
 			return;
+		if (visWorld.GameConnection != null)
+			FSimGameConnectionHelper.GetCurrent().UpdateConnection();
 		visWorld.Update(Time.deltaTime);
 		if (visWorld.TurnPlayerID != mShownTurnPlayerID && !visWorld.SimWorld.IsPregame)
 			StartTurn(visWorld);
 		mTurnButton.SetMyTurn(visWorld.IsControlPlayersTurn());
 		mSelfPlayerHand.Fill(visWorld.ControlPlayer);
-		if (!mTurnTimer.OnStage && visWorld.SimWorld.TurnTimerEnabled)
+		if (!mTurnTimer.OnStage && visWorld.SimWorld.TurnTimerEnabled && !visWorld.SimWorld.IsPregame)
 			mTurnTimer.SetParent(this);
 		if (mTurnTimer.OnStage)
 			mTurnTimer.Update();

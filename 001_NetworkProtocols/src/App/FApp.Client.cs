@@ -81,15 +81,26 @@ public partial class FApp
 			HUD.OpenOkDialog(FLoc.GetString("SyncState.OutOfSync.Title"), FLoc.GetString("SyncState.OutOfSync.Details"), MetaManager.Reinitialize);
 	}
 
-	/// <summary>The game server took the match connection: the match it holds starts, seen from this client's seat.</summary>
+	/// <summary>
+	/// The game server took the match connection: the match it holds, with its players, starts seen from this
+	/// client's seat, behind the VS intro (play begins when the server says every player is ready).
+	/// </summary>
 	public static void FinishStartServerSimGame(FSimGameConnectionHelper helper, FGameServerMessageConnectResponse response)
 	{
-		sSimWorld = new FSimWorld(response.BoardWidth, response.BoardHeight, response.Seed) { SimMode = SimModes.Client, GameGuid = response.GameGuid };
+		sSimWorld = new FSimWorld(response.BoardWidth, response.BoardHeight, response.Seed)
+		{
+			SimMode = SimModes.Client, GameGuid = response.GameGuid, MapName = response.MapName,
+			TurnTime = (Fix64)(long)response.TurnSeconds, TurnTimerEnabled = response.TurnSeconds > 0,
+		};
+		foreach (string name in response.PlayerNames)
+			new FSimPlayer(sSimWorld, name);
 		VisWorld = new FVisWorld(sSimWorld, response.ControlPlayerID, helper.Connection);
 		IsStartingGame = false;
 		if (PageVisWorld == null)
 			PageVisWorld = new FPageVisWorld("PageVisWorld");
 		HUD.PushPage(PageVisWorld);
+		HUD.PushPage(HUD.PageVSIntro);
+		HUD.PageVSIntro.ShowIntro(sSimWorld.MapName, false);
 	}
 
 	/// <summary>Starts a match on this client, against the AI, on that map.</summary>
@@ -113,6 +124,7 @@ public partial class FApp
 			helper.GetComponent<FSimGameConnectionHelper>().Destroy();
 		DestroyVisWorld(true);
 		DestroySimWorld();
+		HUD.RemovePage(HUD.PageVSIntro);
 		IsStartingGame = false;
 		if (!HUD.PageBlade.OnStage)
 			HUD.PushPage(HUD.PageBlade);

@@ -63,6 +63,7 @@ public partial class FApp : MonoBehaviour
 	{
 		MetaConnection.Update();
 		MetaManager.OnUpdate();
+		ServerGameManager.Update();
 		ToastManager.UpdateActiveToast();
 	}
 

@@ -27,6 +27,9 @@ public static class FConfig
 	/// <summary>The port the meta server listens on (TANGO_META_PORT).</summary>
 	public static int MetaServerPort { get { return int.Parse(Setting("TANGO_META_PORT", "8930")); } }
 
+	/// <summary>The game server's address (TANGO_GAME_HOST), by default 127.0.0.1.</summary>
+	public static string GameServerAddress { get { return Setting("TANGO_GAME_HOST", "127.0.0.1"); } }
+
 	/// <summary>The port the game server listens on (TANGO_GAME_PORT).</summary>
 	public static int GameServerPort { get { return int.Parse(Setting("TANGO_GAME_PORT", "8932")); } }
 

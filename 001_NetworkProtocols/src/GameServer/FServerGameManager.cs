@@ -1,4 +1,8 @@
 using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 using TangoMeta.Messages;
 
 /// <summary>Where the player stands with server games: none, matchmaking, creating or in a lobby, hosting a friendly game.</summary>
@@ -6,11 +10,18 @@ public enum GameServerState { None, NotConnectedToServer = None, Matchmaking, Cr
 
 /// <summary>
 /// The player's server game: its state (announced on every change), whether it may be cancelled, and the
-/// deck committed to it.
+/// deck committed to it. A game is asked for on a line of its own to the game server (FConfig), which
+/// reports the players online until the game has its players; then the match connects through
+/// FSimGameConnectionHelper. Update hands on what the line brought.
 /// </summary>
 public class FServerGameManager
 {
 	GameServerState mCurrentState;
+	readonly ConcurrentQueue<BaseMessage> mIncoming = new ConcurrentQueue<BaseMessage>();
+	TcpClient mLine;
+	volatile int mLineNumber;
+	volatile int mDroppedLine = -1;
+	Guid mClientGuid;
 
 	public event Action<GameServerState, GameServerState> CurrentStateChangedEvent;
 	public event Action<bool> AllowCancelChangedEvent;
@@ -18,6 +29,8 @@ public class FServerGameManager
 
 	public string CommittedDeckName { get; private set; }
 	public bool RestartRequested { get; private set; }
+	/// <summary>The players on the game server, as it last said while this player waited for a game.</summary>
+	public int PlayersOnline { get; private set; }
 
 	public GameServerState CurrentState
 	{
@@ -44,17 +57,96 @@ public class FServerGameManager
 	{
 		if (!AllowCancel)
 			return;
+		CloseLine();
 		CommittedDeckName = null;
 		CurrentState = GameServerState.None;
 		if (CancelCompleteEvent != null)
 			CancelCompleteEvent();
 	}
 
-	/// <summary>Commits the deck and starts a server game: hosting one of its own, or matchmaking.</summary>
-	public void StartServerGame(string deckName, string mapName, bool host, bool listed)
+	/// <summary>
+	/// Commits the deck and asks the game server for a game on the map: hosting one of its own, joining a
+	/// listed one (that one by its id, when given), or matchmaking.
+	/// </summary>
+	public void StartServerGame(string deckName, string mapName, bool host, bool listed, Guid gameGuid = default(Guid))
 	{
+		CloseLine();
 		CommittedDeckName = deckName;
+		mClientGuid = Guid.NewGuid();
+		FGameServerMessageFindGame request = new FGameServerMessageFindGame
+		{
+			Kind = host ? FGameServerMessageFindGame.Kinds.Host : listed ? FGameServerMessageFindGame.Kinds.Join : FGameServerMessageFindGame.Kinds.Matchmake,
+			ClientGuid = mClientGuid, PlayerName = FApp.PlayerMeta.UserFriendlyName, MapName = mapName, Listed = listed, GameGuid = gameGuid,
+		};
+		TcpClient line = mLine = new TcpClient();
+		int number = mLineNumber;
+		Task.Run(() => ServeLine(line, number, request));
 		CurrentState = host ? GameServerState.Creating : GameServerState.Matchmaking;
+	}
+
+	/// <summary>Each frame: what the line brought; a line lost before the game was found ends the search.</summary>
+	public void Update()
+	{
+		BaseMessage message;
+		while (mIncoming.TryDequeue(out message))
+		{
+			FGameServerMessageFindGameStatus status = message as FGameServerMessageFindGameStatus;
+			if (status != null)
+			{
+				PlayersOnline = status.PlayersOnline;
+				if (mCurrentState == GameServerState.Creating)
+					CurrentState = GameServerState.InLobby;
+			}
+			else if (message is FGameServerMessageGameFound)
+				ConnectToGame();
+		}
+		if (mDroppedLine == mLineNumber)
+		{
+			CloseLine();
+			ClearGame();
+		}
+	}
+
+	/// <summary>The game has its players: the match connects (this player's state becomes InLobby) and the search is over once it has.</summary>
+	void ConnectToGame()
+	{
+		CloseLine();
+		FSimGameConnectionHelper helper = FSimGameConnectionHelper.CreateAndConnect(FConfig.GameServerAddress, FConfig.GameServerPort, mClientGuid, new FServerGameClient());
+		helper.Connection.ConnectedEvent += response => ClearGame();
+		helper.Connection.ConnectionFailedEvent += result => ClearGame();
+		CurrentState = GameServerState.InLobby;
+	}
+
+	void ClearGame()
+	{
+		CommittedDeckName = null;
+		CurrentState = GameServerState.None;
+	}
+
+	/// <summary>Opens the line, sends the request and queues what comes back until the line ends.</summary>
+	void ServeLine(TcpClient line, int number, BaseMessage request)
+	{
+		try
+		{
+			line.Connect(FConfig.GameServerAddress, FConfig.GameServerPort);
+			Stream stream = line.GetStream();
+			FSimGameConnection.WriteFrame(stream, request);
+			BaseMessage message;
+			while ((message = FSimGameConnection.ReadFrame(stream)) != null && number == mLineNumber)
+				mIncoming.Enqueue(message);
+		}
+		catch (Exception e) when (e is IOException || e is SocketException || e is ObjectDisposedException || e is InvalidOperationException)
+		{
+		}
+		mDroppedLine = number;
+	}
+
+	void CloseLine()
+	{
+		if (mLine != null)
+			mLine.Close();
+		mLine = null;
+		mLineNumber++;
 	}
 
 	public void SetHostingFriendlyGame(string deckName)

@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 using TangoMeta.Messages;
+using TangoSim;
 
 /// <summary>The client asks to join the match the game server holds for it.</summary>
 public class FGameServerMessageConnect : BaseMessage
@@ -19,7 +21,7 @@ public class FGameServerMessageConnect : BaseMessage
 	public override void BinWrite(FBinWriter writer) { writer.Write(ClientGuid); }
 }
 
-/// <summary>The game server's answer to a connect: the match (its board and seed) and this client's seat in it.</summary>
+/// <summary>The game server's answer to a connect: the match (its board, seed, map, turn length and players) and this client's seat in it.</summary>
 public class FGameServerMessageConnectResponse : BaseMessage
 {
 	public enum ConnectionResults { Success, Unreachable }
@@ -30,6 +32,10 @@ public class FGameServerMessageConnectResponse : BaseMessage
 	public int BoardWidth { get; set; }
 	public int BoardHeight { get; set; }
 	public int Seed { get; set; }
+	public string MapName { get; set; }
+	public int TurnSeconds { get; set; }
+	/// <summary>The players' names by seat.</summary>
+	public List<string> PlayerNames { get; set; }
 
 	public override bool BinRead(FBinReader reader)
 	{
@@ -39,6 +45,9 @@ public class FGameServerMessageConnectResponse : BaseMessage
 		BoardWidth = reader.ReadInt();
 		BoardHeight = reader.ReadInt();
 		Seed = reader.ReadInt();
+		MapName = reader.ReadString();
+		TurnSeconds = reader.ReadInt();
+		PlayerNames = reader.ReadStringList(false);
 		return true;
 	}
 
@@ -50,6 +59,9 @@ public class FGameServerMessageConnectResponse : BaseMessage
 		writer.Write(BoardWidth);
 		writer.Write(BoardHeight);
 		writer.Write(Seed);
+		writer.Write(MapName);
+		writer.Write(TurnSeconds);
+		writer.Write(PlayerNames);
 	}
 }
 
@@ -283,6 +295,14 @@ public class FSimGameConnection
 
 	/// <summary>Tells the server this player is ready to play.</summary>
 	public void SendBeginGameplayCommand() { Send(new FGameServerMessageBeginGameplay()); }
+
+	/// <summary>Passes the player's sim command on to the other side of the match.</summary>
+	public void SendSimCommand(FSimCommand command)
+	{
+		FSimCommandEndTurn endTurn = command as FSimCommandEndTurn;
+		if (endTurn != null)
+			Send(new FGameServerMessageEndTurn { PlayerID = endTurn.PlayerID, WaitTime = endTurn.WaitTime });
+	}
 
 	void Send(BaseMessage message)
 	{

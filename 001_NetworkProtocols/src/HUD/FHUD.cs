@@ -44,6 +44,7 @@ public partial class FHUD
 	FPageGameModePicker mPageGameModePicker;
 	FPageGameCode mPageGameCode;
 	FPageFriendRequestCreate mPageAddFriend;
+	FPageVSIntro mPageVSIntro;
 
 	public FPageBlade PageBlade { get { return mPageBlade ?? (mPageBlade = new FPageBlade("PageBlade")); } }
 	public FPageStore PageStore { get { return mPageStore ?? (mPageStore = new FPageStore("PageStore")); } }
@@ -85,6 +86,7 @@ public partial class FHUD
 	public FPageGameModePicker PageGameModePicker { get { return mPageGameModePicker ?? (mPageGameModePicker = new FPageGameModePicker("PageGameModePicker")); } }
 	public FPageGameCode PageGameCode { get { return mPageGameCode ?? (mPageGameCode = new FPageGameCode("PageGameCode")); } }
 	public FPageFriendRequestCreate PageAddFriend { get { return mPageAddFriend ?? (mPageAddFriend = new FPageFriendRequestCreate()); } }
+	public FPageVSIntro PageVSIntro { get { return mPageVSIntro ?? (mPageVSIntro = new FPageVSIntro("PageVSIntro")); } }
 
 	/// <summary>Set by the page that shows a guild's details.</summary>
 	public FPageGuildDetails PageGuildDetails { get; set; }

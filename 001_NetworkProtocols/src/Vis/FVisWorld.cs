@@ -37,8 +37,13 @@ public class FVisWorld
 
 	public FVisPlayer GetVisPlayer(int playerID) { return mVisPlayers.Find(p => p.SimPlayer.ID == playerID); }
 
-	/// <summary>Hands a command to the sim, which applies it on the next update.</summary>
-	public void SendSimCommand(FSimCommand command) { SimWorld.QueueSimCommand(command); }
+	/// <summary>Hands a command to the sim, which applies it on the next update, and to the other side of a server match.</summary>
+	public void SendSimCommand(FSimCommand command)
+	{
+		SimWorld.QueueSimCommand(command);
+		if (GameConnection != null)
+			GameConnection.SendSimCommand(command);
+	}
 
 	/// <summary>The match is over for this client (Zero: it ended mid-game).</summary>
 	public void HandleGameEnd(Fix64 outcome)

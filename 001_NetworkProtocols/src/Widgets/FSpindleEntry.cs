@@ -72,7 +72,7 @@ public class FSpindleEntry : FNode
 	}
 }
 
-/// <summary>A small panel in a screen corner with a line of text, optionally followed by dots that count up each second.</summary>
+/// <summary>A small panel in a screen corner with a line of text (with the players online), optionally followed by dots that count up each second.</summary>
 public class FMatchmakingPlayerCount : FNode
 {
 	public static readonly Vector2 cDefaultSize = new Vector2(480f, 96f);
@@ -105,7 +105,12 @@ public class FMatchmakingPlayerCount : FNode
 		UpdateLabel();
 	}
 
-	void UpdateLabel() { mLabel.Text = mUseDots ? mText + new string('.', 1 + (int)Time.time % 3) : mText; }
+	/// <summary>The text with the players online (FServerGameManager) in its place, and the dots.</summary>
+	void UpdateLabel()
+	{
+		string text = FLoc.FormatRaw(mText, FApp.ServerGameManager.PlayersOnline);
+		mLabel.Text = mUseDots ? text + new string('.', 1 + (int)Time.time % 3) : text;
+	}
 
 	public void Layout()
 	{
