@@ -324,6 +324,42 @@ public class Issue10Tests : IDisposable
 	}
 
 	[Fact]
+	public void AHostedGameIsJoinedFromTheListOnItsMapWhileAnUnknownGameOrClientIsTurnedAway()
+	{
+		MakeDuellist();
+		FApp.ServerGameManager.StartServerGame("Duel", "MapArena02", false, true, Guid.NewGuid());
+		Assert.Equal(GameServerState.Matchmaking, FApp.ServerGameManager.CurrentState);
+		Until(() => FApp.ServerGameManager.CurrentState == GameServerState.None);
+		FSimGameConnection stranger = new FSimGameConnection();
+		bool turnedAway = false;
+		stranger.ConnectionFailedEvent += result => turnedAway = true;
+		stranger.Connect("127.0.0.1", FConfig.GameServerPort, Guid.NewGuid());
+		Until(() => { stranger.Update(); return turnedAway; });
+
+		FApp.ServerGameManager.StartServerGame("Duel", "MapArena02", true, true);
+		Until(() => FApp.ServerGameManager.CurrentState == GameServerState.InLobby);
+		using (Rival rival = new Rival(FGameServerMessageFindGame.Kinds.Join))
+		{
+			Assert.IsType<FGameServerMessageGameFound>(rival.Next());
+			rival.Connect();
+			Until(() => { rival.Connection.Update(); return rival.Match != null && FApp.VisWorld != null; });
+			Assert.Equal("MapArena02", FApp.VisWorld.SimWorld.MapName);
+			Assert.Equal(new[] { "Hero", "Rival" }, rival.Match.PlayerNames);
+		}
+	}
+
+	[Fact]
+	public void TheGameServerGoingAwayWhileMatchmakingEndsTheSearch()
+	{
+		MakeDuellist();
+		Tap("PageMultiplayer.PlayDeck.PlayButton");
+		Until(() => FApp.ServerGameManager.PlayersOnline == 1);
+		mGameServer.Dispose();
+		Until(() => FApp.ServerGameManager.CurrentState == GameServerState.None);
+		Until(() => Futile.FindNode("MatchmakingDialog") == null && Futile.FindNode("PageMultiplayer.PlayDeck.PlayButton") != null);
+	}
+
+	[Fact]
 	public void LosingTheMatchConnectionShowsReconnectingThenDisconnectedAndReturnsToTheHub()
 	{
 		using (StartDuel())

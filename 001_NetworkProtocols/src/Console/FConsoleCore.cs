@@ -22,8 +22,7 @@ public class FConsoleHistoryEntry
 /// The debug console's core: the history of commands and output, and the commands it runs. A command is a
 /// name and an argument: "flow NAME" starts a forced flow on the hub (a part of its key will do),
 /// "cheatquest QUEST" completes a quest through the meta server (which refuses it unless it allows
-/// restricted commands), "grant unlocks|pack NAME|duelpoints N|station NAME" runs a debug grant (restricted too).
-/// An unknown command is reported as an error.
+/// restricted commands). An unknown command is reported as an error.
 /// </summary>
 public static class FConsoleCore
 {
@@ -39,7 +38,6 @@ public static class FConsoleCore
 				else
 					Error("cheatquest refused: " + result.Validity + (string.IsNullOrEmpty(result.Detail) ? string.Empty : " (" + result.Detail + ")"));
 			}, false) },
-		{ "grant", Grant },
 	};
 
 	public static event Action<string> OutputEvent;
@@ -65,29 +63,6 @@ public static class FConsoleCore
 			Error("Unknown command: " + name);
 		if (CommandExecutedEvent != null)
 			CommandExecutedEvent(text);
-	}
-
-	static void Grant(string argument)
-	{
-		string[] words = argument.Split(' ');
-		string value = words.Length > 1 ? words[1] : string.Empty;
-		int amount;
-		int.TryParse(value, out amount);
-		MetaCommandCallback report = (command, result) =>
-		{
-			if (result.WasSuccessful())
-				Output("Granted " + argument);
-			else
-				Error("grant refused: " + result.Validity);
-		};
-		switch (words[0])
-		{
-			case "unlocks": FApp.MetaManager.CallGrantLevelUnlocks(report); break;
-			case "pack": FApp.MetaManager.CallGrantPack(value, -1, report); break;
-			case "duelpoints": FApp.MetaManager.CallGrantDuelChestPoints(amount, report); break;
-			case "station": FApp.MetaManager.CallGrantCraftingStation(value, 1, report); break;
-			default: Error("Unknown grant: " + argument); break;
-		}
 	}
 
 	public static void Output(string text) { Add(text, FConsoleHistoryType.Output, OutputEvent); Debug.Log(text); }
