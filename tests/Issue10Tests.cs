@@ -46,6 +46,8 @@ public class Issue10Tests : IDisposable
 
 	public void Dispose()
 	{
+		FApp.QuitGame();
+		FApp.PageVisWorld = null;
 		UnityEngine.Object.Destroy(mApp);
 		EngineHost.Frame(1f / 60f);
 		mGameServer.Dispose();
