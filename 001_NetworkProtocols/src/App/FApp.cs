@@ -64,6 +64,7 @@ public partial class FApp : MonoBehaviour
 	{
 		MetaConnection.Update();
 		MetaManager.OnUpdate();
+		ServerGameManager.Update();
 		ToastManager.UpdateActiveToast();
 	}
 

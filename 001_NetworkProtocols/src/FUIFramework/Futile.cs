@@ -65,8 +65,9 @@ public class Futile : MonoBehaviour
 
 	void Update()
 	{
+		// Actions run on the stage's nodes only; a node taken off the stage keeps its actions until it comes back.
 		foreach (FNode node in mActionNodes.ToArray())
-			if (!node.UpdateActions(Time.deltaTime))
+			if (node.OnStage && !node.UpdateActions(Time.deltaTime))
 				mActionNodes.Remove(node);
 		if (SignalUpdate != null)
 			SignalUpdate();

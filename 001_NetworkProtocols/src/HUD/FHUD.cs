@@ -45,6 +45,7 @@ public partial class FHUD
 	FPageGameCode mPageGameCode;
 	FPageFriendRequestCreate mPageAddFriend;
 	FPageConnectionAlert mPageConnectionAlert;
+	FPageVSIntro mPageVSIntro;
 
 	public FPageBlade PageBlade { get { return mPageBlade ?? (mPageBlade = new FPageBlade("PageBlade")); } }
 	public FPageStore PageStore { get { return mPageStore ?? (mPageStore = new FPageStore("PageStore")); } }
@@ -88,6 +89,7 @@ public partial class FHUD
 	public FPageFriendRequestCreate PageAddFriend { get { return mPageAddFriend ?? (mPageAddFriend = new FPageFriendRequestCreate()); } }
 	/// <summary>The connection alert: an icon over the pages that lets touches through to them (the hub's reconnect button).</summary>
 	public FPageConnectionAlert PageConnectionAlert { get { return mPageConnectionAlert ?? (mPageConnectionAlert = new FPageConnectionAlert("PageConnectionAlert") { Blocking = false }); } }
+	public FPageVSIntro PageVSIntro { get { return mPageVSIntro ?? (mPageVSIntro = new FPageVSIntro("PageVSIntro")); } }
 
 	/// <summary>Set by the page that shows a guild's details.</summary>
 	public FPageGuildDetails PageGuildDetails { get; set; }
