@@ -125,8 +125,7 @@ public class FResourceNode : FNode
 		mResourceInksLabelBackground = new FSlicedSprite(this.Name + ".InksLabelBackground", "TextBackTitle.png");
 		mResourceInksLabelBackground.SetParent(this);		
 		
-		// Shares the ".GemLabel" name suffix with the gems label.
-		mResourceInksLabel = new FLabel(this.Name + ".GemLabel", "DefaultStyle", "0", 36f);
+		mResourceInksLabel = new FLabel(this.Name + ".InksLabel", "DefaultStyle", "0", 36f);
 		mResourceInksLabel.Color = FColorNames.Get("UIBody");
 		mResourceInksLabel.SetParent(this);
 		mResourceInksLabel.Justify(FNode.Sides.Left, FNode.Sides.Bottom);

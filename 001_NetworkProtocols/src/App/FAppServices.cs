@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using InAppPurchases;
 using NetworkProtocols;
 using Newtonsoft.Json;
 using Steamworks;
@@ -142,24 +144,50 @@ public class FSeasonManager
 }
 
 /// <summary>
-/// In-app purchases of the packs the catalogue marks IAP. Payment goes to the platform's billing service;
-/// this build has none, so a purchase ends unpaid and nothing is granted.
+/// In-app purchases of the packs the catalogue marks IAP, through the platform's billing service (InAppStore):
+/// their prices come from its products; a purchase it does not answer paid grants nothing and says so.
 /// </summary>
 public static class FIAPManager
 {
 	public static bool IAPInProgress { get; private set; }
 
+	/// <summary>The in-app pack, with the price the store reports for it (asked for once, on the first call).</summary>
 	public static FMetaProtoPack GetPackByPackName(string packName)
 	{
 		FMetaProtoPack pack = FMetaProtoPackManager.GetProtoPack(packName);
-		return pack != null && pack.IsIAP ? pack : null;
+		if (pack == null || !pack.IsIAP)
+			return null;
+		if (!pack.ExternalCostLoaded)
+			LoadPrices();
+		return pack;
+	}
+
+	static void LoadPrices()
+	{
+		List<FMetaProtoPack> packs = FMetaProtoPackManager.Packs.Where(p => p.IsIAP && !string.IsNullOrEmpty(p.StoreID)).ToList();
+		foreach (StoreProduct product in InAppStore.FetchProducts(packs.ToDictionary(p => p.StoreID, p => p.USDCost / 100m)))
+		{
+			FMetaProtoPack pack = FMetaProtoPackManager.GetProtoPackByStoreID(product.ProductID);
+			pack.Cost = (float)product.Price;
+			pack.ISOCurrencyCode = product.ISOCurrencyCode;
+			pack.ExternalCostString = product.PriceString;
+			pack.ExternalCostLoaded = true;
+		}
 	}
 
 	public static void BuyPack(string storeID)
 	{
 		IAPInProgress = true;
-		FCoreUtil.Log("FIAPManager: no billing service; the purchase of {0} is not paid", storeID);
+		InAppStore.Purchase(storeID, HandlePurchaseResult);
+	}
+
+	/// <summary>The client grants nothing (a paid pack comes from the server, from the platform's receipt); an unpaid purchase is told to the player.</summary>
+	static void HandlePurchaseResult(string productID, bool paid, string failure)
+	{
 		IAPInProgress = false;
+		FCoreUtil.Log("FIAPManager: purchase of {0} {1}", productID, paid ? "paid" : "not paid: " + failure);
+		if (!paid)
+			FApp.HUD.OpenOkDialog(FLoc.GetString("Store.PurchaseFailure.Title"), FLoc.GetString("Store.PurchaseFailure.Details"));
 	}
 }
 

@@ -438,7 +438,7 @@ public class FUIScrollListGrid : FNode
 		return new Vector2(columns * (itemSize.x + ItemMargin.x) - ItemMargin.x, rows * (itemSize.y + ItemMargin.y) - ItemMargin.y);
 	}
 
-	/// <summary>Sizes, allocates and lays out the items in rows (or columns) from the top left; an item may change its ItemSize in Layout.</summary>
+	/// <summary>Sizes (an item with no size of its own takes the list's item size), allocates and lays out the items in rows (or columns) from the top left; an item may change its ItemSize in Layout.</summary>
 	public void LayoutListContents(bool resetScroll = true, bool animate = false)
 	{
 		Vector2 size = Size;
@@ -448,7 +448,7 @@ public class FUIScrollListGrid : FNode
 		for (int i = 0; i < ListItems.Count; i++)
 		{
 			FUIScrollListItem item = ListItems[i];
-			if (item.ItemSize == Vector2.zero)
+			if (item.ItemSize.x <= 0f || item.ItemSize.y <= 0f)
 				item.ItemSize = mItemSize;
 			if (!item.IsAllocated)
 				item.Allocate();

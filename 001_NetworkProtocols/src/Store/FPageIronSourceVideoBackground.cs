@@ -13,7 +13,6 @@ public enum IronSourceVideoStatus
 	NotAvailable_AlreadyOnStage,
 	NotAvailable_HasVideoToClaim,
 	NotAvailable_Cooldown,
-	NotAvailable_NoVideo,
 }
 
 /// <summary>
@@ -35,7 +34,7 @@ public class FPageIronSourceVideoBackground : FUIPage
 		mLabel.SetParent(this);
 	}
 
-	/// <summary>Why the placement's video cannot be launched now, or ReadyToLaunch.</summary>
+	/// <summary>Why the placement's video cannot be launched now, or ReadyToLaunch (whether the ad SDK has a video is asked at launch).</summary>
 	public static IronSourceVideoStatus GetIronSourceVideoStatus(string placementName)
 	{
 		FPlayerMeta playerMeta = FApp.PlayerMeta;
@@ -54,10 +53,10 @@ public class FPageIronSourceVideoBackground : FUIPage
 		DateTime reactivateTime;
 		if (!playerMeta.GetRewardVideoStatus(placementName, FApp.UtcNow, out available, out readyToShow, out rewardsToday, out reactivateTime) || !readyToShow)
 			return IronSourceVideoStatus.NotAvailable_Cooldown;
-		return IronSource.Agent.isRewardedVideoAvailable() ? IronSourceVideoStatus.ReadyToLaunch : IronSourceVideoStatus.NotAvailable_NoVideo;
+		return IronSourceVideoStatus.ReadyToLaunch;
 	}
 
-	/// <summary>Plays the placement's video over this page; when none can be launched, says the videos are unavailable.</summary>
+	/// <summary>Plays the placement's video over this page; when none can be launched (or the ad SDK fails to show one), says the videos are unavailable.</summary>
 	public static void LaunchIronSourceVideo(string placementName)
 	{
 		if (GetIronSourceVideoStatus(placementName) != IronSourceVideoStatus.ReadyToLaunch)
