@@ -38,6 +38,7 @@ public class FPageSocial : FPageTabbed
     protected FLabel mNewSocialRewardHintText;
     protected FSprite mConnectButtonFacebookIcon;
     protected FUIButton mConnectFacebookButton;
+	protected FUIButton mAddFriendsButton;
 	protected FPageTabbedTab mFriendsTab;
 	
 	protected FNode mFriendsListNode;
@@ -126,6 +127,7 @@ public class FPageSocial : FPageTabbed
         mConnectButtonFacebookIcon = new FSprite(base.Name + ".FacebookButtonIcon", "FacebookButtonIcon.png");
         mConnectButtonFacebookIcon.SetParent(mConnectFacebookButton);
 
+		mAddFriendsButton = FUI.Buttons.AllocateStandardButton2("Friends.AddFriendsButton", HandleAddFriendsButton);
 
 		mFacebookInviteDetailsLabel = new FLabel(base.Name + ".FacebookInviteDetailsLabel", "DefaultStyle", FLoc.GetString("Friends.FacebookInvite.Detail"), 36, false, true, false);
         mFacebookInviteDetailsLabel.Color = FColorNames.Get("UIBody");
@@ -440,9 +442,13 @@ public class FPageSocial : FPageTabbed
 		}
 	}
 
+	/// <summary>
+	/// The friend list shows while Facebook is logged in or there are friends or requests to list (GetFriends
+	/// keeps the friends made in the game when logged out); otherwise the Facebook and add-friend offer.
+	/// </summary>
 	private void LayoutFriendContent()
 	{
-		if (FApp.SocialManager.IsFacebookLoggedIn)
+		if (FApp.SocialManager.IsFacebookLoggedIn || FApp.SocialManager.HasFriends || FApp.SocialManager.HasFriendRequests)
 		{
 			LayoutFriends();
 		}
@@ -488,6 +494,9 @@ public class FPageSocial : FPageTabbed
 
 		mFacebookHintButton.DockInside(mNodeMakeFriends, InnerDock.NorthEast, FUI.Buttons.BackButtonSize, new Vector2(-FUI.Buttons.BackButtonOffset.x, FUI.Buttons.BackButtonOffset.y));
 
+		mAddFriendsButton.SetParent(mNodeMakeFriends);
+		mAddFriendsButton.DockInside(mNodeMakeFriends, InnerDock.South, cDefaultButtonSize, new Vector2(-288.0f, 80.0f));
+
 		ShowTabs( true );
 	}
 		
@@ -517,6 +526,8 @@ public class FPageSocial : FPageTabbed
 		mFacebookInviteDetailsLabel.DockOutside(mFacebookInviteButton, OuterDock.West, new Vector2(600.0f, 50.0f), 64.0f, 0.0f);
         mFriendRewardsButton.DockOutside(mFacebookInviteButton, OuterDock.West, cDefaultButtonSize, -32.0f, 0.0f);
         mNewSocialRewardHintBackground.DockInside(mFriendRewardsButton, InnerDock.NorthEast, new Vector2(48.0f, 48.0f), 6.0f, 4.0f);
+		mAddFriendsButton.SetParent(mFriendsManagementNode);
+		mAddFriendsButton.DockInside(mFriendsManagementNode, InnerDock.West, cDefaultButtonSize, 32.0f, 0.0f);
 		
 		mFriendsListNode.SetParent( mNodeMyFriends );
 		mFriendsListGrid.SetParent(mNodeMyFriends);

@@ -4,7 +4,8 @@
 // HackEmailAuthHandler), keeps each account's profile and statistics in memory (MetaAccountStore), runs each
 // command of a batch with a server-side FMetaManager on that profile and answers with the results in
 // order, and answers session-state requests. Restricted (cheat) commands are allowed only when the setting
-// TANGO_SERVER_CHEATS is 1 or a test turns AllowRestrictedMetaCommands on.
+// TANGO_SERVER_CHEATS is 1 or a test turns AllowRestrictedMetaCommands on. NetworkProtocols requests (friends,
+// Facebook link, social rewards) go to the stores beside it (SocialStore), which push updates to signed-in accounts.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -126,6 +127,12 @@ namespace TangoServers
 			AllowRestrictedMetaCommands = FConfig.Setting("TANGO_SERVER_CHEATS", "0") == "1";
 			if (FMeta.PlayerLevelManager == null)
 				FMeta.Load();
+			Social = new SocialStore(this);
+			BotNetMessageHandler = (accountId, message) =>
+			{
+				if (!Social.Handle(accountId, message))
+					FCoreUtil.Warning("Meta server: nothing handles {0}", message.GetType().Name);
+			};
 			mListener.Prefixes.Add("http://127.0.0.1:" + Port + "/");
 			mListener.Start();
 			Task.Run(AcceptLoop);
@@ -137,8 +144,32 @@ namespace TangoServers
 		public FServerPlatformManager PlatformManager { get; } = new FServerPlatformManager();
 		public bool AllowRestrictedMetaCommands { get; set; }
 
-		/// <summary>Where NetworkProtocols requests (friends, guilds, chat...) go, with the sender's account; none yet.</summary>
+		public SocialStore Social { get; private set; }
+
+		/// <summary>Where NetworkProtocols requests (friends, guilds, chat...) go, with the sender's account.</summary>
 		public Action<ulong, BotNetMessage> BotNetMessageHandler { get; set; }
+
+		/// <summary>An account signed in or one of its connections ended (under the store's lock): the account and whether it is still online.</summary>
+		public event Action<ulong, bool> PresenceChanged;
+
+		/// <summary>A batch ran on the account's profile (under the store's lock).</summary>
+		public event Action<ulong> BatchRun;
+
+		public bool IsOnline(ulong accountId)
+		{
+			lock (mConnections)
+				return mConnections.Any(c => c.Account != null && c.Account.Info.AccountId == accountId && c.Socket.State == WebSocketState.Open);
+		}
+
+		/// <summary>Pushes the message to the account's signed-in connections (none when it is offline).</summary>
+		public void SendToAccount(ulong accountId, BotNetMessage message)
+		{
+			List<Connection> connections;
+			lock (mConnections)
+				connections = mConnections.Where(c => c.Account != null && c.Account.Info.AccountId == accountId && c.Socket.State == WebSocketState.Open).ToList();
+			foreach (Connection connection in connections)
+				connection.Push(message);
+		}
 
 		/// <summary>Stops listening and drops every connection; the store keeps the accounts.</summary>
 		public void Dispose()
@@ -177,6 +208,9 @@ namespace TangoServers
 					await connection.Serve();
 					lock (mConnections)
 						mConnections.Remove(connection);
+					if (connection.Account != null && PresenceChanged != null)
+						lock (Store)
+							PresenceChanged(connection.Account.Info.AccountId, IsOnline(connection.Account.Info.AccountId));
 				});
 			}
 		}
@@ -304,6 +338,8 @@ namespace TangoServers
 					mHandler.FirePlayerConnectedEvent(session.SessionToken);
 				}
 				mHandler.SendMessageToClient(new FTangoAuthResult { Session = session, CanAuthOnly = request.CanAuthOnly });
+				if (mSession != null && mServer.PresenceChanged != null)
+					mServer.PresenceChanged(Account.Info.AccountId, true);
 			}
 
 			/// <summary>Runs the batch's commands in order on the account's profile; a batch sent again gets its first answer.</summary>
@@ -334,6 +370,8 @@ namespace TangoServers
 						Account.PlayerStats = manager.GetStatsManager().PlayerStatsReadable;
 					Account.LastBatchId = batch.Id;
 					Account.LastBatchResult = new MetaBatchResultMessage { BatchResult = result };
+					if (mServer.BatchRun != null)
+						mServer.BatchRun(Account.Info.AccountId);
 				}
 				mHandler.SendMessageToClient(Account.LastBatchResult);
 			}
@@ -381,6 +419,8 @@ namespace TangoServers
 				else
 					FCoreUtil.Warning("Meta server: nothing handles {0}", message != null ? message.GetType().Name : "an unknown bot-net message");
 			}
+
+			public void Push(BotNetMessage message) { mHandler.SendMessageToClient(new BotNetMessageCarrier(message)); }
 
 			void Send(byte[] data)
 			{

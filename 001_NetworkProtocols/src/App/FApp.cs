@@ -13,6 +13,8 @@ public partial class FApp : MonoBehaviour
 {
 	public static FApp Instance { get; private set; }
 
+	bool mSocialStarted;
+
 	/// <summary>
 	/// Creates what the pages read, in the order they need it: the catalogue and the device's data, the
 	/// services, the connection with its meta manager and sign-in, the social managers, then the HUD.
@@ -45,7 +47,7 @@ public partial class FApp : MonoBehaviour
 		ChatManager = new FChatManager();
 		ChatManager.Init();
 		SocialManager = new FSocialManager();
-		SocialManager.Init();
+		MetaManager.InitCompleteEvent += OnInitComplete;
 		LeaderboardManager = new FLeaderboardManager();
 		ToastManager = new FToastManager();
 		FSteamManager.Init();
@@ -79,6 +81,19 @@ public partial class FApp : MonoBehaviour
 			HUD.RemovePage(page);
 		}
 		Instance = null;
+	}
+
+	/// <summary>
+	/// The profile is loaded and the client online: the social side starts (its Facebook part reads the
+	/// profile) on the first load, and the friends and the requests waiting for the player are asked for.
+	/// </summary>
+	void OnInitComplete(bool isNew)
+	{
+		if (!mSocialStarted)
+			SocialManager.Init();
+		mSocialStarted = true;
+		SocialManager.SendRequestGetFriends();
+		SocialManager.SendRequestGetFriendRequests();
 	}
 
 	/// <summary>Signed out: the account's local marks go, and the pages are told.</summary>

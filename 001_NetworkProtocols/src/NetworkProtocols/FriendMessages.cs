@@ -148,15 +148,30 @@ namespace NetworkProtocols
 	}
 
 	/// <summary>
-	/// Reply to RequestCreateFriendRequestByName.
+	/// Reply to RequestCreateFriendRequestByName: whether the request went out, or why not.
 	/// </summary>
-	public class ResponseCreateFriendRequestByName : HeaderOnlyMessage
+	public class ResponseCreateFriendRequestByName : BotNetMessage
 	{
 		public const uint cPacketType = 3038667611u;
 
 		public ResponseCreateFriendRequestByName ()
 		{
 			PacketType = cPacketType;
+		}
+
+		public eCreateFriendRequestStatus Status { set; get; }
+
+		public override byte[] SerializeMessage ()
+		{
+			byte[] _arr = WriteHeader ( out int _index );
+			ArrayManager.WriteeCreateFriendRequestStatus ( ref _arr, ref _index, Status );
+			return TrimArray ( _arr, _index );
+		}
+
+		public override void DeserializeMessage ( byte[] data )
+		{
+			int _index = ReadHeader ( data );
+			Status = ArrayManager.ReadeCreateFriendRequestStatus ( data, ref _index );
 		}
 	}
 

@@ -29,6 +29,11 @@ namespace NetworkProtocols
 
 	public enum eCreateFriendRequestStatus
 	{
+		CreateFriendRequestStatus_Success,
+		CreateFriendRequestStatus_PlayerNotFound,
+		CreateFriendRequestStatus_CannotAddSelf,
+		CreateFriendRequestStatus_AlreadyFriends,
+		CreateFriendRequestStatus_AlreadyRequested
 	}
 
 	public enum eDeleteFriendStatus
@@ -37,7 +42,8 @@ namespace NetworkProtocols
 
 	public enum eAcceptFriendRequestStatus
 	{
-		AcceptFriendRequestStatus_Success
+		AcceptFriendRequestStatus_Success,
+		AcceptFriendRequestStatus_Failure
 	}
 
 	public enum eDenyFriendRequestStatus
@@ -56,6 +62,7 @@ namespace NetworkProtocols
 
 	public enum eFacebookOperationStatus
 	{
+		Success,
 		Success_FacebookAccountDisconnected,
 		Failure_AccountAssociatedToDifferentFacebookID,
 		Failure_FacebookIDAssociatedToDifferentAccount
@@ -65,13 +72,18 @@ namespace NetworkProtocols
 	{
 	}
 
+	/// <summary>
+	/// The kind of a social reward; the reward catalogue (SocialReward Type) gives each its loot.
+	/// </summary>
 	public enum eSocialRewardType
 	{
+		FriendInviteAccepted
 	}
 
 	public enum eSocialRewardOperationStatus
 	{
-		Success
+		Success,
+		Failure
 	}
 
 	public enum eToastType

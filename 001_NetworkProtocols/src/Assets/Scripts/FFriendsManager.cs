@@ -86,6 +86,12 @@ namespace Assets.Scripts
                 return;
             }
 
+            // A refused request (no such player, already friends...) is told with the server's reason.
+            if (response.Status != eCreateFriendRequestStatus.CreateFriendRequestStatus_Success)
+            {
+                FApp.HUD.PageGenericError.TurnOnError(FLoc.GetString("Friends.FriendRequestCreate." + response.Status), true);
+            }
+
             if (OnFriendsDataChanged != null)
             {
                 OnFriendsDataChanged();
@@ -246,10 +252,15 @@ namespace Assets.Scripts
                 Friends.Add(item);
             }
 
-            // OnFriendAdded fires for updates too, and OnFriendsDataChanged is not raised here.
+            // OnFriendAdded fires for updates too.
             if (OnFriendAdded != null)
             {
                 OnFriendAdded(push.UpdatedFriendItem);
+            }
+
+            if (OnFriendsDataChanged != null)
+            {
+                OnFriendsDataChanged();
             }
         }
 
