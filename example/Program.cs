@@ -1,5 +1,5 @@
 // The start: does the host's part. It starts the stand-in servers on 127.0.0.1 (the meta server and the
-// game server, at the ports TANGO_META_PORT and TANGO_GAME_PORT), creates the app's root object (a
+// game server, at the ports TANGO_META_PORT and TANGO_GAME_PORT; not with TANGO_START_SERVERS=0), creates the app's root object (a
 // GameObject with FApp), runs frames at their real pace and reads simple lines from standard input:
 //   frames N    run N frames (1/60 s each)
 //   tap Name    touch the named node at its on-screen centre
@@ -19,6 +19,9 @@ static class Program
 
 	static int Main(string[] args)
 	{
+		// A second player: only the client, joining the servers another example started (TANGO_START_SERVERS=0).
+		if (FConfig.Setting("TANGO_START_SERVERS", "1") == "0")
+			return Run();
 		using (new MetaServer())
 		using (new GameServer())
 			return Run();
