@@ -53,14 +53,14 @@ sealed class SecondPlayer : IDisposable
 
 	void Send(BaseMessage message) { mSocket.SendAsync(new ArraySegment<byte>(message.ToByteArray()), WebSocketMessageType.Binary, true, CancellationToken.None).Wait(); }
 
-	/// <summary>The first message of that type read and not yet taken (waiting up to 5 s for it).</summary>
-	public T Next<T>() where T : class
+	/// <summary>The first message of that type (that matches) read and not yet taken, waiting up to 5 s for it.</summary>
+	public T Next<T>(Func<T, bool> match = null) where T : class
 	{
 		for (int i = 0; i < 500; i++)
 		{
 			lock (mIncoming)
 			{
-				T found = mIncoming.OfType<T>().FirstOrDefault();
+				T found = mIncoming.OfType<T>().FirstOrDefault(m => match == null || match(m));
 				if (found != null)
 				{
 					mIncoming.Remove(found);
@@ -96,6 +96,7 @@ sealed class SecondPlayer : IDisposable
 sealed class SocialApp : IDisposable
 {
 	readonly GameObject mApp;
+	readonly GameServer mGameServer;
 
 	public static int FreePort()
 	{
@@ -108,10 +109,12 @@ sealed class SocialApp : IDisposable
 
 	public SocialApp(string name)
 	{
-		int port = FreePort();
+		int port = FreePort(), gamePort = FreePort();
 		Environment.SetEnvironmentVariable("TANGO_META_URL", "ws://127.0.0.1:" + port + "/");
+		Environment.SetEnvironmentVariable("TANGO_GAME_PORT", gamePort.ToString());
+		mGameServer = new GameServer(gamePort);
 		Environment.SetEnvironmentVariable("TANGO_DATA_DIR", Path.Combine(Path.GetTempPath(), "tango-social-" + Guid.NewGuid()));
-		Server = new MetaServer(port);
+		Server = new MetaServer(port) { AllowRestrictedMetaCommands = true };
 		// A first run names the new account and ends its first-time flow; the app then starts again as a returning player.
 		(mApp = new GameObject("App")).AddComponent<FApp>();
 		Until(() => FMetaManagerClient.ConnectivityStatus == ConnectivityStatus.Online);
@@ -157,6 +160,44 @@ sealed class SocialApp : IDisposable
 		Frames(2);
 	}
 
+	/// <summary>Touches the button of that name in the row (the nearest node holding both) showing the text.</summary>
+	public static void TapBeside(string text, string buttonName)
+	{
+		FNode label = Find(Futile.Stage, node => node is FLabel && ((FLabel)node).Text == text);
+		Assert.NotNull(label);
+		FNode button = null;
+		for (FNode row = label.Parent; row != null && button == null; row = row.Parent)
+			button = Find(row, node => node.Name == buttonName);
+		Assert.NotNull(button);
+		Assert.NotNull(Futile.TouchManager.Tap(button.ScreenCenter));
+		Frames(2);
+	}
+
+	static FNode Find(FNode node, Func<FNode, bool> match)
+	{
+		if (!node.Visible)
+			return null;
+		if (match(node))
+			return node;
+		foreach (FNode child in node.Children)
+		{
+			FNode found = Find(child, match);
+			if (found != null)
+				return found;
+		}
+		return null;
+	}
+
+	/// <summary>The texts of the visible labels under the named node, in the tree's order.</summary>
+	public static List<string> TextsUnder(string nodeName)
+	{
+		List<string> texts = new List<string>();
+		FNode node = Futile.FindNode(nodeName);
+		if (node != null)
+			Find(node, child => { if (child is FLabel && !string.IsNullOrEmpty(((FLabel)child).Text)) texts.Add(((FLabel)child).Text); return false; });
+		return texts;
+	}
+
 	/// <summary>The texts of the visible labels of those names on screen, in the tree's order.</summary>
 	public static List<string> Texts(params string[] labelNames)
 	{
@@ -188,7 +229,9 @@ sealed class SocialApp : IDisposable
 		UnityEngine.Object.Destroy(mApp);
 		EngineHost.Frame(1f / 60f);
 		Server.Dispose();
+		mGameServer.Dispose();
 		Environment.SetEnvironmentVariable("TANGO_META_URL", null);
+		Environment.SetEnvironmentVariable("TANGO_GAME_PORT", null);
 		Environment.SetEnvironmentVariable("TANGO_DATA_DIR", null);
 	}
 }
@@ -234,7 +277,6 @@ public class Issue12Tests
 		using (SecondPlayer bob = new SecondPlayer(app.Server.Port, "Bob"))
 		using (SecondPlayer cid = new SecondPlayer(app.Server.Port, "Cid"))
 		{
-			app.Server.AllowRestrictedMetaCommands = true;
 			bob.Run(new TangoMeta.MetaCommands.Restricted.FMetaCommandGrantPlayerLevel(3, false));
 			SocialApp.OpenSocial();
 			cid.Send(new RequestCreateFriendRequestByName { PlayerName = app.FullName });
@@ -286,7 +328,6 @@ public class Issue12Tests
 	{
 		using (SocialApp app = new SocialApp("Ann"))
 		{
-			app.Server.AllowRestrictedMetaCommands = true;
 			SecondPlayer bob = new SecondPlayer(app.Server.Port, "Bob");
 			Befriend(app, bob);
 			// A common card is no news; the legendary one is.

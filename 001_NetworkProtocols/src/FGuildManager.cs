@@ -2014,6 +2014,12 @@ public class FGuildManager
 				{
 					FApp.HUD.PageSocial.HideFriendlyHostStuff();
 				}
+
+				// The host and the guest are handed to the game server, which pairs them for the match.
+				if (push.FriendlyGame.HostSUID == session.AccountId || push.FriendlyGame.GuestSUID == session.AccountId)
+				{
+					FApp.ServerGameManager.StartServerGame(push.FriendlyGame.HostSUID == session.AccountId ? push.FriendlyGame.HostDeckName : FApp.PlayerMeta.GetCurrentSimDeck().Name, null, false, false);
+				}
 			}
 			
 			if (OnFriendlyGamesUpdated != null)

@@ -5,7 +5,8 @@
 // command of a batch with a server-side FMetaManager on that profile and answers with the results in
 // order, and answers session-state requests. Restricted (cheat) commands are allowed only when the setting
 // TANGO_SERVER_CHEATS is 1 or a test turns AllowRestrictedMetaCommands on. NetworkProtocols requests (friends,
-// Facebook link, social rewards) go to the stores beside it (SocialStore), which push updates to signed-in accounts.
+// Facebook link, social rewards, guilds, chat) go to the stores beside it (SocialStore, GuildStore, ChatRooms), which
+// push updates to signed-in accounts.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -34,6 +35,11 @@ namespace TangoServers
 		}
 
 		readonly List<Account> mAccounts = new List<Account>();
+
+		/// <summary>The accounts' friends, guilds and chat rooms, made with the first server to use the store.</summary>
+		public SocialStore Social;
+		public GuildStore Guilds;
+		public ChatRooms Chat;
 
 		public Account Get(ulong accountId) { return mAccounts.FirstOrDefault(a => a.Info.AccountId == accountId); }
 
@@ -127,10 +133,17 @@ namespace TangoServers
 			AllowRestrictedMetaCommands = FConfig.Setting("TANGO_SERVER_CHEATS", "0") == "1";
 			if (FMeta.PlayerLevelManager == null)
 				FMeta.Load();
-			Social = new SocialStore(this);
+			if (Store.Social == null)
+			{
+				Store.Social = new SocialStore();
+				Store.Guilds = new GuildStore();
+				Store.Chat = new ChatRooms();
+			}
+			foreach (BotNetStore part in new BotNetStore[] { Social, Guilds, Chat })
+				part.Attach(this);
 			BotNetMessageHandler = (accountId, message) =>
 			{
-				if (!Social.Handle(accountId, message))
+				if (!Social.Handle(accountId, message) && !Guilds.Handle(accountId, message) && !Chat.Handle(accountId, message))
 					FCoreUtil.Warning("Meta server: nothing handles {0}", message.GetType().Name);
 			};
 			mListener.Prefixes.Add("http://127.0.0.1:" + Port + "/");
@@ -144,7 +157,9 @@ namespace TangoServers
 		public FServerPlatformManager PlatformManager { get; } = new FServerPlatformManager();
 		public bool AllowRestrictedMetaCommands { get; set; }
 
-		public SocialStore Social { get; private set; }
+		public SocialStore Social { get { return Store.Social; } }
+		public GuildStore Guilds { get { return Store.Guilds; } }
+		public ChatRooms Chat { get { return Store.Chat; } }
 
 		/// <summary>Where NetworkProtocols requests (friends, guilds, chat...) go, with the sender's account.</summary>
 		public Action<ulong, BotNetMessage> BotNetMessageHandler { get; set; }

@@ -1,4 +1,4 @@
-// Stand-in for the social side of the game's meta server: friends, friend requests, Facebook links and social
+// Stand-in for the social side of the game's meta server (with GuildStore and ChatRooms): friends, friend requests, Facebook links and social
 // rewards, kept in memory per account. It answers the client's friend and Facebook requests and pushes to the
 // signed-in accounts concerned: a friend request, a new or removed friend, a friend's presence, a friend's rare
 // card, a reward for an accepted invite.
@@ -11,7 +11,33 @@ using TangoSim;
 
 namespace TangoServers
 {
-	public class SocialStore
+	/// <summary>
+	/// A part of the meta server that keeps its own records (with the accounts, so they outlive a server restart) and
+	/// answers the NetworkProtocols requests it knows, by type, through the server it is attached to.
+	/// </summary>
+	public abstract class BotNetStore
+	{
+		protected MetaServer mServer;
+		readonly Dictionary<Type, Action<ulong, BotNetMessage>> mHandlers = new Dictionary<Type, Action<ulong, BotNetMessage>>();
+
+		public virtual void Attach(MetaServer server) { mServer = server; }
+
+		/// <summary>Answers a request this store handles (false for any other).</summary>
+		public bool Handle(ulong accountId, BotNetMessage message)
+		{
+			Action<ulong, BotNetMessage> handler;
+			if (!mHandlers.TryGetValue(message.GetType(), out handler))
+				return false;
+			handler(accountId, message);
+			return true;
+		}
+
+		protected void On<T>(Action<ulong, T> handler) where T : BotNetMessage { mHandlers[typeof(T)] = (id, message) => handler(id, (T)message); }
+
+		protected void Send(ulong accountId, BotNetMessage message) { mServer.SendToAccount(accountId, message); }
+	}
+
+	public class SocialStore : BotNetStore
 	{
 		/// <summary>A card of a rarity whose DBID is above this is rare enough to tell friends of.</summary>
 		const int cRareCardRarityDBID = 3;
@@ -31,14 +57,11 @@ namespace TangoServers
 			public bool Online;
 		}
 
-		readonly MetaServer mServer;
 		readonly Dictionary<ulong, Player> mPlayers = new Dictionary<ulong, Player>();
-		readonly Dictionary<Type, Action<ulong, BotNetMessage>> mHandlers = new Dictionary<Type, Action<ulong, BotNetMessage>>();
 		ulong mLastRewardID;
 
-		public SocialStore(MetaServer server)
+		public SocialStore()
 		{
-			mServer = server;
 			On<RequestGetFriends>((id, request) => Send(id, new ResponseGetFriends { Friends = FriendsOf(id) }));
 			On<RequestGetFriendRequests>((id, request) => Send(id, new ResponseGetFriendRequests { FriendRequests = Get(id).Requests.Select(RequestItemOf).ToList() }));
 			On<RequestCreateFriendRequestByName>(CreateFriendRequest);
@@ -49,18 +72,13 @@ namespace TangoServers
 			On<RequestConnectFacebookAccount>(ConnectFacebookAccount);
 			On<RequestAppInviteAccepted>(AppInviteAccepted);
 			On<RequestCheckForPlayerSocialRewards>((id, request) => Send(id, new PushPlayerSocialRewardAvailable { Rewards = UnclaimedRewards(id) }));
-			server.PresenceChanged += OnPresenceChanged;
-			server.BatchRun += OnBatchRun;
 		}
 
-		/// <summary>Answers a request this store handles (false for any other).</summary>
-		public bool Handle(ulong accountId, BotNetMessage message)
+		public override void Attach(MetaServer server)
 		{
-			Action<ulong, BotNetMessage> handler;
-			if (!mHandlers.TryGetValue(message.GetType(), out handler))
-				return false;
-			handler(accountId, message);
-			return true;
+			base.Attach(server);
+			server.PresenceChanged += OnPresenceChanged;
+			server.BatchRun += OnBatchRun;
 		}
 
 		/// <summary>The name the player goes by (empty before one is chosen).</summary>
@@ -71,9 +89,7 @@ namespace TangoServers
 
 		public ePlayerPresence PresenceOf(ulong accountId) { return Get(accountId).Online ? ePlayerPresence.PlayerPresence_Online : ePlayerPresence.PlayerPresence_Offline; }
 
-		void On<T>(Action<ulong, T> handler) where T : BotNetMessage { mHandlers[typeof(T)] = (id, message) => handler(id, (T)message); }
-
-		void Send(ulong accountId, BotNetMessage message) { mServer.SendToAccount(accountId, message); }
+		public IEnumerable<ulong> OnlineAccounts { get { return mPlayers.Where(p => p.Value.Online).Select(p => p.Key); } }
 
 		Player Get(ulong accountId)
 		{
@@ -99,8 +115,11 @@ namespace TangoServers
 		{
 			MetaAccountStore.Account account = mServer.Store.Get(accountId);
 			FPlayerMeta meta = account.PlayerMeta;
+			GuildStore.Guild guild = mServer.Guilds.GuildOf(accountId);
 			return new FriendItem
 			{
+				GuildName = guild != null ? guild.Name : string.Empty,
+				GuildTag = guild != null ? guild.Tag : string.Empty,
 				AccountSUID = accountId,
 				FacebookID = facebookFriend ? Get(accountId).FacebookID : 0,
 				PlayerName = NameOf(account),
@@ -228,6 +247,7 @@ namespace TangoServers
 			FriendPresenceChanged push = new FriendPresenceChanged { AccountSUID = accountId, PlayerName = NameOf(mServer.Store.Get(accountId)), Presence = PresenceOf(accountId) };
 			foreach (ulong friend in player.Friends.Concat(FacebookFriendsOf(accountId)))
 				Send(friend, push);
+			mServer.Guilds.OnPresenceChanged(accountId);
 		}
 
 		/// <summary>Cards new to the profile whose rarity is rare enough are told to the player's friends.</summary>

@@ -85,7 +85,7 @@ public partial class FApp : MonoBehaviour
 
 	/// <summary>
 	/// The profile is loaded and the client online: the social side starts (its Facebook part reads the
-	/// profile) on the first load, and the friends and the requests waiting for the player are asked for.
+	/// profile) on the first load, and the friends, the requests waiting for the player and its guild are asked for.
 	/// </summary>
 	void OnInitComplete(bool isNew)
 	{
@@ -94,6 +94,7 @@ public partial class FApp : MonoBehaviour
 		mSocialStarted = true;
 		SocialManager.SendRequestGetFriends();
 		SocialManager.SendRequestGetFriendRequests();
+		GuildManager.SendGetMyGuild();
 	}
 
 	/// <summary>Signed out: the account's local marks go, and the pages are told.</summary>

@@ -50,6 +50,10 @@ public class FNode
 	FNode mParent;
 	Rect mLocalRect;
 	Vector2 mPosition;
+	/// <summary>The node this one fills (ExpandToFill) again whenever that node is sized, until docked otherwise.</summary>
+	FNode mFillSource;
+	Vector2 mFillMargin;
+	readonly List<FNode> mFillers = new List<FNode>();
 
 	public FNode() { Name = GetType().Name; }
 	public FNode(string name) { Name = name; }
@@ -85,7 +89,7 @@ public class FNode
 	public Rect Extents
 	{
 		get { return new Rect(mLocalRect.x + mPosition.x, mLocalRect.y + mPosition.y, mLocalRect.width, mLocalRect.height); }
-		set { mLocalRect = new Rect(value.x - mPosition.x, value.y - mPosition.y, value.width, value.height); SelfResizeExtents(); }
+		set { mLocalRect = new Rect(value.x - mPosition.x, value.y - mPosition.y, value.width, value.height); SelfResizeExtents(); RefillFillers(); }
 	}
 
 	public Vector2 Size { get { return mLocalRect.size; } }
@@ -219,6 +223,26 @@ public class FNode
 		mPosition = center;
 		mLocalRect = new Rect(-size.x / 2f, -size.y / 2f, size.x, size.y);
 		SelfResizeExtents();
+		RefillFillers();
+	}
+
+	void RefillFillers()
+	{
+		foreach (FNode filler in mFillers.ToArray())
+			filler.Fill();
+	}
+
+	void Fill()
+	{
+		Rect r = mFillSource.RectIn(mParent ?? mFillSource);
+		Place(r.center, new Vector2(r.width - mFillMargin.x * 2f, r.height - mFillMargin.y * 2f));
+	}
+
+	void StopFilling()
+	{
+		if (mFillSource != null)
+			mFillSource.mFillers.Remove(this);
+		mFillSource = null;
 	}
 
 	/// <summary>
@@ -227,6 +251,7 @@ public class FNode
 	/// </summary>
 	public void DockInside(FNode node, InnerDock dock, Vector2 size, float x = 0f, float y = 0f)
 	{
+		StopFilling();
 		Rect r = node.RectIn(mParent ?? node);
 		int col = (int)dock % 3 - 1, row = (int)dock / 3 - 1;
 		Vector2 center = r.center + new Vector2(col * (r.width - size.x) / 2f + (col == 0 ? x : -col * x), row * (r.height - size.y) / 2f + (row == 0 ? y : -row * y));
@@ -243,6 +268,7 @@ public class FNode
 	/// </summary>
 	public void DockOutside(FNode node, OuterDock dock, Vector2 size, float x = 0f, float y = 0f)
 	{
+		StopFilling();
 		Rect r = node.RectIn(mParent ?? node.mParent);
 		int side = (int)dock / 3, along = (int)dock % 3 - 1;
 		int sign = side % 2 == 0 ? -1 : 1;
@@ -261,6 +287,7 @@ public class FNode
 	public void DockCustom(FNode leftNode, HorizSide leftSide, float leftOffset, FNode rightNode, HorizSide rightSide, float rightOffset,
 		FNode topNode, VertSide topSide, float topOffset, FNode bottomNode, VertSide bottomSide, float bottomOffset)
 	{
+		StopFilling();
 		float left = Edge(leftNode.RectIn(mParent ?? leftNode), (int)leftSide, true) + leftOffset;
 		float right = Edge(rightNode.RectIn(mParent ?? rightNode), (int)rightSide, true) + rightOffset;
 		float top = Edge(topNode.RectIn(mParent ?? topNode), (int)topSide, false) + topOffset;
@@ -280,10 +307,14 @@ public class FNode
 	}
 
 	/// <summary>Fills another node's rectangle less a margin on each side.</summary>
+	/// <summary>Sizes the node to the other node's rectangle less the margins, and keeps it so whenever that node is sized again.</summary>
 	public void ExpandToFill(FNode node, float marginX = 0f, float marginY = 0f)
 	{
-		Rect r = node.RectIn(mParent ?? node);
-		Place(r.center, new Vector2(r.width - marginX * 2f, r.height - marginY * 2f));
+		StopFilling();
+		mFillSource = node;
+		mFillMargin = new Vector2(marginX, marginY);
+		node.mFillers.Add(this);
+		Fill();
 	}
 
 	public void AddAction(FEntityAction action)

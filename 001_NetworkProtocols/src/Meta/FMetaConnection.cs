@@ -287,7 +287,7 @@ public class FMetaConnection
 		if (message == null)
 			return;
 		if (!FApp.GuildManager.OnBotNetMessage(message) && !FApp.ChatManager.OnBotNetMessage(message)
-			&& !FApp.SocialManager.OnBotNetMessage(message) && !FApp.SeasonManager.OnBotNetMessage(message))
+			&& !FApp.SocialManager.OnBotNetMessage(message) && !FApp.LeaderboardManager.OnBotNetMessage(message) && !FApp.SeasonManager.OnBotNetMessage(message))
 			FCoreUtil.Warning("FMetaConnection: no manager takes {0}", message.GetType().Name);
 	}
 

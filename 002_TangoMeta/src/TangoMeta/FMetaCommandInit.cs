@@ -65,7 +65,8 @@ namespace TangoMeta
 
 	/// <summary>
 	/// Starts a session: the server answers with the player's whole state, making a new profile under the
-	/// nickname when the account has none yet. Server only, and sent whatever the connection's state.
+	/// nickname when the account has none yet, with the player features whose requirements it meets unlocked.
+	/// Server only, and sent whatever the connection's state.
 	/// </summary>
 	public class FMetaCommandInit : FMetaCommand
 	{
@@ -96,6 +97,7 @@ namespace TangoMeta
 				metaManager.SetPlayerMeta(playerMeta, true);
 			}
 			metaManager.SetPlayerStats(new FPlayerStats(), isNew);
+			FMeta.CheckUnlocks(new FMetaRequirementData { PlayerMeta = playerMeta, PlayerStats = metaManager.GetStatsManager().PlayerStatsReadable });
 			playerMeta.NumSessions++;
 			playerMeta.SessionStartDateTime = DateTime.UtcNow;
 			playerMeta.Save(overrideCommandProtection: true);
