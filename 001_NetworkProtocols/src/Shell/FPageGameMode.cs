@@ -65,11 +65,13 @@ public class FPageGameMode : FPageTabbed
 		return false;
 	}
 
-	/// <summary>Runs the start when IsOkToStart allows it (telling the player why not otherwise).</summary>
+	/// <summary>Runs the start when IsOkToStart allows it (telling the player why not otherwise, and no game is starting then).</summary>
 	protected void CheckOkToStart(Action start)
 	{
 		if (IsOkToStart(true))
 			start();
+		else
+			FApp.IsStartingGame = false;
 	}
 
 	/// <summary>Whether the server game manager is matchmaking (or, with includeLobby, creating or in the lobby of a game).</summary>
