@@ -4,7 +4,9 @@
 // HackEmailAuthHandler), keeps each account's profile and statistics in memory (MetaAccountStore), runs each
 // command of a batch with a server-side FMetaManager on that profile and answers with the results in
 // order, answers session-state requests and pushes ranked-season rollovers (Seasons.cs); its platform data and
-// router notice come from settings (PlatformSettings). Restricted (cheat) commands are allowed only when the
+// router notice come from settings (PlatformSettings). NetworkProtocols requests (friends, Facebook link, social
+// rewards, guilds, chat) go to the stores beside it (SocialStore, GuildStore, ChatRooms), which push updates to
+// signed-in accounts. Restricted (cheat) commands are allowed only when the
 // setting TANGO_SERVER_CHEATS is 1 or a test turns AllowRestrictedMetaCommands on.
 using System;
 using System.Collections.Generic;
@@ -34,6 +36,11 @@ namespace TangoServers
 		}
 
 		readonly List<Account> mAccounts = new List<Account>();
+
+		/// <summary>The accounts' friends, guilds and chat rooms, made with the first server to use the store.</summary>
+		public SocialStore Social;
+		public GuildStore Guilds;
+		public ChatRooms Chat;
 
 		public Account Get(ulong accountId) { return mAccounts.FirstOrDefault(a => a.Info.AccountId == accountId); }
 
@@ -129,6 +136,19 @@ namespace TangoServers
 				FMeta.Load();
 			PlatformSettings.AddGameCodes(PlatformManager);
 			RouterNotice = PlatformSettings.RouterNotice();
+			if (Store.Social == null)
+			{
+				Store.Social = new SocialStore();
+				Store.Guilds = new GuildStore();
+				Store.Chat = new ChatRooms();
+			}
+			foreach (BotNetStore part in new BotNetStore[] { Social, Guilds, Chat })
+				part.Attach(this);
+			BotNetMessageHandler = (accountId, message) =>
+			{
+				if (!Social.Handle(accountId, message) && !Guilds.Handle(accountId, message) && !Chat.Handle(accountId, message))
+					FCoreUtil.Warning("Meta server: nothing handles {0}", message.GetType().Name);
+			};
 			mListener.Prefixes.Add("http://127.0.0.1:" + Port + "/");
 			mListener.Start();
 			Task.Run(AcceptLoop);
@@ -145,8 +165,34 @@ namespace TangoServers
 		/// <summary>The ranked seasons: the rollover pushes due after an account's batches.</summary>
 		public SeasonRollovers Seasons { get; } = new SeasonRollovers();
 
-		/// <summary>Where NetworkProtocols requests (friends, guilds, chat...) go, with the sender's account; none yet.</summary>
+		public SocialStore Social { get { return Store.Social; } }
+		public GuildStore Guilds { get { return Store.Guilds; } }
+		public ChatRooms Chat { get { return Store.Chat; } }
+
+		/// <summary>Where NetworkProtocols requests (friends, guilds, chat...) go, with the sender's account.</summary>
 		public Action<ulong, BotNetMessage> BotNetMessageHandler { get; set; }
+
+		/// <summary>An account signed in or one of its connections ended (under the store's lock): the account and whether it is still online.</summary>
+		public event Action<ulong, bool> PresenceChanged;
+
+		/// <summary>A batch ran on the account's profile (under the store's lock).</summary>
+		public event Action<ulong> BatchRun;
+
+		public bool IsOnline(ulong accountId)
+		{
+			lock (mConnections)
+				return mConnections.Any(c => c.Account != null && c.Account.Info.AccountId == accountId && c.Socket.State == WebSocketState.Open);
+		}
+
+		/// <summary>Pushes the message to the account's signed-in connections (none when it is offline).</summary>
+		public void SendToAccount(ulong accountId, BotNetMessage message)
+		{
+			List<Connection> connections;
+			lock (mConnections)
+				connections = mConnections.Where(c => c.Account != null && c.Account.Info.AccountId == accountId && c.Socket.State == WebSocketState.Open).ToList();
+			foreach (Connection connection in connections)
+				connection.Push(message);
+		}
 
 		/// <summary>Stops listening and drops every connection; the store keeps the accounts.</summary>
 		public void Dispose()
@@ -185,6 +231,9 @@ namespace TangoServers
 					await connection.Serve();
 					lock (mConnections)
 						mConnections.Remove(connection);
+					if (connection.Account != null && PresenceChanged != null)
+						lock (Store)
+							PresenceChanged(connection.Account.Info.AccountId, IsOnline(connection.Account.Info.AccountId));
 				});
 			}
 		}
@@ -314,6 +363,8 @@ namespace TangoServers
 					mHandler.FirePlayerConnectedEvent(session.SessionToken);
 				}
 				mHandler.SendMessageToClient(new FTangoAuthResult { Session = session, CanAuthOnly = request.CanAuthOnly });
+				if (mSession != null && mServer.PresenceChanged != null)
+					mServer.PresenceChanged(Account.Info.AccountId, true);
 			}
 
 			/// <summary>Runs the batch's commands in order on the account's profile; a batch sent again gets its first answer.</summary>
@@ -344,6 +395,8 @@ namespace TangoServers
 						Account.PlayerStats = manager.GetStatsManager().PlayerStatsReadable;
 					Account.LastBatchId = batch.Id;
 					Account.LastBatchResult = new MetaBatchResultMessage { BatchResult = result };
+					if (mServer.BatchRun != null)
+						mServer.BatchRun(Account.Info.AccountId);
 				}
 				mHandler.SendMessageToClient(Account.LastBatchResult);
 				foreach (BotNetMessage push in mServer.Seasons.AfterBatch(Account, batch))
@@ -393,6 +446,8 @@ namespace TangoServers
 				else
 					FCoreUtil.Warning("Meta server: nothing handles {0}", message != null ? message.GetType().Name : "an unknown bot-net message");
 			}
+
+			public void Push(BotNetMessage message) { mHandler.SendMessageToClient(new BotNetMessageCarrier(message)); }
 
 			void Send(byte[] data)
 			{

@@ -159,9 +159,16 @@ public class FPageRewards : FUIPage
 			ResourceNode.SetPlayerLevel(FApp.PlayerMeta.PlayerLevel);
 		}
 		LayoutPage();
-		mContinueButton.Enable(true);
+		mContinueButton.Enable(false);
 		FApp.SoundManager.PlaySoundSet("UI.RewardReveal." + mStyle);
 		TransitionIn(mDialog);
+	}
+
+	/// <summary>The page has come in: now the player may continue.</summary>
+	protected override void OnCompleteTransitionIn(AbstractGoTween tween)
+	{
+		base.OnCompleteTransitionIn(tween);
+		mContinueButton.Enable(true);
 	}
 
 	int PileTotal(string resourceName)

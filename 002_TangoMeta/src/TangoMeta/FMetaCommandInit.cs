@@ -65,8 +65,9 @@ namespace TangoMeta
 
 	/// <summary>
 	/// Starts a session: the server answers with the player's whole state, making a new profile under the
-	/// nickname when the account has none yet, and marking it registered once a session signs in with an
-	/// e-mail address. Server only, and sent whatever the connection's state.
+	/// nickname when the account has none yet, with the player features whose requirements it meets unlocked, and
+	/// marking it registered once a session signs in with an e-mail address. Server only, and sent whatever the
+	/// connection's state.
 	/// </summary>
 	public class FMetaCommandInit : FMetaCommand
 	{
@@ -100,6 +101,7 @@ namespace TangoMeta
 			if (session != null && (session.SessionAuthSystem & (AuthSystem.HackMeta | AuthSystem.Serenity)) != 0)
 				playerMeta.IsRegistered = true;
 			metaManager.SetPlayerStats(new FPlayerStats(), isNew);
+			FMeta.CheckUnlocks(new FMetaRequirementData { PlayerMeta = playerMeta, PlayerStats = metaManager.GetStatsManager().PlayerStatsReadable });
 			playerMeta.NumSessions++;
 			playerMeta.SessionStartDateTime = DateTime.UtcNow;
 			playerMeta.Save(overrideCommandProtection: true);
