@@ -5,7 +5,7 @@
 //   tap Name    touch the named node at its on-screen centre
 //   type text   type into the focused text entry
 //   key Code    press a key (UnityEngine.KeyCode name) for the next frame
-//   show        print what is on screen: the scene's objects and the visible node tree with label texts
+//   show        print what is on screen: the scene's objects (with the sound each plays) and the visible node tree with label texts
 //   quit        end (so does the end of input)
 using System;
 using System.Diagnostics;
@@ -106,7 +106,8 @@ static class Program
 
 	static void ShowObject(GameObject go, int depth)
 	{
-		Console.WriteLine(new string(' ', depth * 2) + go.name);
+		AudioSource audio = go.GetComponent<AudioSource>();
+		Console.WriteLine(new string(' ', depth * 2) + go.name + (audio != null && audio.isPlaying ? " (playing " + audio.clip.name + ", volume " + audio.volume.ToString("0.00") + ")" : ""));
 		for (int i = 0; i < go.transform.childCount; i++)
 			ShowObject(go.transform.GetChild(i).gameObject, depth + 1);
 	}

@@ -66,6 +66,8 @@ public partial class FApp
 		PlayerMeta = MetaManager.GetPlayerMeta();
 		sServerClockOffset = (DateTime)result.UtcNow - DateTime.UtcNow;
 		InitComplete = true;
+		Stat.SessionStart();
+		SaveStat();
 		FCoreUtil.Log("FApp: profile of account {0} loaded (new: {1})", MetaConnection.GetAccountId(), result.IsNew);
 	}
 

@@ -31,6 +31,9 @@ public partial class FApp : MonoBehaviour
 		DLCManager = new FDLCManager();
 		SeasonManager = new FSeasonManager();
 		SoundManager = new FSoundManager();
+		if (!SoundManager.AddSoundSets("Sounds"))
+			Debug.LogWarning("FApp: no sound sets in Data/Sounds.xml");
+		Stat = LoadStat();
 		MetaConnection = new FMetaConnection(FConfig.MetaServerURL);
 		MetaManager = new FMetaManagerClient(MetaConnection);
 		MetaManager.PlayerMetaSet += playerMeta => PlayerMeta = playerMeta;
@@ -71,6 +74,7 @@ public partial class FApp : MonoBehaviour
 	{
 		if (Instance != this)
 			return;
+		SaveStat();
 		MetaConnection.Disconnect();
 		MetaManager.Reset();
 		foreach (FUIPage page in HUD.Pages)

@@ -22,7 +22,8 @@ public class FConsoleHistoryEntry
 /// The debug console's core: the history of commands and output, and the commands it runs. A command is a
 /// name and an argument: "flow NAME" starts a forced flow on the hub (a part of its key will do),
 /// "cheatquest QUEST" completes a quest through the meta server (which refuses it unless it allows
-/// restricted commands). An unknown command is reported as an error.
+/// restricted commands), "fpsgraph [off]" shows (or hides) the frame-time graph on the debug page. An unknown
+/// command is reported as an error.
 /// </summary>
 public static class FConsoleCore
 {
@@ -31,6 +32,7 @@ public static class FConsoleCore
 	static readonly Dictionary<string, Action<string>> sCommands = new Dictionary<string, Action<string>>(StringComparer.OrdinalIgnoreCase)
 	{
 		{ "flow", name => FApp.HUD.PageBlade.StartFlow(name) },
+		{ "fpsgraph", argument => FFPSGraph.Enable(argument != "off") },
 		{ "cheatquest", name => FApp.MetaManager.CallCheatQuest(name, (command, result) =>
 			{
 				if (result.WasSuccessful())
