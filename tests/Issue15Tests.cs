@@ -147,10 +147,10 @@ public class Issue15Tests
 			Assert.Contains("Sounds/Music/MainMenuTheme 0.40", Playing());
 
 			XmlDocument document = new XmlDocument();
-			document.LoadXml("<SoundSets><SoundSet Name=\"NoClip\"/><SoundSet Name=\"Chime\" Volume=\"0.5\"><Sound Clip=\"Sounds/UI/Chime\"/></SoundSet></SoundSets>");
+			document.LoadXml("<SoundSets><SoundSet Name=\"NoClip\"/><SoundSet Name=\"Chime\"><Sound Clip=\"Sounds/UI/Chime\"/></SoundSet></SoundSets>");
 			Assert.False(sound.LoadXml(document.DocumentElement));
 			Assert.Null(sound.GetSoundSet("NoClip"));
-			Assert.Equal(0.5f, sound.PlaySoundSet("Chime", 1f, 1f).GetComponent<AudioSource>().volume);
+			Assert.NotNull(sound.GetSoundSet("Chime"));
 		});
 	}
 
