@@ -4,26 +4,8 @@ using System.Linq;
 namespace TangoMeta
 {
 	/// <summary>The changes a season rollover made: the new season's ranked score and any season reward.</summary>
-	public class FMetaCommandApplySeasonRolloverChangesResult : FMetaCommandResult
+	public class FMetaCommandApplySeasonRolloverChangesResult : FMetaCommandOpenPackResult
 	{
-		const ushort cCurrentBinaryVersion = 0;
-
-		public List<FMetaChange> LootResults { get; set; }
-
-		protected override bool ChildBinRead(FBinReader reader)
-		{
-			base.ChildBinRead(reader);
-			reader.ReadUshort();
-			LootResults = FMetaChange.ReadList(reader, true);
-			return true;
-		}
-
-		protected override void ChildBinWrite(FBinWriter writer)
-		{
-			base.ChildBinWrite(writer);
-			writer.Write(cCurrentBinaryVersion);
-			FMetaChange.WriteList(writer, LootResults);
-		}
 	}
 
 	/// <summary>

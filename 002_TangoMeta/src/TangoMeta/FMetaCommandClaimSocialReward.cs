@@ -5,26 +5,8 @@ using System.Linq;
 namespace TangoMeta
 {
 	/// <summary>The loot a social reward gave, for the rewards page.</summary>
-	public class FMetaCommandClaimSocialRewardResult : FMetaCommandResult
+	public class FMetaCommandClaimSocialRewardResult : FMetaCommandOpenPackResult
 	{
-		const ushort cCurrentBinaryVersion = 0;
-
-		public List<FMetaChange> LootResults { get; set; }
-
-		protected override bool ChildBinRead(FBinReader reader)
-		{
-			base.ChildBinRead(reader);
-			reader.ReadUshort();
-			LootResults = FMetaChange.ReadList(reader, true);
-			return true;
-		}
-
-		protected override void ChildBinWrite(FBinWriter writer)
-		{
-			base.ChildBinWrite(writer);
-			writer.Write(cCurrentBinaryVersion);
-			FMetaChange.WriteList(writer, LootResults);
-		}
 	}
 
 	/// <summary>
