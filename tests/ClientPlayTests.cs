@@ -5,6 +5,7 @@ using TangoMeta;
 using TangoSim;
 using UnityEngine;
 using Xunit;
+using static TestHost;
 
 /// <summary>The match page, the collection and the deck picker through their own handlers, on a started FApp.</summary>
 public class ClientPlayTests : IDisposable
@@ -27,12 +28,6 @@ public class ClientPlayTests : IDisposable
 		FApp.PageVisWorld = null;
 		UnityEngine.Object.Destroy(mApp);
 		Frames(1);
-	}
-
-	static void Frames(int count)
-	{
-		for (int i = 0; i < count; i++)
-			EngineHost.Frame(1f / 60f);
 	}
 
 	static IEnumerable<FNode> Descendants(FNode node) { return node.Children.SelectMany(c => new[] { c }.Concat(Descendants(c))); }

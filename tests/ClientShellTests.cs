@@ -2,15 +2,10 @@ using System.Linq;
 using TangoMeta;
 using UnityEngine;
 using Xunit;
+using static TestHost;
 
 public class ClientShellTests
 {
-	static void Frames(int count)
-	{
-		for (int i = 0; i < count; i++)
-			EngineHost.Frame(1f / 60f);
-	}
-
 	[Fact]
 	public void TheHudStacksPagesAndItsDialogButtonsRunTheirActionsAndClose()
 	{

@@ -1,23 +1,13 @@
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using TangoServers;
 using UnityEngine;
 using Xunit;
+using static TestHost;
 
 public class ClientStartTests
 {
-	static int FreePort()
-	{
-		TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-		listener.Start();
-		int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-		listener.Stop();
-		return port;
-	}
-
 	/// <summary>Starts the app as the example does (or goes on with one) and runs frames until the profile has loaded and the hub shows it.</summary>
 	static GameObject StartAppFor(int frames, GameObject app = null)
 	{

@@ -2,15 +2,10 @@ using System.Collections.Generic;
 using System.Xml;
 using UnityEngine;
 using Xunit;
+using static TestHost;
 
 public class ClientStoreTests
 {
-	static void Frames(int count)
-	{
-		for (int i = 0; i < count; i++)
-			EngineHost.Frame(1f / 60f);
-	}
-
 	/// <summary>Runs the body with the app started as the host starts it, and takes the app down after.</summary>
 	static void WithApp(System.Action body)
 	{

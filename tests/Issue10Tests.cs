@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -11,6 +10,7 @@ using TangoMeta.Messages;
 using TangoServers;
 using UnityEngine;
 using Xunit;
+using static TestHost;
 
 /// <summary>The hub's Multiplayer tab on a started FApp with the stand-in meta and game servers.</summary>
 public class Issue10Tests : IDisposable
@@ -59,15 +59,6 @@ public class Issue10Tests : IDisposable
 			Environment.SetEnvironmentVariable(name, null);
 	}
 
-	static int FreePort()
-	{
-		TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-		listener.Start();
-		int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-		listener.Stop();
-		return port;
-	}
-
 	static void Until(Func<bool> done, int frames = 600)
 	{
 		for (int i = 0; i < frames && !done(); i++)
@@ -76,12 +67,6 @@ public class Issue10Tests : IDisposable
 			Thread.Sleep(5);
 		}
 		Assert.True(done());
-	}
-
-	static void Frames(int count)
-	{
-		for (int i = 0; i < count; i++)
-			EngineHost.Frame(1f / 60f);
 	}
 
 	/// <summary>Runs the meta command through the app and waits for the server's answer.</summary>

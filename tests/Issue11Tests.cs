@@ -2,14 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using TangoMeta;
 using TangoServers;
 using TangoSim;
 using UnityEngine;
 using Xunit;
+using static TestHost;
 
 /// <summary>
 /// Collection, decks, quests, the resource bar and rewards, and the season rollover, run from the start: a real FApp
@@ -23,10 +22,7 @@ public class Issue11Tests : IDisposable
 
 	public Issue11Tests()
 	{
-		TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-		listener.Start();
-		int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-		listener.Stop();
+		int port = FreePort();
 		Environment.SetEnvironmentVariable("TANGO_META_URL", "ws://127.0.0.1:" + port + "/");
 		Environment.SetEnvironmentVariable("TANGO_DATA_DIR", Path.Combine(Path.GetTempPath(), "tango-11-" + Guid.NewGuid()));
 		mServer = new MetaServer(port) { AllowRestrictedMetaCommands = true };
@@ -90,12 +86,6 @@ public class Issue11Tests : IDisposable
 			Thread.Sleep(5);
 		}
 		Assert.True(done());
-	}
-
-	static void Frames(int count)
-	{
-		for (int i = 0; i < count; i++)
-			EngineHost.Frame(1f / 60f);
 	}
 
 	static void Tap(string name) { Tap(Futile.FindNode(name), name); }

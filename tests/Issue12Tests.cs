@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Net.WebSockets;
 using System.Threading;
 using System.Threading.Tasks;
@@ -13,6 +11,7 @@ using TangoMeta.Messages;
 using TangoServers;
 using UnityEngine;
 using Xunit;
+using static TestHost;
 
 /// <summary>
 /// Another player for the tests, beside the app's own: its own socket to the meta server, signed in as a new
@@ -97,15 +96,6 @@ sealed class SocialApp : IDisposable
 {
 	readonly GameObject mApp;
 	readonly GameServer mGameServer;
-
-	public static int FreePort()
-	{
-		TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-		listener.Start();
-		int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-		listener.Stop();
-		return port;
-	}
 
 	public SocialApp(string name)
 	{
@@ -406,7 +396,7 @@ public class Issue12Tests
 	[Fact]
 	public void TheServerRefusesFriendRequestsItCannotMakeAndAnAcceptedOneEndsTheOtherWay()
 	{
-		using (MetaServer server = new MetaServer(SocialApp.FreePort()))
+		using (MetaServer server = new MetaServer(FreePort()))
 		using (SecondPlayer ann = new SecondPlayer(server.Port, "Ann"))
 		using (SecondPlayer bob = new SecondPlayer(server.Port, "Bob"))
 		{
@@ -438,7 +428,7 @@ public class Issue12Tests
 	[Fact]
 	public void AFacebookIdLinksToOneAccountItsFriendsListAndAnInviteRewardsOnceTillClaimed()
 	{
-		using (MetaServer server = new MetaServer(SocialApp.FreePort()))
+		using (MetaServer server = new MetaServer(FreePort()))
 		using (SecondPlayer ann = new SecondPlayer(server.Port, "Ann"))
 		using (SecondPlayer bob = new SecondPlayer(server.Port, "Bob"))
 		{

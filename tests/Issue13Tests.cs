@@ -8,6 +8,7 @@ using TangoServers;
 using TangoSim;
 using UnityEngine;
 using Xunit;
+using static TestHost;
 
 /// <summary>The app's player (Ann) and second players on one stand-in server (see SocialApp and SecondPlayer).</summary>
 public class Issue13Tests
@@ -267,7 +268,7 @@ public class Issue13Tests
 	[Fact]
 	public void TheServerRefusesGuildOperationsTheRanksAndStatesDoNotAllow()
 	{
-		using (MetaServer server = new MetaServer(SocialApp.FreePort()))
+		using (MetaServer server = new MetaServer(FreePort()))
 		using (SecondPlayer ann = new SecondPlayer(server.Port, "Ann"))
 		using (SecondPlayer bob = new SecondPlayer(server.Port, "Bob"))
 		using (SecondPlayer cid = new SecondPlayer(server.Port, "Cid"))
@@ -324,7 +325,7 @@ public class Issue13Tests
 	[Fact]
 	public void TheServerRefusesDonationsTheRulesDoNotAllow()
 	{
-		using (MetaServer server = new MetaServer(SocialApp.FreePort()) { AllowRestrictedMetaCommands = true })
+		using (MetaServer server = new MetaServer(FreePort()) { AllowRestrictedMetaCommands = true })
 		using (SecondPlayer ann = new SecondPlayer(server.Port, "Ann"))
 		using (SecondPlayer bob = new SecondPlayer(server.Port, "Bob"))
 		{

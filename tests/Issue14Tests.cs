@@ -1,14 +1,13 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using TangoMeta;
 using TangoMeta.MetaCommands.Restricted;
 using TangoServers;
 using UnityEngine;
 using Xunit;
+using static TestHost;
 
 /// <summary>The hub's guided tours (forced flows on FPageShell's teach engine) and the debug console, run as a player runs them.</summary>
 public class Issue14Tests
@@ -46,10 +45,7 @@ public class Issue14Tests
 	/// <summary>Runs the body with the stand-in meta server on a free port (allowing restricted commands or not), a fresh data folder and the app started until the condition holds.</summary>
 	static void WithApp(bool allowRestricted, Func<bool> until, Action<MetaServer> body)
 	{
-		TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-		listener.Start();
-		int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-		listener.Stop();
+		int port = FreePort();
 		Environment.SetEnvironmentVariable("TANGO_META_URL", "ws://127.0.0.1:" + port + "/");
 		Environment.SetEnvironmentVariable("TANGO_DATA_DIR", Path.Combine(Path.GetTempPath(), "tango-14-" + Guid.NewGuid()));
 		try

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Xml;
@@ -12,25 +10,11 @@ using TangoServers;
 using TangoSim;
 using UnityEngine;
 using Xunit;
+using static TestHost;
 
 /// <summary>Sound, in-match hints, lifetime stats, the frame-time graph and Steam, on an FApp started as the host starts it.</summary>
 public class Issue15Tests
 {
-	static void Frames(int count)
-	{
-		for (int i = 0; i < count; i++)
-			EngineHost.Frame(1f / 60f);
-	}
-
-	static int FreePort()
-	{
-		TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-		listener.Start();
-		int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-		listener.Stop();
-		return port;
-	}
-
 	/// <summary>
 	/// Runs the body with the app started on its own data folder (body's argument: it starts the app again); with a
 	/// meta server, each start waits until the profile has loaded. The app is taken down after.

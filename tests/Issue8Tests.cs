@@ -1,14 +1,13 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using Newtonsoft.Json;
 using TangoMeta;
 using TangoServers;
 using UnityEngine;
 using Xunit;
+using static TestHost;
 
 /// <summary>Sign-in, welcome, account and connection jobs, run from the start against the stand-in meta server.</summary>
 public class Issue8Tests
@@ -25,10 +24,7 @@ public class Issue8Tests
 
 		public Run()
 		{
-			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
+			Port = FreePort();
 			Server = new MetaServer(Port);
 			Environment.SetEnvironmentVariable("TANGO_META_URL", "ws://127.0.0.1:" + Port + "/");
 			Environment.SetEnvironmentVariable("TANGO_DATA_DIR", DataDir);

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -10,6 +8,7 @@ using TangoMeta;
 using TangoServers;
 using UnityEngine;
 using Xunit;
+using static TestHost;
 
 /// <summary>
 /// The store jobs (issue 9) from the hub, on a started FApp against the stand-in meta server. The welcome page
@@ -23,10 +22,7 @@ public class Issue9Tests : IDisposable
 
 	public Issue9Tests()
 	{
-		TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-		listener.Start();
-		int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-		listener.Stop();
+		int port = FreePort();
 		Environment.SetEnvironmentVariable("TANGO_META_URL", "ws://127.0.0.1:" + port + "/");
 		Environment.SetEnvironmentVariable("TANGO_DATA_DIR", Path.Combine(Path.GetTempPath(), "tango-9-" + Guid.NewGuid()));
 		mServer = new MetaServer(port) { AllowRestrictedMetaCommands = true };

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
+using static TestHost;
 
 public class UIFrameworkTests
 {
@@ -9,12 +10,6 @@ public class UIFrameworkTests
 		public int CompletedIn;
 		public TestPage(string name) : base(name) { }
 		protected override void OnCompleteTransitionIn(AbstractGoTween tween) { base.OnCompleteTransitionIn(tween); CompletedIn++; }
-	}
-
-	static void Frames(int count)
-	{
-		for (int i = 0; i < count; i++)
-			EngineHost.Frame(1f / 60f);
 	}
 
 	static Vector2 ScreenCentre(string name) { return Futile.FindNode(name).ScreenCenter; }
