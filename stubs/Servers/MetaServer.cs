@@ -178,20 +178,20 @@ namespace TangoServers
 		/// <summary>A batch ran on the account's profile (under the store's lock).</summary>
 		public event Action<ulong> BatchRun;
 
-		public bool IsOnline(ulong accountId)
-		{
-			lock (mConnections)
-				return mConnections.Any(c => c.Account != null && c.Account.Info.AccountId == accountId && c.Socket.State == WebSocketState.Open);
-		}
+		public bool IsOnline(ulong accountId) { return ConnectionsOf(accountId).Count > 0; }
 
 		/// <summary>Pushes the message to the account's signed-in connections (none when it is offline).</summary>
 		public void SendToAccount(ulong accountId, BotNetMessage message)
 		{
-			List<Connection> connections;
-			lock (mConnections)
-				connections = mConnections.Where(c => c.Account != null && c.Account.Info.AccountId == accountId && c.Socket.State == WebSocketState.Open).ToList();
-			foreach (Connection connection in connections)
+			foreach (Connection connection in ConnectionsOf(accountId))
 				connection.Push(message);
+		}
+
+		/// <summary>The account's signed-in connections that are still open.</summary>
+		List<Connection> ConnectionsOf(ulong accountId)
+		{
+			lock (mConnections)
+				return mConnections.Where(c => c.Account != null && c.Account.Info.AccountId == accountId && c.Socket.State == WebSocketState.Open).ToList();
 		}
 
 		/// <summary>Stops listening and drops every connection; the store keeps the accounts.</summary>
