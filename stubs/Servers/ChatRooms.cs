@@ -110,9 +110,7 @@ namespace TangoServers
 			room.History.Add(entry);
 			if (room.History.Count > cHistoryLength)
 				room.History.RemoveAt(0);
-			IEnumerable<ulong> members = room.Type == eChatRoomType.Global ? mServer.Social.OnlineAccounts : mServer.Guilds.MembersOf(room.GuildID);
-			foreach (ulong member in members.ToList())
-				Send(member, new BroadcastChatToRoom { ChatEntry = entry });
+			Send(room.Type == eChatRoomType.Global ? mServer.Social.OnlineAccounts : mServer.Guilds.MembersOf(room.GuildID), new BroadcastChatToRoom { ChatEntry = entry });
 		}
 	}
 }

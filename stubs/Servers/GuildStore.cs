@@ -99,11 +99,7 @@ namespace TangoServers
 
 		string NameOf(ulong accountId) { return SocialStore.NameOf(mServer.Store.Get(accountId)); }
 
-		void ToMembers(Guild guild, BotNetMessage message, ulong except = 0)
-		{
-			foreach (ulong member in guild.Ranks.Keys.Where(m => m != except).ToList())
-				Send(member, message);
-		}
+		void ToMembers(Guild guild, BotNetMessage message, ulong except = 0) { Send(guild.Ranks.Keys.Where(m => m != except), message); }
 
 		IEnumerable<ulong> OfficersOf(Guild guild) { return guild.Ranks.Where(r => r.Value >= eGuildMemberRank.Officer).Select(r => r.Key).ToList(); }
 
@@ -214,8 +210,7 @@ namespace TangoServers
 			}
 			Application application = new Application { AccountID = accountId, Info = new GuildApplication { ApplicationID = ++mLastID, GuildID = guild.ID, GuildName = guild.Name, GuildTag = guild.Tag, PlayerName = NameOf(accountId) } };
 			mApplications.Add(application);
-			foreach (ulong to in OfficersOf(guild).Concat(new[] { accountId }))
-				Send(to, new PushGuildApplicationAdded { AddedApplication = application.Info });
+			Send(OfficersOf(guild).Concat(new[] { accountId }), new PushGuildApplicationAdded { AddedApplication = application.Info });
 		}
 
 		/// <summary>
@@ -229,8 +224,7 @@ namespace TangoServers
 			if (application == null || (rejected ? !OfficersOf(guild).Contains(accountId) : application.AccountID != accountId))
 				return;
 			mApplications.Remove(application);
-			foreach (ulong to in OfficersOf(guild).Concat(new[] { application.AccountID }))
-				Send(to, rejected ? (BotNetMessage)new PushGuildApplicationRejected { ApplicationID = applicationId } : new PushGuildApplicationCancelled { ApplicationID = applicationId });
+			Send(OfficersOf(guild).Concat(new[] { application.AccountID }), rejected ? (BotNetMessage)new PushGuildApplicationRejected { ApplicationID = applicationId } : new PushGuildApplicationCancelled { ApplicationID = applicationId });
 		}
 
 		void AcceptGuildApplication(ulong accountId, RequestAcceptGuildApplication request)

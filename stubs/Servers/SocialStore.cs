@@ -35,6 +35,13 @@ namespace TangoServers
 		protected void On<T>(Action<ulong, T> handler) where T : BotNetMessage { mHandlers[typeof(T)] = (id, message) => handler(id, (T)message); }
 
 		protected void Send(ulong accountId, BotNetMessage message) { mServer.SendToAccount(accountId, message); }
+
+		/// <summary>Pushes the message to each of the accounts.</summary>
+		protected void Send(IEnumerable<ulong> accountIds, BotNetMessage message)
+		{
+			foreach (ulong accountId in accountIds.ToList())
+				Send(accountId, message);
+		}
 	}
 
 	public class SocialStore : BotNetStore
@@ -105,6 +112,9 @@ namespace TangoServers
 			Player player = Get(accountId);
 			return mPlayers.Where(p => p.Value.FacebookID != 0 && player.FacebookFriendIDs.Contains(p.Value.FacebookID) && !player.Friends.Contains(p.Key)).Select(p => p.Key).ToList();
 		}
+
+		/// <summary>The player's friends made in the game and its linked Facebook friends: those told of its presence and rare cards.</summary>
+		IEnumerable<ulong> EveryFriendOf(ulong accountId) { return Get(accountId).Friends.Concat(FacebookFriendsOf(accountId)); }
 
 		List<FriendItem> FriendsOf(ulong accountId)
 		{
@@ -245,8 +255,7 @@ namespace TangoServers
 				return;
 			player.Online = online;
 			FriendPresenceChanged push = new FriendPresenceChanged { AccountSUID = accountId, PlayerName = NameOf(mServer.Store.Get(accountId)), Presence = PresenceOf(accountId) };
-			foreach (ulong friend in player.Friends.Concat(FacebookFriendsOf(accountId)))
-				Send(friend, push);
+			Send(EveryFriendOf(accountId), push);
 			mServer.Guilds.OnPresenceChanged(accountId);
 		}
 
@@ -264,8 +273,7 @@ namespace TangoServers
 			if (rareCards.Count == 0)
 				return;
 			PushFriendNotifications push = new PushFriendNotifications { FriendNotifications = { new RareCardNotification { AccountID = accountId, CardDBIDs = rareCards } } };
-			foreach (ulong friend in player.Friends.Concat(FacebookFriendsOf(accountId)))
-				Send(friend, push);
+			Send(EveryFriendOf(accountId), push);
 		}
 	}
 }
