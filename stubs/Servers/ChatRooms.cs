@@ -60,7 +60,7 @@ namespace TangoServers
 				Send(accountId, new BroadcastChatToRoom { ChatEntry = new ChatEntrySystemMessageForNetwork { ChatRoomID = request.ChatID, CreatedOn = now, SystemMessage = eChatSystemMessageType.GlobalChatMuted, GlobalMuteCooldown = minutesLeft } });
 				return;
 			}
-			Post(request.ChatID, new ChatEntryTextForNetwork { SenderID = accountId, SenderName = SocialStore.NameOf(mServer.Store.Get(accountId)), SenderGuildTag = guild != null ? guild.Tag : string.Empty, Text = request.ChatString });
+			Post(request.ChatID, new ChatEntryTextForNetwork { SenderID = accountId, SenderName = NameOf(accountId), SenderGuildTag = guild != null ? guild.Tag : string.Empty, Text = request.ChatString });
 		}
 
 		/// <summary>A global line counts toward flooding; one too many mutes the sender from now on.</summary>

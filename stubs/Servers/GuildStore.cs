@@ -97,14 +97,12 @@ namespace TangoServers
 				ToMembers(guild, new GuildPresenceChanged { AccountSUID = accountId, Presence = mServer.Social.PresenceOf(accountId) }, accountId);
 		}
 
-		string NameOf(ulong accountId) { return SocialStore.NameOf(mServer.Store.Get(accountId)); }
-
 		void ToMembers(Guild guild, BotNetMessage message, ulong except = 0) { Send(guild.Ranks.Keys.Where(m => m != except), message); }
 
 		IEnumerable<ulong> OfficersOf(Guild guild) { return guild.Ranks.Where(r => r.Value >= eGuildMemberRank.Officer).Select(r => r.Key).ToList(); }
 
 		/// <summary>A guild's ranked score: its members' ranked scores added up.</summary>
-		int ScoreOf(Guild guild) { return guild.Ranks.Keys.Sum(m => mServer.Store.Get(m).PlayerMeta != null ? mServer.Store.Get(m).PlayerMeta.RankedScore : 0); }
+		int ScoreOf(Guild guild) { return guild.Ranks.Keys.Select(MetaOf).Sum(meta => meta != null ? meta.RankedScore : 0); }
 
 		/// <summary>The guilds best first: highest ranked score, then by name.</summary>
 		List<Guild> Ranked() { return mGuilds.OrderByDescending(ScoreOf).ThenBy(g => g.Name).ToList(); }
@@ -121,7 +119,7 @@ namespace TangoServers
 
 		GuildMemberEntry EntryOf(Guild guild, ulong accountId)
 		{
-			FPlayerMeta meta = mServer.Store.Get(accountId).PlayerMeta;
+			FPlayerMeta meta = MetaOf(accountId);
 			return new GuildMemberEntry
 			{
 				AccountSUID = accountId, Name = NameOf(accountId), GuildID = guild.ID, GuildTag = guild.Tag, GuildName = guild.Name, MemberRank = guild.Ranks[accountId],
@@ -400,7 +398,7 @@ namespace TangoServers
 			DonationEntry entry = mDonationRequests.FirstOrDefault(d => d.Request.DonationID == request.DonationID);
 			Guild guild = GuildOf(accountId);
 			FSimProtoCard given = FSimProtoCardManager.GetProtoCardByDBID(request.ItemDonated);
-			FPlayerMeta giver = mServer.Store.Get(accountId).PlayerMeta;
+			FPlayerMeta giver = MetaOf(accountId);
 			int owned = 0;
 			if (given != null && giver != null)
 				giver.Shards.TryGetValue(given.Name, out owned);
@@ -423,7 +421,7 @@ namespace TangoServers
 			FSimProtoCard requested = FSimProtoCardManager.GetProtoCardByDBID(entry.Request.ItemID);
 			ulong askerId = entry.Request.PlayerID;
 			giver.RemoveShard(given.Name, amount);
-			mServer.Store.Get(askerId).PlayerMeta.AddShard(requested.Name, amount);
+			MetaOf(askerId).AddShard(requested.Name, amount);
 			entry.Request.CurrentCount += amount;
 			donations.Add(new Donation { DonationID = entry.Request.DonationID, CurrentCount = amount, CreatedOn = DateTime.UtcNow });
 			Send(accountId, new PushInventoryUpdate { Changes = { new InventoryUpdateDelta { ItemName = "Shard." + given.DBID, Amount = -amount } } });

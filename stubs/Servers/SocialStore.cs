@@ -42,6 +42,17 @@ namespace TangoServers
 			foreach (ulong accountId in accountIds.ToList())
 				Send(accountId, message);
 		}
+
+		/// <summary>The name the player goes by (empty before one is chosen).</summary>
+		protected static string NameOf(MetaAccountStore.Account account)
+		{
+			return (account.PlayerMeta != null ? account.PlayerMeta.UserName : account.Info.Username) ?? string.Empty;
+		}
+
+		protected string NameOf(ulong accountId) { return NameOf(mServer.Store.Get(accountId)); }
+
+		/// <summary>The account's profile (null before its first batch).</summary>
+		protected FPlayerMeta MetaOf(ulong accountId) { return mServer.Store.Get(accountId).PlayerMeta; }
 	}
 
 	public class SocialStore : BotNetStore
@@ -86,12 +97,6 @@ namespace TangoServers
 			base.Attach(server);
 			server.PresenceChanged += OnPresenceChanged;
 			server.BatchRun += OnBatchRun;
-		}
-
-		/// <summary>The name the player goes by (empty before one is chosen).</summary>
-		public static string NameOf(MetaAccountStore.Account account)
-		{
-			return (account.PlayerMeta != null ? account.PlayerMeta.UserName : account.Info.Username) ?? string.Empty;
 		}
 
 		public ePlayerPresence PresenceOf(ulong accountId) { return Get(accountId).Online ? ePlayerPresence.PlayerPresence_Online : ePlayerPresence.PlayerPresence_Offline; }
@@ -220,7 +225,7 @@ namespace TangoServers
 				player.FacebookID = request.FacebookID;
 				player.FacebookFriendIDs = request.FacebookIDs;
 				response.FacebookFriends = FacebookFriendsOf(accountId).Select(f => FriendItemOf(f, true)).ToList();
-				FPlayerMeta meta = mServer.Store.Get(accountId).PlayerMeta;
+				FPlayerMeta meta = MetaOf(accountId);
 				if (meta != null)
 					meta.FacebookID = player.FacebookID;
 			}
@@ -244,7 +249,7 @@ namespace TangoServers
 		/// <summary>The rewards whose claim (FMetaCommandClaimSocialReward's cooldown "SocialReward.id") is not on the profile.</summary>
 		List<PlayerSocialReward> UnclaimedRewards(ulong accountId)
 		{
-			FPlayerMeta meta = mServer.Store.Get(accountId).PlayerMeta;
+			FPlayerMeta meta = MetaOf(accountId);
 			return Get(accountId).Rewards.Where(r => meta == null || meta.GetCooldown("SocialReward." + r.RewardID) == DateTime.MinValue).ToList();
 		}
 
@@ -254,7 +259,7 @@ namespace TangoServers
 			if (player.Online == online)
 				return;
 			player.Online = online;
-			FriendPresenceChanged push = new FriendPresenceChanged { AccountSUID = accountId, PlayerName = NameOf(mServer.Store.Get(accountId)), Presence = PresenceOf(accountId) };
+			FriendPresenceChanged push = new FriendPresenceChanged { AccountSUID = accountId, PlayerName = NameOf(accountId), Presence = PresenceOf(accountId) };
 			Send(EveryFriendOf(accountId), push);
 			mServer.Guilds.OnPresenceChanged(accountId);
 		}
@@ -262,7 +267,7 @@ namespace TangoServers
 		/// <summary>Cards new to the profile whose rarity is rare enough are told to the player's friends.</summary>
 		void OnBatchRun(ulong accountId)
 		{
-			FPlayerMeta meta = mServer.Store.Get(accountId).PlayerMeta;
+			FPlayerMeta meta = MetaOf(accountId);
 			Player player = Get(accountId);
 			if (meta == null)
 				return;
