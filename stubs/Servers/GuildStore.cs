@@ -14,7 +14,6 @@ namespace TangoServers
 	{
 		const int cLeaderboardLength = 20;
 		const int cRecommendedLength = 10;
-		const int cMaxTagLength = 3;
 		const double cDonationRequestHours = 8;
 
 		public class Guild
@@ -157,7 +156,7 @@ namespace TangoServers
 
 		bool IsFreeTag(string tag)
 		{
-			return !string.IsNullOrEmpty(tag) && tag.Length <= cMaxTagLength && tag.All(char.IsLetterOrDigit) && !mGuilds.Any(g => string.Equals(g.Tag, tag, StringComparison.OrdinalIgnoreCase));
+			return !string.IsNullOrEmpty(tag) && tag.Length <= FPageGuildCreate.cMaxTagLength && tag.All(char.IsLetterOrDigit) && !mGuilds.Any(g => string.Equals(g.Tag, tag, StringComparison.OrdinalIgnoreCase));
 		}
 
 		/// <summary>A player in no guild founds one with a free name and tag and leads it.</summary>
