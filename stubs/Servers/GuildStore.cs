@@ -55,7 +55,7 @@ namespace TangoServers
 			On<RequestCheckGuildTag>((id, request) => Send(id, new ResponseCheckGuildTag { Status = IsFreeTag(request.Tag) ? eGuildOperationStatus.Success : eGuildOperationStatus.Failed }));
 			On<RequestCreateGuild>(CreateGuild);
 			On<RequestRecommendedGuilds>((id, request) => Send(id, new ResponseRecommendedGuilds { Status = eGuildOperationStatus.Success,
-				GuildList = Ranked().Where(g => g.Ranks.Count < FGuildManager.cMaxMemberCount && (g.OpenStatus == eGuildOpenStatus.Open || g.OpenStatus == eGuildOpenStatus.AcceptingApplications)).Take(cRecommendedLength).Select(InfoOf).ToList() }));
+				GuildList = Ranked().Where(TakesNewMembers).Take(cRecommendedLength).Select(InfoOf).ToList() }));
 			On<RequestFindGuilds>((id, request) => Send(id, new ResponseFindGuilds { Status = eGuildOperationStatus.Success,
 				GuildList = Ranked().Where(g => g.Name.IndexOf(request.GuildName ?? string.Empty, StringComparison.OrdinalIgnoreCase) >= 0).Select(InfoOf).ToList() }));
 			On<RequestGuildLeaderboardInfo>((id, request) => Send(id, new ResponseGuildLeaderboardInfo { GuildList = Ranked().Take(cLeaderboardLength).Select(InfoOf).ToList() }));
@@ -97,6 +97,12 @@ namespace TangoServers
 		}
 
 		void ToMembers(Guild guild, BotNetMessage message, ulong except = 0) { Send(guild.Ranks.Keys.Where(m => m != except), message); }
+
+		/// <summary>A guild that is not full and is open or accepting applications.</summary>
+		static bool TakesNewMembers(Guild guild)
+		{
+			return guild.Ranks.Count < FGuildManager.cMaxMemberCount && (guild.OpenStatus == eGuildOpenStatus.Open || guild.OpenStatus == eGuildOpenStatus.AcceptingApplications);
+		}
 
 		IEnumerable<ulong> OfficersOf(Guild guild) { return guild.Ranks.Where(r => r.Value >= eGuildMemberRank.Officer).Select(r => r.Key).ToList(); }
 
@@ -195,8 +201,8 @@ namespace TangoServers
 		{
 			Guild guild = mGuilds.FirstOrDefault(g => string.Equals(g.Name, request.GuildName, StringComparison.OrdinalIgnoreCase));
 			eGuildOperationStatus status = guild == null ? eGuildOperationStatus.UnknownGuild
-				: GuildOf(accountId) != null || guild.Ranks.Count >= FGuildManager.cMaxMemberCount || mApplications.Any(a => a.AccountID == accountId && a.Info.GuildID == guild.ID) ? eGuildOperationStatus.Failed
-				: guild.OpenStatus == eGuildOpenStatus.Open || guild.OpenStatus == eGuildOpenStatus.AcceptingApplications ? eGuildOperationStatus.Success : eGuildOperationStatus.Failed;
+				: GuildOf(accountId) != null || !TakesNewMembers(guild) || mApplications.Any(a => a.AccountID == accountId && a.Info.GuildID == guild.ID) ? eGuildOperationStatus.Failed
+				: eGuildOperationStatus.Success;
 			Send(accountId, new ResponseApplyToGuild { Status = status });
 			if (status != eGuildOperationStatus.Success)
 				return;
