@@ -14,7 +14,6 @@ namespace TangoServers
 	{
 		const int cLeaderboardLength = 20;
 		const int cRecommendedLength = 10;
-		const int cMaxTagLength = 3;
 		const double cDonationRequestHours = 8;
 
 		public class Guild
@@ -56,7 +55,7 @@ namespace TangoServers
 			On<RequestCheckGuildTag>((id, request) => Send(id, new ResponseCheckGuildTag { Status = IsFreeTag(request.Tag) ? eGuildOperationStatus.Success : eGuildOperationStatus.Failed }));
 			On<RequestCreateGuild>(CreateGuild);
 			On<RequestRecommendedGuilds>((id, request) => Send(id, new ResponseRecommendedGuilds { Status = eGuildOperationStatus.Success,
-				GuildList = Ranked().Where(g => g.Ranks.Count < FGuildManager.cMaxMemberCount && (g.OpenStatus == eGuildOpenStatus.Open || g.OpenStatus == eGuildOpenStatus.AcceptingApplications)).Take(cRecommendedLength).Select(InfoOf).ToList() }));
+				GuildList = Ranked().Where(TakesNewMembers).Take(cRecommendedLength).Select(InfoOf).ToList() }));
 			On<RequestFindGuilds>((id, request) => Send(id, new ResponseFindGuilds { Status = eGuildOperationStatus.Success,
 				GuildList = Ranked().Where(g => g.Name.IndexOf(request.GuildName ?? string.Empty, StringComparison.OrdinalIgnoreCase) >= 0).Select(InfoOf).ToList() }));
 			On<RequestGuildLeaderboardInfo>((id, request) => Send(id, new ResponseGuildLeaderboardInfo { GuildList = Ranked().Take(cLeaderboardLength).Select(InfoOf).ToList() }));
@@ -97,18 +96,18 @@ namespace TangoServers
 				ToMembers(guild, new GuildPresenceChanged { AccountSUID = accountId, Presence = mServer.Social.PresenceOf(accountId) }, accountId);
 		}
 
-		string NameOf(ulong accountId) { return SocialStore.NameOf(mServer.Store.Get(accountId)); }
+		void ToMembers(Guild guild, BotNetMessage message, ulong except = 0) { Send(guild.Ranks.Keys.Where(m => m != except), message); }
 
-		void ToMembers(Guild guild, BotNetMessage message, ulong except = 0)
+		/// <summary>A guild that is not full and is open or accepting applications.</summary>
+		static bool TakesNewMembers(Guild guild)
 		{
-			foreach (ulong member in guild.Ranks.Keys.Where(m => m != except).ToList())
-				Send(member, message);
+			return guild.Ranks.Count < FGuildManager.cMaxMemberCount && (guild.OpenStatus == eGuildOpenStatus.Open || guild.OpenStatus == eGuildOpenStatus.AcceptingApplications);
 		}
 
 		IEnumerable<ulong> OfficersOf(Guild guild) { return guild.Ranks.Where(r => r.Value >= eGuildMemberRank.Officer).Select(r => r.Key).ToList(); }
 
 		/// <summary>A guild's ranked score: its members' ranked scores added up.</summary>
-		int ScoreOf(Guild guild) { return guild.Ranks.Keys.Sum(m => mServer.Store.Get(m).PlayerMeta != null ? mServer.Store.Get(m).PlayerMeta.RankedScore : 0); }
+		int ScoreOf(Guild guild) { return guild.Ranks.Keys.Select(MetaOf).Sum(meta => meta != null ? meta.RankedScore : 0); }
 
 		/// <summary>The guilds best first: highest ranked score, then by name.</summary>
 		List<Guild> Ranked() { return mGuilds.OrderByDescending(ScoreOf).ThenBy(g => g.Name).ToList(); }
@@ -125,7 +124,7 @@ namespace TangoServers
 
 		GuildMemberEntry EntryOf(Guild guild, ulong accountId)
 		{
-			FPlayerMeta meta = mServer.Store.Get(accountId).PlayerMeta;
+			FPlayerMeta meta = MetaOf(accountId);
 			return new GuildMemberEntry
 			{
 				AccountSUID = accountId, Name = NameOf(accountId), GuildID = guild.ID, GuildTag = guild.Tag, GuildName = guild.Name, MemberRank = guild.Ranks[accountId],
@@ -163,7 +162,7 @@ namespace TangoServers
 
 		bool IsFreeTag(string tag)
 		{
-			return !string.IsNullOrEmpty(tag) && tag.Length <= cMaxTagLength && tag.All(char.IsLetterOrDigit) && !mGuilds.Any(g => string.Equals(g.Tag, tag, StringComparison.OrdinalIgnoreCase));
+			return !string.IsNullOrEmpty(tag) && tag.Length <= FPageGuildCreate.cMaxTagLength && tag.All(char.IsLetterOrDigit) && !mGuilds.Any(g => string.Equals(g.Tag, tag, StringComparison.OrdinalIgnoreCase));
 		}
 
 		/// <summary>A player in no guild founds one with a free name and tag and leads it.</summary>
@@ -202,8 +201,8 @@ namespace TangoServers
 		{
 			Guild guild = mGuilds.FirstOrDefault(g => string.Equals(g.Name, request.GuildName, StringComparison.OrdinalIgnoreCase));
 			eGuildOperationStatus status = guild == null ? eGuildOperationStatus.UnknownGuild
-				: GuildOf(accountId) != null || guild.Ranks.Count >= FGuildManager.cMaxMemberCount || mApplications.Any(a => a.AccountID == accountId && a.Info.GuildID == guild.ID) ? eGuildOperationStatus.Failed
-				: guild.OpenStatus == eGuildOpenStatus.Open || guild.OpenStatus == eGuildOpenStatus.AcceptingApplications ? eGuildOperationStatus.Success : eGuildOperationStatus.Failed;
+				: GuildOf(accountId) != null || !TakesNewMembers(guild) || mApplications.Any(a => a.AccountID == accountId && a.Info.GuildID == guild.ID) ? eGuildOperationStatus.Failed
+				: eGuildOperationStatus.Success;
 			Send(accountId, new ResponseApplyToGuild { Status = status });
 			if (status != eGuildOperationStatus.Success)
 				return;
@@ -214,8 +213,7 @@ namespace TangoServers
 			}
 			Application application = new Application { AccountID = accountId, Info = new GuildApplication { ApplicationID = ++mLastID, GuildID = guild.ID, GuildName = guild.Name, GuildTag = guild.Tag, PlayerName = NameOf(accountId) } };
 			mApplications.Add(application);
-			foreach (ulong to in OfficersOf(guild).Concat(new[] { accountId }))
-				Send(to, new PushGuildApplicationAdded { AddedApplication = application.Info });
+			Send(OfficersOf(guild).Concat(new[] { accountId }), new PushGuildApplicationAdded { AddedApplication = application.Info });
 		}
 
 		/// <summary>
@@ -229,8 +227,7 @@ namespace TangoServers
 			if (application == null || (rejected ? !OfficersOf(guild).Contains(accountId) : application.AccountID != accountId))
 				return;
 			mApplications.Remove(application);
-			foreach (ulong to in OfficersOf(guild).Concat(new[] { application.AccountID }))
-				Send(to, rejected ? (BotNetMessage)new PushGuildApplicationRejected { ApplicationID = applicationId } : new PushGuildApplicationCancelled { ApplicationID = applicationId });
+			Send(OfficersOf(guild).Concat(new[] { application.AccountID }), rejected ? (BotNetMessage)new PushGuildApplicationRejected { ApplicationID = applicationId } : new PushGuildApplicationCancelled { ApplicationID = applicationId });
 		}
 
 		void AcceptGuildApplication(ulong accountId, RequestAcceptGuildApplication request)
@@ -406,7 +403,7 @@ namespace TangoServers
 			DonationEntry entry = mDonationRequests.FirstOrDefault(d => d.Request.DonationID == request.DonationID);
 			Guild guild = GuildOf(accountId);
 			FSimProtoCard given = FSimProtoCardManager.GetProtoCardByDBID(request.ItemDonated);
-			FPlayerMeta giver = mServer.Store.Get(accountId).PlayerMeta;
+			FPlayerMeta giver = MetaOf(accountId);
 			int owned = 0;
 			if (given != null && giver != null)
 				giver.Shards.TryGetValue(given.Name, out owned);
@@ -429,7 +426,7 @@ namespace TangoServers
 			FSimProtoCard requested = FSimProtoCardManager.GetProtoCardByDBID(entry.Request.ItemID);
 			ulong askerId = entry.Request.PlayerID;
 			giver.RemoveShard(given.Name, amount);
-			mServer.Store.Get(askerId).PlayerMeta.AddShard(requested.Name, amount);
+			MetaOf(askerId).AddShard(requested.Name, amount);
 			entry.Request.CurrentCount += amount;
 			donations.Add(new Donation { DonationID = entry.Request.DonationID, CurrentCount = amount, CreatedOn = DateTime.UtcNow });
 			Send(accountId, new PushInventoryUpdate { Changes = { new InventoryUpdateDelta { ItemName = "Shard." + given.DBID, Amount = -amount } } });

@@ -35,6 +35,24 @@ namespace TangoServers
 		protected void On<T>(Action<ulong, T> handler) where T : BotNetMessage { mHandlers[typeof(T)] = (id, message) => handler(id, (T)message); }
 
 		protected void Send(ulong accountId, BotNetMessage message) { mServer.SendToAccount(accountId, message); }
+
+		/// <summary>Pushes the message to each of the accounts.</summary>
+		protected void Send(IEnumerable<ulong> accountIds, BotNetMessage message)
+		{
+			foreach (ulong accountId in accountIds.ToList())
+				Send(accountId, message);
+		}
+
+		/// <summary>The name the player goes by (empty before one is chosen).</summary>
+		protected static string NameOf(MetaAccountStore.Account account)
+		{
+			return (account.PlayerMeta != null ? account.PlayerMeta.UserName : account.Info.Username) ?? string.Empty;
+		}
+
+		protected string NameOf(ulong accountId) { return NameOf(mServer.Store.Get(accountId)); }
+
+		/// <summary>The account's profile (null before its first batch).</summary>
+		protected FPlayerMeta MetaOf(ulong accountId) { return mServer.Store.Get(accountId).PlayerMeta; }
 	}
 
 	public class SocialStore : BotNetStore
@@ -81,12 +99,6 @@ namespace TangoServers
 			server.BatchRun += OnBatchRun;
 		}
 
-		/// <summary>The name the player goes by (empty before one is chosen).</summary>
-		public static string NameOf(MetaAccountStore.Account account)
-		{
-			return (account.PlayerMeta != null ? account.PlayerMeta.UserName : account.Info.Username) ?? string.Empty;
-		}
-
 		public ePlayerPresence PresenceOf(ulong accountId) { return Get(accountId).Online ? ePlayerPresence.PlayerPresence_Online : ePlayerPresence.PlayerPresence_Offline; }
 
 		public IEnumerable<ulong> OnlineAccounts { get { return mPlayers.Where(p => p.Value.Online).Select(p => p.Key); } }
@@ -105,6 +117,9 @@ namespace TangoServers
 			Player player = Get(accountId);
 			return mPlayers.Where(p => p.Value.FacebookID != 0 && player.FacebookFriendIDs.Contains(p.Value.FacebookID) && !player.Friends.Contains(p.Key)).Select(p => p.Key).ToList();
 		}
+
+		/// <summary>The player's friends made in the game and its linked Facebook friends: those told of its presence and rare cards.</summary>
+		IEnumerable<ulong> EveryFriendOf(ulong accountId) { return Get(accountId).Friends.Concat(FacebookFriendsOf(accountId)); }
 
 		List<FriendItem> FriendsOf(ulong accountId)
 		{
@@ -210,7 +225,7 @@ namespace TangoServers
 				player.FacebookID = request.FacebookID;
 				player.FacebookFriendIDs = request.FacebookIDs;
 				response.FacebookFriends = FacebookFriendsOf(accountId).Select(f => FriendItemOf(f, true)).ToList();
-				FPlayerMeta meta = mServer.Store.Get(accountId).PlayerMeta;
+				FPlayerMeta meta = MetaOf(accountId);
 				if (meta != null)
 					meta.FacebookID = player.FacebookID;
 			}
@@ -234,7 +249,7 @@ namespace TangoServers
 		/// <summary>The rewards whose claim (FMetaCommandClaimSocialReward's cooldown "SocialReward.id") is not on the profile.</summary>
 		List<PlayerSocialReward> UnclaimedRewards(ulong accountId)
 		{
-			FPlayerMeta meta = mServer.Store.Get(accountId).PlayerMeta;
+			FPlayerMeta meta = MetaOf(accountId);
 			return Get(accountId).Rewards.Where(r => meta == null || meta.GetCooldown("SocialReward." + r.RewardID) == DateTime.MinValue).ToList();
 		}
 
@@ -244,16 +259,15 @@ namespace TangoServers
 			if (player.Online == online)
 				return;
 			player.Online = online;
-			FriendPresenceChanged push = new FriendPresenceChanged { AccountSUID = accountId, PlayerName = NameOf(mServer.Store.Get(accountId)), Presence = PresenceOf(accountId) };
-			foreach (ulong friend in player.Friends.Concat(FacebookFriendsOf(accountId)))
-				Send(friend, push);
+			FriendPresenceChanged push = new FriendPresenceChanged { AccountSUID = accountId, PlayerName = NameOf(accountId), Presence = PresenceOf(accountId) };
+			Send(EveryFriendOf(accountId), push);
 			mServer.Guilds.OnPresenceChanged(accountId);
 		}
 
 		/// <summary>Cards new to the profile whose rarity is rare enough are told to the player's friends.</summary>
 		void OnBatchRun(ulong accountId)
 		{
-			FPlayerMeta meta = mServer.Store.Get(accountId).PlayerMeta;
+			FPlayerMeta meta = MetaOf(accountId);
 			Player player = Get(accountId);
 			if (meta == null)
 				return;
@@ -264,8 +278,7 @@ namespace TangoServers
 			if (rareCards.Count == 0)
 				return;
 			PushFriendNotifications push = new PushFriendNotifications { FriendNotifications = { new RareCardNotification { AccountID = accountId, CardDBIDs = rareCards } } };
-			foreach (ulong friend in player.Friends.Concat(FacebookFriendsOf(accountId)))
-				Send(friend, push);
+			Send(EveryFriendOf(accountId), push);
 		}
 	}
 }
