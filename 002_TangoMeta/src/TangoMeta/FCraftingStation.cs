@@ -24,10 +24,11 @@ namespace TangoMeta
 		/// <summary>The transaction that started the station's recipe, or none while no recipe runs.</summary>
 		public ulong? RecipeStartedTransactionID { get { return RecipeDBID < 0 ? (ulong?)null : TransactionID; } }
 
-		/// <summary>The gems that finish the craft now: the rate per started minute of the time left.</summary>
+		/// <summary>The gems that finish the craft now: the rate per started minute of the time left (FMeta.GetGemSkipCost).</summary>
 		public int GetCraftingFastForwardGemCost(FPlayerMeta playerMeta, int secondsRemaining)
 		{
-			return (int)System.Math.Ceiling(System.Math.Ceiling(secondsRemaining / 60.0) * FMeta.GameVariables.GemSkipCostPerMinute);
+			int minutes;
+			return FMeta.GetGemSkipCost(secondsRemaining, out minutes);
 		}
 
 		public FCraftingStation()
