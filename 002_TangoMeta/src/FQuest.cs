@@ -155,7 +155,6 @@ public partial class FQuest : IBinReadWrite
 		QuestCreatedOnUTC = change.QuestCreatedOnUTC;
 		IsNew = change.IsNew;
 		mBaselines = change.Baselines == null ? new List<int>() : new List<int>(change.Baselines);
-		IsNew = change.IsNew;
 	}
 
 	public FMetaChangeQuest ToChange()
