@@ -288,6 +288,15 @@ public class FMetaChangeQuest : FMetaChange
 		return change;
 	}
 
+	/// <summary>The quest's state put on cooldown until the catalogue's quest cooldown from now has passed.</summary>
+	public static FMetaChangeQuest CreateCooldown(FQuest quest)
+	{
+		FMetaChangeQuest change = quest.ToChange();
+		change.State = FQuest.States.Cooldown;
+		change.QuestRefreshTime = DateTime.UtcNow.AddSeconds(FMeta.QuestManager.QuestCooldownSeconds);
+		return change;
+	}
+
 	public static FMetaChangeQuest CreateRemove(int questDBID)
 	{
 		return new FMetaChangeQuest { Verb = MetaChangeVerb.Remove, QuestDBID = questDBID };

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 
 namespace TangoMeta
@@ -28,9 +27,7 @@ namespace TangoMeta
 				return Result(FMetaCommandValidity.GenericError, "Player has no quest '{0}'", QuestName);
 			if (!quest.Complete)
 				return Result(FMetaCommandValidity.GenericError, "Quest '{0}' is not complete", QuestName);
-			FMetaChangeQuest cooldown = quest.ToChange();
-			cooldown.State = FQuest.States.Cooldown;
-			cooldown.QuestRefreshTime = DateTime.UtcNow.AddSeconds(FMeta.QuestManager.QuestCooldownSeconds);
+			FMetaChangeQuest cooldown = FMetaChangeQuest.CreateCooldown(quest);
 			FMetaCommandDelta delta = playerMeta.CommitChanges(quest.Quest.Reward, cooldown);
 			return new FMetaCommandRedeemQuestResult(QuestName, FQuest.States.Cooldown, new List<FMetaChange> { quest.Quest.Reward }) { Validity = FMetaCommandValidity.Success, PlayerDelta = delta };
 		}

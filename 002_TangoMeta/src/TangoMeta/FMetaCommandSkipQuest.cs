@@ -1,5 +1,3 @@
-using System;
-
 namespace TangoMeta
 {
 	/// <summary>Gives up an unfinished quest that allows it: the quest goes on cooldown and its slot is refilled after.</summary>
@@ -27,9 +25,7 @@ namespace TangoMeta
 				return Result(FMetaCommandValidity.GenericError, "Player has no quest '{0}'", QuestName);
 			if (quest.Complete || quest.OnCooldown || !quest.Quest.Skipable)
 				return Result(FMetaCommandValidity.GenericError, "Quest '{0}' cannot be skipped in state {1}", QuestName, quest.State);
-			FMetaChangeQuest cooldown = quest.ToChange();
-			cooldown.State = FQuest.States.Cooldown;
-			cooldown.QuestRefreshTime = DateTime.UtcNow.AddSeconds(FMeta.QuestManager.QuestCooldownSeconds);
+			FMetaChangeQuest cooldown = FMetaChangeQuest.CreateCooldown(quest);
 			return Success(playerMeta.CommitChanges(cooldown));
 		}
 
