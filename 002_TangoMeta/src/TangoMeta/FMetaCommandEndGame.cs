@@ -84,7 +84,7 @@ namespace TangoMeta
 			{
 				FMetaChangeLevel level = new FMetaChangeLevel { Verb = MetaChangeVerb.Unlock, Mode = GameEndData.LevelMode, Group = GameEndData.LevelGroup, LevelName = GameEndData.LevelName, Difficulty = GameEndData.Difficulty };
 				playerMeta.ApplyChange(level, delta);
-				FLevelInfo info = level.Mode == "Campaign" ? playerMeta.GetCampaignLevelInfo(level.Group, level.LevelName, level.Difficulty) : playerMeta.GetChallengeLevelInfo(level.Group, level.LevelName, level.Difficulty);
+				FLevelInfo info = playerMeta.GetLevelInfo(level);
 				if (info != null)
 				{
 					playerMeta.ApplyChange(new FMetaChangeLevel { Verb = MetaChangeVerb.Set, Mode = level.Mode, Group = level.Group, LevelName = level.LevelName, Difficulty = level.Difficulty, Attribute = "Attempts", Quantity = info.Attempts + 1 }, delta);

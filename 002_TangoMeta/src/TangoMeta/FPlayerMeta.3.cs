@@ -167,6 +167,12 @@ public partial class FPlayerMeta
 		return info;
 	}
 
+	/// <summary>The record of the change's level: a campaign level for mode "Campaign", else a challenge level.</summary>
+	public FLevelInfo GetLevelInfo(FMetaChangeLevel level)
+	{
+		return level.Mode == "Campaign" ? GetCampaignLevelInfo(level.Group, level.LevelName, level.Difficulty) : GetChallengeLevelInfo(level.Group, level.LevelName, level.Difficulty);
+	}
+
 	public void UnlockAvatar(string avatarName)
 	{
 		if (!UnlockedAvatars.Contains(avatarName))

@@ -16,7 +16,7 @@ public partial class FPlayerMeta
 	/// <summary>Sets the attribute ("Attempts" or "Wins") of an unlocked level to Quantity.</summary>
 	[ChangeVerbHandler(MetaChangeVerb.Set), UsedImplicitly]public void HandleChangeSetLevelAttribute(FMetaChangeLevel change)
 	{
-		FLevelInfo info = change.Mode == "Campaign" ? GetCampaignLevelInfo(change.Group, change.LevelName, change.Difficulty) : GetChallengeLevelInfo(change.Group, change.LevelName, change.Difficulty);
+		FLevelInfo info = GetLevelInfo(change);
 		if (info != null && change.Attribute == "Wins")
 			info.Wins = change.Quantity;
 		else if (info != null)
