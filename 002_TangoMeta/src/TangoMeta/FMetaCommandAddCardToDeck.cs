@@ -24,9 +24,7 @@ namespace TangoMeta
 			FSimProtoCard card = FSimProtoCardManager.GetProtoCard(CardName);
 			if (card == null || !card.UseableInPlayerDecks)
 				return Result(FMetaCommandValidity.InvalidCard, "Card '{0}' does not exist or cannot go in a deck", CardName);
-			int owned;
-			playerMeta.Cards.TryGetValue(CardName, out owned);
-			if (deck.Cards.Count(c => c == CardName) >= owned)
+			if (deck.Cards.Count(c => c == CardName) >= playerMeta.CardsOwned(CardName))
 				return Result(FMetaCommandValidity.InsufficientResources, "Deck '{0}' already holds every '{1}' the player owns", DeckName, CardName);
 			if (deck.Cards.Count >= FSimDeck.cDefaultCardLimit)
 				return Result(FMetaCommandValidity.GenericError, "Deck '{0}' is full", DeckName);

@@ -28,11 +28,7 @@ namespace TangoMeta.MetaCommands.Restricted
 			FPlayerMeta playerMeta = GetMetaManager().GetPlayerMeta();
 			FMetaCommandDelta delta = new FMetaCommandDelta();
 			foreach (FSimProtoCard card in FSimProtoCardManager.Cards.Where(c => c.UseableInPlayerDecks))
-			{
-				int owned;
-				playerMeta.Cards.TryGetValue(card.Name, out owned);
-				playerMeta.ApplyChange(new FMetaChangeCard { Verb = MetaChangeVerb.Ensure, CardName = card.Name, CardDBID = card.DBID, Quantity = owned + Quantity }, delta);
-			}
+				playerMeta.ApplyChange(new FMetaChangeCard { Verb = MetaChangeVerb.Ensure, CardName = card.Name, CardDBID = card.DBID, Quantity = playerMeta.CardsOwned(card.Name) + Quantity }, delta);
 			playerMeta.Save(true);
 			return Success(delta);
 		}

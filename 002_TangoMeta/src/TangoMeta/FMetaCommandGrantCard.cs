@@ -30,9 +30,7 @@ namespace TangoMeta.MetaCommands.Restricted
 			if (FSimProtoCardManager.GetProtoCard(CardName) == null)
 				return Result(FMetaCommandValidity.InvalidCard, "Card '{0}' does not exist", CardName);
 			FMetaCommandDelta delta = new FMetaCommandDelta();
-			int owned;
-			playerMeta.Cards.TryGetValue(CardName, out owned);
-			playerMeta.ApplyChange(new FMetaChangeCard { Verb = MetaChangeVerb.Ensure, CardName = CardName, Quantity = owned + Quantity }, delta);
+			playerMeta.ApplyChange(new FMetaChangeCard { Verb = MetaChangeVerb.Ensure, CardName = CardName, Quantity = playerMeta.CardsOwned(CardName) + Quantity }, delta);
 			playerMeta.Save(true);
 			return Success(delta);
 		}

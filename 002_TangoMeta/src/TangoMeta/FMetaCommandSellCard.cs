@@ -22,11 +22,10 @@ namespace TangoMeta
 		{
 			FPlayerMeta playerMeta = GetMetaManager().GetPlayerMeta();
 			FSimProtoCard card = FSimProtoCardManager.GetProtoCard(CardName);
-			int price, owned;
+			int price;
 			if (card == null || !FMeta.GameVariables.CardSellGold.TryGetValue(card.Rarity, out price))
 				return Result(FMetaCommandValidity.InvalidCard, "Card '{0}' cannot be sold", CardName);
-			playerMeta.Cards.TryGetValue(CardName, out owned);
-			if (owned <= playerMeta.SimDecks.Decks.Select(d => d.Cards.Count(c => c == CardName)).DefaultIfEmpty(0).Max())
+			if (playerMeta.CardsOwned(CardName) <= playerMeta.SimDecks.Decks.Select(d => d.Cards.Count(c => c == CardName)).DefaultIfEmpty(0).Max())
 				return Result(FMetaCommandValidity.InsufficientResources, "Player has no '{0}' to spare from the decks", CardName);
 			return Success(playerMeta.CommitChanges(
 				new FMetaChangeCard { Verb = MetaChangeVerb.Increment, CardName = card.Name, CardDBID = card.DBID, Quantity = -1 },

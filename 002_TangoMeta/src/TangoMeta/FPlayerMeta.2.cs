@@ -392,8 +392,7 @@ public partial class FPlayerMeta
 	/// <summary>The reward card's next level to collect: one level per copy owned; null when all are collected.</summary>
 	public FMetaRewardCardLevel GetCardRewardAvailable(FMetaRewardCard rewardCard)
 	{
-		int owned;
-		mCards.TryGetValue(rewardCard.CardName, out owned);
+		int owned = CardsOwned(rewardCard.CardName);
 		return owned < rewardCard.Levels.Count ? rewardCard.Levels[owned] : null;
 	}
 
