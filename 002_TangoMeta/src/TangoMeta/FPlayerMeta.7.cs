@@ -45,7 +45,7 @@ public partial class FPlayerMeta
 	/// <summary>Whether the player's gem pass has run out (it runs one day per claimable day from its start).</summary>
 	public bool HasExpiredGemPass()
 	{
-		return GemPass != null && GemPass.DBID != 0 && DateTime.UtcNow >= GemPass.StartTime.AddDays(GemPass.PassType);
+		return HasGemPass() && DateTime.UtcNow >= GemPass.StartTime.AddDays(GemPass.PassType);
 	}
 
 	/// <summary>The first pack that opens by itself, or null.</summary>

@@ -70,12 +70,12 @@ public partial class FPlayerMeta
 		return mVanityOptionsOwned.Contains(optionDBID) || (vanityCard.VanityOptions.TryGetValue(optionDBID, out option) && option.VanityRequirements.All(r => r.Check(data)));
 	}
 
-	public bool HasNewInventory(NewThingCategory category, int value) { return NewThingCollection.Contains(new FNewThing(category, value)); }
+	public bool HasNewInventory(NewThingCategory category, int value) { return IsNewThing(category, value); }
 
 	/// <summary>A feature unlocked and not yet looked at (a new thing of its bit).</summary>
 	public bool HasNewFeature(PlayerFeatures feature)
 	{
-		return IsPlayerFeatureUnlocked(feature) && NewThingCollection.Contains(new FNewThing(NewThingCategory.Misc, (int)Math.Log((ulong)feature, 2)));
+		return IsPlayerFeatureUnlocked(feature) && IsNewThing(NewThingCategory.Misc, (int)Math.Log((ulong)feature, 2));
 	}
 
 
