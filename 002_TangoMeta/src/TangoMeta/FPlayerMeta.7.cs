@@ -66,7 +66,7 @@ public partial class FPlayerMeta
 		bool finished = false;
 		foreach (FCraftingStation station in OwnedCraftingStations.Values)
 		{
-			if (station.ReadyToUse || DateTime.UtcNow < station.EndTime)
+			if (!station.Complete)
 				mFinishedStations.Remove(station.StationGUID);
 			else
 				finished |= mFinishedStations.Add(station.StationGUID);
