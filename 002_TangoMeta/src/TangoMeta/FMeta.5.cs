@@ -58,12 +58,15 @@ namespace TangoMeta
 		public string StoreImage { get; set; }
 
 		/// <summary>The pack a punch of that level gives; levels past the last give the last one's.</summary>
-		public string GetPackNameForLevel(int level) { return LevelPacks[Math.Max(0, Math.Min(level, LevelPacks.Count) - 1)]; }
+		public string GetPackNameForLevel(int level) { return LevelPacks[LevelIndex(level)]; }
+
+		/// <summary>The index of a level (from 1) among the levels; levels past the last are the last.</summary>
+		int LevelIndex(int level) { return Math.Max(0, Math.Min(level, LevelPacks.Count) - 1); }
 
 		public static bool GetIsAvailable(FPlayerMeta playerMeta, string name) { return playerMeta != null && FMeta.RewardChestManager.GetPunchCardChest(name) != null; }
 
 		/// <summary>The art of a level, e.g. "DailyChest2"; levels past the last use the last art.</summary>
-		public string GetArtNameForLevel(int level) { return string.IsNullOrEmpty(Art) ? null : Art + Math.Max(0, Math.Min(level, LevelPacks.Count) - 1); }
+		public string GetArtNameForLevel(int level) { return string.IsNullOrEmpty(Art) ? null : Art + LevelIndex(level); }
 
 		/// <summary>True when a punch is due; level is the level it gives (FPlayerMeta.GetNextPunchLevel).</summary>
 		public bool DeterminePunchStatus(DateTime now, FPlayerMeta playerMeta, out int secondsUntilClaim, out int level)
