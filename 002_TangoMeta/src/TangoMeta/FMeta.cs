@@ -231,6 +231,13 @@ namespace TangoMeta
 			public int Min;
 			public int Max;
 			public int Weight;
+
+			/// <summary>The cards a card entry draws from: its named card (null when unknown), or every deck card of its rarity.</summary>
+			public List<FSimProtoCard> Cards()
+			{
+				return Name != null ? new List<FSimProtoCard> { FSimProtoCardManager.GetProtoCard(Name) }
+					: FSimProtoCardManager.Cards.Where(c => c.UseableInPlayerDecks && c.Rarity == Rarity).ToList();
+			}
 		}
 
 		readonly List<Entry> mEntries = new List<Entry>();
@@ -266,8 +273,7 @@ namespace TangoMeta
 					loot.Add(new FMetaChangeAvatar { Verb = MetaChangeVerb.Unlock, AvatarName = entry.Name });
 					continue;
 				}
-				List<FSimProtoCard> cards = entry.Name != null ? new List<FSimProtoCard> { FSimProtoCardManager.GetProtoCard(entry.Name) }
-					: FSimProtoCardManager.Cards.Where(c => c.UseableInPlayerDecks && c.Rarity == entry.Rarity).ToList();
+				List<FSimProtoCard> cards = entry.Cards();
 				FSimProtoCard card = cards.Count == 0 ? null : cards[random.RangeIntExclusive(0, cards.Count)];
 				if (card != null)
 					loot.Add(new FMetaChangeCard { Verb = MetaChangeVerb.Increment, CardName = card.Name, CardDBID = card.DBID, Quantity = quantity });

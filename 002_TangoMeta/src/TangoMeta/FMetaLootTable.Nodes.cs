@@ -28,10 +28,8 @@ namespace TangoMeta
 				return new FMetaLootNodeString { Result = new FMetaChangeResource { Verb = MetaChangeVerb.Decrement, ResourceName = entry.Name, Quantity = entry.Min } };
 			if (entry.Type == "Avatar")
 				return new FMetaLootNodeString { Result = new FMetaChangeAvatar { Verb = MetaChangeVerb.Unlock, AvatarName = entry.Name } };
-			IEnumerable<FSimProtoCard> cards = entry.Name != null ? new[] { FSimProtoCardManager.GetProtoCard(entry.Name) }
-				: FSimProtoCardManager.Cards.Where(c => c.UseableInPlayerDecks && c.Rarity == entry.Rarity);
 			FLootNodeList<FMetaRequirementData, FMetaChange> list = new FLootNodeList<FMetaRequirementData, FMetaChange>();
-			foreach (FSimProtoCard card in cards.Where(c => c != null))
+			foreach (FSimProtoCard card in entry.Cards().Where(c => c != null))
 				list.Entries.Add(new FLootNodeListEntryOr<FMetaRequirementData, FMetaChange> { Weight = 1, Node = new FMetaLootNodeString { Result = new FMetaChangeCard { Verb = MetaChangeVerb.Increment, CardName = card.Name, CardDBID = card.DBID, Quantity = entry.Min } } });
 			return list.Entries.Count == 1 ? list.Entries[0].Node : list;
 		}
