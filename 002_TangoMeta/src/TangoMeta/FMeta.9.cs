@@ -65,7 +65,7 @@ namespace TangoMeta
 		/// <summary>The reward cards by their card's DBID.</summary>
 		public Dictionary<int, FMetaRewardCard> RewardCards
 		{
-			get { return mRewardCardsByDBID ?? (mRewardCardsByDBID = mRewardCards.ToDictionary(r => FSimProtoCardManager.GetProtoCard(r.CardName).DBID)); }
+			get { return mRewardCardsByDBID ?? (mRewardCardsByDBID = mRewardCards.ToDictionary(r => r.ProtoCardDBID)); }
 		}
 
 		/// <summary>The vanity cards by their card's DBID.</summary>
