@@ -58,8 +58,7 @@ public class FServerGameManager
 		if (!AllowCancel)
 			return;
 		CloseLine();
-		CommittedDeckName = null;
-		CurrentState = GameServerState.None;
+		ClearGame();
 		if (CancelCompleteEvent != null)
 			CancelCompleteEvent();
 	}
@@ -159,17 +158,13 @@ public class FServerGameManager
 	{
 		if (mCurrentState != GameServerState.HostingFriendlyGame)
 			return;
-		CommittedDeckName = null;
-		CurrentState = GameServerState.None;
+		ClearGame();
 	}
 
 	/// <summary>A session the server could not resume has no server game left.</summary>
 	public void HandleSessionStateResult(SessionStateResult result)
 	{
 		if (!result.CanResume)
-		{
-			CommittedDeckName = null;
-			CurrentState = GameServerState.None;
-		}
+			ClearGame();
 	}
 }
