@@ -20,7 +20,6 @@ public class FPageGameMode : FPageTabbed
 	protected GameTypes mGameType = GameTypes.None;
 	protected FNode mWholeNode;
 	protected Vector2 mWholeNodeSize;
-	protected int mPageDepth;
 	protected string mSkirmishMapName = cServerChosenMap;
 	protected string mCampaignDifficultyName = "Normal";
 	protected string mPVPDifficulty = "Normal";
@@ -33,12 +32,6 @@ public class FPageGameMode : FPageTabbed
 	}
 
 	public GameModes GameMode { get { return mGameMode; } }
-
-	public override void SetPageDepth(int depth)
-	{
-		base.SetPageDepth(depth);
-		mPageDepth = depth;
-	}
 
 	/// <summary>The whole contents node takes the contents area.</summary>
 	protected void StartLayoutContentNode()
