@@ -1,7 +1,5 @@
-using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Xml;
 using UnityEngine;
 
@@ -20,14 +18,10 @@ public static class FLoc
 			if (sStrings == null)
 			{
 				sStrings = new Dictionary<string, string>();
-				string path = Path.Combine(AppContext.BaseDirectory, "Data", "Strings.xml");
-				if (File.Exists(path))
-				{
-					XmlDocument doc = new XmlDocument();
-					doc.Load(path);
-					foreach (XmlElement entry in doc.DocumentElement.GetElementsByTagName("String"))
+				XmlElement root = FUtil.LoadXmlAsset("Strings.xml");
+				if (root != null)
+					foreach (XmlElement entry in root.GetElementsByTagName("String"))
 						sStrings[entry.GetAttribute("Key")] = entry.InnerText;
-				}
 			}
 			return sStrings;
 		}
