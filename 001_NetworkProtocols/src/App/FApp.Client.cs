@@ -98,11 +98,7 @@ public partial class FApp
 		};
 		foreach (string name in response.PlayerNames)
 			new FSimPlayer(sSimWorld, name);
-		VisWorld = new FVisWorld(sSimWorld, response.ControlPlayerID, helper.Connection);
-		IsStartingGame = false;
-		if (PageVisWorld == null)
-			PageVisWorld = new FPageVisWorld("PageVisWorld");
-		HUD.PushPage(PageVisWorld);
+		ShowSimWorld(response.ControlPlayerID, helper.Connection);
 		HUD.PushPage(HUD.PageVSIntro);
 		HUD.PageVSIntro.ShowIntro(sSimWorld.MapName, false);
 	}
@@ -113,7 +109,13 @@ public partial class FApp
 		sSimWorld = new FSimWorld(cLocalBoardSize, cLocalBoardSize, FRandom.Generic.NextInt()) { SimMode = SimModes.Server, MapName = mapName };
 		new FSimPlayer(sSimWorld, PlayerMeta.UserFriendlyName);
 		new FSimPlayer(sSimWorld, difficulty) { IsAI = true };
-		VisWorld = new FVisWorld(sSimWorld, 0, null);
+		ShowSimWorld(0, null);
+	}
+
+	/// <summary>The game has started: its view of the sim world goes on the match page, pushed on the stack.</summary>
+	static void ShowSimWorld(int controlPlayerID, FSimGameConnection gameConnection)
+	{
+		VisWorld = new FVisWorld(sSimWorld, controlPlayerID, gameConnection);
 		IsStartingGame = false;
 		if (PageVisWorld == null)
 			PageVisWorld = new FPageVisWorld("PageVisWorld");
