@@ -145,10 +145,9 @@ public class FPanelPlayDeck : FNode
 	/// <summary>The duel chest's points, or "open" when it is full.</summary>
 	protected void UpdateDuelChest()
 	{
-		FDuelChest chest;
+		FDuelChest chest = null;
 		FPlayerMeta.DuelChestState state = FApp.PlayerMeta == null ? FPlayerMeta.DuelChestState.NoChest : FApp.PlayerMeta.GetDuelChestState(out chest);
 		mDuelChestButton.Visible = FVisPlayerFeatureHelper.GetFeatureAvailable(PlayerFeatures.DuelChests) && state != FPlayerMeta.DuelChestState.NoChest;
-		chest = FApp.PlayerMeta == null ? null : FMeta.RewardChestManager.GetDuelChest(FApp.PlayerMeta.DuelChestDBID);
 		if (chest != null)
 			mDuelChestButton.SetText(state == FPlayerMeta.DuelChestState.Complete ? FLoc.GetString("PlayDeck.DuelChest.Open") : FApp.PlayerMeta.DuelChestPoints + "/" + chest.Points);
 	}
