@@ -125,14 +125,13 @@ public class FPageDeckBuilder : FPageTabbed
 	/// <summary>Cards of the deck's faction and the neutral ones that the player owns and the deck may still take.</summary>
 	protected List<FSimProtoCard> GetAddableCards(FSimDeck deck)
 	{
-		return FSimProtoCardManager.Cards.Where(c => c.UseableInPlayerDecks && FApp.PlayerMeta.CardsOwned(c.Name) > 0 && CanAdd(deck, c)).ToList();
+		return FDeckBuilderInventory.GetOwnedCards(deck).Where(c => CanAdd(deck, c)).ToList();
 	}
 
 	protected bool CanAdd(FSimDeck deck, FSimProtoCard card)
 	{
-		FSimFaction faction = FSimFactionManager.GetFactionByDBID(card.FactionID);
 		int inDeck = deck.Cards.Count(c => c == card.Name);
-		return !deck.GetIsDeckFull() && (card.FactionID == deck.FactionID || (faction != null && faction.Neutral))
+		return !deck.GetIsDeckFull() && FDeckBuilderInventory.IsOfDeckFaction(deck, card)
 			&& inDeck < card.DeckLimit && inDeck < FApp.PlayerMeta.CardsOwned(card.Name);
 	}
 
@@ -242,17 +241,26 @@ public class FDeckBuilderInventory
 		mSelectAction = selectAction;
 	}
 
+	/// <summary>Whether the deck's faction takes the card: a card of that faction or a neutral one.</summary>
+	public static bool IsOfDeckFaction(FSimDeck deck, FSimProtoCard card)
+	{
+		FSimFaction faction = FSimFactionManager.GetFactionByDBID(card.FactionID);
+		return card.FactionID == deck.FactionID || (faction != null && faction.Neutral);
+	}
+
+	/// <summary>The player's owned deck cards of the deck's faction and the neutral ones.</summary>
+	public static IEnumerable<FSimProtoCard> GetOwnedCards(FSimDeck deck)
+	{
+		return FSimProtoCardManager.Cards.Where(c => c.UseableInPlayerDecks && FApp.PlayerMeta.CardsOwned(c.Name) > 0 && IsOfDeckFaction(deck, c));
+	}
+
 	/// <summary>The owned cards of the deck's faction and the neutral ones, with the copies not in the deck.</summary>
 	public void Fill(FSimDeck deck)
 	{
 		mList.RemoveItems(true);
 		if (deck != null && FApp.PlayerMeta != null)
-			foreach (FSimProtoCard card in FSimProtoCardManager.Cards.Where(c => c.UseableInPlayerDecks && FApp.PlayerMeta.CardsOwned(c.Name) > 0))
-			{
-				FSimFaction faction = FSimFactionManager.GetFactionByDBID(card.FactionID);
-				if (card.FactionID == deck.FactionID || (faction != null && faction.Neutral))
-					mList.AddItem(new FDeckBuilderInventoryEntry(mList.Name + "." + card.Name, card, FApp.PlayerMeta.CardsOwned(card.Name) - deck.Cards.Count(c => c == card.Name), mSelectAction));
-			}
+			foreach (FSimProtoCard card in GetOwnedCards(deck))
+				mList.AddItem(new FDeckBuilderInventoryEntry(mList.Name + "." + card.Name, card, FApp.PlayerMeta.CardsOwned(card.Name) - deck.Cards.Count(c => c == card.Name), mSelectAction));
 		mList.LayoutListContents(true, false);
 	}
 
