@@ -306,7 +306,6 @@ public class FNode
 		return lo + (hi - lo) * side / 2f;
 	}
 
-	/// <summary>Fills another node's rectangle less a margin on each side.</summary>
 	/// <summary>Sizes the node to the other node's rectangle less the margins, and keeps it so whenever that node is sized again.</summary>
 	public void ExpandToFill(FNode node, float marginX = 0f, float marginY = 0f)
 	{
