@@ -112,6 +112,7 @@ public class Issue10Tests : IDisposable
 		Run(cb => FApp.MetaManager.CallGrantPack("BasicChestPurchase01", -1, cb));
 		Restart();
 		Assert.Equal("1", Text("PageMultiplayer.OpenPackNew.Text"));
+		Dictionary<string, int> before = new Dictionary<string, int>(FApp.PlayerMeta.Cards);
 		Tap("PageMultiplayer.OpenPackButton");
 		Until(() => FApp.HUD.PageRewards.OnStage && !FApp.MetaManager.Flush());
 		FPlayerMeta server = mMetaServer.Store.Get(FApp.MetaConnection.GetAccountId()).PlayerMeta;
@@ -120,8 +121,8 @@ public class Issue10Tests : IDisposable
 		Assert.Equal(server.Cards, FApp.PlayerMeta.Cards);
 		Dictionary<string, int> shown = Regex.Matches(Futile.DescribeStage(), "PageRewards\\.Reward\\d+ \"(\\w+) x(\\d+)").GroupBy(m => m.Groups[1].Value)
 			.ToDictionary(g => g.Key, g => g.Sum(m => int.Parse(m.Groups[2].Value)));
-		Assert.NotEmpty(FApp.PlayerMeta.Cards);
-		Assert.All(FApp.PlayerMeta.Cards, card => Assert.Equal(card.Value, shown[card.Key]));
+		Assert.NotEmpty(shown);
+		Assert.All(FApp.PlayerMeta.Cards, card => Assert.Equal(card.Value, before.GetValueOrDefault(card.Key) + shown.GetValueOrDefault(card.Key)));
 
 		Tap("Button.PageRewards.ButtonContinue");
 		Until(() => !FApp.HUD.PageRewards.OnStage);

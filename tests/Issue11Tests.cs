@@ -108,7 +108,7 @@ public class Issue11Tests : IDisposable
 	[Fact]
 	public void TheCollectionShowsOwnedCopiesClearsANewMarkOnTheServerCollectsAFinishedRewardCardAndOpensSkins()
 	{
-		int seed = Enumerable.Range(1, 100).First(s => FMeta.LootTableManager.GetLootTable("BasicChest").Roll(new FRandom(s)).OfType<FMetaChangeCard>().Any(c => c.CardName == "Archer"));
+		int seed = Enumerable.Range(1, 100).First(s => FMeta.LootTableManager.GetLootTable("BasicChest").Roll(new FRandom(s)).OfType<FMetaChangeCard>().Select(c => c.CardName).Contains("Archer") && !FMeta.LootTableManager.GetLootTable("BasicChest").Roll(new FRandom(s)).OfType<FMetaChangeCard>().Any(c => c.CardName == "Knight"));
 		Returning(cb => FApp.MetaManager.CallGrantCard("Knight", 2, cb), cb => FApp.MetaManager.CallGrantPack("BasicChestPurchase01", seed, cb), OpenFirstPack);
 		Tap("PageBlade.ButtonCardCollection.Button");
 		Tap("Wardens");

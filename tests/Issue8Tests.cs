@@ -224,6 +224,8 @@ public class Issue8Tests
 		{
 			MetaAccountStore.Account account = run.Returning("Ann", "ann@example.com");
 			account.PlayerMeta.UnlockVanityCrystal(2);
+			foreach (FlowProgress flow in Enum.GetValues(typeof(FlowProgress)))
+				account.PlayerMeta.CompleteForcedFlowProgress(flow);
 			run.Server.PlatformManager.AddGameCode("WELCOME", new GameCodeCampaign { CampaignID = 1, PackDBID = 4 }, DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(1), 0);
 			run.StartApp();
 			Options();

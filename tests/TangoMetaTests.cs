@@ -53,7 +53,7 @@ public class TangoMetaTests
 		Run(new FMetaCommandGrantPlayerXp(150), Manager(playerMeta));
 		FPlayerMeta.OnLevel2 = null;
 		Assert.Equal(2, playerMeta.PlayerLevel);
-		Assert.Equal(150, playerMeta.NextLevelXp);
+		Assert.Equal(50, playerMeta.NextLevelXp);
 		Assert.Equal(1, hooked);
 		Run(new FMetaCommandGrantPlayerXp(100000), Manager(playerMeta));
 		Assert.Equal(4, playerMeta.PlayerLevel);
@@ -307,7 +307,7 @@ public class TangoMetaTests
 		FPlayerMeta loaded = FPlayerMeta.Load(playerMeta.SavePath);
 		File.Delete(playerMeta.SavePath);
 		Assert.Equal(FBinWriter.SerializeToBytes(playerMeta), FBinWriter.SerializeToBytes(loaded));
-		Assert.Equal(62, loaded.Gold);
+		Assert.Equal(new[] { 12, 3 }, new[] { loaded.Gold, loaded.CardsOwned("Scribe") });
 		Assert.Equal("ShadePortrait", loaded.CurrentAvatar);
 		Assert.Equal(new[] { "Salute" }, loaded.UnlockedTaunts);
 		Assert.Equal("Footman", loaded.SimDecks.GetDeck("Main").Cards.Single());

@@ -237,6 +237,8 @@ public class FPageQuest : FPageTabbed
 		}
 
 		CheckAndPlayNewQuestFXs();
+		// The server takes in the quests' progress; the cards then show the quests finished since ready to collect.
+		FApp.MetaManager.CallUpdateQuests((command, result) => { if (OnStage) RefreshQuestCards(); });
 		// Quests shown on this page stop counting as new. The same call is made on removal, so
 		// quests that arrive while the page is open are cleared as well.
 		FApp.MetaManager.CallSetQuestsNotNew(null);

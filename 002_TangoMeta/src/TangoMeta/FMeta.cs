@@ -273,6 +273,13 @@ namespace TangoMeta
 					loot.Add(new FMetaChangeAvatar { Verb = MetaChangeVerb.Unlock, AvatarName = entry.Name });
 					continue;
 				}
+				if (entry.Type == "StarterDeck")
+				{
+					FSimFaction faction = FSimFactionManager.GetFaction(entry.Name);
+					foreach (FSimProtoCard deckCard in FSimProtoCardManager.Cards.Where(c => c.UseableInPlayerDecks && faction != null && c.FactionID == faction.DBID))
+						loot.Add(new FMetaChangeCard { Verb = MetaChangeVerb.Increment, CardName = deckCard.Name, CardDBID = deckCard.DBID, Quantity = deckCard.DeckLimit });
+					continue;
+				}
 				List<FSimProtoCard> cards = entry.Cards();
 				FSimProtoCard card = cards.Count == 0 ? null : cards[random.RangeIntExclusive(0, cards.Count)];
 				if (card != null)

@@ -283,12 +283,17 @@ public partial class FPlayerMeta
 			NextLevelXp -= xp;
 	}
 
-	/// <summary>Sets the level and the XP still needed, and calls the level's hook when the level rises to 2-6.</summary>
+	/// <summary>
+	/// Sets the level and the XP still needed. A rise unlocks the features whose requirement the new level meets,
+	/// and calls the level's hook when the level rises to 2-6.
+	/// </summary>
 	public void SetPlayerLevelAndXP(int level, int xpToNextLevel)
 	{
 		bool levelUp = level > PlayerLevel;
 		PlayerLevel = level;
 		NextLevelXp = xpToNextLevel;
+		if (levelUp)
+			FMeta.CheckUnlocks(new FMetaRequirementData { PlayerMeta = this });
 		Action hook = level == 2 ? OnLevel2 : level == 3 ? OnLevel3 : level == 4 ? OnLevel4 : level == 5 ? OnLevel5 : level == 6 ? OnLevel6 : null;
 		if (levelUp && hook != null)
 			hook();
