@@ -238,20 +238,16 @@ public class Issue10Tests : IDisposable
 		}
 	}
 
-	/// <summary>The player may duel: a name, every feature and a full current deck on the account, then the hub again.</summary>
+	/// <summary>The player may duel: a name, every feature and, through the deck commands, a full current deck of the starter deck's cards; then the hub again.</summary>
 	void MakeDuellist()
 	{
 		Run(cb => FApp.MetaManager.CallGrantLevelUnlocks(cb));
-		Until(() => !FApp.MetaManager.Flush());
+		Run(cb => FApp.MetaManager.CallCreateDeck(new TangoSim.FSimDeck(Guid.NewGuid(), "Duel", 3), true, cb));
+		foreach (TangoSim.FSimProtoCard card in TangoSim.FSimProtoCardManager.Cards.Where(c => c.FactionID == 3 && c.UseableInPlayerDecks))
+			for (int i = 0; i < card.DeckLimit; i++)
+				Run(cb => FApp.MetaManager.CallAddCardToDeck(card.Name, "Duel", cb));
 		lock (mMetaServer.Store)
-		{
-			FPlayerMeta server = mMetaServer.Store.Get(FApp.MetaConnection.GetAccountId()).PlayerMeta;
-			server.UserName = "Hero";
-			TangoSim.FSimDeck deck = server.SimDecks.AddDeck(Guid.NewGuid(), "Duel", 1);
-			for (int i = 0; i < TangoSim.FSimDeck.cDefaultCardLimit; i++)
-				deck.AddCard("Footman");
-			server.SimDecks.CurrentDeckName = deck.Name;
-		}
+			mMetaServer.Store.Get(FApp.MetaConnection.GetAccountId()).PlayerMeta.UserName = "Hero";
 		Restart();
 	}
 
@@ -311,6 +307,18 @@ public class Issue10Tests : IDisposable
 			Assert.Equal(0, rival.Received.OfType<FGameServerMessageEndTurn>().Single().PlayerID);
 			rival.Connection.SendSimCommand(new TangoSim.FSimCommandEndTurn(1, Fix64.Zero));
 			Until(() => FApp.VisWorld.TurnPlayerID == 0);
+		}
+	}
+
+	[Fact]
+	public void WhenTheOtherPlayerLeavesTheDuelThePlayerIsToldAndGoesBackToTheHub()
+	{
+		using (Rival rival = StartDuel())
+		{
+			rival.Connection.Disconnect(true, true);
+			Until(() => Dialog("MP.OtherPlayerDisconnectedTitle") != null);
+			Tap("OkDialog.Button0");
+			Until(() => FApp.VisWorld == null && FApp.HUD.PageBlade.OnStage && FApp.HUD.PageMultiplayer.OnStage);
 		}
 	}
 

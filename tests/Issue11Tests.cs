@@ -190,7 +190,7 @@ public class Issue11Tests : IDisposable
 	{
 		Returning(cb => FApp.MetaManager.CallGrantLevelUnlocks(cb), cb => FApp.MetaManager.CallUpdateQuests(cb),
 			cb => FApp.MetaManager.CallCheatQuest("FirstSteps", cb, false),
-			cb => FApp.MetaManager.CallEndGame(new FGameEndData { WinningPlayerID = 1, LevelMode = "Campaign", LevelGroup = "CouncilCampaign", LevelName = "MapStoryFTUE001" }, 0, cb));
+			cb => FApp.MetaManager.CallEndGame(new FGameEndData { WinningPlayerID = 1, LevelMode = "Campaign", LevelGroup = "FTUECampaign", LevelName = "MapStoryFTUE001" }, 0, cb));
 		Assert.Equal("3", Text("PageBlade.DailyQuests.New.Text"));
 		if (!FApp.HUD.PageQuest.OnStage)
 			Tap("PageBlade.DailyQuests.Button");

@@ -241,11 +241,11 @@ public class Issue13Tests
 		using (SocialApp app = new SocialApp("Ann"))
 		using (SecondPlayer bob = new SecondPlayer(app.Server.Port, "Bob"))
 		{
-			FSimDeck deck = new FSimDeck(Guid.NewGuid(), "Wardens", 1);
-			for (int i = 0; i < FSimDeck.cDefaultCardLimit; i++)
-				deck.AddCard("Footman");
-			FApp.PlayerMeta.SimDecks.Decks.Add(deck);
-			FApp.PlayerMeta.SimDecks.CurrentDeckName = deck.Name;
+			FApp.MetaManager.CallCreateDeck(new FSimDeck(Guid.NewGuid(), "Council", 3), true);
+			foreach (FSimProtoCard card in FSimProtoCardManager.Cards.Where(c => c.FactionID == 3 && c.UseableInPlayerDecks))
+				for (int i = 0; i < card.DeckLimit; i++)
+					FApp.MetaManager.CallAddCardToDeck(card.Name, "Council");
+			SocialApp.Until(() => app.Account.PlayerMeta.GetCurrentSimDeck() != null && app.Account.PlayerMeta.GetCurrentSimDeck().GetIsDeckFull());
 			FoundWithMembers(cGuildChatTab, bob);
 
 			SocialApp.Tap("Button.Guild.RequestHostFriendlyGame");
@@ -253,7 +253,7 @@ public class Issue13Tests
 			SocialApp.Until(() => FApp.ServerGameManager.CurrentState == GameServerState.HostingFriendlyGame && SocialApp.TextsUnder(cChatLines).Contains("You are hosting a friendly match."));
 			bob.Send(new RequestAcceptFriendlyGame { DocID = hosted.DocID, GuestSUID = bob.AccountId });
 			Assert.Equal(bob.AccountId, bob.Next<PushFriendlyGameRequestUpdate>(p => p.Status == eFriendlyGameRequestStatus.Accepted).FriendlyGame.GuestSUID);
-			SocialApp.Until(() => FApp.ServerGameManager.CurrentState == GameServerState.Matchmaking && FApp.ServerGameManager.CommittedDeckName == "Wardens");
+			SocialApp.Until(() => FApp.ServerGameManager.CurrentState == GameServerState.Matchmaking && FApp.ServerGameManager.CommittedDeckName == "Council");
 
 			// Bob hosts and Ann accepts from guild chat.
 			FApp.ServerGameManager.Cancel();

@@ -6,7 +6,7 @@ using UnityEngine;
 /// <summary>
 /// The match screen's layout and its running part: the end-turn button, the turn timer, the control
 /// player's hand, the player status, the history log and the speech bubbles (dynamic hints among them).
-/// While on stage it ticks FApp.VisWorld.
+/// While on stage it ticks FApp.VisWorld; the back key asks whether to leave the match.
 /// </summary>
 public partial class FPageVisWorld
 {
@@ -88,6 +88,16 @@ public partial class FPageVisWorld
 		if (mTurnTimer.OnStage)
 			mTurnTimer.Update();
 		ShowNextBubble();
+	}
+
+	/// <summary>The back key asks whether to leave the match; leaving ends it and the hub comes back.</summary>
+	public override bool HandleInput()
+	{
+		if (!Input.GetKeyDown(KeyCode.Escape))
+			return false;
+		FApp.HUD.OpenYesNoDialog(FLoc.GetString("VisWorld.Leave.Title"), FLoc.GetString("VisWorld.Leave.Details"), FLoc.GetString("YesButton"), FApp.QuitGame,
+			FLoc.GetString("NoButton"), null, null, null, TransitionStyles.Fade, FPageOkDialog.AndroidBackButtonType.Button1);
+		return true;
 	}
 
 	/// <summary>A new turn: the notice on the control player's turn, the hint dismissal when it is over.</summary>

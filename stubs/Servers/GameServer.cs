@@ -1,10 +1,11 @@
 // Stand-in for the game server (FServerGameManager's and FSimGameConnection's far end): TCP on 127.0.0.1 at a
 // port from a setting (TANGO_GAME_PORT), framed as FSimGameConnection frames. On a request line it finds
 // games: matchmaking pairs players in the order they come, a host gets a game of its own that others join by
-// its id (or, listed, without it); while waiting, each player hears how many players are online, and once
-// the game has two it hears the game is found. On a match line it answers a connect with the player's seat
-// (a client coming back gets its seat again; an unknown client is turned away), starts play once both seats
-// are ready, answers pings and passes everything else, leaving included, on to the other seat.
+// its id (or, listed, without it), and an unlisted one is played against a plain AI seat, which is ready at
+// once and only ends its turns; while waiting, each player hears how many players are online, and once the
+// game has two it hears the game is found. On a match line it answers a connect with the player's seat (a
+// client coming back gets its seat again; an unknown client is turned away), starts play once both seats are
+// ready, answers pings and passes everything else, leaving included, on to the other seat.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -21,10 +22,11 @@ namespace TangoServers
 		const int cBoardWidth = 8;
 		const int cBoardHeight = 8;
 		const int cTurnSeconds = 30;
+		const string cAIName = "AI";
 		/// <summary>The maps a game on the server-chosen map ("Random") is played on.</summary>
 		static readonly string[] cDuelMaps = { "MapArena01", "MapArena02" };
 
-		/// <summary>A player in a game: the request line while it waits, the match line once it plays.</summary>
+		/// <summary>A player in a game: the request line while it waits, the match line once it plays (the AI's seat has neither).</summary>
 		class Seat
 		{
 			public Game Game;
@@ -33,6 +35,7 @@ namespace TangoServers
 			public Stream Line;
 			public Stream Match;
 			public bool Ready;
+			public bool IsAI;
 		}
 
 		/// <summary>A game: two seats, the map and whether a host made it (and listed it).</summary>
@@ -124,12 +127,19 @@ namespace TangoServers
 						{
 							seat.Ready = true;
 							if (seat.Game.Seats.All(s => s.Ready))
-								foreach (Seat other in seat.Game.Seats)
+								foreach (Seat other in seat.Game.Seats.Where(s => !s.IsAI))
 									Send(other.Match, message);
 						}
 						else if (seat != null && seat.Match == stream)
+						{
 							foreach (Seat other in seat.Game.Seats.Where(s => s != seat && s.Match != null))
 								Send(other.Match, message);
+							// The AI seat ends its turn as soon as it has it.
+							Seat ai = seat.Game.Seats.FirstOrDefault(s => s.IsAI);
+							FGameServerMessageEndTurn endTurn = message as FGameServerMessageEndTurn;
+							if (ai != null && endTurn != null && (endTurn.PlayerID + 1) % seat.Game.Seats.Count == ai.Index)
+								Send(stream, new FGameServerMessageEndTurn { PlayerID = ai.Index });
+						}
 					}
 				}
 			}
@@ -171,6 +181,8 @@ namespace TangoServers
 			Seat seat = new Seat { Game = game, Index = game.Seats.Count, PlayerName = request.PlayerName, Line = line };
 			game.Seats.Add(seat);
 			mSeats[request.ClientGuid] = seat;
+			if (game.Hosted && !game.Listed)
+				game.Seats.Add(new Seat { Game = game, Index = 1, PlayerName = cAIName, Ready = true, IsAI = true });
 			if (game.Seats.Count == 2)
 			{
 				mOpenGames.Remove(game);

@@ -122,7 +122,7 @@ public partial class FApp
 		HUD.PushPage(PageVisWorld);
 	}
 
-	/// <summary>Leaves the match: its connection, world and page go and the hub comes back.</summary>
+	/// <summary>Leaves the match: its connection, world and page go and the hub comes back, on the page of its tab.</summary>
 	public static void QuitGame()
 	{
 		GameObject helper = GameObject.Find("zzzConnectionHelper");
@@ -132,8 +132,11 @@ public partial class FApp
 		DestroySimWorld();
 		HUD.RemovePage(HUD.PageVSIntro);
 		IsStartingGame = false;
+		FUIPage modePage = HUD.PageBlade.GetCurrentModePage();
 		if (!HUD.PageBlade.OnStage)
 			HUD.PushPage(HUD.PageBlade);
+		else if (modePage != null && !modePage.OnStage)
+			HUD.PageBlade.SetMode(HUD.PageBlade.Mode, true);
 	}
 
 	/// <summary>Drops the match's view (and with removePage its page); its sim world stays until DestroySimWorld.</summary>

@@ -44,6 +44,7 @@ public partial class FHUD
 			PushPageUnder(page, top, layout);
 			return;
 		}
+		StopLeaving(page);
 		if (layout)
 			page.LayoutPage();
 		page.SetParent(Futile.Stage);
@@ -61,6 +62,7 @@ public partial class FHUD
 			PushPage(page, layout);
 			return;
 		}
+		StopLeaving(page);
 		if (layout)
 			page.LayoutPage();
 		page.SetParent(Futile.Stage);
@@ -77,6 +79,15 @@ public partial class FHUD
 			page.TransitionOut();
 		else
 			RemovePage(page);
+	}
+
+	/// <summary>A page pushed again while it is still going out leaves now, so it comes in again instead of leaving when that transition ends.</summary>
+	static void StopLeaving(FUIPage page)
+	{
+		if (!page.OnStage || !page.TransitionOutInProgress)
+			return;
+		page.StopAllTransitions();
+		page.Unparent();
 	}
 
 	/// <summary>Takes a page off the stage at once.</summary>

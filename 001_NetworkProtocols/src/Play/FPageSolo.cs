@@ -125,6 +125,12 @@ public class FPageSolo : FPageGameMode
 		doneAction();
 	}
 
+	/// <summary>The chosen level.</summary>
+	public override string GetResolvedMapName() { return SelectedMapName; }
+
+	/// <summary>A level against the AI needs no deck: only no other server game under way.</summary>
+	protected override bool IsOkToStart(bool showDialog) { return !IsMatchmaking(true); }
+
 	/// <summary>Plays the chosen level against the AI: here with an embedded meta server, else on the game server.</summary>
 	public void HandlePlayEvent()
 	{

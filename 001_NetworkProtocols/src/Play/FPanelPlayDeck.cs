@@ -5,7 +5,8 @@ using UnityEngine;
 
 /// <summary>
 /// The deck to play with and the Play button, on the home and solo pages: the current deck (tap or the
-/// deck button: pick another), Play (or Cancel while matchmaking) and the duel chest's progress.
+/// deck button: pick another), Play (on the home page only with a deck; Cancel while matchmaking) and the duel
+/// chest's progress.
 /// </summary>
 public class FPanelPlayDeck : FNode
 {
@@ -17,6 +18,7 @@ public class FPanelPlayDeck : FNode
 	protected FUIButton mDuelChestButton;
 	protected FPageDeckPicker mDeckPicker;
 	protected bool mLocked;
+	protected bool mDeckRequired;
 	protected event Action mDeckChangedEvent;
 	protected event Action mPlayEvent;
 	protected event Action mPlayDisabledEvent;
@@ -24,6 +26,7 @@ public class FPanelPlayDeck : FNode
 
 	public FPanelPlayDeck(string name, bool homePage, string frameSprite) : base(name)
 	{
+		mDeckRequired = homePage;
 		mFrame = new FSlicedSprite(name + ".Frame", frameSprite);
 		mFrame.SetParent(this);
 		mSelectDeckEntry = new FDeckPickerEntry2(name + ".SelectDeckEntry", (collider, valid) => OpenDeckPicker());
@@ -119,7 +122,7 @@ public class FPanelPlayDeck : FNode
 			if (mPlayDisabledEvent != null)
 				mPlayDisabledEvent();
 		}
-		else if (mSelectDeckEntry.Deck == null)
+		else if (mSelectDeckEntry.Deck == null && mDeckRequired)
 			FApp.HUD.PageGenericError.TurnOnError(FLoc.GetString("DeckPicker.InvalidDeck"), true, 2f);
 		else if (mPlayEvent != null)
 			mPlayEvent();

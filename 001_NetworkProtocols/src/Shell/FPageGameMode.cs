@@ -43,7 +43,7 @@ public class FPageGameMode : FPageTabbed
 	protected void FinishLayoutContentNode() { mWholeNode.MarkDirtyRecursive(); }
 
 	/// <summary>The map the next game is played on.</summary>
-	public string GetResolvedMapName() { return mSkirmishMapName; }
+	public virtual string GetResolvedMapName() { return mSkirmishMapName; }
 
 	public string GetSkirmishMapVisibleName() { return FLoc.GetString("Map." + GetResolvedMapName()); }
 

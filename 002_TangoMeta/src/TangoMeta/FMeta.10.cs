@@ -154,6 +154,7 @@ namespace TangoMeta
 		}
 
 		public FMetaProtoLevelGroup GetCampaignGroup(string name) { return mCampaigns.FirstOrDefault(g => g.Name == name); }
+		public List<FMetaProtoLevelGroup> Campaigns { get { return mCampaigns; } }
 		public FMetaProtoLevelGroup GetChallengeGroup(string name) { return mChallenges.FirstOrDefault(g => g.Name == name); }
 	}
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using TangoMeta.Messages;
 
 namespace TangoMeta
@@ -65,7 +66,7 @@ namespace TangoMeta
 
 	/// <summary>
 	/// Starts a session: the server answers with the player's whole state, making a new profile under the
-	/// nickname when the account has none yet, with the player features whose requirements it meets unlocked, and
+	/// nickname (the first level of each campaign open to play) when the account has none yet, with the player features whose requirements it meets unlocked, and
 	/// marking it registered once a session signs in with an e-mail address. Server only, and sent whatever the
 	/// connection's state.
 	/// </summary>
@@ -96,6 +97,9 @@ namespace TangoMeta
 			{
 				playerMeta = new FPlayerMeta { UserName = Nickname };
 				metaManager.SetPlayerMeta(playerMeta, true);
+				// A new player may play the first level of each campaign.
+				foreach (FMetaProtoLevelGroup campaign in FMeta.LevelDefManager.Campaigns.Where(c => c.LevelSets.Count > 0))
+					playerMeta.UnlockCampaignLevel(campaign.Name, campaign.LevelSets[0].Name, 0);
 			}
 			FTangoSession session = metaManager.GetSession();
 			if (session != null && (session.SessionAuthSystem & (AuthSystem.HackMeta | AuthSystem.Serenity)) != 0)
