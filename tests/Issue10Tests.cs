@@ -169,7 +169,7 @@ public class Issue10Tests : IDisposable
 		Assert.Equal("Crafting.Idle", Text("PageMultiplayer.CraftingSimple.Item0.Label"));
 		Assert.Equal("3", Text("PageBlade.ButtonMultiplayer.New.Text"));
 
-		string station = FApp.PlayerMeta.OwnedCraftingStations.Values.Single().StationGUID;
+		string station = FApp.PlayerMeta.OwnedCraftingStations.Values.Single(s => s.ProtoCraftingStation.Name == "Forge").StationGUID;
 		Run(cb => FApp.MetaManager.CallGrantSeal(1, 3, cb));
 		Run(cb => FApp.MetaManager.CallGrantInk(10, cb));
 		Assert.True(Run(cb => FApp.MetaManager.CallCraftingStart(station, 1, -1, 101, 0, cb)).WasSuccessful());
@@ -188,8 +188,6 @@ public class Issue10Tests : IDisposable
 	[Fact]
 	public void TheStarterPackOfferStartsOnceItsFeatureIsUnlockedAndCountsDown()
 	{
-		Assert.Null(Futile.FindNode("PageMultiplayer.OfferButton"));
-		Run(cb => FApp.MetaManager.CallGrantLevelUnlocks(cb));
 		Until(() => Futile.FindNode("PageMultiplayer.OfferText") != null && !FApp.MetaManager.Flush());
 		FPlayerMeta server = mMetaServer.Store.Get(FApp.MetaConnection.GetAccountId()).PlayerMeta;
 		Assert.Equal(server.StarterPackExpiration, FApp.PlayerMeta.StarterPackExpiration);

@@ -229,7 +229,7 @@ sealed class SocialApp : IDisposable
 public class Issue12Tests
 {
 	/// <summary>The friend the app's player makes: the second player asks by name and the app's player accepts.</summary>
-	static void Befriend(SocialApp app, SecondPlayer other)
+	internal static void Befriend(SocialApp app, SecondPlayer other)
 	{
 		other.Send(new RequestCreateFriendRequestByName { PlayerName = app.FullName });
 		SocialApp.Until(() => FApp.SocialManager.HasFriendRequests);

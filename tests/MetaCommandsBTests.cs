@@ -217,7 +217,7 @@ public class MetaCommandsBTests
 		Run(new FMetaCommandGrantPlayerLevel(3, true));
 		Run(new FMetaCommandClearPacks());
 		Run(new FMetaCommandGrantCouncilDeck());
-		Assert.Equal(new[] { 3, 4, 2, 2, 2, 3, 1 }, new[] { mClient.Cards["Archer"], mClient.Seals[1], mClient.Eggs[2], mClient.Shards["Shade"], mClient.OwnedCraftingStations.Count, mClient.PlayerLevel, mClient.NextLevelXp });
+		Assert.Equal(new[] { 3, 4, 2, 2, 3, 3, 1 }, new[] { mClient.Cards["Archer"], mClient.Seals[1], mClient.Eggs[2], mClient.Shards["Shade"], mClient.OwnedCraftingStations.Count, mClient.PlayerLevel, mClient.NextLevelXp });
 		Assert.Equal(FSimProtoCardManager.Cards.Where(c => c.UseableInPlayerDecks && c.FactionID == 3).Select(c => c.Name), mClient.SimDecks.GetDeck("Council").Cards);
 		Assert.True(mClient.HasLootedCouncilStarterDeck && (mClient.UnlockedPlayerFeatures & PlayerFeatures.WardensCampaign) != 0);
 		Assert.Empty(mClient.Packs);

@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Xml;
+using TangoMeta;
 
 namespace TangoSim
 {
@@ -41,6 +43,14 @@ namespace TangoSim
 		static readonly Dictionary<string, FSimProtoUnit> sProtoUnits = new Dictionary<string, FSimProtoUnit>();
 
 		public static void Add(FSimProtoUnit protoUnit) { sProtoUnits[protoUnit.Name] = protoUnit; }
+
+		/// <summary>The units a card summons (Units.xml): each one's name, hit points and damage.</summary>
+		public static bool LoadXml(XmlElement root)
+		{
+			foreach (XmlElement e in FMeta.Elements(root, "Unit"))
+				Add(new FSimProtoUnit(e.GetAttrib("Name")) { BaseHitpoints = e.GetAttrib("Hitpoints", 0), BaseDamage = e.GetAttrib("Damage", 0) });
+			return sProtoUnits.Count > 0;
+		}
 
 		public static FSimProtoUnit GetProtoUnit(string name)
 		{

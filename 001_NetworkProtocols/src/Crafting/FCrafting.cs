@@ -75,12 +75,18 @@ public class FPageCrafting : FPageShell
 		Refresh();
 	}
 
+	/// <summary>The first time the page opens, the random-crafting teaching hands out its gems and ink.</summary>
 	public override void HandleAddedToStage()
 	{
 		base.HandleAddedToStage();
 		mHeadmaster.Visible = true;
 		LayoutPage();
 		TransitionIn();
+		if (FApp.PlayerMeta == null)
+			return;
+		foreach (KeyValuePair<ResourceType, int> resource in FMeta.GameVariables.TeachingResources)
+			if (!(resource.Key == ResourceType.Gems ? FApp.PlayerMeta.HasLootedRandomCraftingGems : FApp.PlayerMeta.HasLootedRandomCraftingInk))
+				FApp.MetaManager.CallCollectTeachingResource(resource.Key, resource.Value, null);
 	}
 
 	protected override void HandleUpdate()

@@ -45,8 +45,9 @@ namespace TangoMeta
 				FSimFactionManager.LoadXml, FSimProtoCardManager.LoadXml, FMetaProtoPackManager.LoadXml, LootTableManager.LoadXml,
 				CraftingManager.LoadXml, MetaCardManager.LoadXml, QuestManager.LoadXml, AvatarManager.LoadXml, TauntManager.LoadXml,
 				PlayerLevelManager.LoadXml, PlayerFeatureManager.LoadXml, GameVariables.LoadXml, RewardChestManager.LoadXml, MetaCardManager.LoadVanityXml, LevelDefManager.LoadXml,
+				FSimProtoUnitManager.LoadXml,
 			};
-			string[] files = { "Factions", "Cards", "Packs", "LootTables", "Crafting", "RewardCards", "Quests", "Avatars", "Taunts", "PlayerLevels", "PlayerFeatures", "GameVariables", "RewardChests", "VanityCards", "Levels" };
+			string[] files = { "Factions", "Cards", "Packs", "LootTables", "Crafting", "RewardCards", "Quests", "Avatars", "Taunts", "PlayerLevels", "PlayerFeatures", "GameVariables", "RewardChests", "VanityCards", "Levels", "Units" };
 			bool success = true;
 			for (int i = 0; i < files.Length; ++i)
 			{
@@ -271,6 +272,23 @@ namespace TangoMeta
 				if (entry.Type == "Avatar")
 				{
 					loot.Add(new FMetaChangeAvatar { Verb = MetaChangeVerb.Unlock, AvatarName = entry.Name });
+					continue;
+				}
+				if (entry.Type == "CraftingStation")
+				{
+					FProtoCraftingStation station = FMeta.CraftingManager.GetProtoCraftingStation(entry.Name);
+					byte[] guid = new byte[16];
+					for (int i = 0; i < guid.Length; ++i)
+						guid[i] = (byte)random.RangeIntExclusive(0, 256);
+					if (station != null)
+						loot.Add(new FMetaChangeCraftingStation { Verb = MetaChangeVerb.Create, CraftingStationDBID = station.DBID, Guid = new Guid(guid), Quantity = 1 });
+					continue;
+				}
+				if (entry.Type == "VanityCrystal")
+				{
+					FMetaProtoVanityCrystal crystal = FMeta.VanityManager.VanityCrystalList.FirstOrDefault(c => c.Name == entry.Name);
+					if (crystal != null)
+						loot.Add(new FMetaChangeVanityCrystal { Verb = MetaChangeVerb.Unlock, VanityCrystalDBID = crystal.DBID });
 					continue;
 				}
 				if (entry.Type == "StarterDeck")
