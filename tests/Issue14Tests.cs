@@ -193,12 +193,11 @@ public class Issue14Tests
 			Assert.Equal(new[] { FConsoleHistoryItem.cColorCommand, FConsoleHistoryItem.cColorOutput, FConsoleHistoryItem.cColorCommand, FConsoleHistoryItem.cColorWarning, FConsoleHistoryItem.cColorError },
 				lines.Select(line => line.Color));
 
-			FPanelConsole console = (FPanelConsole)Futile.FindNode("PanelConsole");
 			FTextEntry entry = (FTextEntry)Futile.FindNode("PanelConsoleCommandLineEntry");
-			console.SelectPreviousCommand();
-			console.SelectPreviousCommand();
+			Tap("PanelConsole.PrevCommandButton");
+			Tap("PanelConsole.PrevCommandButton");
 			Assert.Equal("flow storeannounce", entry.Text);
-			console.SelectNextCommand();
+			Tap("PanelConsole.NextCommandButton");
 			Assert.Equal("cheatquest FirstSteps", entry.Text);
 			Input.PressKey(KeyCode.Escape);
 			Frames(1);

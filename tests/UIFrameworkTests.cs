@@ -21,7 +21,7 @@ public class UIFrameworkTests
 		int runs = 0;
 		FUIButton button = FUI.Buttons.AllocateStandardButton("Ok", (b, touch) => runs++);
 		button.SetParent(page);
-		button.DockInside(page, FNode.InnerDock.BottomRight, new Vector2(200f, 100f), 20f, 20f);
+		button.DockInside(page, FNode.InnerDock.BottomRight, new Vector2(200f, 100f), -20f, 20f);
 		page.SetParent(Futile.Stage);
 		try
 		{
@@ -75,7 +75,7 @@ public class UIFrameworkTests
 		parent.SetExtents(-200f, -100f, 400f, 200f);
 		FNode corner = new FNode("Corner");
 		corner.SetParent(parent);
-		corner.DockInside(parent, FNode.InnerDock.NorthWest, new Vector2(40f, 20f), 10f, 10f);
+		corner.DockInside(parent, FNode.InnerDock.NorthWest, new Vector2(40f, 20f), 10f, -10f);
 		Assert.Equal(new Rect(-190f, 70f, 40f, 20f), corner.Extents);
 		corner.DockInside(parent, FNode.InnerDock.Center, 40f, 20f, 5f, -5f);
 		Assert.Equal(new Rect(-15f, -15f, 40f, 20f), corner.Extents);

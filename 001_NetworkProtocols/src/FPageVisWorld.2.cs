@@ -55,7 +55,7 @@ public partial class FPageVisWorld
 
 	public override void LayoutPage()
 	{
-		mTurnButton.DockInside(this, InnerDock.Right, new Vector2(240f, 120f), 32f, 0f);
+		mTurnButton.DockInside(this, InnerDock.Right, new Vector2(240f, 120f), -32f, 0f);
 		mTurnTimer.DockOutside(mTurnButton, OuterDock.Left, new Vector2(48f, Futile.Screen.Height / 2f));
 		mTurnTimer.Layout();
 		mSelfPlayerHand.DockInside(this, InnerDock.Bottom, new Vector2(Futile.Screen.Width, cHandHeight));

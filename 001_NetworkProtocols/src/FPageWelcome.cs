@@ -526,6 +526,7 @@ public class FPageWelcome : FUIPage
 			AnalyticsHelper.CreateAndSendAnalyticsFactTangoClientTechEvent(FApp.MetaManager, "HandleNicknameResult", TangoMeta.NicknameResultStatus.Success.ToString());
 			if (FApp.PlayerMeta != null)
 				FApp.PlayerMeta.SetUserName(resultData.SuggestedName);
+			FApp.HUD.PageBlade.ResourceNode.HandleNameChanged();
 
 			// unsubscribe now
 			FMetaManagerClient.PlayerMetaStateReceivedEvent -= OnUsernameSuccess;

@@ -129,8 +129,12 @@ public abstract class FMetaChange : IBinReadWrite
 }
 
 public class FMetaChangeNumNewCards : FMetaChange { public int Value { get; set; } }
-public class FMetaChangeAvatar : FMetaChange { public string AvatarName { get; set; } }
-public class FMetaChangeVanityCrystal : FMetaChange { public int VanityCrystalDBID { get; set; } }
+public class FMetaChangeAvatar : FMetaChange { public string AvatarName { get; set; } public override string GetLootString() { return AvatarName; } }
+public class FMetaChangeVanityCrystal : FMetaChange
+{
+	public int VanityCrystalDBID { get; set; }
+	public override string GetLootString() { FMetaProtoVanityCrystal crystal = FMeta.VanityManager.GetProtoVanityCrystal(VanityCrystalDBID); return crystal != null ? crystal.Name : base.GetLootString(); }
+}
 public class FMetaChangeVanityOptionOwned : FMetaChange { public int VanityDBID { get; set; } }
 public class FMetaChangeTaunt : FMetaChange { public string TauntName { get; set; } }
 public class FMetaChangeCardEarned : FMetaChange { public int CardDBID { get; set; } }

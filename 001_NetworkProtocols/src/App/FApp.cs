@@ -41,6 +41,7 @@ public partial class FApp : MonoBehaviour
 		MetaManager.PlayerMetaSet += playerMeta => PlayerMeta = playerMeta;
 		PlayerMeta = null;
 		InitComplete = false;
+		IsStartingGame = false;
 		AuthManager = new FAuthManager(MetaConnection, PlayerData.GetUniqueIdentifier());
 		AuthManager.LogOutResultEvent += OnLogOutResult;
 		RouterManager = new FRouterManager();

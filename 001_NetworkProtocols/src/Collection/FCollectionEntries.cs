@@ -58,7 +58,7 @@ public class FCollectionSelectorEntry : FUIScrollListItem
 		base.SelfResizeExtents();
 		mPoster.ExpandToFill(this);
 		mCollider.ExpandToFill(this);
-		mTitle.DockInside(this, InnerDock.Top, new Vector2(Size.x, 56f), 0f, 16f);
+		mTitle.DockInside(this, InnerDock.Top, new Vector2(Size.x, 56f), 0f, -16f);
 		mStatus.DockInside(this, InnerDock.Bottom, new Vector2(Size.x, 40f), 0f, 16f);
 	}
 }
@@ -121,7 +121,7 @@ public class FDeckPickerEntry2 : FUIScrollListItem
 		base.SelfResizeExtents();
 		mBackground.ExpandToFill(this);
 		mCollider.ExpandToFill(this);
-		mTitle.DockInside(this, InnerDock.Top, new Vector2(Size.x, 48f), 0f, 16f);
+		mTitle.DockInside(this, InnerDock.Top, new Vector2(Size.x, 48f), 0f, -16f);
 		mDetails.DockInside(this, InnerDock.Bottom, new Vector2(Size.x, 40f), 0f, 16f);
 	}
 }

@@ -83,12 +83,12 @@ public class FPageDeckBuilder : FPageTabbed
 		mTitleBar.Layout(new Vector2(size.x, FUITitleBar.cDefaultHeight));
 		mTitleBar.DockInside(mDialog, InnerDock.Top, size.x, FUITitleBar.cDefaultHeight);
 		mBackButton.DockInside(mDialog, InnerDock.BottomLeft, FUIButton.DefaultSize, 16f, 16f);
-		mSuggestButton.DockInside(mDialog, InnerDock.BottomRight, FUIButton.DefaultSize, 16f, 16f);
+		mSuggestButton.DockInside(mDialog, InnerDock.BottomRight, FUIButton.DefaultSize, -16f, 16f);
 		mCountLabel.DockInside(mDialog, InnerDock.Bottom, 400f, 64f, 0f, 32f);
 		Vector2 listSize = new Vector2(size.x / 2f - 32f, size.y - FUITitleBar.cDefaultHeight - FUIButton.DefaultSize.y - 64f);
 		mDeckList.DockInside(mDialog, InnerDock.Left, listSize, 16f, 0f);
 		mDeckList.UpdateSizes(listSize, new Vector2(listSize.x, 64f), Vector2.zero);
-		mInventoryList.DockInside(mDialog, InnerDock.Right, listSize, 16f, 0f);
+		mInventoryList.DockInside(mDialog, InnerDock.Right, listSize, -16f, 0f);
 		mInventoryList.UpdateSizes(listSize, new Vector2(listSize.x / 3f, listSize.x / 3f * 1.4f), Vector2.zero);
 	}
 

@@ -150,7 +150,7 @@ public class FPanelCraftingSimple : FNode
 	public void Layout(Vector2 size)
 	{
 		mBackground.ExpandToFill(this);
-		mTitle.DockInside(this, InnerDock.Top, new Vector2(size.x, 56f), 0f, 16f);
+		mTitle.DockInside(this, InnerDock.Top, new Vector2(size.x, 56f), 0f, -16f);
 		for (int i = 0; i < mItems.Length; i++)
 			mItems[i].DockInside(this, InnerDock.Center, new Vector2(size.x - 32f, (size.y - 88f) / mItems.Length), 0f, -36f);
 	}

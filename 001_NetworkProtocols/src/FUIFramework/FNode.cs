@@ -245,16 +245,13 @@ public class FNode
 		mFillSource = null;
 	}
 
-	/// <summary>
-	/// Places the node inside another node's rectangle: a side dock touches that side, and a positive offset
-	/// moves it inwards; on a centred axis the offset moves it right / up.
-	/// </summary>
+	/// <summary>Places the node inside another node's rectangle: a side dock touches that side; the offset then moves it (x right, y up).</summary>
 	public void DockInside(FNode node, InnerDock dock, Vector2 size, float x = 0f, float y = 0f)
 	{
 		StopFilling();
 		Rect r = node.RectIn(mParent ?? node);
 		int col = (int)dock % 3 - 1, row = (int)dock / 3 - 1;
-		Vector2 center = r.center + new Vector2(col * (r.width - size.x) / 2f + (col == 0 ? x : -col * x), row * (r.height - size.y) / 2f + (row == 0 ? y : -row * y));
+		Vector2 center = r.center + new Vector2(col * (r.width - size.x) / 2f + x, row * (r.height - size.y) / 2f + y);
 		Place(center, size);
 	}
 
@@ -262,10 +259,7 @@ public class FNode
 	public void DockInside(FNode node, InnerDock dock, Vector2 size, Vector2 offset) { DockInside(node, dock, size, offset.x, offset.y); }
 	public void DockInside(FNode node, InnerDock dock, float width, float height, float x = 0f, float y = 0f) { DockInside(node, dock, new Vector2(width, height), x, y); }
 
-	/// <summary>
-	/// Places the node outside another node's rectangle on one side; a positive offset across that side moves
-	/// it further away, the offset along the side works as in DockInside.
-	/// </summary>
+	/// <summary>Places the node outside another node's rectangle on one side; the offset then moves it (x right, y up), as in DockInside.</summary>
 	public void DockOutside(FNode node, OuterDock dock, Vector2 size, float x = 0f, float y = 0f)
 	{
 		StopFilling();
@@ -274,9 +268,9 @@ public class FNode
 		int sign = side % 2 == 0 ? -1 : 1;
 		Vector2 center;
 		if (side < 2)
-			center = new Vector2(r.center.x + sign * ((r.width + size.x) / 2f + x), r.center.y + along * (r.height - size.y) / 2f + (along == 0 ? y : -along * y));
+			center = new Vector2(r.center.x + sign * (r.width + size.x) / 2f + x, r.center.y + along * (r.height - size.y) / 2f + y);
 		else
-			center = new Vector2(r.center.x + along * (r.width - size.x) / 2f + (along == 0 ? x : -along * x), r.center.y + sign * ((r.height + size.y) / 2f + y));
+			center = new Vector2(r.center.x + along * (r.width - size.x) / 2f + x, r.center.y + sign * (r.height + size.y) / 2f + y);
 		Place(center, size);
 	}
 

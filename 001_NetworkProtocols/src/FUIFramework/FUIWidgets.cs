@@ -232,7 +232,7 @@ public class FTextEntry : FNode
 	}
 }
 
-/// <summary>Lays out its children one after another (StackChild) with a margin between them.</summary>
+/// <summary>Lays out its children one after another (StackChild) with a margin between them: in a row for the horizontal modes (DownLeft too, left to right), else in a column.</summary>
 public class FNodeStack : FNode
 {
 	public enum Modes { Horizontal, Hbox, Vertical, Vbox, DownLeft, SideTop, RightToLeft, BottomToTopButtonsAtBottom, Even }
@@ -273,7 +273,7 @@ public class FNodeStack : FNode
 		Restack();
 	}
 
-	bool Horizontal { get { return mMode == Modes.Horizontal || mMode == Modes.Hbox || mMode == Modes.RightToLeft; } }
+	bool Horizontal { get { return mMode == Modes.Horizontal || mMode == Modes.Hbox || mMode == Modes.RightToLeft || mMode == Modes.DownLeft; } }
 
 	/// <summary>Places the children along the stack's axis and sizes the stack around them, keeping its centre.</summary>
 	void Restack()
@@ -288,7 +288,7 @@ public class FNodeStack : FNode
 		Vector2 size = horizontal ? new Vector2(length, across) : new Vector2(across, length);
 		Vector2 center = Extents.center;
 		SetExtents(center.x - size.x / 2f, center.y - size.y / 2f, size.x, size.y);
-		float sign = mMode == Modes.RightToLeft || mMode == Modes.Vertical || mMode == Modes.Vbox || mMode == Modes.DownLeft || mMode == Modes.SideTop || mMode == Modes.Even ? -1f : 1f;
+		float sign = mMode == Modes.RightToLeft || mMode == Modes.Vertical || mMode == Modes.Vbox || mMode == Modes.SideTop || mMode == Modes.Even ? -1f : 1f;
 		float at = -length / 2f;
 		for (int i = 0; i < mStacked.Count; i++)
 		{

@@ -40,7 +40,7 @@ public class FPageGenericError : FUIPage
 	public override void LayoutPage()
 	{
 		base.LayoutPage();
-		mBackground.DockInside(this, InnerDock.Top, new Vector2(Futile.Screen.Width * 0.6f, 128f), 0f, 64f);
+		mBackground.DockInside(this, InnerDock.Top, new Vector2(Futile.Screen.Width * 0.6f, 128f), 0f, -64f);
 		mLabel.ExpandToFill(mBackground, 32f, 8f);
 		mLabel.ClipWidth = mLabel.Size.x;
 	}

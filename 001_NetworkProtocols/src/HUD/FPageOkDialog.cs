@@ -239,15 +239,15 @@ public class FPageOkDialog : FUIPage
 		mBackground.ExpandToFill(mDialog);
 		mDialogCollider.ExpandToFill(mDialog);
 		Vector2 titleSize = new Vector2(mSize.x - mMargin * 2f, FUITitleBar.cDefaultHeight);
-		mTitleBackground.DockInside(mDialog, InnerDock.Top, titleSize, 0f, mMargin);
-		mTitle.DockInside(mDialog, InnerDock.Top, titleSize, 0f, mMargin);
+		mTitleBackground.DockInside(mDialog, InnerDock.Top, titleSize, 0f, -mMargin);
+		mTitle.DockInside(mDialog, InnerDock.Top, titleSize, 0f, -mMargin);
 		if (mVisual != null)
 			mVisual.DockInside(mDialog, InnerDock.Center, mVisualSize, mVisualOffset);
 		Vector2 textSize = mTextSize == Vector2.zero ? new Vector2(mSize.x - mMargin * 2f, mSize.y / 2f) : mTextSize;
 		mBody.DockInside(mDialog, mTextDock, textSize, mTextOffset);
 		mBody.ClipWidth = textSize.x;
 		if (mCloseButton != null)
-			mCloseButton.DockInside(mDialog, InnerDock.TopRight, new Vector2(72f, 72f), mMargin / 2f, mMargin / 2f);
+			mCloseButton.DockInside(mDialog, InnerDock.TopRight, new Vector2(72f, 72f), -mMargin / 2f, -mMargin / 2f);
 		float step = mSize.x / (mButtons.Count + 1);
 		for (int i = 0; i < mButtons.Count; i++)
 			mButtons[i].DockInside(mDialog, InnerDock.Bottom, mButtonSize, step * (i + 1) - mSize.x / 2f, mMargin);

@@ -193,10 +193,10 @@ public class FPageSolo : FPageGameMode
 			mLevels.DockInside(mContents, InnerDock.Left, mLevels.Size, 64f, 0f);
 			FUIButton closeButton = InCampaigns ? mCampaignCloseButton : mChallengeCloseButton;
 			closeButton.SetParent(mContents);
-			closeButton.DockInside(mContents, InnerDock.TopLeft, FUIButton.DefaultSize, 16f, 16f);
+			closeButton.DockInside(mContents, InnerDock.TopLeft, FUIButton.DefaultSize, 16f, -16f);
 			mPlayDeck.SetParent(mContents);
 			mPlayDeck.LayoutHomePage(new Vector2(900f, 500f));
-			mPlayDeck.DockInside(mContents, InnerDock.Right, mPlayDeck.Size, 64f, 0f);
+			mPlayDeck.DockInside(mContents, InnerDock.Right, mPlayDeck.Size, -64f, 0f);
 			mPlayDeck.Fill(FApp.PlayerMeta == null ? null : FApp.PlayerMeta.GetCurrentSimDeck(), true);
 			mPlayDeck.SetPlayButtonString(FLoc.GetString(string.IsNullOrEmpty(SelectedMapName) ? "Solo.PickLevel" : "Solo.Play"));
 			mPlayDeck.SetPlayButtonState(!string.IsNullOrEmpty(SelectedMapName), false, true, false);

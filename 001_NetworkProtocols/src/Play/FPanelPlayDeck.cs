@@ -65,9 +65,9 @@ public class FPanelPlayDeck : FNode
 		mSelectDeckEntry.DockInside(this, InnerDock.Left, new Vector2(size.x / 2f - 48f, size.y - 160f), 32f, 32f);
 		mButtonSelectDeck.DockInside(this, InnerDock.BottomLeft, FUIButton.DefaultSize, 32f, 24f);
 		mButtonPlay.Layout(new Vector2(300f, 300f));
-		mButtonPlay.DockInside(this, InnerDock.Right, mButtonPlay.Size, 64f, 32f);
+		mButtonPlay.DockInside(this, InnerDock.Right, mButtonPlay.Size, -64f, 32f);
 		mButtonCancel.DockInside(mButtonPlay, InnerDock.Center, FUIButton.DefaultSize);
-		mDuelChestButton.DockInside(this, InnerDock.BottomRight, FUIButton.DefaultSize, 32f, 24f);
+		mDuelChestButton.DockInside(this, InnerDock.BottomRight, FUIButton.DefaultSize, -32f, 24f);
 		UpdateDuelChest();
 	}
 

@@ -99,7 +99,7 @@ public class FPageRewards : FUIPage
 
 	string RewardText(FMetaChange reward)
 	{
-		string text = FLoc.GetString(reward.GetLootString()) + " x" + Math.Abs(reward.Quantity);
+		string text = FLoc.GetString(reward.GetLootString()) + (reward.Quantity != 0 ? " x" + Math.Abs(reward.Quantity) : string.Empty);
 		FMetaChangeCard card = reward as FMetaChangeCard;
 		if (card != null && !mCardsOwnedBefore.ContainsKey(card.CardName))
 			text += " " + FLoc.GetString("RewardReveal.NewCard");

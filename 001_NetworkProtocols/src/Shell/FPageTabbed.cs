@@ -113,7 +113,7 @@ public class FPageTabbed : FPageShell
 	{
 		base.LayoutPage();
 		EnsureTabs();
-		mContents.DockInside(mDialog, InnerDock.TopRight, mContentsSize, 0f, TabHeight);
+		mContents.DockInside(mDialog, InnerDock.TopRight, mContentsSize, 0f, -TabHeight);
 		mButtonTabNode.DockInside(mDialog, InnerDock.TopRight, mContentsSize.x, TabHeight);
 		LayoutTabs();
 		LayoutContent();

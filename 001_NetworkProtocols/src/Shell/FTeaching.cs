@@ -166,7 +166,7 @@ public class FPanelObjective : FNode
 		}
 		mBackground.ExpandToFill(this);
 		mIcon.DockInside(mBackground, InnerDock.Left, new Vector2(96f, 96f), 16f, 0f);
-		mText.DockInside(mBackground, InnerDock.Top, cBackgroundSize.x - 160f, 64f, 48f, 8f);
+		mText.DockInside(mBackground, InnerDock.Top, cBackgroundSize.x - 160f, 64f, 48f, -8f);
 		mDetails.DockInside(mBackground, InnerDock.Bottom, cBackgroundSize.x - 160f, 48f, 48f, 8f);
 	}
 }

@@ -43,7 +43,7 @@ public class FPageGuildCreate : FPageSocialDialog
 	{
 		base.LayoutPage();
 		Vector2 lineSize = new Vector2(mSize.x - 128f, 72f);
-		mNameStatus.DockInside(mDialog, InnerDock.Top, lineSize, 0f, 128f);
+		mNameStatus.DockInside(mDialog, InnerDock.Top, lineSize, 0f, -128f);
 		mNameEntry.DockOutside(mNameStatus, OuterDock.Bottom, lineSize);
 		mTagStatus.DockOutside(mNameEntry, OuterDock.Bottom, lineSize, 24f);
 		mTagEntry.DockOutside(mTagStatus, OuterDock.Bottom, lineSize);

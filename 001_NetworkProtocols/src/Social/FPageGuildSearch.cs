@@ -21,7 +21,7 @@ public class FPageGuildSearch : FPageSocialDialog
 	{
 		base.LayoutPage();
 		Vector2 lineSize = new Vector2(mSize.x - 128f, 80f);
-		mInstructions.DockInside(mDialog, InnerDock.Top, lineSize, 0f, 128f);
+		mInstructions.DockInside(mDialog, InnerDock.Top, lineSize, 0f, -128f);
 		mNameEntry.DockOutside(mInstructions, OuterDock.Bottom, lineSize, 16f);
 		mSearchButton.DockInside(mDialog, InnerDock.Bottom, new Vector2(280f, 96f), 0f, 32f);
 	}

@@ -57,10 +57,10 @@ public class FPageGuildSettings : FPageSocialDialog
 		base.LayoutPage();
 		Vector2 lineSize = new Vector2(mSize.x - 128f, 72f);
 		Vector2 buttonSize = new Vector2(280f, 96f);
-		mMOTDLabel.DockInside(mDialog, InnerDock.Top, lineSize, 0f, 128f);
+		mMOTDLabel.DockInside(mDialog, InnerDock.Top, lineSize, 0f, -128f);
 		mMOTDEntry.DockOutside(mMOTDLabel, OuterDock.Bottom, lineSize);
 		mOpenStatusButton.DockOutside(mMOTDEntry, OuterDock.Bottom, new Vector2(lineSize.x, 96f), 32f);
-		mSaveButton.DockInside(mDialog, InnerDock.BottomRight, buttonSize, 64f, 32f);
+		mSaveButton.DockInside(mDialog, InnerDock.BottomRight, buttonSize, -64f, 32f);
 		mDisbandButton.DockInside(mDialog, InnerDock.BottomLeft, buttonSize, 64f, 32f);
 	}
 

@@ -35,7 +35,7 @@ public class FPageReportUser : FPageSocialDialog
 	{
 		base.LayoutPage();
 		Vector2 lineSize = new Vector2(mSize.x - 128f, 80f);
-		mInstructions.DockInside(mDialog, InnerDock.Top, lineSize, 0f, 128f);
+		mInstructions.DockInside(mDialog, InnerDock.Top, lineSize, 0f, -128f);
 		mNameEntry.DockOutside(mInstructions, OuterDock.Bottom, lineSize, 16f);
 		mReasonButtons.DockInside(mDialog, InnerDock.Bottom, mReasonButtons.Size, 0f, 32f);
 	}

@@ -35,7 +35,7 @@ public class FPageToast : FUIPage
 	public override void LayoutPage()
 	{
 		base.LayoutPage();
-		mStrip.DockInside(this, InnerDock.Top, new Vector2(1200f, 96f), 0f, 24f);
+		mStrip.DockInside(this, InnerDock.Top, new Vector2(1200f, 96f), 0f, -24f);
 		mBackground.ExpandToFill(mStrip);
 		mText.ExpandToFill(mStrip, 24f, 0f);
 	}

@@ -90,7 +90,7 @@ public class FVisCard : FNode
 		Vector2 size = mDetailMode == DetailModes.Full ? cSizeFullDetails : cSizeNoDetails;
 		SetExtents(Position.x - size.x / 2f, Position.y - size.y / 2f, size.x, size.y);
 		mFrame.ExpandToFill(this);
-		mPortrait.DockInside(this, InnerDock.Top, new Vector2(size.x - 32f, size.x - 32f), 0f, 16f);
+		mPortrait.DockInside(this, InnerDock.Top, new Vector2(size.x - 32f, size.x - 32f), 0f, -16f);
 		mNameLabel.DockInside(this, InnerDock.Bottom, new Vector2(size.x - 32f, 48f), 0f, mDetailMode == DetailModes.Full ? 72f : 16f);
 		if (mDetailMode == DetailModes.Full)
 		{
