@@ -119,7 +119,7 @@ sealed class SocialApp : IDisposable
 
 	public MetaServer Server { get; private set; }
 	public MetaAccountStore.Account Account { get { return Server.Store.Get(FApp.MetaConnection.GetAccountId()); } }
-	public string FullName { get { return FApp.PlayerMeta.UserName + "#" + FApp.MetaConnection.GetAccountId(); } }
+	public string FullName { get { return FApp.PlayerMeta.UserName; } }
 
 	/// <summary>Runs frames until the condition holds (at most 10 s).</summary>
 	public static void Until(Func<bool> condition)
@@ -256,7 +256,7 @@ public class Issue12Tests
 			Futile.TypeText("bob#" + bob.AccountId);
 			SocialApp.Tap("SearchButton");
 			FriendRequestReceived received = bob.Next<FriendRequestReceived>();
-			Assert.Equal((FApp.MetaConnection.GetAccountId(), "Ann"), (received.OriginatorAccountSUID, received.OriginatorName));
+			Assert.Equal((FApp.MetaConnection.GetAccountId(), app.FullName), (received.OriginatorAccountSUID, received.OriginatorName));
 		}
 	}
 
@@ -282,14 +282,14 @@ public class Issue12Tests
 			Assert.Equal(new[] { "Cid", "Bob", "Ann" }, SocialApp.Texts("Friends.FriendRequest.Name", "Friends.Friend.DisplayName"));
 			Assert.Equal(new[] { "1", "2" }, SocialApp.Texts("Friends.Friend.SocialRank"));
 			FriendItem bobsNewFriend = bob.Next<PushFriendUpdate>().UpdatedFriendItem;
-			Assert.Equal(("Ann", ePlayerPresence.PlayerPresence_Online), (bobsNewFriend.PlayerName, bobsNewFriend.Presence));
+			Assert.Equal((app.FullName, ePlayerPresence.PlayerPresence_Online), (bobsNewFriend.PlayerName, bobsNewFriend.Presence));
 
 			SocialApp.Tap("Button.Friends.FriendRequest.RejectButton");
 			SocialApp.Until(() => SocialApp.Texts("Friends.FriendRequest.Name").Count == 0);
 			cid.Send(new RequestGetFriends());
 			Assert.Empty(cid.Next<ResponseGetFriends>().Friends);
 			bob.Send(new RequestGetFriends());
-			Assert.Equal(new[] { "Ann" }, bob.Next<ResponseGetFriends>().Friends.Select(f => f.PlayerName));
+			Assert.Equal(new[] { app.FullName }, bob.Next<ResponseGetFriends>().Friends.Select(f => f.PlayerName));
 		}
 	}
 

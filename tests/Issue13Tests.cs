@@ -65,7 +65,7 @@ public class Issue13Tests
 			Assert.Equal(new[] { "[KN] Knights", "[OW] Owls" }, SocialApp.Texts("FGuildGuildItem.Name"));
 
 			SocialApp.TapBeside("[KN] Knights", "Button.");
-			Assert.Equal("Ann", bob.Next<PushGuildApplicationAdded>().AddedApplication.PlayerName);
+			Assert.Equal(app.FullName, bob.Next<PushGuildApplicationAdded>().AddedApplication.PlayerName);
 			// A change of applications brings back the guild tab's first view; the list then shows the application first,
 			// and its guild no longer among the others.
 			SocialApp.Until(() => Futile.FindNode("Button.Guild.ButtonRecommended") != null);
@@ -101,9 +101,9 @@ public class Issue13Tests
 			SocialApp.TapBeside("Cid", "Button.RejectButton");
 			cid.Next<PushGuildApplicationRejected>();
 			SocialApp.Until(() => SocialApp.Texts("ApplicationName").Count == 0 && SocialApp.Texts("Guild.Member.DisplayName").Count == 2);
-			Assert.Equal(new[] { "Ann", "Bob" }, SocialApp.Texts("Guild.Member.DisplayName"));
+			Assert.Equal(new[] { app.FullName, "Bob" }, SocialApp.Texts("Guild.Member.DisplayName"));
 			bob.Send(new RequestGetMyGuild());
-			Assert.Equal(new[] { "Ann", "Bob" }, bob.Next<ResponseGetMyGuild>().Roster.Select(m => m.Name));
+			Assert.Equal(new[] { app.FullName, "Bob" }, bob.Next<ResponseGetMyGuild>().Roster.Select(m => m.Name));
 		}
 	}
 
@@ -121,7 +121,7 @@ public class Issue13Tests
 
 			SocialApp.TapBeside("Cid", "Button.Social.PlayerItem.ButtonDetails");
 			SocialApp.Tap("Button.GuildMemberDetails.ButtonKick");
-			SocialApp.Until(() => SocialApp.Texts("Guild.Member.DisplayName").SequenceEqual(new[] { "Ann", "Bob" }));
+			SocialApp.Until(() => SocialApp.Texts("Guild.Member.DisplayName").SequenceEqual(new[] { app.FullName, "Bob" }));
 
 			Func<eGuildMemberRank> bobsRank = () => bob.Next<PushGuildMemberEntryUpdated>(p => p.MemberEntry.AccountSUID == bob.AccountId).MemberEntry.MemberRank;
 			SocialApp.Frames(30);
@@ -147,7 +147,7 @@ public class Issue13Tests
 			SocialApp.Until(() => FApp.GuildManager.MyMemberInfo.MemberRank == eGuildMemberRank.Officer);
 
 			SocialApp.Frames(30);
-			SocialApp.TapBeside("Ann", "Button.Social.PlayerItem.ButtonDetails");
+			SocialApp.TapBeside(app.FullName, "Button.Social.PlayerItem.ButtonDetails");
 			SocialApp.Tap("Button.Guild.ButtonLeave");
 			SocialApp.Until(() => Futile.FindNode("YesNoDialog") != null);
 			SocialApp.Tap("YesNoDialog.Button0");
@@ -198,7 +198,7 @@ public class Issue13Tests
 			cid.Next<PushJoinedGuild>();
 			cid.Send(new RequestLeaveGuild());
 			SocialApp.Until(() => SocialApp.TextsUnder(cChatLines).Contains("Cid left the guild."));
-			Assert.Equal(new[] { "Ann joined the guild.", "Bob joined the guild.", "Ann (you): hello all", "Bob: hi Ann", "Cid joined the guild.", "Cid left the guild." }, SocialApp.TextsUnder(cChatLines));
+			Assert.Equal(new[] { app.FullName + " joined the guild.", "Bob joined the guild.", app.FullName + " (you): hello all", "Bob: hi Ann", "Cid joined the guild.", "Cid left the guild." }, SocialApp.TextsUnder(cChatLines));
 
 			// Global chat: a line reaches the others; a sender who floods the room is muted and told so.
 			SocialApp.Tap("Social.Tab.Social.ButtonGlobalChat.Button");
@@ -206,9 +206,9 @@ public class Issue13Tests
 			for (int i = 1; i <= 6; i++)
 				Say("line " + i);
 			ChatEntryTextForNetwork heard = (ChatEntryTextForNetwork)cid.Next<BroadcastChatToRoom>(p => p.ChatEntry is ChatEntryTextForNetwork).ChatEntry;
-			Assert.Equal(("Ann", "KN", "line 1"), (heard.SenderName, heard.SenderGuildTag, heard.Text));
+			Assert.Equal((app.FullName, "KN", "line 1"), (heard.SenderName, heard.SenderGuildTag, heard.Text));
 			SocialApp.Until(() => SocialApp.TextsUnder(cChatLines).Contains("You are muted in global chat for 5 minutes."));
-			Assert.Equal(new[] { "[KN] Ann (you): line 1", "[KN] Ann (you): line 5", "You are muted in global chat for 5 minutes." },
+			Assert.Equal(new[] { "[KN] " + app.FullName + " (you): line 1", "[KN] " + app.FullName + " (you): line 5", "You are muted in global chat for 5 minutes." },
 				new[] { SocialApp.TextsUnder(cChatLines).First(), SocialApp.TextsUnder(cChatLines)[4], SocialApp.TextsUnder(cChatLines).Last() });
 		}
 	}
@@ -230,7 +230,7 @@ public class Issue13Tests
 			SocialApp.Until(() => Futile.FindNode("Button.Archer") != null);
 			SocialApp.Tap("Button.Archer");
 			Assert.Equal(("Shard.101", 1), bob.Next<PushInventoryUpdate>().Changes.Select(c => (c.ItemName, c.Amount)).Single());
-			SocialApp.Until(() => SocialApp.TextsUnder(cChatLines).Contains("Bob asks for Footman: 1/10") && SocialApp.TextsUnder(cChatLines).Contains("Ann gave a Archer shard to Bob."));
+			SocialApp.Until(() => SocialApp.TextsUnder(cChatLines).Contains("Bob asks for Footman: 1/10") && SocialApp.TextsUnder(cChatLines).Contains(app.FullName + " gave a Archer shard to Bob."));
 			Assert.Equal((1, 1, 1), (FApp.PlayerMeta.Shards["Archer"], app.Account.PlayerMeta.Shards["Archer"], app.Server.Store.Get(bob.AccountId).PlayerMeta.Shards["Footman"]));
 		}
 	}
@@ -261,7 +261,7 @@ public class Issue13Tests
 			SocialApp.Until(() => SocialApp.TextsUnder(cChatLines).Contains("Bob is hosting a friendly match."));
 			SocialApp.TapBeside("Bob is hosting a friendly match.", "DonationButton");
 			Assert.Equal(FApp.MetaConnection.GetAccountId(), bob.Next<PushFriendlyGameRequestUpdate>(p => p.Status == eFriendlyGameRequestStatus.Accepted && p.FriendlyGame.HostSUID == bob.AccountId).FriendlyGame.GuestSUID);
-			SocialApp.Until(() => FApp.ServerGameManager.CurrentState == GameServerState.Matchmaking && SocialApp.TextsUnder(cChatLines).Contains("Ann accepted the friendly match of Bob."));
+			SocialApp.Until(() => FApp.ServerGameManager.CurrentState == GameServerState.Matchmaking && SocialApp.TextsUnder(cChatLines).Contains(app.FullName + " accepted the friendly match of Bob."));
 		}
 	}
 

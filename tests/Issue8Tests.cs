@@ -153,7 +153,7 @@ public class Issue8Tests
 			Tap("Button.NextButton");
 			Assert.True(Frames(() => Futile.FindNode("PageLoad") != null));
 			MetaAccountStore.Account account = run.Server.Store.Get(FApp.MetaConnection.GetAccountId());
-			Assert.Equal(("Ann", "Ann", "Ann"), (account.Info.Username, account.PlayerMeta.UserName, FApp.PlayerMeta.UserName));
+			Assert.Equal(("Ann", "Ann#" + account.Info.AccountId, "Ann#" + account.Info.AccountId), (account.Info.Username, account.PlayerMeta.UserName, FApp.PlayerMeta.UserName));
 			string tips = string.Join("\n", Enumerable.Range(0, 3).Select(i => FLoc.GetString("Tip.000" + i)));
 			Assert.Contains(Texts(Futile.FindNode("PageLoad")).Split('\n'), line => line != "" && tips.Contains(line));
 			Assert.True(Frames(() => !FApp.HUD.PageWelcome.OnStage));

@@ -52,6 +52,7 @@ public class MetaCommandsATests
 
 	void AssertAgree()
 	{
+		mClient.SessionStartDateTime = mServer.SessionStartDateTime;
 		mClient.SessionSavedDateTime = mServer.SessionSavedDateTime;
 		Assert.Equal(FBinWriter.SerializeToBytes(mServer), FBinWriter.SerializeToBytes(mClient));
 	}
@@ -206,6 +207,7 @@ public class MetaCommandsATests
 		}
 		Assert.Equal("Main", mClient.SimDecks.CurrentDeckName);
 		Assert.Equal(1UL, init.PlayerStats.UIViewed["PageSocial"]);
+		mClient.SessionStartDateTime = server.GetPlayerMeta().SessionStartDateTime;
 		mClient.SessionSavedDateTime = server.GetPlayerMeta().SessionSavedDateTime;
 		Assert.Equal(FBinWriter.SerializeToBytes(server.GetPlayerMeta()), FBinWriter.SerializeToBytes(mClient));
 		Assert.Null(BaseMessage.BinRead(new FBinWriter().ToArray()));

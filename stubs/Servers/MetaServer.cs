@@ -1,7 +1,8 @@
 // Stand-in for the game's meta server (FMetaConnection's far end): WebSocket connections on 127.0.0.1 at a
 // port from a setting (TANGO_META_PORT). Each message goes to the project's own FTangoProtocolHandler (the
 // hello and its build check, then dispatch). It signs accounts in (device accounts; e-mail through
-// HackEmailAuthHandler), keeps each account's profile and statistics in memory (MetaAccountStore), runs each
+// HackEmailAuthHandler, or linked to the signed-in account that checked the address first), gives each nickname
+// its "#n" (n the account number), keeps each account's profile and statistics in memory (MetaAccountStore), runs each
 // command of a batch with a server-side FMetaManager on that profile and answers with the results in
 // order, answers session-state requests and pushes ranked-season rollovers (Seasons.cs); its platform data and
 // router notice come from settings (PlatformSettings). NetworkProtocols requests (friends, Facebook link, social
@@ -37,6 +38,9 @@ namespace TangoServers
 
 		readonly List<Account> mAccounts = new List<Account>();
 
+		/// <summary>E-mail addresses a signed-in account checked before linking (its page keeps the progress): an e-mail sign-in with one links it to that account.</summary>
+		public readonly Dictionary<string, Account> LinksAsked = new Dictionary<string, Account>(StringComparer.OrdinalIgnoreCase);
+
 		/// <summary>The accounts' friends, guilds and chat rooms, made with the first server to use the store.</summary>
 		public SocialStore Social;
 		public GuildStore Guilds;
@@ -56,7 +60,7 @@ namespace TangoServers
 		{
 			Account account = new Account { Info = new FTangoAccount { AccountId = (ulong)mAccounts.Count + 1, Username = username } };
 			mAccounts.Add(account);
-			nicknameResultData = new FNicknameResultData { SuggestedName = username };
+			nicknameResultData = new FNicknameResultData { SuggestedName = username == null ? null : username + "#" + account.Info.AccountId };
 			return account.Info;
 		}
 
@@ -303,7 +307,12 @@ namespace TangoServers
 				{
 				}
 				if (mSession != null)
+				{
+					lock (mServer.Store)
+						if (Account.PlayerMeta != null)
+							Account.PlayerMeta.Save(overrideCommandProtection: true);
 					mHandler.FirePlayerDisconnectedEvent(mSession.SessionToken);
+				}
 			}
 
 			void Handle(byte[] data)
@@ -340,13 +349,19 @@ namespace TangoServers
 					FTangoAccount linked = string.IsNullOrEmpty(email) ? null : mServer.Store.LookupAccountByHackEmailAddress(email);
 					bool elsewhere = linked != null && (Account == null || linked.AccountId != Account.Info.AccountId);
 					session = new FTangoSession { Status = elsewhere ? eTangoAuthStatus.TANGO_AUTH_ALREADY_LINKED : eTangoAuthStatus.Success, AccountId = linked != null ? linked.AccountId : 0 };
+					if (linked == null && Account != null && !string.IsNullOrEmpty(email))
+						mServer.Store.LinksAsked[email] = Account;
 				}
 				else if (auth.AuthSystem == AuthSystem.AUTH_ANONYMOUS)
 					session = new DeviceAuthHandler(mServer.Store).Handle(auth);
 				else if (!string.IsNullOrEmpty(email))
 				{
 					auth.HackMetaEmailAddress = email;
-					session = new HackEmailAuthHandler(mServer.Store).Handle(auth);
+					MetaAccountStore.Account asking;
+					if (mServer.Store.LinksAsked.TryGetValue(email, out asking) && mServer.Store.LinkHackEmailAddressToAccount(asking.Info, email))
+						session = new FTangoSession { Status = eTangoAuthStatus.Success, AccountId = asking.Info.AccountId, SessionAuthSystem = AuthSystem.HackMeta };
+					else
+						session = new HackEmailAuthHandler(mServer.Store).Handle(auth);
 				}
 				else
 					session = new FTangoSession { Status = eTangoAuthStatus.TANGO_AUTH_ERROR_BAD_CREDENTIALS };
@@ -424,8 +439,9 @@ namespace TangoServers
 				else
 				{
 					Account.Info.Username = request.Nickname;
+					result.SuggestedName += "#" + Account.Info.AccountId;
 					if (Account.PlayerMeta != null)
-						Account.PlayerMeta.UserName = request.Nickname;
+						Account.PlayerMeta.UserName = result.SuggestedName;
 				}
 				mHandler.SendMessageToClient(new NicknameResult { Result = result });
 			}

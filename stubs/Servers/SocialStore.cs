@@ -151,7 +151,7 @@ namespace TangoServers
 			return new FriendRequestItem { AccountSUID = accountId, PlayerName = item.PlayerName, GuildName = item.GuildName, GuildTag = item.GuildTag, AvatarDBID = item.AvatarDBID, RankedScore = item.RankedScore };
 		}
 
-		/// <summary>The account "Name#n" names: n is its account number, Name its player name; 0 when there is none.</summary>
+		/// <summary>The account "Name#n" names: n is its account number, Name its nickname; 0 when there is none.</summary>
 		ulong FindByName(string fullName)
 		{
 			int hash = fullName.LastIndexOf('#');
@@ -159,7 +159,7 @@ namespace TangoServers
 			if (hash < 0 || !ulong.TryParse(fullName.Substring(hash + 1), out accountId))
 				return 0;
 			MetaAccountStore.Account account = mServer.Store.Get(accountId);
-			return account != null && string.Equals(NameOf(account), fullName.Substring(0, hash).Trim(), StringComparison.OrdinalIgnoreCase) ? accountId : 0;
+			return account != null && string.Equals(account.Info.Username, fullName.Substring(0, hash).Trim(), StringComparison.OrdinalIgnoreCase) ? accountId : 0;
 		}
 
 		void CreateFriendRequest(ulong accountId, RequestCreateFriendRequestByName request)

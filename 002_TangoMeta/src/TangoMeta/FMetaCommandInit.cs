@@ -107,9 +107,11 @@ namespace TangoMeta
 			metaManager.SetPlayerStats(new FPlayerStats(), isNew);
 			FMeta.CheckUnlocks(new FMetaRequirementData { PlayerMeta = playerMeta, PlayerStats = metaManager.GetStatsManager().PlayerStatsReadable });
 			playerMeta.NumSessions++;
+			// The client banks the last session's span, from its start to its last save (FStat.SessionStart).
+			FMetaCommandInitResult result = new FMetaCommandInitResult(playerMeta, (FPlayerStats)metaManager.GetStatsManager().PlayerStatsReadable, isNew);
 			playerMeta.SessionStartDateTime = DateTime.UtcNow;
 			playerMeta.Save(overrideCommandProtection: true);
-			return new FMetaCommandInitResult(playerMeta, (FPlayerStats)metaManager.GetStatsManager().PlayerStatsReadable, isNew);
+			return result;
 		}
 
 		protected override bool ChildBinRead(FBinReader reader)

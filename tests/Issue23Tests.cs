@@ -1,0 +1,147 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
+using NetworkProtocols;
+using TangoServers;
+using UnityEngine;
+using Xunit;
+using static TestHost;
+
+/// <summary>
+/// Account jobs (issue 23), on FApp started as the example starts it against the stand-in meta server: an e-mail
+/// registered from the persona panel keeps the account, a friend's tag is on the persona panel, and the session
+/// time adds up over runs on one data folder.
+/// </summary>
+public class Issue23Tests : IDisposable
+{
+	readonly MetaServer mServer;
+	GameObject mApp;
+
+	public Issue23Tests()
+	{
+		int port = FreePort();
+		Environment.SetEnvironmentVariable("TANGO_META_URL", "ws://127.0.0.1:" + port + "/");
+		mServer = new MetaServer(port);
+	}
+
+	public void Dispose()
+	{
+		StopApp();
+		mServer.Dispose();
+		Environment.SetEnvironmentVariable("TANGO_META_URL", null);
+		Environment.SetEnvironmentVariable("TANGO_DATA_DIR", null);
+	}
+
+	void StartApp(string dataDir)
+	{
+		Environment.SetEnvironmentVariable("TANGO_DATA_DIR", dataDir);
+		(mApp = new GameObject("App")).AddComponent<FApp>();
+		Wait(() => FApp.InitComplete && FApp.HUD.PageBlade.OnStage);
+	}
+
+	void StopApp()
+	{
+		if (mApp == null)
+			return;
+		UnityEngine.Object.Destroy(mApp);
+		EngineHost.Frame(1f / 60f);
+		mApp = null;
+	}
+
+	static string NewDataDir() { return Path.Combine(Path.GetTempPath(), "tango-23-" + Guid.NewGuid()); }
+
+	/// <summary>Runs frames (at real pace, so the server's answers arrive) until the condition holds.</summary>
+	static void Wait(Func<bool> done, int frames = 1500)
+	{
+		for (int i = 0; i < frames && !done(); i++)
+		{
+			EngineHost.Frame(1f / 60f);
+			Thread.Sleep(5);
+		}
+		Assert.True(done());
+	}
+
+	/// <summary>Touches the named node at its centre once it is on screen and no page is coming in or going out.</summary>
+	static void Tap(string name)
+	{
+		Wait(() => Futile.FindNode(name) != null && !FApp.HUD.Pages.Any(p => p.IsTransitioning));
+		Assert.NotNull(Futile.TouchManager.Tap(Futile.FindNode(name).ScreenCenter));
+		Frames(20);
+	}
+
+	static void TypeInto(string entry, string text)
+	{
+		Tap(entry);
+		Assert.True(Futile.TypeText(text));
+		Frames(5);
+	}
+
+	[Fact]
+	public void RegisteringAnEmailKeepsTheAccountWhichAnotherDataFolderThenSignsInToWithTheAddress()
+	{
+		StartApp(NewDataDir());
+		ulong accountId = FApp.MetaConnection.GetAccountId();
+		FApp.MetaConnection.SendSetNickname("Ann");
+		Wait(() => mServer.Store.Get(accountId).Info.Username == "Ann" && FApp.HUD.PageWelcome.OnStage);
+		FApp.HUD.PopPage(FApp.HUD.PageWelcome, false);
+		Tap("PageBlade.ButtonMultiplayer.Button");
+		Tap("PageMultiplayer.SnackBoxButton");
+		Wait(() => FApp.HUD.PageRewards.OnStage && ((FUIButton)Futile.FindNode("Button.PageRewards.ButtonContinue")).Enabled);
+		Tap("Button.PageRewards.ButtonContinue");
+		Wait(() => !FApp.HUD.PageRewards.OnStage);
+		int cards = mServer.Store.Get(accountId).PlayerMeta.Cards.Values.Sum();
+		Assert.True(cards > 0);
+
+		Tap("PageBlade.ButtonOptions");
+		Tap("Button_Persona.RegisterNow");
+		Tap("PageRegisterPicker.Button0");
+		TypeInto("PageRegister.EmailNode.TextEntry", "ann@example.com");
+		Tap("PauseMainMenuButton");
+		Wait(() => ((FLabel)Futile.FindNode("OkDialog.Title"))?.Text == "PageEmail.LinkAccountSuccess.Title");
+		Assert.Equal((accountId, "Ann#" + accountId, cards), (FApp.MetaConnection.GetAccountId(), FApp.PlayerMeta.UserName, FApp.PlayerMeta.Cards.Values.Sum()));
+		Assert.Equal("ann@example.com", mServer.Store.Get(accountId).Info.HackEmailAddress);
+
+		StopApp();
+		StartApp(NewDataDir());
+		Assert.NotEqual(accountId, FApp.MetaConnection.GetAccountId());
+		Tap("PageWelcome.LoginButton");
+		TypeInto("PageEmail.EmailNode.TextEntry", "ann@example.com");
+		Tap("PauseMainMenuButton");
+		Wait(() => FApp.MetaConnection.GetAccountId() == accountId && FApp.InitComplete && FApp.PlayerMeta.UserName == "Ann#" + accountId);
+		Assert.Equal(cards, FApp.PlayerMeta.Cards.Values.Sum());
+	}
+
+	[Fact]
+	public void ASecondPlayerBefriendsThePlayerByTheTagThePersonaPanelShows()
+	{
+		using (SocialApp app = new SocialApp("Ann"))
+		using (SecondPlayer bob = new SecondPlayer(app.Server.Port, "Bob"))
+		{
+			Tap("PageBlade.ButtonOptions");
+			string shown = Regex.Match(Futile.DescribeStage(), "Label \"(Ann#\\d+)\"").Groups[1].Value;
+			bob.Send(new RequestCreateFriendRequestByName { PlayerName = shown });
+			Assert.Equal(eCreateFriendRequestStatus.CreateFriendRequestStatus_Success, bob.Next<ResponseCreateFriendRequestByName>().Status);
+			SocialApp.Until(() => FApp.SocialManager.HasFriendRequests);
+		}
+	}
+
+	[Fact]
+	public void TheSessionTimeAddsUpOverRunsOnOneDataFolder()
+	{
+		string dataDir = NewDataDir();
+		StartApp(dataDir);
+		Assert.Equal(0, FApp.Stat.LifetimeSessionTime);
+		Thread.Sleep(2100);
+		StopApp();
+		StartApp(dataDir);
+		int first = FApp.Stat.LifetimeSessionTime;
+		Assert.True(first >= 2);
+		Thread.Sleep(2100);
+		StopApp();
+		StartApp(dataDir);
+		Assert.True(FApp.Stat.LifetimeSessionTime >= first + 2);
+		Assert.Contains("LifetimeSessionTime=\"" + FApp.Stat.LifetimeSessionTime + "\"", File.ReadAllText(Path.Combine(dataDir, "Stats.xml")));
+	}
+}
