@@ -59,15 +59,7 @@ public class Issue10Tests : IDisposable
 			Environment.SetEnvironmentVariable(name, null);
 	}
 
-	static void Until(Func<bool> done, int frames = 600)
-	{
-		for (int i = 0; i < frames && !done(); i++)
-		{
-			EngineHost.Frame(1f / 60f);
-			Thread.Sleep(5);
-		}
-		Assert.True(done());
-	}
+	static void Until(Func<bool> done, int frames = 600) { Wait(done, frames); }
 
 	/// <summary>Runs the meta command through the app and waits for the server's answer.</summary>
 	static FMetaCommandResult Run(Action<MetaCommandCallback> call)

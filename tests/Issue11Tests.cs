@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using TangoMeta;
 using TangoServers;
 using TangoSim;
@@ -78,15 +77,7 @@ public class Issue11Tests : IDisposable
 	/// <summary>Sends what is queued and waits for the server's answers.</summary>
 	static void Settle() { Until(() => !FApp.MetaManager.Flush()); }
 
-	static void Until(Func<bool> done, int frames = 900)
-	{
-		for (int i = 0; i < frames && !done(); i++)
-		{
-			EngineHost.Frame(1f / 60f);
-			Thread.Sleep(5);
-		}
-		Assert.True(done());
-	}
+	static void Until(Func<bool> done, int frames = 900) { Wait(done, frames); }
 
 	static void Tap(string name) { Tap(Futile.FindNode(name), name); }
 

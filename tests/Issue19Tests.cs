@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using TangoMeta;
 using TangoServers;
 using TangoSim;
@@ -42,16 +41,6 @@ public class Issue19Tests : IDisposable
 
 	FPlayerMeta ServerMeta { get { return mServer.Store.Get(FApp.MetaConnection.GetAccountId()).PlayerMeta; } }
 
-	/// <summary>Runs frames (at real pace, so the server's answers arrive) until the condition holds.</summary>
-	static void Wait(Func<bool> done, int frames = 1500)
-	{
-		for (int i = 0; i < frames && !done(); i++)
-		{
-			EngineHost.Frame(1f / 60f);
-			Thread.Sleep(5);
-		}
-		Assert.True(done());
-	}
 
 	static void Tap(string name) { Tap(Futile.FindNode(name)); }
 

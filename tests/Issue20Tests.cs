@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using TangoServers;
 using UnityEngine;
 using Xunit;
@@ -42,16 +41,6 @@ public class Issue20Tests : IDisposable
 			Environment.SetEnvironmentVariable(name, null);
 	}
 
-	/// <summary>Runs frames (at real pace, so the servers' answers arrive) until the condition holds.</summary>
-	static void Wait(Func<bool> done, int frames = 1500)
-	{
-		for (int i = 0; i < frames && !done(); i++)
-		{
-			EngineHost.Frame(1f / 60f);
-			Thread.Sleep(5);
-		}
-		Assert.True(done());
-	}
 
 	/// <summary>Touches the named node at its centre once it is on screen and its page has come in.</summary>
 	static void Tap(string name)

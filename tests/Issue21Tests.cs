@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using TangoMeta;
 using TangoServers;
 using UnityEngine;
@@ -45,26 +44,7 @@ public class Issue21Tests : IDisposable
 
 	FPlayerMeta ServerMeta { get { return mServer.Store.Get(FApp.MetaConnection.GetAccountId()).PlayerMeta; } }
 
-	/// <summary>Runs frames (at real pace, so the server's answers arrive) until the condition holds.</summary>
-	static void Wait(Func<bool> done, int frames = 1500)
-	{
-		for (int i = 0; i < frames && !done(); i++)
-		{
-			EngineHost.Frame(1f / 60f);
-			Thread.Sleep(5);
-		}
-		Assert.True(done());
-	}
 
-	/// <summary>Touches the named node at its centre once it is on screen and no page is coming in or going out.</summary>
-	static void Tap(string name)
-	{
-		Wait(() => Futile.FindNode(name) != null && !FApp.HUD.Pages.Any(p => p.IsTransitioning));
-		Assert.NotNull(Futile.TouchManager.Tap(Futile.FindNode(name).ScreenCenter));
-		Frames(20);
-	}
-
-	static string Text(string name) { return ((FLabel)Futile.FindNode(name)).Text; }
 
 	[Fact]
 	public void ANewPlayerSeesTheStarterOfferCountingDownAndTheFreeGoldVideoWhichIsUnavailable()

@@ -52,24 +52,6 @@ public class Issue23Tests : IDisposable
 
 	static string NewDataDir() { return Path.Combine(Path.GetTempPath(), "tango-23-" + Guid.NewGuid()); }
 
-	/// <summary>Runs frames (at real pace, so the server's answers arrive) until the condition holds.</summary>
-	static void Wait(Func<bool> done, int frames = 1500)
-	{
-		for (int i = 0; i < frames && !done(); i++)
-		{
-			EngineHost.Frame(1f / 60f);
-			Thread.Sleep(5);
-		}
-		Assert.True(done());
-	}
-
-	/// <summary>Touches the named node at its centre once it is on screen and no page is coming in or going out.</summary>
-	static void Tap(string name)
-	{
-		Wait(() => Futile.FindNode(name) != null && !FApp.HUD.Pages.Any(p => p.IsTransitioning));
-		Assert.NotNull(Futile.TouchManager.Tap(Futile.FindNode(name).ScreenCenter));
-		Frames(20);
-	}
 
 	static void TypeInto(string entry, string text)
 	{

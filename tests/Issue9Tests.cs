@@ -44,14 +44,6 @@ public class Issue9Tests : IDisposable
 
 	FPlayerMeta ServerMeta { get { return mServer.Store.Get(FApp.MetaConnection.GetAccountId()).PlayerMeta; } }
 
-	/// <summary>Runs frames (at real pace, so the server's answers arrive) until the condition holds.</summary>
-	static void Wait(Func<bool> done, int frames = 1500)
-	{
-		for (int i = 0; i < frames && !done(); i++)
-			Frames(1);
-		Assert.True(done());
-	}
-
 	static void Frames(int count)
 	{
 		for (int i = 0; i < count; i++)

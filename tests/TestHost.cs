@@ -1,10 +1,38 @@
+using System;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using UnityEngine;
+using Xunit;
 
-/// <summary>The host's part the tests share: frames run back to back (not paced to real time), and a free port for a stand-in server.</summary>
+/// <summary>
+/// The host's part the tests share: frames run back to back (not paced to real time) or at real pace until a
+/// condition holds, a tap on a node once its page has come in, and a free port for a stand-in server.
+/// </summary>
 static class TestHost
 {
+	/// <summary>Runs frames (at real pace, so the servers' answers arrive) until the condition holds.</summary>
+	public static void Wait(Func<bool> done, int frames = 1500)
+	{
+		for (int i = 0; i < frames && !done(); i++)
+		{
+			EngineHost.Frame(1f / 60f);
+			Thread.Sleep(5);
+		}
+		Assert.True(done());
+	}
+
+	/// <summary>Touches the named node at its centre once it is on screen and no page is coming in or going out.</summary>
+	public static void Tap(string name)
+	{
+		Wait(() => Futile.FindNode(name) != null && !FApp.HUD.Pages.Any(p => p.IsTransitioning));
+		Assert.NotNull(Futile.TouchManager.Tap(Futile.FindNode(name).ScreenCenter));
+		Frames(20);
+	}
+
+	public static string Text(string name) { return ((FLabel)Futile.FindNode(name)).Text; }
+
 	public static void Frames(int count)
 	{
 		for (int i = 0; i < count; i++)
