@@ -2,7 +2,8 @@
 // game server, at the ports TANGO_META_PORT and TANGO_GAME_PORT; not with TANGO_START_SERVERS=0), creates the app's root object (a
 // GameObject with FApp), runs frames at their real pace and reads simple lines from standard input:
 //   frames N    run N frames (1/60 s each)
-//   tap Name    touch the named node at its on-screen centre
+//   tap Name    touch the named node at its on-screen centre, once the pages have come in; tap Name dx dy touches dx right and dy up of it
+//   drag Name dx dy  press at the named node's centre, move dx right and dy up, release (a scroll list follows)
 //   type text   type into the focused text entry
 //   key Code    press a key (UnityEngine.KeyCode name) for the next frame
 //   show        print what is on screen: the scene's objects (with the sound each plays) and the visible node tree with label texts
@@ -10,6 +11,8 @@
 //   quit        end (so does the end of input)
 using System;
 using System.Diagnostics;
+using System.Globalization;
+using System.Linq;
 using System.Threading;
 using TangoServers;
 using UnityEngine;
@@ -58,12 +61,24 @@ static class Program
 					RunFrames(int.TryParse(rest, out count) ? count : 1);
 					break;
 				case "tap":
+				case "drag":
+					Vector2 offset = Vector2.zero;
+					string[] words = rest.Split(' ');
+					if (words.Length > 2 && float.TryParse(words[words.Length - 2], NumberStyles.Float, CultureInfo.InvariantCulture, out offset.x)
+						&& float.TryParse(words[words.Length - 1], NumberStyles.Float, CultureInfo.InvariantCulture, out offset.y))
+						rest = string.Join(" ", words, 0, words.Length - 2);
+					else
+						offset = Vector2.zero;
+					// As a user would, it waits (up to 5 s) for the pages coming in or going out to settle.
+					for (int i = 0; i < 300 && FApp.HUD != null && FApp.HUD.Pages.Any(p => p.IsTransitioning); i++)
+						RunFrames(1);
 					FNode node = Futile.FindNode(rest);
 					if (node == null)
 						Console.WriteLine("nothing on screen named " + rest);
 					else
 					{
-						if (Futile.TouchManager.Tap(node.ScreenCenter) == null)
+						FUICollider took = command == "tap" ? Futile.TouchManager.Tap(node.ScreenCenter + offset) : Futile.TouchManager.Drag(node.ScreenCenter, offset);
+						if (took == null)
 							Console.WriteLine("nothing to touch at " + rest);
 						RunFrames(1);
 					}

@@ -78,7 +78,7 @@ public class Issue10Tests : IDisposable
 		FNode page = node;
 		while (page.Parent != Futile.Stage)
 			page = page.Parent;
-		Until(() => !((FUIPage)page).IsTransitioning);
+		Until(() => !((FUIPage)page).IsTransitioning && OnScreen(name));
 		Frames(1);
 		page.MoveToTop();
 		Assert.NotNull(Futile.TouchManager.Tap(node.ScreenCenter));

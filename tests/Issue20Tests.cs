@@ -42,10 +42,10 @@ public class Issue20Tests : IDisposable
 	}
 
 
-	/// <summary>Touches the named node at its centre once it is on screen and its page has come in.</summary>
+	/// <summary>Touches the named node at its centre once it lies on the screen and its page has come in.</summary>
 	static void Tap(string name)
 	{
-		Wait(() => Futile.FindNode(name) != null && !PageOf(Futile.FindNode(name)).IsTransitioning);
+		Wait(() => OnScreen(name) && !PageOf(Futile.FindNode(name)).IsTransitioning);
 		Assert.NotNull(Futile.TouchManager.Tap(Futile.FindNode(name).ScreenCenter));
 		Frames(20);
 	}

@@ -26,9 +26,16 @@ static class TestHost
 	/// <summary>Touches the named node at its centre once it is on screen and no page is coming in or going out.</summary>
 	public static void Tap(string name)
 	{
-		Wait(() => Futile.FindNode(name) != null && !FApp.HUD.Pages.Any(p => p.IsTransitioning));
+		Wait(() => OnScreen(name) && !FApp.HUD.Pages.Any(p => p.IsTransitioning));
 		Assert.NotNull(Futile.TouchManager.Tap(Futile.FindNode(name).ScreenCenter));
 		Frames(20);
+	}
+
+	/// <summary>Whether the named node is up and its centre lies on the screen, where a finger can touch it.</summary>
+	public static bool OnScreen(string name)
+	{
+		FNode node = Futile.FindNode(name);
+		return node != null && Futile.Screen.WithinScreen(node.ScreenCenter.x, node.ScreenCenter.y, 0f);
 	}
 
 	public static string Text(string name) { return ((FLabel)Futile.FindNode(name)).Text; }

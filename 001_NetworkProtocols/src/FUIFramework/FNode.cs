@@ -238,8 +238,12 @@ public class FNode
 		Place(r.center, new Vector2(r.width - mFillMargin.x * 2f, r.height - mFillMargin.y * 2f));
 	}
 
+	/// <summary>Docks the node again as it was last docked inside a node, at a new size (a stack that grows keeps its dock); null once docked otherwise.</summary>
+	internal Action<Vector2> Redock { get; private set; }
+
 	void StopFilling()
 	{
+		Redock = null;
 		if (mFillSource != null)
 			mFillSource.mFillers.Remove(this);
 		mFillSource = null;
@@ -249,6 +253,7 @@ public class FNode
 	public void DockInside(FNode node, InnerDock dock, Vector2 size, float x = 0f, float y = 0f)
 	{
 		StopFilling();
+		Redock = newSize => DockInside(node, dock, newSize, x, y);
 		Rect r = node.RectIn(mParent ?? node);
 		int col = (int)dock % 3 - 1, row = (int)dock / 3 - 1;
 		Vector2 center = r.center + new Vector2(col * (r.width - size.x) / 2f + x, row * (r.height - size.y) / 2f + y);

@@ -62,6 +62,13 @@ public class FUICollider : FNode
 			signal(this, touch);
 	}
 
+	/// <summary>The touch was taken away (a scroll list took its move): the cancel handlers run.</summary>
+	internal void Cancel(FTouch touch)
+	{
+		if (mCancel != null)
+			mCancel(this, touch);
+	}
+
 	Vector2 mPressPosition;
 }
 

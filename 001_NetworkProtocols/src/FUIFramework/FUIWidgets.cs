@@ -250,13 +250,22 @@ public class FNodeStack : FNode
 
 	public float BetweenItemDefaultMargin { get; set; }
 
-	/// <summary>Adds a child of a size (and an extra margin) to the end of the stack.</summary>
+	/// <summary>Adds a child of a size (and an extra margin) to the end of the stack; a child stacked already keeps its place and takes the new size.</summary>
 	public void StackChild(FNode node, Vector2 size, Vector2 margin = default(Vector2))
 	{
 		node.SetParent(this);
-		mStacked.Add(node);
-		mSizes.Add(size);
-		mMargins.Add(margin);
+		int index = mStacked.IndexOf(node);
+		if (index < 0)
+		{
+			mStacked.Add(node);
+			mSizes.Add(size);
+			mMargins.Add(margin);
+		}
+		else
+		{
+			mSizes[index] = size;
+			mMargins[index] = margin;
+		}
 		Restack();
 	}
 
@@ -275,7 +284,7 @@ public class FNodeStack : FNode
 
 	bool Horizontal { get { return mMode == Modes.Horizontal || mMode == Modes.Hbox || mMode == Modes.RightToLeft || mMode == Modes.DownLeft; } }
 
-	/// <summary>Places the children along the stack's axis and sizes the stack around them, keeping its centre.</summary>
+	/// <summary>Places the children along the stack's axis and sizes the stack around them, keeping its centre, or its dock where it was docked inside a node.</summary>
 	void Restack()
 	{
 		bool horizontal = Horizontal;
@@ -286,8 +295,10 @@ public class FNodeStack : FNode
 			across = Mathf.Max(across, horizontal ? mSizes[i].y : mSizes[i].x);
 		}
 		Vector2 size = horizontal ? new Vector2(length, across) : new Vector2(across, length);
-		Vector2 center = Extents.center;
-		SetExtents(center.x - size.x / 2f, center.y - size.y / 2f, size.x, size.y);
+		if (Redock != null)
+			Redock(size);
+		else
+			SetExtents(Extents.center.x - size.x / 2f, Extents.center.y - size.y / 2f, size.x, size.y);
 		float sign = mMode == Modes.RightToLeft || mMode == Modes.Vertical || mMode == Modes.Vbox || mMode == Modes.SideTop || mMode == Modes.Even ? -1f : 1f;
 		float at = -length / 2f;
 		for (int i = 0; i < mStacked.Count; i++)
@@ -483,6 +494,9 @@ public class FUIScrollListGrid : FNode
 		if (ScrollCompleteAction != null)
 			ScrollCompleteAction();
 	}
+
+	/// <summary>A touch dragged across the list by delta (x right, y up) scrolls it along its axis, within its items.</summary>
+	public void Drag(Vector2 delta) { SetScroll(mScroll + (Vertical ? delta.y : -delta.x)); }
 
 	public float GetMaxScrollY() { return Vertical ? Mathf.Max(0f, mContentLength - PageLength) : 0f; }
 	public void SetScrollPosition(Vector2 scroll) { SetScroll(Vertical ? scroll.y : scroll.x); }

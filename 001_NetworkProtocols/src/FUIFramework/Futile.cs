@@ -179,10 +179,21 @@ public class FTouchManager
 	/// <summary>
 	/// Host: a touch pressed and released at a screen point. It is pressed on the enabled colliders under the
 	/// point from the topmost down, until one that is not pass-through once pressed (a press handler may let
-	/// the touch through); those pressed are released. Answers the collider that took it, or null.
+	/// the touch through); those pressed are released. Answers the collider that took it, or null (also for a
+	/// point off the screen, which no finger can press).
 	/// </summary>
-	public FUICollider Tap(Vector2 screenPosition)
+	public FUICollider Tap(Vector2 screenPosition) { return Drag(screenPosition, Vector2.zero); }
+
+	/// <summary>
+	/// Host: a touch pressed at a screen point and moved by delta (x right, y up) before it is released. The
+	/// scroll list the topmost collider lies in, while it allows dragging, takes the move and scrolls: the
+	/// pressed colliders are cancelled. Else they are released where the touch ends, as a tap.
+	/// </summary>
+	public FUICollider Drag(Vector2 screenPosition, Vector2 delta)
 	{
+		Vector2 end = screenPosition + delta;
+		if (!Futile.Screen.WithinScreen(screenPosition.x, screenPosition.y, 0f) || !Futile.Screen.WithinScreen(end.x, end.y, 0f))
+			return null;
 		FTouch touch = new FTouch { Position = screenPosition - Futile.Screen.Size / 2f };
 		List<FUICollider> hits = new List<FUICollider>();
 		Futile.Visit(Futile.Stage, node => Hit(node, touch.Position, hits));
@@ -194,11 +205,23 @@ public class FTouchManager
 			if (!collider.PassThrough)
 				break;
 		}
+		touch.Position += delta;
+		FUIScrollListGrid list = null;
+		for (FNode node = delta != Vector2.zero && hits.Count > 0 ? hits[0] : null; node != null && list == null; node = node.Parent)
+			list = node as FUIScrollListGrid;
+		bool scrolled = list != null && list.AllowDragging;
+		if (scrolled)
+			list.Drag(delta);
 		foreach (FUICollider collider in pressed)
-			collider.Release(touch);
+			if (scrolled)
+				collider.Cancel(touch);
+			else
+				collider.Release(touch);
 		TheSingleTouchable = null;
 		if (mSingleTouchEnded != null)
 			mSingleTouchEnded(touch);
+		if (scrolled)
+			return list.Collider;
 		return pressed.Count > 0 && !pressed[pressed.Count - 1].PassThrough ? pressed[pressed.Count - 1] : null;
 	}
 

@@ -157,6 +157,7 @@ public class FPageRewards : FUIPage
 			ResourceNode.SetDisplayGems(FApp.PlayerMeta.Gems - PileTotal("Gems"));
 			ResourceNode.SetDisplayInks(FApp.PlayerMeta.Ink);
 			ResourceNode.SetPlayerLevel(FApp.PlayerMeta.PlayerLevel);
+			ResourceNode.HandleNameChanged();
 		}
 		LayoutPage();
 		mContinueButton.Enable(false);
