@@ -23,15 +23,18 @@ sealed class SecondPlayer : IDisposable
 	readonly List<object> mIncoming = new List<object>();
 	int mBatchId;
 
-	public SecondPlayer(int port, string name)
+	/// <summary>Signs in a new account of that name and runs its Init; with a sign-in of its own (e.g. an e-mail's) it only signs in, and its batches are numbered from firstBatchId.</summary>
+	public SecondPlayer(int port, string name, FTangoAuth auth = null, int firstBatchId = 0)
 	{
 		mSocket.ConnectAsync(new Uri("ws://127.0.0.1:" + port + "/"), CancellationToken.None).Wait();
 		Task.Run(Receive);
 		Send(new FServerHello { ClientVersion = TangoSim.FSim.EffectiveBuildNumber });
 		Next<FServerHelloAck>();
-		Send(new FTangoAuthRequest { Auth = new FTangoAuth { AuthSystem = AuthSystem.AUTH_ANONYMOUS, DeviceId = name + Guid.NewGuid(), Username = name } });
+		Send(new FTangoAuthRequest { Auth = auth ?? new FTangoAuth { AuthSystem = AuthSystem.AUTH_ANONYMOUS, DeviceId = name + Guid.NewGuid(), Username = name } });
 		AccountId = Next<FTangoAuthResult>().Session.AccountId;
-		Run(new FMetaCommandInit(name));
+		mBatchId = firstBatchId;
+		if (auth == null)
+			Run(new FMetaCommandInit(name));
 		Name = name;
 	}
 
@@ -50,7 +53,7 @@ sealed class SecondPlayer : IDisposable
 
 	public void Send(BotNetMessage message) { Send(new BotNetMessageCarrier(message)); }
 
-	void Send(BaseMessage message) { mSocket.SendAsync(new ArraySegment<byte>(message.ToByteArray()), WebSocketMessageType.Binary, true, CancellationToken.None).Wait(); }
+	public void Send(BaseMessage message) { mSocket.SendAsync(new ArraySegment<byte>(message.ToByteArray()), WebSocketMessageType.Binary, true, CancellationToken.None).Wait(); }
 
 	/// <summary>The first message of that type (that matches) read and not yet taken, waiting up to 5 s for it.</summary>
 	public T Next<T>(Func<T, bool> match = null) where T : class

@@ -4,6 +4,8 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
 using NetworkProtocols;
+using TangoMeta;
+using TangoMeta.Messages;
 using TangoServers;
 using UnityEngine;
 using Xunit;
@@ -12,7 +14,8 @@ using static TestHost;
 /// <summary>
 /// Account jobs (issue 23), on FApp started as the example starts it against the stand-in meta server: an e-mail
 /// registered from the persona panel keeps the account, a friend's tag is on the persona panel, and the session
-/// time adds up over runs on one data folder.
+/// time adds up over runs on one data folder; and (issue 28) a named account signed in to on the welcome page keeps
+/// its name, and each device signing in to one account loads its profile.
 /// </summary>
 public class Issue23Tests : IDisposable
 {
@@ -60,8 +63,8 @@ public class Issue23Tests : IDisposable
 		Frames(5);
 	}
 
-	[Fact]
-	public void RegisteringAnEmailKeepsTheAccountWhichAnotherDataFolderThenSignsInToWithTheAddress()
+	/// <summary>A new player named Ann opens the free chest and registers ann@example.com from the persona panel.</summary>
+	ulong RegisterAnn()
 	{
 		StartApp(NewDataDir());
 		ulong accountId = FApp.MetaConnection.GetAccountId();
@@ -73,8 +76,6 @@ public class Issue23Tests : IDisposable
 		Wait(() => FApp.HUD.PageRewards.OnStage && ((FUIButton)Futile.FindNode("Button.PageRewards.ButtonContinue")).Enabled);
 		Tap("Button.PageRewards.ButtonContinue");
 		Wait(() => !FApp.HUD.PageRewards.OnStage);
-		int cards = mServer.Store.Get(accountId).PlayerMeta.Cards.Values.Sum();
-		Assert.True(cards > 0);
 
 		Tap("PageBlade.ButtonOptions");
 		Tap("Button_Persona.RegisterNow");
@@ -82,6 +83,15 @@ public class Issue23Tests : IDisposable
 		TypeInto("PageRegister.EmailNode.TextEntry", "ann@example.com");
 		Tap("PauseMainMenuButton");
 		Wait(() => ((FLabel)Futile.FindNode("OkDialog.Title"))?.Text == "PageEmail.LinkAccountSuccess.Title");
+		return accountId;
+	}
+
+	[Fact]
+	public void RegisteringAnEmailKeepsTheAccountWhichAnotherDataFolderThenSignsInToWithTheAddress()
+	{
+		ulong accountId = RegisterAnn();
+		int cards = mServer.Store.Get(accountId).PlayerMeta.Cards.Values.Sum();
+		Assert.True(cards > 0);
 		Assert.Equal((accountId, "Ann#" + accountId, cards), (FApp.MetaConnection.GetAccountId(), FApp.PlayerMeta.UserName, FApp.PlayerMeta.Cards.Values.Sum()));
 		Assert.Equal("ann@example.com", mServer.Store.Get(accountId).Info.HackEmailAddress);
 
@@ -125,5 +135,41 @@ public class Issue23Tests : IDisposable
 		StartApp(dataDir);
 		Assert.True(FApp.Stat.LifetimeSessionTime >= first + 2);
 		Assert.Contains("LifetimeSessionTime=\"" + FApp.Stat.LifetimeSessionTime + "\"", File.ReadAllText(Path.Combine(dataDir, "Stats.xml")));
+	}
+
+	[Fact]
+	public void LoggingInOnTheWelcomePageToANamedAccountKeepsItsName()
+	{
+		ulong accountId = RegisterAnn();
+		StopApp();
+		StartApp(NewDataDir());
+		Tap("PageWelcome.LoginButton");
+		TypeInto("PageEmail.EmailNode.TextEntry", "ann@example.com");
+		Tap("PauseMainMenuButton");
+		Tap("OkDialog.Button0");
+		Wait(() => !FApp.HUD.PageWelcome.OnStage);
+		Assert.Equal(("Ann", "Ann#" + accountId, "Ann"), (mServer.Store.Get(accountId).Info.Username, FApp.PlayerMeta.UserName, Text("PageBlade.ResourceNode.PlayerName")));
+	}
+
+	/// <summary>Each device's Init bears the id of the account's last batch, which another device sent.</summary>
+	[Fact]
+	public void EachDeviceSigningInToOneAccountLoadsItsProfileAndOnlyTheDeviceResumingGetsItsAnswerAgain()
+	{
+		ulong accountId = RegisterAnn();
+		StopApp();
+		Func<string, int, SecondPlayer> signIn = (device, firstBatchId) => new SecondPlayer(mServer.Port, device, new FTangoAuth { AuthSystem = AuthSystem.HackMeta, DeviceId = device, HackMetaEmailAddress = "ann@example.com" }, firstBatchId);
+		Func<MetaBatchResultMessage, FMetaCommandInitResult> init = answer => (FMetaCommandInitResult)answer.BatchResult.CommandResults[0];
+		FMetaCommandInitResult loaded = null;
+		foreach (string device in new[] { "Bob", "Cat" })
+			using (SecondPlayer player = signIn(device, mServer.Store.Get(accountId).LastBatchId))
+				Assert.Equal("Ann#" + accountId, (loaded = init(player.Run(new FMetaCommandInit(device)))).PlayerMeta.UserName);
+		int last = mServer.Store.Get(accountId).LastBatchId;
+		foreach (string device in new[] { "Cat", "Bob" })
+			using (SecondPlayer player = signIn(device, last))
+			{
+				player.Send(new SessionStateRequest { LastSuccessfulBatchId = last - 1 });
+				Assert.Equal(device == "Cat" ? 1 : 0, player.Next<SessionStateResult>().QueuedMessages.Count);
+				Assert.Equal(device == "Cat", init(player.Run(new FMetaCommandInit(device))).UtcNow == loaded.UtcNow);
+			}
 	}
 }

@@ -680,6 +680,11 @@ public class FPageWelcome : FUIPage
 			{
 				mLoginButton.Unparent();
 			}
+			// the naming step starts again for the signed-in player, who skips it when already named
+			if (mState == States.GetNickname)
+			{
+				SetState(States.GetNickname);
+			}
 		}
 		else
 		{

@@ -34,6 +34,7 @@ namespace TangoServers
 			public readonly List<string> DeviceIds = new List<string>();
 			public int LastBatchId = -1;
 			public MetaBatchResultMessage LastBatchResult;
+			public string LastBatchDeviceId;
 		}
 
 		readonly List<Account> mAccounts = new List<Account>();
@@ -260,6 +261,7 @@ namespace TangoServers
 			bool mHelloDone;
 			FTangoSession mSession;
 			string mDeviceId;
+			bool mResumed;
 
 			public Connection(MetaServer server, WebSocket socket)
 			{
@@ -372,6 +374,7 @@ namespace TangoServers
 					mSession = session;
 					Account = mServer.Store.Get(session.AccountId);
 					mDeviceId = auth.DeviceId;
+					mResumed = false;
 					if (!string.IsNullOrEmpty(mDeviceId))
 						mServer.Store.LinkDevice(Account, mDeviceId);
 					mServer.InvalidateOtherSessions(this);
@@ -382,11 +385,11 @@ namespace TangoServers
 					mServer.PresenceChanged(Account.Info.AccountId, true);
 			}
 
-			/// <summary>Runs the batch's commands in order on the account's profile; a batch sent again gets its first answer.</summary>
+			/// <summary>Runs the batch's commands in order on the account's profile; a batch a resumed session sends again gets its first answer.</summary>
 			void HandleBatch(MetaBatchMessage message)
 			{
 				FMetaCommandBatch batch = message.Batch;
-				if (batch.Id != Account.LastBatchId || Account.LastBatchResult == null)
+				if (!mResumed || batch.Id != Account.LastBatchId || Account.LastBatchResult == null)
 				{
 					FMetaManager manager = new FMetaManager(Account.PlayerMeta, Account.PlayerStats, mSession, mServer.PlatformManager, mServer.Store);
 					FMetaCommandBatchResult result = new FMetaCommandBatchResult { BatchId = batch.Id, CommandResults = new List<FMetaCommandResult>() };
@@ -410,6 +413,7 @@ namespace TangoServers
 						Account.PlayerStats = manager.GetStatsManager().PlayerStatsReadable;
 					Account.LastBatchId = batch.Id;
 					Account.LastBatchResult = new MetaBatchResultMessage { BatchResult = result };
+					Account.LastBatchDeviceId = mDeviceId;
 					if (mServer.BatchRun != null)
 						mServer.BatchRun(Account.Info.AccountId);
 				}
@@ -418,11 +422,12 @@ namespace TangoServers
 					mHandler.SendMessageToClient(new BotNetMessageCarrier(push));
 			}
 
-			/// <summary>A session resumes when the account's profile is here; the answer to a batch the client missed comes queued.</summary>
+			/// <summary>A session resumes when the account's profile is here; the answer to a batch the device missed comes queued.</summary>
 			void HandleSessionState(ulong token, SessionStateRequest request)
 			{
 				SessionStateResult result = new SessionStateResult { CanResume = Account.PlayerMeta != null, QueuedMessages = new List<BaseMessage>() };
-				if (Account.LastBatchResult != null && Account.LastBatchId > request.LastSuccessfulBatchId)
+				mResumed = Account.LastBatchDeviceId == mDeviceId;
+				if (mResumed && Account.LastBatchResult != null && Account.LastBatchId > request.LastSuccessfulBatchId)
 					result.QueuedMessages.Add(Account.LastBatchResult);
 				mHandler.FirePopulateSessionStateResultEvent(token, result);
 				mHandler.SendMessageToClient(result);
