@@ -197,7 +197,7 @@ public class Issue10Tests : IDisposable
 	}
 
 	/// <summary>Another player on the game server: its own request line, then its own FSimGameConnection to the game found.</summary>
-	class Rival : GameServerClient, IDisposable
+	internal class Rival : GameServerClient, IDisposable
 	{
 		readonly TcpClient mLine = new TcpClient();
 		readonly Guid mClientGuid = Guid.NewGuid();

@@ -236,7 +236,7 @@ public class Issue13Tests
 	}
 
 	[Fact]
-	public void AHostedFriendlyMatchShowsInGuildChatAndOnceAcceptedBothGoToTheGameServer()
+	public void AHostedFriendlyMatchShowsInGuildChatAndOnceAcceptedTheGameServerSeatsItsHostAndGuestTogether()
 	{
 		using (SocialApp app = new SocialApp("Ann"))
 		using (SecondPlayer bob = new SecondPlayer(app.Server.Port, "Bob"))
@@ -248,20 +248,30 @@ public class Issue13Tests
 			SocialApp.Until(() => app.Account.PlayerMeta.GetCurrentSimDeck() != null && app.Account.PlayerMeta.GetCurrentSimDeck().GetIsDeckFull());
 			FoundWithMembers(cGuildChatTab, bob);
 
-			SocialApp.Tap("Button.Guild.RequestHostFriendlyGame");
-			FriendlyGameInfo hosted = bob.Next<PushFriendlyGameRequestUpdate>(p => p.Status == eFriendlyGameRequestStatus.Created).FriendlyGame;
-			SocialApp.Until(() => FApp.ServerGameManager.CurrentState == GameServerState.HostingFriendlyGame && SocialApp.TextsUnder(cChatLines).Contains("You are hosting a friendly match."));
-			bob.Send(new RequestAcceptFriendlyGame { DocID = hosted.DocID, GuestSUID = bob.AccountId });
-			Assert.Equal(bob.AccountId, bob.Next<PushFriendlyGameRequestUpdate>(p => p.Status == eFriendlyGameRequestStatus.Accepted).FriendlyGame.GuestSUID);
-			SocialApp.Until(() => FApp.ServerGameManager.CurrentState == GameServerState.Matchmaking && FApp.ServerGameManager.CommittedDeckName == "Council");
+			// Ann hosts and Bob accepts while Cat waits in the duel queue: the game server seats Ann and Bob in the friendly game.
+			using (Issue10Tests.Rival cat = new Issue10Tests.Rival())
+			{
+				SocialApp.Tap("Button.Guild.RequestHostFriendlyGame");
+				FriendlyGameInfo hosted = bob.Next<PushFriendlyGameRequestUpdate>(p => p.Status == eFriendlyGameRequestStatus.Created).FriendlyGame;
+				SocialApp.Until(() => FApp.ServerGameManager.CurrentState == GameServerState.HostingFriendlyGame && SocialApp.TextsUnder(cChatLines).Contains("You are hosting a friendly match."));
+				bob.Send(new RequestAcceptFriendlyGame { DocID = hosted.DocID, GuestSUID = bob.AccountId });
+				Assert.Equal(bob.AccountId, bob.Next<PushFriendlyGameRequestUpdate>(p => p.Status == eFriendlyGameRequestStatus.Accepted).FriendlyGame.GuestSUID);
+				SocialApp.Until(() => FApp.ServerGameManager.CurrentState == GameServerState.InLobby);
+				using (Issue10Tests.Rival bobsGame = new Issue10Tests.Rival(FGameServerMessageFindGame.Kinds.Host, hosted.DocID))
+				{
+					Assert.IsType<FGameServerMessageGameFound>(bobsGame.Next());
+					SocialApp.Until(() => FApp.VisWorld != null);
+					Assert.Equal(hosted.DocID, FApp.VisWorld.SimWorld.GameGuid);
+				}
+			}
+			FApp.QuitGame();
 
 			// Bob hosts and Ann accepts from guild chat.
-			FApp.ServerGameManager.Cancel();
 			bob.Send(new RequestHostFriendlyGame { HostSUID = bob.AccountId, HostDeckName = "Council" });
 			SocialApp.Until(() => SocialApp.TextsUnder(cChatLines).Contains("Bob is hosting a friendly match."));
 			SocialApp.TapBeside("Bob is hosting a friendly match.", "DonationButton");
 			Assert.Equal(FApp.MetaConnection.GetAccountId(), bob.Next<PushFriendlyGameRequestUpdate>(p => p.Status == eFriendlyGameRequestStatus.Accepted && p.FriendlyGame.HostSUID == bob.AccountId).FriendlyGame.GuestSUID);
-			SocialApp.Until(() => FApp.ServerGameManager.CurrentState == GameServerState.Matchmaking && SocialApp.TextsUnder(cChatLines).Contains(app.FullName + " accepted the friendly match of Bob."));
+			SocialApp.Until(() => FApp.ServerGameManager.CurrentState == GameServerState.InLobby && SocialApp.TextsUnder(cChatLines).Contains(app.FullName + " accepted the friendly match of Bob."));
 		}
 	}
 

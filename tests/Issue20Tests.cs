@@ -9,7 +9,7 @@ using static TestHost;
 /// <summary>
 /// Levels against the AI (issue 20) for a new player with no deck, on a started FApp against the stand-in meta
 /// server and game server, whose unlisted hosted games get the AI's seat: the first mission straight from the
-/// welcome page, and a level picked on the Solo tab.
+/// welcome page, and a level picked on the Solo tab; (issue 29) each match shows its own players and turn.
 /// </summary>
 public class Issue20Tests : IDisposable
 {
@@ -59,8 +59,12 @@ public class Issue20Tests : IDisposable
 		Assert.Equal(mapName, FApp.VisWorld.SimWorld.MapName);
 		Assert.Equal(new[] { FApp.PlayerMeta.UserFriendlyName, "AI" }, FApp.VisWorld.SimWorld.Players.Select(p => p.Name));
 		Wait(() => ((FLabel)Futile.FindNode("PageVSIntro.DetailsNode.MapTitle")).Text == mapTitle);
+		string name = FApp.PlayerMeta.UserFriendlyName;
+		Wait(() => OnScreen("PageVisWorld.PlayerStatus") && Text("PageVisWorld.PlayerStatus") == name + "  AI");
+		Assert.Null(Futile.FindNode("PageVisWorld.TurnTimer"));
 		Tap("PageVSIntro.ReadyButton");
 		Wait(() => !FApp.VisWorld.SimWorld.IsPregame && !FApp.HUD.PageVSIntro.OnStage && FApp.VisWorld.IsControlPlayersTurn());
+		Wait(() => Text("PageVisWorld.PlayerStatus") == name + " *  AI" && OnScreen("PageVisWorld.NotifyText"));
 		Frames(120);
 		Assert.InRange((float)FApp.VisWorld.SimWorld.TurnTimeRemaining, 27.5f, 28.5f);
 		for (int round = 2; round <= 3; round++)
@@ -70,14 +74,19 @@ public class Issue20Tests : IDisposable
 		}
 	}
 
+	/// <summary>The match page is reused: the Solo level after the first mission shows its own players and turn.</summary>
 	[Fact]
-	public void TheWelcomePageGoesOnIntoTheFirstMissionAgainstTheAIUntilThePlayerLeavesForTheHub()
+	public void TheWelcomePageGoesOnIntoTheFirstMissionAgainstTheAIUntilThePlayerLeavesForTheHubAndTheNextMatchIsItsOwn()
 	{
 		Tap("Button.NextButton");
 		PlayAgainstTheAI("MapStoryFTUE001", "The Academy Gates");
 		Input.PressKey(KeyCode.Escape);
 		Tap("YesNoDialog.Button0");
 		Wait(() => FApp.VisWorld == null && !FApp.PageVisWorld.OnStage && FApp.HUD.PageBlade.OnStage && FApp.HUD.PageSolo.OnStage);
+		Tap("PageSolo.Poster.FTUECampaign.Collider");
+		Tap("Button.MapStoryFTUE001.VisibleName");
+		Tap("PageSolo.PlayDeck.PlayButton");
+		PlayAgainstTheAI("MapStoryFTUE001", "The Academy Gates");
 	}
 
 	[Fact]

@@ -2015,10 +2015,10 @@ public class FGuildManager
 					FApp.HUD.PageSocial.HideFriendlyHostStuff();
 				}
 
-				// The host and the guest are handed to the game server, which pairs them for the match.
+				// The host and the guest each ask the game server for the game named by the friendly game's id, which seats them together.
 				if (push.FriendlyGame.HostSUID == session.AccountId || push.FriendlyGame.GuestSUID == session.AccountId)
 				{
-					FApp.ServerGameManager.StartServerGame(push.FriendlyGame.HostSUID == session.AccountId ? push.FriendlyGame.HostDeckName : FApp.PlayerMeta.GetCurrentSimDeck().Name, null, false, false);
+					FApp.ServerGameManager.StartServerGame(push.FriendlyGame.HostSUID == session.AccountId ? push.FriendlyGame.HostDeckName : FApp.PlayerMeta.GetCurrentSimDeck().Name, null, true, false, push.FriendlyGame.DocID);
 				}
 			}
 			

@@ -25,6 +25,7 @@ public partial class FPageVisWorld
 	protected readonly Queue<FDialogBubbleData> mBubbleQueue = new Queue<FDialogBubbleData>();
 	protected FPageConversationDialog mBubbleDialog;
 	int mShownTurnPlayerID = -1;
+	FVisWorld mShownVisWorld;
 
 	public FPageVisWorld(string name) : base(name)
 	{
@@ -76,6 +77,16 @@ public partial class FPageVisWorld
 		FVisWorld visWorld = FApp.VisWorld;
 		if (visWorld == null || visWorld.SimWorld == null)
 			return;
+		if (visWorld != mShownVisWorld)
+		{
+			// The page is reused: a new match starts with no turn shown, no one ready, no notice and no timer.
+			mShownVisWorld = visWorld;
+			mShownTurnPlayerID = -1;
+			mPlayerReady.Clear();
+			TurnOffNotifyText();
+			mTurnTimer.Unparent();
+			ShowPlayerStatus();
+		}
 		if (visWorld.GameConnection != null)
 			FSimGameConnectionHelper.GetCurrent().UpdateConnection();
 		visWorld.Update(Time.deltaTime);

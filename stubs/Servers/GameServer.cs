@@ -1,7 +1,8 @@
 // Stand-in for the game server (FServerGameManager's and FSimGameConnection's far end): TCP on 127.0.0.1 at a
 // port from a setting (TANGO_GAME_PORT), framed as FSimGameConnection frames. On a request line it finds
 // games: matchmaking pairs players in the order they come, a host gets a game of its own that others join by
-// its id (or, listed, without it), and an unlisted one is played against a plain AI seat, which is ready at
+// its id (or, listed, without it; two hosts naming one id share it, as a friendly match's players do), and an
+// unlisted one with no id named is played against a plain AI seat, which is ready at
 // once and only ends its turns; while waiting, each player hears how many players are online, and once the
 // game has two it hears the game is found. On a match line it answers a connect with the player's seat (a
 // client coming back gets its seat again; an unknown client is turned away), starts play once both seats are
@@ -41,7 +42,7 @@ namespace TangoServers
 		/// <summary>A game: two seats, the map and whether a host made it (and listed it).</summary>
 		class Game
 		{
-			public readonly Guid GameGuid = Guid.NewGuid();
+			public Guid GameGuid = Guid.NewGuid();
 			public readonly int Seed = new Random().Next();
 			public readonly List<Seat> Seats = new List<Seat>();
 			public string MapName;
@@ -166,6 +167,8 @@ namespace TangoServers
 			Game game = null;
 			if (request.Kind == FGameServerMessageFindGame.Kinds.Matchmake)
 				game = mOpenGames.FirstOrDefault(g => !g.Hosted);
+			else if (request.Kind == FGameServerMessageFindGame.Kinds.Host && request.GameGuid != Guid.Empty)
+				game = mOpenGames.FirstOrDefault(g => g.GameGuid == request.GameGuid);
 			else if (request.Kind == FGameServerMessageFindGame.Kinds.Join)
 			{
 				game = mOpenGames.FirstOrDefault(g => g.Hosted && (request.GameGuid == Guid.Empty ? g.Listed : g.GameGuid == request.GameGuid));
@@ -175,13 +178,15 @@ namespace TangoServers
 			if (game == null)
 			{
 				game = new Game { Hosted = request.Kind == FGameServerMessageFindGame.Kinds.Host, Listed = request.Listed };
+				if (request.GameGuid != Guid.Empty)
+					game.GameGuid = request.GameGuid;
 				game.MapName = string.IsNullOrEmpty(request.MapName) || request.MapName == FPageGameMode.cServerChosenMap ? cDuelMaps[game.Seed % cDuelMaps.Length] : request.MapName;
 				mOpenGames.Add(game);
 			}
 			Seat seat = new Seat { Game = game, Index = game.Seats.Count, PlayerName = request.PlayerName, Line = line };
 			game.Seats.Add(seat);
 			mSeats[request.ClientGuid] = seat;
-			if (game.Hosted && !game.Listed)
+			if (game.Hosted && !game.Listed && request.GameGuid == Guid.Empty)
 				game.Seats.Add(new Seat { Game = game, Index = 1, PlayerName = cAIName, Ready = true, IsAI = true });
 			if (game.Seats.Count == 2)
 			{
