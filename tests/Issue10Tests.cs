@@ -196,6 +196,31 @@ public class Issue10Tests : IDisposable
 		Assert.Null(Futile.FindNode("PageMultiplayer.OfferButton"));
 	}
 
+	[Fact]
+	public void TheStarterPackSellsOnceTheHubsOfferGoesAndTheServerRefusesASecondBuyAlsoAfterANewSignIn()
+	{
+		Run(cb => FApp.MetaManager.CallGrantGems(100, cb));
+		Until(() => Futile.FindNode("PageMultiplayer.OfferButton") != null);
+		Tap("PageMultiplayer.OfferButton");
+		Until(() => FApp.HUD.PageStore.OnStage && OnScreen("StarterPack01.PageStoreItem.BuyButton"));
+		Tap("StarterPack01.PageStoreItem.BuyButton");
+		Until(() => Futile.FindNode("StoreMarketingDialog.StarterPack01.Button") != null);
+		Tap("StoreMarketingDialog.StarterPack01.Button");
+		Until(() => FApp.PlayerMeta.GetNumberPackPurchases("StarterPack01") == 1 && !FApp.MetaManager.Flush());
+		for (int signIn = 0; signIn < 2; signIn++)
+		{
+			Assert.False(Run(cb => FApp.MetaManager.CallBuyPack("StarterPack01", 1, cb)).WasSuccessful());
+			FApp.HUD.PageBlade.SetMode(FPageBlade.Modes.Store, true);
+			Until(() => FApp.HUD.PageStore.OnStage && Futile.FindNode("StarterPack01.PageStoreItem.BuyButton") != null);
+			Assert.False(((FUIButton)Futile.FindNode("StarterPack01.PageStoreItem.BuyButton")).Enabled);
+			FApp.HUD.PageBlade.SetMode(FPageBlade.Modes.Multiplayer, true);
+			Until(() => FApp.HUD.PageMultiplayer.OnStage);
+			Frames(30);
+			Assert.Null(Futile.FindNode("PageMultiplayer.OfferButton"));
+			Restart();
+		}
+	}
+
 	/// <summary>Another player on the game server: its own request line, then its own FSimGameConnection to the game found.</summary>
 	internal class Rival : GameServerClient, IDisposable
 	{

@@ -99,7 +99,7 @@ public class Issue19Tests : IDisposable
 	}
 
 	[Fact]
-	public void QuestsComeWithTheFirstSessionAndTheFirstCompletedIsCollectedIntoTheResourceBar()
+	public void QuestsComeWithTheFirstSessionAndTheTeachingQuestIsCollectedIntoTheResourceBarOnce()
 	{
 		Tap("PageBlade.DailyQuests.Button");
 		Wait(() => FApp.HUD.PageQuest.QuestItems.Count(q => q.Quest != null) == 3);
@@ -111,6 +111,11 @@ public class Issue19Tests : IDisposable
 		Assert.Equal(gold + 25, ServerMeta.Gold);
 		Tap("PageBlade.ButtonMultiplayer.Button");
 		Wait(() => FApp.HUD.PageBlade.ResourceNode.GoldLabel.Text == (gold + 25).ToString());
+
+		// A teaching quest comes once: when its cooldown is over, its slot is not given it again.
+		Wait(() => !ServerMeta.Quests.Contains("FirstSteps") && !FApp.PlayerMeta.Quests.Contains("FirstSteps"), 3000);
+		Frames(60);
+		Assert.DoesNotContain("FirstSteps", ServerMeta.Quests.Select(q => q.Name));
 	}
 
 	[Fact]

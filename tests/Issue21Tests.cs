@@ -60,7 +60,7 @@ public class Issue21Tests : IDisposable
 	}
 
 	[Fact]
-	public void DirectBuyWaitsForTheTeachingInkOfTheCraftingPanelThenCraftsOnTheWorkbenchUntilFinished()
+	public void DirectBuyWaitsForTheTeachingInkOfTheCraftingPanelThenCraftsOnTheWorkbenchWhichFinishNowCollects()
 	{
 		Start();
 		Tap("PageBlade.ButtonCardCollection.Button");
@@ -84,8 +84,8 @@ public class Issue21Tests : IDisposable
 		int footmen = ServerMeta.CardsOwned("Footman");
 		TapStation("Crafting.StationCrafting");
 		Tap("YesNoDialog.Button0");
-		TapStation("Crafting.StationDone");
-		Wait(() => ServerMeta.CardsOwned("Footman") == footmen + 1);
+		Wait(() => ServerMeta.CardsOwned("Footman") == footmen + 1 && ServerMeta.GetActiveCraftingStations().Count == 0 && FApp.HUD.PageQuickRewards.OnStage);
+		Assert.Equal((15, "+1 Footman", null), (ServerMeta.Gems, Text("PageQuickRewards.Reward1"), Futile.FindNode("PageQuickRewards.Reward2")));
 	}
 
 	/// <summary>Touches the crafting page's station button whose text has that key.</summary>
@@ -127,7 +127,7 @@ public class Issue21Tests : IDisposable
 		Tap("Wardens.Collider");
 		Tap("DeckBuilderInventoryEntry.1.Collider");
 		Tap("PageCollection.SelectedHint");
-		Assert.Equal(new[] { FLoc.Format("UnitState.Hitpoints", 5), FLoc.Format("UnitState.Damage", 2) }, Futile.FindNode("PageCollection.UnitStateStack").Children.OfType<FLabel>().Select(l => l.Text));
+		Assert.Equal(new[] { "Hit points: 5", "Damage: 2" }, Futile.FindNode("PageCollection.UnitStateStack").Children.OfType<FLabel>().Select(l => l.Text));
 	}
 
 	[Fact]

@@ -254,9 +254,9 @@ public class TangoMetaTests
 		Assert.Equal(FMetaCommandValidity.GameCodeInactive, Run(new FMetaCommandRedeemGameCode("SOON"), Manager(Profile(), platform)).Validity);
 		Assert.True(Run(new FMetaCommandRedeemGameCode("ONCE"), Manager(Profile(), platform, 1)).WasSuccessful());
 		Assert.Equal(FMetaCommandValidity.GameCodeLimitReached, Run(new FMetaCommandRedeemGameCode("ONCE"), Manager(Profile(), platform, 2)).Validity);
-		FPlayerMeta holder = Profile();
-		holder.AddPack("PromoChest", 1);
-		Assert.Equal(FMetaCommandValidity.GameCodePackLimitReached, Run(new FMetaCommandRedeemGameCode("WELCOME"), Manager(holder, platform, 3)).Validity);
+		FMetaManager buyer = Manager(Profile(), platform, 3);
+		buyer.GetStatsManager().Increment("CardPacksBought", "PromoChest", 1);
+		Assert.Equal(FMetaCommandValidity.GameCodePackLimitReached, Run(new FMetaCommandRedeemGameCode("WELCOME"), buyer).Validity);
 	}
 
 	[Fact]

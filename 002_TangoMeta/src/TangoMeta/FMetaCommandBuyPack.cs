@@ -83,6 +83,12 @@ namespace TangoMeta
                 }
             }
 
+            // A single-purchase pack already bought, one at its purchase limit or above the player's level is not sold.
+            if (!FMetaProtoPackManager.IsItemAvailableForSale(playerMeta, statsManager, protoPack))
+            {
+                return Result(FMetaCommandValidity.InvalidPack, "Pack '{0}' is not for sale to this player", PackName);
+            }
+
             int goldCost = protoPack.GoldCost;
             int gemsCost = protoPack.GemsCost;
 
@@ -196,6 +202,7 @@ namespace TangoMeta
 
                 if (success)
                 {
+                    delta.StatsChanges.Add(new FStatsChange { StatName = "CardPacksBought", Key = PackName, Value = statsManager.PlayerStatsReadable.CardPacksBought[PackName] });
                     DateTime spendTime = DateTime.UtcNow;
 
                     if (goldCost > 0)

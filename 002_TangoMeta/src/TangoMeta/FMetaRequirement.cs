@@ -10,18 +10,22 @@ namespace TangoMeta
 	{
 		public int Value { get; set; }
 
+		/// <summary>Met while the progress is at most Value instead (e.g. a teaching quest for a player who has not yet done what it teaches).</summary>
+		public bool AtMost { get; set; }
+
 		public abstract int GetProgress(FMetaRequirementData data);
 
-		public bool Check(FMetaRequirementData data) { return GetProgress(data) >= Value; }
+		public bool Check(FMetaRequirementData data) { return AtMost ? GetProgress(data) <= Value : GetProgress(data) >= Value; }
 
-		/// <summary>A requirement from its element: Stat (with an optional Identifier), or PlayerLevel; null for neither.</summary>
+		/// <summary>A requirement from its element: Stat (with an optional Identifier), or PlayerLevel; null for neither. AtMost="1" turns it into an upper bound.</summary>
 		public static FMetaRequirement LoadXml(XmlElement element)
 		{
 			int value = element.GetAttrib("Value", 0);
+			bool atMost = element.GetAttrib("AtMost", false);
 			if (element.GetAttrib("Stat") != null)
-				return new FMetaRequirementStatsInt { StatName = element.GetAttrib("Stat"), Identifier = element.GetAttrib("Identifier"), Value = value };
+				return new FMetaRequirementStatsInt { StatName = element.GetAttrib("Stat"), Identifier = element.GetAttrib("Identifier"), Value = value, AtMost = atMost };
 			if (element.GetAttrib("PlayerLevel", false))
-				return new FMetaRequirementPlayerLevel { Value = value };
+				return new FMetaRequirementPlayerLevel { Value = value, AtMost = atMost };
 			return null;
 		}
 	}

@@ -332,8 +332,14 @@ public partial class FPlayerMeta
 
 	public FPlayerPack GetPack(uint dbid, int seed) { return mPacks.FirstOrDefault(p => p.DBID == dbid && p.Seed == seed); }
 
-	/// <summary>How many packs of that name the player holds.</summary>
-	public int GetNumberPackPurchases(string packName) { return mPacks.Count(p => p.Name == packName); }
+	/// <summary>How many packs of that name the player has bought (the stats' CardPacksBought of the manager running this profile).</summary>
+	public int GetNumberPackPurchases(string packName)
+	{
+		ulong bought = 0;
+		if (MetaManager != null && MetaManager.GetStatsManager() != null)
+			MetaManager.GetStatsManager().PlayerStatsReadable.CardPacksBought.TryGetValue(packName, out bought);
+		return (int)bought;
+	}
 
 	/// <summary>
 	/// Opens a held pack: rolls its loot table from the pack's seed, so both ends roll alike, removes the pack

@@ -23,7 +23,8 @@ namespace Assets.Scripts
 			FCraftingStation station = FApp.PlayerMeta.GetActiveCraftingStations().FirstOrDefault();
 			if (station == null)
 				return;
-			int seconds = Math.Max(0, (int)Math.Ceiling((station.EndTime - FApp.UtcNow).TotalSeconds));
+			// The whole craft time: the server skips what is left on its own clock, which a predicted start may trail.
+			int seconds = Math.Max(0, (int)Math.Ceiling((station.EndTime - station.StartTime).TotalSeconds));
 			FApp.MetaManager.CallCraftingFastForward(station.StationGUID, seconds, (command, result) =>
 			{
 				if (result.WasSuccessful())
@@ -52,7 +53,8 @@ namespace Assets.Scripts
 					finishAction();
 				return;
 			}
-			FApp.HUD.PageQuickRewards.AddRewards(result.PlayerDelta.Changes, true, null);
+			// Only what was gained: no station update or cards given up.
+			FApp.HUD.PageQuickRewards.AddRewards(result.PlayerDelta.Changes.Where(c => c.Quantity > 0).ToList(), true, null);
 			if (finishAction != null)
 				FApp.HUD.PageQuickRewards.OnRemoveFromStageAction += finishAction;
 			FApp.HUD.PushPage(FApp.HUD.PageQuickRewards, true);
