@@ -23,7 +23,7 @@ namespace Assets.Scripts
 			FCraftingStation station = FApp.PlayerMeta.GetActiveCraftingStations().FirstOrDefault();
 			if (station == null)
 				return;
-			// The whole craft time: the server skips what is left on its own clock, which a predicted start may trail.
+			// The whole craft time: the server skips only what is left of its own craft, which started after the client's predicted one.
 			int seconds = Math.Max(0, (int)Math.Ceiling((station.EndTime - station.StartTime).TotalSeconds));
 			FApp.MetaManager.CallCraftingFastForward(station.StationGUID, seconds, (command, result) =>
 			{
