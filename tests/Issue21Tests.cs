@@ -83,6 +83,7 @@ public class Issue21Tests : IDisposable
 		Wait(() => ServerMeta.GetActiveCraftingStations().Count == 1 && ServerMeta.Ink == 30 && FApp.HUD.PageCrafting.OnStage);
 		int footmen = ServerMeta.CardsOwned("Footman");
 		TapStation("Crafting.StationCrafting");
+		Assert.Matches("^Finish this craft now\\? Time left: 9m 5[0-9]s$", Text("YesNoDialog.Body"));
 		Tap("YesNoDialog.Button0");
 		Wait(() => ServerMeta.CardsOwned("Footman") == footmen + 1 && ServerMeta.GetActiveCraftingStations().Count == 0 && FApp.HUD.PageQuickRewards.OnStage);
 		Assert.Equal((15, "+1 Footman", null), (ServerMeta.Gems, Text("PageQuickRewards.Reward1"), Futile.FindNode("PageQuickRewards.Reward2")));
@@ -120,9 +121,12 @@ public class Issue21Tests : IDisposable
 	}
 
 	[Fact]
-	public void ACardsUnitStatsShowInTheCollection()
+	public void ACardsUnitStatsShowInTheCollectionAndTheLevelStarsDialogShowsTheLevelAndXp()
 	{
 		Start();
+		Tap("PageBlade.ResourceNode.ButtonPlayerLevel");
+		Assert.Equal(("Level 1", "XP: 0/100 to level 2"), (Text("OkDialog.Title"), Text("OkDialog.Body")));
+		Tap("OkDialog.Button0");
 		Tap("PageBlade.ButtonCardCollection.Button");
 		Tap("Wardens.Collider");
 		Tap("DeckBuilderInventoryEntry.1.Collider");

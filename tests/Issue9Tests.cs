@@ -191,12 +191,12 @@ public class Issue9Tests : IDisposable
 		Wait(() => FApp.PlayerMeta.HasGemPass());
 		OpenStore();
 		Tap("PageStore.Tab.PageStore.GemsButton.Button");
-		Assert.StartsWith("GemPass.ClaimWindow.True", Label("GemPass.PageStoreItem.BuyButton.Label"));
+		Assert.StartsWith("Claim now: ", Label("GemPass.PageStoreItem.BuyButton.Label"));
 		Tap("GemPass.PageStoreItem.BuyButton");
 		Wait(() => ServerMeta.Gems > 0);
 		int gems = ServerMeta.Gems;
 		Continue();
-		Assert.StartsWith("GemPass.ClaimWindow.False", Label("GemPass.PageStoreItem.BuyButton.Label"));
+		Assert.StartsWith("Next claim in ", Label("GemPass.PageStoreItem.BuyButton.Label"));
 		Tap("GemPass.PageStoreItem.BuyButton");
 		Frames(30);
 		Assert.Equal(gems, ServerMeta.Gems);
