@@ -88,16 +88,6 @@ public class Issue19Tests : IDisposable
 		Wait(() => ServerMeta.Quests[quest].OnCooldown);
 	}
 
-	void Redeem(string code)
-	{
-		Tap("PageBlade.ButtonOptions");
-		Tap("Button_Persona.GameCodeButton");
-		Assert.True(Futile.TypeText(code));
-		Tap("Button.PageGameCode.SubmitButton");
-		Wait(() => Futile.FindNode("OkDialog.Button0") != null);
-		Tap("OkDialog.Button0");
-	}
-
 	[Fact]
 	public void QuestsComeWithTheFirstSessionAndTheTeachingQuestIsCollectedIntoTheResourceBarOnce()
 	{

@@ -104,11 +104,7 @@ public class Issue21Tests : IDisposable
 	public void AVanityCrystalFromAGameCodesChestIsUnlockedAndSetOnThePersonaPanel()
 	{
 		Start();
-		Tap("PageBlade.ButtonOptions");
-		Tap("Button_Persona.GameCodeButton");
-		Assert.True(Futile.TypeText("CRYSTAL"));
-		Tap("Button.PageGameCode.SubmitButton");
-		Tap("OkDialog.Button0");
+		Redeem("CRYSTAL");
 		Tap("PageBlade.ButtonMultiplayer.Button");
 		Tap("PageMultiplayer.OpenPackButton");
 		Wait(() => ServerMeta.UnlockedVanityCrystals.Contains(2) && FApp.PlayerMeta.UnlockedVanityCrystals.Contains(2));

@@ -71,11 +71,7 @@ public class Issue22Tests : IDisposable
 		Tap("GuildCreate.TitleBar.CloseButton");
 		Wait(() => Futile.FindNode("GuildCreate") == null);
 
-		Tap("PageBlade.ButtonOptions");
-		Tap("Button_Persona.GameCodeButton");
-		Assert.True(Futile.TypeText("PORTRAIT"));
-		Tap("Button.PageGameCode.SubmitButton");
-		Tap("OkDialog.Button0");
+		Redeem("PORTRAIT");
 		Tap("PageBlade.ButtonMultiplayer.Button");
 		Tap("PageMultiplayer.OpenPackButton");
 		Wait(() => Futile.FindNode("PageRewards.Reward1") != null);

@@ -89,11 +89,7 @@ public class Issue27Tests : IDisposable
 		Tap("YesNoDialog.Button0");
 		Wait(() => FApp.VisWorld == null && FApp.HUD.PageBlade.OnStage);
 
-		Tap("PageBlade.ButtonOptions");
-		Tap("Button_Persona.GameCodeButton");
-		Assert.True(Futile.TypeText("PORTRAIT"));
-		Tap("Button.PageGameCode.SubmitButton");
-		Tap("OkDialog.Button0");
+		Redeem("PORTRAIT");
 		Tap("PageBlade.ButtonMultiplayer.Button");
 		Tap("PageMultiplayer.OpenPackButton");
 		Wait(() => FApp.HUD.PageRewards.OnStage && ((FUIButton)Futile.FindNode("Button.PageRewards.ButtonContinue")).Enabled);

@@ -38,6 +38,16 @@ static class TestHost
 		return node != null && Futile.Screen.WithinScreen(node.ScreenCenter.x, node.ScreenCenter.y, 0f);
 	}
 
+	/// <summary>Redeems the game code on the persona panel's game-code page and dismisses the answer.</summary>
+	public static void Redeem(string code)
+	{
+		Tap("PageBlade.ButtonOptions");
+		Tap("Button_Persona.GameCodeButton");
+		Assert.True(Futile.TypeText(code));
+		Tap("Button.PageGameCode.SubmitButton");
+		Tap("OkDialog.Button0");
+	}
+
 	public static string Text(string name) { return ((FLabel)Futile.FindNode(name)).Text; }
 
 	public static void Frames(int count)
