@@ -47,11 +47,14 @@ public class FDeckBuilderDeckEntryFake : FNode
         mCardIcon.ExpandToFill(this, 0.0f, 0.0f);
 
         // Set the mask for it
-        string strMaskIcon = mSimProtoCard.GetCardTypeString() + "Mask.png";
-        // Only the gear mask name matches, so "GearMask.png" becomes "GearMaskSkinny.png" while
-        // other card types keep their plain mask.
-        strMaskIcon = strMaskIcon.Replace("GearMask", "GearMaskSkinny");
-        mCardIcon.SetMask(strMaskIcon);
+        if (mSimProtoCard != null)
+        {
+            string strMaskIcon = mSimProtoCard.GetCardTypeString() + "Mask.png";
+            // Only the gear mask name matches, so "GearMask.png" becomes "GearMaskSkinny.png" while
+            // other card types keep their plain mask.
+            strMaskIcon = strMaskIcon.Replace("GearMask", "GearMaskSkinny");
+            mCardIcon.SetMask(strMaskIcon);
+        }
 
         // Card Icon border
         mCardIconBorder = new FSprite(Name + ".CardIconBorder", "BlackSquare.png");
@@ -61,11 +64,11 @@ public class FDeckBuilderDeckEntryFake : FNode
         string typeKind = string.Empty;
         // Summon is checked before gear, so a card with both tags gets the Hero border, and any
         // card with neither falls back to Spell.
-        if (mSimProtoCard.IsTag("SummonCard"))
+        if (mSimProtoCard != null && mSimProtoCard.IsTag("SummonCard"))
         {
             typeKind = "Hero";
         }
-        else if (mSimProtoCard.IsTag("GearCard"))
+        else if (mSimProtoCard != null && mSimProtoCard.IsTag("GearCard"))
         {
             typeKind = "Gear";
         }
@@ -78,7 +81,7 @@ public class FDeckBuilderDeckEntryFake : FNode
 
         // A negative rarity leaves the border colour as it is; rarity 0 or any value outside 1 to
         // 4 tints it white.
-        if (mSimProtoCard.Rarity >= 0)
+        if (mSimProtoCard != null && mSimProtoCard.Rarity >= 0)
         {
             Color colorCardRarity = Color.white;
 
