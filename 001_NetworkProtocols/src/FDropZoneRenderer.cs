@@ -76,7 +76,7 @@ public class FDropZoneRenderer : MonoBehaviour
         mMaterial.SetTexture("_MaskTex", mFinalMaskRT);
         mMaterial.SetColor("_Color1", new Color(0, 0, 1, 1));
         mMaterial.SetColor("_Color2", new Color(1, 0, 0, 1));
-        mMaterial.SetVector("_Params", new Vector4(gridOrigin.x, gridOrigin.y, 1.0f / gridSize, 0f));
+        mMaterial.SetVector("_Params", new Vector4(gridOrigin.x, gridOrigin.z, 1.0f / gridSize, 0f));
         mMaterial.SetVector("_Params2", new Vector4(1.0f / (gridSize * maskWidth), 1.0f / (gridSize * maskHeight), 0f, 0f));
 
         mProjector.material = mMaterial;
