@@ -1820,9 +1820,9 @@ public class FGuildManager
 		FCoreUtil.Log("PushGuildDonationUpdate received");
 		PushGuildDonationUpdate targetMsg = (PushGuildDonationUpdate)msg;
 
-		// mDonationRequests must already be loaded; a push that arrives before the first donation
-		// reply throws a NullReferenceException.
-		if(targetMsg.UpdatedDonation != null)
+		// A push that arrives while mDonationRequests is not loaded is ignored; the next donation
+		// reply brings the full list.
+		if(targetMsg.UpdatedDonation != null && mDonationRequests != null)
 		{
 			for(int i = 0; i < mDonationRequests.Count; i++)
 			{
