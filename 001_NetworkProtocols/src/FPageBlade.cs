@@ -373,9 +373,8 @@ public class FPageBlade : FPageShell
             }
         }
 
-        // FApp.MetaManager is dereferenced here without a null check, unlike the checks above and
-        // below.
-        if (FApp.MetaManager.IsAvailable &&
+        // FApp.MetaManager is checked for null here, like the checks above and below.
+        if (FApp.MetaManager != null && FApp.MetaManager.IsAvailable &&
             FApp.PlayerMeta != null && !FApp.PlayerMeta.FTUEDone)
         {
             bool setMode = false;
