@@ -868,6 +868,7 @@ public class FPageCollection : FPageGameMode
 
                 LayoutCardSlots(card);
 
+                mButtonStack.ClearStack(false);
                 if (IsSelectedCardEligibleForDirectBuy())
                 {
                     if (mDirectBuyButton == null)
