@@ -477,9 +477,9 @@ public class FPageConversationDialog : FUIPage
         base.HandleUpdate();
 
         // The timer runs only for non-modal dialogs with a duration of zero or more. Once it
-        // reaches mDuration the check stops it, so HandleContinue fires once; a duration of 0
-        // closes on the first update after the slide-in finishes.
-        if (Modal == false && mDuration >= 0 && mDurationTimer < mDuration)
+        // reaches mDuration HandleContinue is retried each update until it accepts, then the
+        // check stops it; a duration of 0 closes on the first update after the slide-in finishes.
+        if (Modal == false && mDuration >= 0 && !mPressed)
         {
             mDurationTimer += Time.deltaTime;
             if (mDurationTimer >= mDuration)
