@@ -175,6 +175,8 @@ public class Issue8Tests
 			Tap("PauseMainMenuButton");
 			Answer("OkDialog", "PageEmail.InvalidEmail.Title");
 			Top("PageEmail");
+			Rect dialog = Futile.FindNode("PageEmail.Dialog").RectIn(null), forgot = Futile.FindNode("ForgotPasswordButton").RectIn(null);
+			Assert.True(forgot.xMin >= dialog.xMin && forgot.xMax <= dialog.xMax, forgot + " off " + dialog);
 			Tap("ForgotPasswordButton");
 			Assert.Equal(FConfig.PasswordResetURL, Application.LastOpenedURL);
 

@@ -185,7 +185,7 @@ public class FPageEmail : FUIPage
         mSubmitButton.DockInside(mDialog, InnerDock.SouthEast, submitSize, -cMargin, cMargin);
         // The forgot-password button is a third of the dialog, 400 wide, and sits 32 from the
         // submit button.
-        mForgotPasswordButton.DockOutside(mSubmitButton, OuterDock.East, forgotPasswordSize, -cMargin, 0f);
+        mForgotPasswordButton.DockOutside(mSubmitButton, OuterDock.West, forgotPasswordSize, -cMargin, 0f);
 
         MarkDirtyRecursive();
     }
