@@ -185,11 +185,15 @@ public class FPageGuildLeaderboard : FUIPage
 		Vector2 guildScrollBarSize = new Vector2(32, guildListGridSize.y);
 		mGuildListItemSize = new Vector2(guildListGridSize.x - guildScrollBarSize.x - 8, 60);
 
-		// Layout clears the grid, so rows are rebuilt only when LeaderboardChanged runs again
-		// after this.
+		// Layout clears the grid, so rows are rebuilt from the stored list once the sizes are
+		// set.
 		mGuildsListGrid.RemoveItems();
 		mGuildsListGrid.UpdateSizes(guildListGridSize, mGuildListItemSize, guildScrollBarSize);
 		mGuildsListGrid.ItemMargin = new Vector2(0, 4);
+		if (mGuildListGuilds != null)
+		{
+			RebuildLeaderboard();
+		}
 
 		// The three callouts sit in a column on the left, 225 apart vertically, from the top
 		// callout down to the bottom one.
@@ -233,6 +237,11 @@ public class FPageGuildLeaderboard : FUIPage
 		// The list is stored even when the grid cannot be built yet, so the data from the latest
 		// response is kept.
 		mGuildListGuilds = info.GuildList;
+		RebuildLeaderboard();
+	}
+
+	private void RebuildLeaderboard()
+	{
 
 		// Before the first layout the grid has no sizes, so no rows or callouts are built.
 		if (!mGuildsListGrid.SizesSet)
