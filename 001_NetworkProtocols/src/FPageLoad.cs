@@ -177,6 +177,7 @@ public class FPageLoad : FUIPage
 		// and AllowTips set.
 		if (mCancelButtonAction == null && AllowTips)
 		{
+			mTipLabel.SetParent(mDialog);
 			SetupWaitForNextTip();
 		}
 		else
