@@ -300,6 +300,8 @@ public class FPageQuest : FPageTabbed
 			else
 				FConsoleCore.Output("\t\tPageQuest.QuestItem[" + i + "]: null");
 		}
+		if (FApp.PlayerMeta == null || FApp.PlayerMeta.Quests == null)
+			return;
 		for (int i = 0; i < FApp.PlayerMeta.Quests.Count; i++)
 		{
 			FQuest quest = FApp.PlayerMeta.Quests[i];
