@@ -92,10 +92,9 @@ public class FPageSeasonRollOver : FUIPage
 	{
 		base.HandleUpdate();
 
-		// The button stays disabled only while a transition runs or player data is missing, and
-		// only until five seconds after the dialog finished appearing. Before that point
-		// mTimeoutTime is DateTime.MinValue, so the button is enabled.
-		if((TransitionInInProgress || TransitionOutInProgress || FApp.PlayerMeta == null) && DateTime.UtcNow < mTimeoutTime)
+		// The button stays disabled while a transition runs. Missing player data keeps it disabled
+		// only until five seconds after the dialog finished appearing.
+		if(TransitionInInProgress || TransitionOutInProgress || (FApp.PlayerMeta == null && DateTime.UtcNow < mTimeoutTime))
 	 	{
             mRewardsButton.Enable(false, false);
 	 	}
