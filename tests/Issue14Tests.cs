@@ -163,6 +163,18 @@ public class Issue14Tests
 			page.HandleTeachSignalEnd(onTo);
 			Assert.Equal(1, ended);
 			Assert.False(page.IsTeaching);
+
+			int pressed = 0;
+			from.AddHandleRelease((button, touch) => pressed++);
+			page.AddTeachClick(from, null);
+			page.AddTeachDelay(10f);
+			page.Dialog.DockInside(page, FNode.InnerDock.Center, Futile.Screen.Size, 0f, 0f);
+			page.BeginTeaching("Test");
+			page.HandleTeachSignalPress(null, onFrom);
+			page.HandleTeachSignalEnd(onFrom);
+			Futile.TouchManager.Tap(from.ScreenCenter);
+			Assert.Equal(1, pressed);
+			page.CompleteTeaching();
 			FApp.HUD.RemovePage(page);
 		});
 	}

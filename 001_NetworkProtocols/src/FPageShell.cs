@@ -348,7 +348,7 @@ public partial class FPageShell : FUIPage
 
 	/// <summary>
 	/// Every read picks the FX for the current click target. For card, deck-entry and banner
-	/// targets it also replaces mFocusHighlightFX with a new node, so setup code reads this in a
+	/// targets it also creates mFocusHighlightFX when missing, so setup code reads this in a
 	/// fixed order. The main FX is rebuilt only when missing or destroyed.
 	/// </summary>
 	protected FGameObjectNode mLazyHighlightFX
@@ -362,22 +362,22 @@ public partial class FPageShell : FUIPage
 				fxName = FVisCard.GetGlowPrefabPath(entry.SimProtoCard);
 				if (entry.SimProtoCard.IsTag("SpellCard"))
 				{
-					mFocusHighlightFX = new FGameObjectNode("Prefabs/UI/FXFTUECardHighlightSpell");
+					mFocusHighlightFX = mFocusHighlightFX ?? new FGameObjectNode("Prefabs/UI/FXFTUECardHighlightSpell");
 				}
 				else
 				{
-					mFocusHighlightFX = new FGameObjectNode("Prefabs/UI/FXFTUECardHighlight");
+					mFocusHighlightFX = mFocusHighlightFX ?? new FGameObjectNode("Prefabs/UI/FXFTUECardHighlight");
 				}
 			}
 			else if (mClickTarget is FDeckBuilderDeckEntry)
 			{
 				fxName = "Prefabs/UI/FXSmallCardHighlight_Unit";
-				mFocusHighlightFX = new FGameObjectNode("Prefabs/UI/FXFTUESmallCardHighlight_Unit");
+				mFocusHighlightFX = mFocusHighlightFX ?? new FGameObjectNode("Prefabs/UI/FXFTUESmallCardHighlight_Unit");
 			}
 			else if (mClickTarget is FPageSoloCampaignPoster || mClickTarget is FCollectionSelectorEntry)
 			{
 				fxName = "Prefabs/UI/FXBannerHighlight";
-				mFocusHighlightFX = new FGameObjectNode("Prefabs/UI/FXBannerHighlight");
+				mFocusHighlightFX = mFocusHighlightFX ?? new FGameObjectNode("Prefabs/UI/FXBannerHighlight");
 			}
 			if ((mHighlightFX == null) || mHighlightFX.GameObj == null)
 			{
@@ -469,7 +469,7 @@ public partial class FPageShell : FUIPage
 			mContinueToNextAction = false;
 
 			//check to see if next step is a close dialogue
-			if (mCurrentStep > 0)
+			if (mCurrentStep >= 0)
 			{
 				// The step-complete callback runs at most once and is cleared, so it can never
 				// fire again for a later step.
@@ -1082,6 +1082,7 @@ public partial class FPageShell : FUIPage
 	}
 	public void HandleTeachSignalEnd(FTouch touch)
 	{
+		int stepAtRelease = mCurrentStep;
 		if (!mIsTeaching)
 		{
 			return;
@@ -1173,7 +1174,10 @@ public partial class FPageShell : FUIPage
 		// After any handled release, the next press must hit the correct node again before input
 		// passes through.
 		mDraggingCorrectNode = false;
-		mTeachCollider.PassThrough = false;
+		if (mCurrentStep == stepAtRelease)
+		{
+			mTeachCollider.PassThrough = false;
+		}
 	}
 
 	/// <summary>
