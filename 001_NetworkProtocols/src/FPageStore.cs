@@ -590,10 +590,11 @@ public class FPageStore : FPageTabbed
 			return;
 		}
 
-		// Any focused pack with a category forces the Chests mode, whatever that category is.
+		// A focused pack with a category forces the mode of its category, or Chests when no tab matches.
 		// ForceFocusItem2 must run after LayoutContent, because scrolling needs the grid that the
 		// layout rebuilds.
-		mMode = mModeChests;
+		int focusMode = FindModeWithItem(GetStoreItemById(FocusItem));
+		mMode = focusMode >= 0 ? focusMode : mModeChests;
 	}
 
 	protected void ForceFocusItem2()
