@@ -148,6 +148,10 @@ public class Issue8Tests
 			Tap("Button.NextButton");
 			Assert.True(Frames(() => FApp.HUD.PageGenericError.Text == FLoc.GetString("NicknameError.NameTaken")));
 			Assert.Equal("", ((FTextEntry)Futile.FindNode("NicknameEntry")).Text);
+			bool stateFetched = false;
+			FApp.MetaManager.CallInit(callback: (command, result) => stateFetched = true);
+			Assert.True(Frames(() => stateFetched));
+			Assert.False(Frames(() => Futile.FindNode("PageLoad") != null, 60));
 
 			Type("NicknameEntry", "Ann");
 			Tap("Button.NextButton");

@@ -514,6 +514,11 @@ public class FPageWelcome : FUIPage
 		// removed and the buttons re-enabled.
 		ClearWaitingForNicknameResponse();
 
+		// every outcome ends this request, so stop listening until the next one
+		FMetaManagerClient.PlayerMetaStateReceivedEvent -= OnUsernameSuccess;
+		if (FApp.MetaConnection != null)
+			FApp.MetaConnection.ConnectionFailedEvent -= OnConnectionFailed;
+
 		if (resultData == null)
 		{
 			AnalyticsHelper.CreateAndSendAnalyticsFactTangoClientTechEvent(FApp.MetaManager, "HandleNicknameResult", TangoMeta.NicknameResultStatus.UnknownError.ToString());
@@ -527,12 +532,6 @@ public class FPageWelcome : FUIPage
 			if (FApp.PlayerMeta != null)
 				FApp.PlayerMeta.SetUserName(resultData.SuggestedName);
 			FApp.HUD.PageBlade.ResourceNode.HandleNameChanged();
-
-			// unsubscribe now
-			FMetaManagerClient.PlayerMetaStateReceivedEvent -= OnUsernameSuccess;
-			// unsubscribe to connection failures
-			if (FApp.MetaConnection != null)
-				FApp.MetaConnection.ConnectionFailedEvent -= OnConnectionFailed;
 
 			FApp.MetaManager.CallCompleteForcedFlowProgress(TangoMeta.FlowProgress.GotNickname);
 			AdvanceToNextFlowStateOrCloseDialog();
