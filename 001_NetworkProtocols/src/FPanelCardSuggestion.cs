@@ -100,7 +100,7 @@ public class FPanelCardSuggestion : FNode
 		mCloseButton.DockInside(this, InnerDock.Bottom, 350f, 96f, 0f, 32f);
 		// Brought to the top so the close button draws over the cards and takes their touches.
 		mCloseButton.MoveToTop();
-		mPrompt.DockOutside(mCloseButton, OuterDock.Left, size.x - 128f, 80f, 0f, 16f);
+		mPrompt.DockOutside(mCloseButton, OuterDock.Top, size.x - 128f, 80f, 0f, 16f);
 
 		MarkDirtyRecursive();
 	}
