@@ -51,7 +51,7 @@ public class FPanelDonationRequestItem : FPanelChatItem
 		float height = 128f;
 		if (!String.IsNullOrEmpty(mTextLabel.Text))
 		{
-			if (mTextLabel.TextHeight > ItemSize.y)
+			if (mTextLabel.TextHeight > height)
 			{
 				height = mTextLabel.TextHeight;
 			}
