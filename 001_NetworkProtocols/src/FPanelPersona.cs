@@ -162,7 +162,7 @@ public class FPanelPersona : FNode
 	{
 		string emailAddressText = string.Empty;
 		
-		emailAddressText = FApp.PlayerData.EmailAddress;
+		emailAddressText = FApp.PlayerData.EmailAddress ?? string.Empty;
 
 		if(FApp.PlayerData != null && string.IsNullOrEmpty(FApp.PlayerData.EmailAddress) == false)
 		{
@@ -347,7 +347,7 @@ public class FPanelPersona : FNode
 		}
 
 		mNickNameLabel.Text = nickName;
-		mEmailLabel.Text = FApp.PlayerData.EmailAddress;
+		mEmailLabel.Text = FApp.PlayerData.EmailAddress ?? string.Empty;
 
 		UpdateServerLabel();
 	}
@@ -515,7 +515,7 @@ public class FPanelPersona : FNode
 
 		// Does nothing for a player who is already registered, so a button left over from an older
 		// layout has no effect.
-		if (FApp.PlayerMeta.IsRegistered == false)
+		if (FApp.PlayerMeta == null || FApp.PlayerMeta.IsRegistered == false)
 		{
 			if (CanModifyAccountSettings() == false)
 			{
