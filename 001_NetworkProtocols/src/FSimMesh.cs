@@ -147,6 +147,12 @@ public class FSimMesh : ScriptableObject, ISerializationCallbackReceiver
     /// </summary>
     public void OnBeforeSerialize()
     {
+        if (mAABBMesh == null)
+        {
+            SerializedMeshData = null;
+            return;
+        }
+
         using (var writer = new FBinWriter())
         {
             BinWrite(writer);
