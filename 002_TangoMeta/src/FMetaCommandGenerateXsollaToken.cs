@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.IO;    
 using System.Diagnostics;
 using System.Text;
+using System.Globalization;
 
 using TangoMeta;
 using Newtonsoft.Json;
@@ -201,7 +202,7 @@ public class FMetaCommandGenerateXsollaToken : FMetaCommand
 
         public override string ToString()
         {
-            return Val.ToString();
+            return Val.ToString(CultureInfo.InvariantCulture);
         }
     }
 
