@@ -442,7 +442,12 @@ public class FQuests : KeyedCollection<string, FQuest>, IBinReadWrite
       return;
     }
 
-    // The indexer throws if the definition exists but the quest is not active.
+    // A definition whose quest is not active is left alone.
+    if (!Contains(quest.Name))
+    {
+      return;
+    }
+
     this[quest.Name].StateChangeEvent -= FireStateChangeEvent;
     FireStateChangeEvent(FMetaChangeQuest.CreateRemove(dbid));
     Remove(quest.Name);
