@@ -28,7 +28,7 @@ namespace TangoMeta {
     }
 
     public FTangoSession Handle(FTangoAuth auth) {
-      FTangoSession resultSession = new FTangoSession();
+      FTangoSession resultSession = new FTangoSession { Status = eTangoAuthStatus.TANGO_AUTH_ERROR_BAD_CREDENTIALS };
 
       // Attempt to lookup an account by the email address
       FTangoAccount account = mDatabase.LookupAccountByHackEmailAddress(auth.HackMetaEmailAddress);
@@ -47,13 +47,14 @@ namespace TangoMeta {
         if (account != null && mDatabase.LinkHackEmailAddressToAccount(account, auth.HackMetaEmailAddress)) {
           // Successful creation of the account and the link of an email address to the account
           resultSession.AccountId = account.AccountId;
+          resultSession.Status = eTangoAuthStatus.Success;
         }
       }
       else {
         // We found the account
         resultSession.AccountId = account.AccountId;
+        resultSession.Status = eTangoAuthStatus.Success;
       }
-      resultSession.Status = eTangoAuthStatus.Success;
       resultSession.SessionAuthSystem = AuthSystem.HackMeta;
       return resultSession;
     }
