@@ -6,8 +6,8 @@ namespace NetworkProtocols
 {
 	/// <summary>
 	/// The buffer and primitive helpers the other parts and the messages call, the readers and
-	/// writers for the records nested in guild messages, and the methods missing at the cut edges
-	/// of ArrayManager.cs, .2 and .3. Numbers are written in BitConverter's (host) byte order.
+	/// writers for the records nested in guild messages, and the methods the enum and guild parts
+	/// lack. Numbers are written in BitConverter's (host) byte order.
 	/// </summary>
 	public static partial class ArrayManager
 	{
@@ -144,7 +144,7 @@ namespace NetworkProtocols
 			return (ePlayerPresence)ReadInt32 (data, ref offset);
 		}
 
-		// The records nested in guild messages, in the length-then-payload layout of ArrayManager.3.cs.
+		// The records nested in guild messages, in the length-then-payload layout of ArrayManager.GuildUpdates.cs.
 
 		public static void WriteGuildDetail (ref byte[] data, ref int offset, GuildDetail value)
 		{
@@ -200,7 +200,7 @@ namespace NetworkProtocols
 			return ret;
 		}
 
-		// Cut edge: start of ArrayManager.cs.
+		// The rest of the enum records (ArrayManager.cs).
 
 		public static void WriteeMatchmakingType(ref byte[] data, ref int offset, eMatchmakingType value)
 		{
@@ -219,8 +219,6 @@ namespace NetworkProtocols
 				ArrayManager.WriteeMatchmakingType(ref data, ref offset, value);
 			}
 		}
-
-		// Cut edge: end of ArrayManager.cs.
 
 		public static void WriteListeGuildApplicationApprovalEvent(ref byte[] data, ref int offset, List<eGuildApplicationApprovalEvent> values)
 		{
@@ -251,15 +249,13 @@ namespace NetworkProtocols
 			return retValue;
 		}
 
-		// Cut edge: start of ArrayManager.2.cs.
+		// The rest of the guild membership records (ArrayManager.GuildMembership.cs).
 
 		public static void WriteResponseCreateGuild(ref byte[] data, ref int offset, ResponseCreateGuild value)
 		{
 			byte[] itemData = value.SerializeMessage();
 			WriteByteArray(ref data, ref offset, itemData);
 		}
-
-		// Cut edge: end of ArrayManager.2.cs.
 
 		public static ResponseAcceptGuildInvite ReadResponseAcceptGuildInvite(byte[] data, ref int offset)
 		{
@@ -288,7 +284,7 @@ namespace NetworkProtocols
 			return values;
 		}
 
-		// Cut edge: start of ArrayManager.3.cs.
+		// The rest of the guild update records (ArrayManager.GuildUpdates.cs).
 
 		public static void WritePushGuildDetailUpdate (ref byte[] data, ref int offset, PushGuildDetailUpdate value)
 		{
@@ -305,8 +301,6 @@ namespace NetworkProtocols
 				WritePushGuildDetailUpdate (ref data, ref offset, x);
 			}
 		}
-
-		// Cut edge: end of ArrayManager.3.cs.
 
 		public static void WriteListResponseRecommendedGuilds (ref byte[] data, ref int offset, List<ResponseRecommendedGuilds> values)
 		{

@@ -72,7 +72,7 @@ namespace NetworkProtocols
 	}
 }
 
-// ArrayManager.3.cs names this namespace in a using; nothing is declared in it.
+// ArrayManager.GuildUpdates.cs names this namespace in a using; nothing is declared in it.
 namespace NetworkProtocols.Common
 {
 }
