@@ -11,20 +11,20 @@ using Xunit;
 using static TestHost;
 
 /// <summary>
-/// The store jobs (issue 9) from the hub, on a started FApp against the stand-in meta server. The welcome page
+/// The store jobs from the hub, on a started FApp against the stand-in meta server. The welcome page
 /// (and the first mission it launches) is taken off; currency and features come through the server's debug
 /// grants, which the server allows in these tests.
 /// </summary>
-public class Issue9Tests : IDisposable
+public class StoreTests : IDisposable
 {
 	readonly MetaServer mServer;
 	readonly GameObject mApp;
 
-	public Issue9Tests()
+	public StoreTests()
 	{
 		int port = FreePort();
 		Environment.SetEnvironmentVariable("TANGO_META_URL", "ws://127.0.0.1:" + port + "/");
-		Environment.SetEnvironmentVariable("TANGO_DATA_DIR", Path.Combine(Path.GetTempPath(), "tango-9-" + Guid.NewGuid()));
+		Environment.SetEnvironmentVariable("TANGO_DATA_DIR", Path.Combine(Path.GetTempPath(), "tango-store-" + Guid.NewGuid()));
 		mServer = new MetaServer(port) { AllowRestrictedMetaCommands = true };
 		(mApp = new GameObject("App")).AddComponent<FApp>();
 		Wait(() => FApp.InitComplete && FApp.HUD.PageWelcome.OnStage);

@@ -10,7 +10,7 @@ using Xunit;
 using static TestHost;
 
 /// <summary>The hub's guided tours (forced flows on FPageShell's teach engine) and the debug console, run as a player runs them.</summary>
-public class Issue14Tests
+public class GuidedToursTests
 {
 	static void Frames(int count, Func<bool> until = null)
 	{
@@ -47,7 +47,7 @@ public class Issue14Tests
 	{
 		int port = FreePort();
 		Environment.SetEnvironmentVariable("TANGO_META_URL", "ws://127.0.0.1:" + port + "/");
-		Environment.SetEnvironmentVariable("TANGO_DATA_DIR", Path.Combine(Path.GetTempPath(), "tango-14-" + Guid.NewGuid()));
+		Environment.SetEnvironmentVariable("TANGO_DATA_DIR", Path.Combine(Path.GetTempPath(), "tango-tours-" + Guid.NewGuid()));
 		try
 		{
 			using (MetaServer server = new MetaServer(port) { AllowRestrictedMetaCommands = allowRestricted })

@@ -13,7 +13,7 @@ using Xunit;
 using static TestHost;
 
 /// <summary>Sound, in-match hints, lifetime stats, the frame-time graph and Steam, on an FApp started as the host starts it.</summary>
-public class Issue15Tests
+public class SoundHintsStatsTests
 {
 	/// <summary>
 	/// Runs the body with the app started on its own data folder (body's argument: it starts the app again); with a
@@ -22,7 +22,7 @@ public class Issue15Tests
 	static void WithApp(bool server, Action<Func<GameObject>, string> body)
 	{
 		int port = FreePort();
-		string dataDir = Path.Combine(Path.GetTempPath(), "tango-15-" + Guid.NewGuid());
+		string dataDir = Path.Combine(Path.GetTempPath(), "tango-sound-" + Guid.NewGuid());
 		Environment.SetEnvironmentVariable("TANGO_META_URL", "ws://127.0.0.1:" + port + "/");
 		Environment.SetEnvironmentVariable("TANGO_DATA_DIR", dataDir);
 		MetaServer metaServer = server ? new MetaServer(port) : null;

@@ -14,16 +14,16 @@ using static TestHost;
 /// signed in to the stand-in meta server (restricted commands allowed), its state set up through the server's
 /// commands, then driven by taps on the pages.
 /// </summary>
-public class Issue11Tests : IDisposable
+public class CollectionQuestsSeasonTests : IDisposable
 {
 	readonly MetaServer mServer;
 	GameObject mApp;
 
-	public Issue11Tests()
+	public CollectionQuestsSeasonTests()
 	{
 		int port = FreePort();
 		Environment.SetEnvironmentVariable("TANGO_META_URL", "ws://127.0.0.1:" + port + "/");
-		Environment.SetEnvironmentVariable("TANGO_DATA_DIR", Path.Combine(Path.GetTempPath(), "tango-11-" + Guid.NewGuid()));
+		Environment.SetEnvironmentVariable("TANGO_DATA_DIR", Path.Combine(Path.GetTempPath(), "tango-collection-" + Guid.NewGuid()));
 		mServer = new MetaServer(port) { AllowRestrictedMetaCommands = true };
 		Start();
 	}

@@ -8,12 +8,12 @@ using Xunit;
 using static TestHost;
 
 /// <summary>
-/// What a new player reaches in the store, the Multiplayer tab, the collection and the persona panel (issue 21),
+/// What a new player reaches in the store, the Multiplayer tab, the collection and the persona panel,
 /// on a started FApp against the stand-in meta server with no debug grants: the free-gold video and the starter
 /// offer, crafting with the teaching's ink, a vanity crystal from a game code's chest, a card's unit stats, and a
 /// friend's legendary card.
 /// </summary>
-public class Issue21Tests : IDisposable
+public class NewPlayerReachTests : IDisposable
 {
 	MetaServer mServer;
 	GameObject mApp;
@@ -22,7 +22,7 @@ public class Issue21Tests : IDisposable
 	{
 		int port = FreePort();
 		Environment.SetEnvironmentVariable("TANGO_META_URL", "ws://127.0.0.1:" + port + "/");
-		Environment.SetEnvironmentVariable("TANGO_DATA_DIR", Path.Combine(Path.GetTempPath(), "tango-21-" + Guid.NewGuid()));
+		Environment.SetEnvironmentVariable("TANGO_DATA_DIR", Path.Combine(Path.GetTempPath(), "tango-reach-" + Guid.NewGuid()));
 		Environment.SetEnvironmentVariable("TANGO_GAME_CODES", "CRYSTAL=CrystalChest");
 		mServer = new MetaServer(port);
 		(mApp = new GameObject("App")).AddComponent<FApp>();
@@ -136,7 +136,7 @@ public class Issue21Tests : IDisposable
 		using (SocialApp app = new SocialApp("Ann"))
 		using (SecondPlayer bob = new SecondPlayer(app.Server.Port, "Bob"))
 		{
-			Issue12Tests.Befriend(app, bob);
+			FriendsTests.Befriend(app, bob);
 			app.Server.PlatformManager.AddGameCode("LEGEND", new GameCodeCampaign { CampaignID = 1, PackDBID = FMetaProtoPackManager.GetProtoPack("LegendChest").DBID }, DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(1), 0);
 			bob.Run(new FMetaCommandRedeemGameCode("LEGEND"));
 			FPlayerPack pack = app.Server.Store.Get(bob.AccountId).PlayerMeta.Packs.Single();

@@ -8,20 +8,20 @@ using Xunit;
 using static TestHost;
 
 /// <summary>
-/// Controls a new player taps at their centre and labels that follow (issue 22), on a started FApp against the
+/// Controls a new player taps at their centre and labels that follow, on a started FApp against the
 /// stand-in meta server: the hub's name after the welcome page, the Multiplayer tab's free chest, the add-friend
 /// dialog's close button and an avatar among a chest's rewards.
 /// </summary>
-public class Issue22Tests : IDisposable
+public class TapTargetsTests : IDisposable
 {
 	readonly MetaServer mServer;
 	readonly GameObject mApp;
 
-	public Issue22Tests()
+	public TapTargetsTests()
 	{
 		int port = FreePort();
 		Environment.SetEnvironmentVariable("TANGO_META_URL", "ws://127.0.0.1:" + port + "/");
-		Environment.SetEnvironmentVariable("TANGO_DATA_DIR", Path.Combine(Path.GetTempPath(), "tango-22-" + Guid.NewGuid()));
+		Environment.SetEnvironmentVariable("TANGO_DATA_DIR", Path.Combine(Path.GetTempPath(), "tango-taps-" + Guid.NewGuid()));
 		Environment.SetEnvironmentVariable("TANGO_GAME_CODES", "PORTRAIT=PortraitChest");
 		mServer = new MetaServer(port);
 		(mApp = new GameObject("App")).AddComponent<FApp>();

@@ -10,13 +10,13 @@ using Xunit;
 /// wire and its delta is applied to the client's copy as the client does, and both profiles must then agree. A
 /// predicted command's delta is also applied again to the server, as on a client that predicted it: it must change nothing.
 /// </summary>
-public class MetaCommandsBTests
+public class RewardCommandsTests
 {
 	readonly FPlayerMeta mServer;
 	readonly FMetaManager mManager;
 	FPlayerMeta mClient;
 
-	public MetaCommandsBTests()
+	public RewardCommandsTests()
 	{
 		Assert.True(FMeta.Load());
 		mServer = new FPlayerMeta { UserName = "Server" };

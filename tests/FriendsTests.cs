@@ -229,7 +229,7 @@ sealed class SocialApp : IDisposable
 	}
 }
 
-public class Issue12Tests
+public class FriendsTests
 {
 	/// <summary>The friend the app's player makes: the second player asks by name and the app's player accepts.</summary>
 	internal static void Befriend(SocialApp app, SecondPlayer other)

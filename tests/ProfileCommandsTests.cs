@@ -9,13 +9,13 @@ using Xunit;
 /// Meta commands run on a server profile from the shipped catalogue, sent and answered over the wire form; the
 /// client's copy takes each answer's delta and must end up as the server's profile.
 /// </summary>
-public class MetaCommandsATests
+public class ProfileCommandsTests
 {
 	readonly FPlayerMeta mServer;
 	readonly FMetaManager mManager;
 	FPlayerMeta mClient;
 
-	public MetaCommandsATests()
+	public ProfileCommandsTests()
 	{
 		Assert.True(FMeta.Load());
 		mServer = new FPlayerMeta { UserName = "Ada", FTUEDone = true };

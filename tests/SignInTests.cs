@@ -10,15 +10,15 @@ using Xunit;
 using static TestHost;
 
 /// <summary>Sign-in, welcome, account and connection jobs, run from the start against the stand-in meta server.</summary>
-public class Issue8Tests
+public class SignInTests
 {
-	const string cDevice = "device-8";
+	const string cDevice = "device-signin";
 
 	/// <summary>A meta server on a free port that the app's settings point at, and a data folder of the app's own.</summary>
 	sealed class Run : IDisposable
 	{
 		public readonly int Port;
-		public readonly string DataDir = Path.Combine(Path.GetTempPath(), "tango-i8-" + Guid.NewGuid());
+		public readonly string DataDir = Path.Combine(Path.GetTempPath(), "tango-signin-" + Guid.NewGuid());
 		public MetaServer Server;
 		GameObject mApp;
 

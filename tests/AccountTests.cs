@@ -12,17 +12,17 @@ using Xunit;
 using static TestHost;
 
 /// <summary>
-/// Account jobs (issue 23), on FApp started as the example starts it against the stand-in meta server: an e-mail
+/// Account jobs, on FApp started as the example starts it against the stand-in meta server: an e-mail
 /// registered from the persona panel keeps the account, a friend's tag is on the persona panel, and the session
-/// time adds up over runs on one data folder; and (issue 28) a named account signed in to on the welcome page keeps
+/// time adds up over runs on one data folder; and a named account signed in to on the welcome page keeps
 /// its name, and each device signing in to one account loads its profile.
 /// </summary>
-public class Issue23Tests : IDisposable
+public class AccountTests : IDisposable
 {
 	readonly MetaServer mServer;
 	GameObject mApp;
 
-	public Issue23Tests()
+	public AccountTests()
 	{
 		int port = FreePort();
 		Environment.SetEnvironmentVariable("TANGO_META_URL", "ws://127.0.0.1:" + port + "/");
@@ -53,7 +53,7 @@ public class Issue23Tests : IDisposable
 		mApp = null;
 	}
 
-	static string NewDataDir() { return Path.Combine(Path.GetTempPath(), "tango-23-" + Guid.NewGuid()); }
+	static string NewDataDir() { return Path.Combine(Path.GetTempPath(), "tango-account-" + Guid.NewGuid()); }
 
 
 	static void TypeInto(string entry, string text)

@@ -7,22 +7,22 @@ using Xunit;
 using static TestHost;
 
 /// <summary>
-/// What lies off a new player's screen is reached as a finger would (issue 27), on a started FApp against the
+/// What lies off a new player's screen is reached as a finger would, on a started FApp against the
 /// stand-in servers: the collection selector follows a drag (one that would end off the screen is no touch), the
 /// quest cards lie on screen, and the avatar from a chest is picked from the bar, which shows the welcome page's name.
 /// </summary>
-public class Issue27Tests : IDisposable
+public class OffScreenReachTests : IDisposable
 {
 	readonly MetaServer mMetaServer;
 	readonly GameServer mGameServer;
 	readonly GameObject mApp;
 
-	public Issue27Tests()
+	public OffScreenReachTests()
 	{
 		int metaPort = FreePort();
 		Environment.SetEnvironmentVariable("TANGO_META_URL", "ws://127.0.0.1:" + metaPort + "/");
 		Environment.SetEnvironmentVariable("TANGO_GAME_PORT", FreePort().ToString());
-		Environment.SetEnvironmentVariable("TANGO_DATA_DIR", Path.Combine(Path.GetTempPath(), "tango-27-" + Guid.NewGuid()));
+		Environment.SetEnvironmentVariable("TANGO_DATA_DIR", Path.Combine(Path.GetTempPath(), "tango-offscreen-" + Guid.NewGuid()));
 		Environment.SetEnvironmentVariable("TANGO_GAME_CODES", "PORTRAIT=PortraitChest");
 		mMetaServer = new MetaServer(metaPort);
 		mGameServer = new GameServer();

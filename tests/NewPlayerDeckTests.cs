@@ -9,19 +9,19 @@ using Xunit;
 using static TestHost;
 
 /// <summary>
-/// A new player's way to quests, the duel queue's level and a full deck (issue 19), on a started FApp against the
+/// A new player's way to quests, the duel queue's level and a full deck, on a started FApp against the
 /// stand-in meta server with no debug grants: only taps on the pages, and a game code a player may redeem.
 /// </summary>
-public class Issue19Tests : IDisposable
+public class NewPlayerDeckTests : IDisposable
 {
 	readonly MetaServer mServer;
 	readonly GameObject mApp;
 
-	public Issue19Tests()
+	public NewPlayerDeckTests()
 	{
 		int port = FreePort();
 		Environment.SetEnvironmentVariable("TANGO_META_URL", "ws://127.0.0.1:" + port + "/");
-		Environment.SetEnvironmentVariable("TANGO_DATA_DIR", Path.Combine(Path.GetTempPath(), "tango-19-" + Guid.NewGuid()));
+		Environment.SetEnvironmentVariable("TANGO_DATA_DIR", Path.Combine(Path.GetTempPath(), "tango-newdeck-" + Guid.NewGuid()));
 		Environment.SetEnvironmentVariable("TANGO_GAME_CODES", "GOLD=GoldPile");
 		mServer = new MetaServer(port);
 		(mApp = new GameObject("App")).AddComponent<FApp>();

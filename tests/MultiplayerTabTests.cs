@@ -13,17 +13,17 @@ using Xunit;
 using static TestHost;
 
 /// <summary>The hub's Multiplayer tab on a started FApp with the stand-in meta and game servers.</summary>
-public class Issue10Tests : IDisposable
+public class MultiplayerTabTests : IDisposable
 {
 	readonly MetaServer mMetaServer;
 	GameServer mGameServer;
 	GameObject mApp;
-	public Issue10Tests()
+	public MultiplayerTabTests()
 	{
 		int metaPort = FreePort();
 		Environment.SetEnvironmentVariable("TANGO_META_URL", "ws://127.0.0.1:" + metaPort + "/");
 		Environment.SetEnvironmentVariable("TANGO_GAME_PORT", FreePort().ToString());
-		Environment.SetEnvironmentVariable("TANGO_DATA_DIR", Path.Combine(Path.GetTempPath(), "tango-10-" + Guid.NewGuid()));
+		Environment.SetEnvironmentVariable("TANGO_DATA_DIR", Path.Combine(Path.GetTempPath(), "tango-multiplayer-" + Guid.NewGuid()));
 		mMetaServer = new MetaServer(metaPort) { AllowRestrictedMetaCommands = true };
 		mGameServer = new GameServer();
 		StartApp();

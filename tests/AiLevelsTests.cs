@@ -7,22 +7,22 @@ using Xunit;
 using static TestHost;
 
 /// <summary>
-/// Levels against the AI (issue 20) for a new player with no deck, on a started FApp against the stand-in meta
+/// Levels against the AI for a new player with no deck, on a started FApp against the stand-in meta
 /// server and game server, whose unlisted hosted games get the AI's seat: the first mission straight from the
-/// welcome page, and a level picked on the Solo tab; (issue 29) each match shows its own players and turn.
+/// welcome page, and a level picked on the Solo tab; each match shows its own players and turn.
 /// </summary>
-public class Issue20Tests : IDisposable
+public class AiLevelsTests : IDisposable
 {
 	readonly MetaServer mMetaServer;
 	readonly GameServer mGameServer;
 	readonly GameObject mApp;
 
-	public Issue20Tests()
+	public AiLevelsTests()
 	{
 		int metaPort = FreePort();
 		Environment.SetEnvironmentVariable("TANGO_META_URL", "ws://127.0.0.1:" + metaPort + "/");
 		Environment.SetEnvironmentVariable("TANGO_GAME_PORT", FreePort().ToString());
-		Environment.SetEnvironmentVariable("TANGO_DATA_DIR", Path.Combine(Path.GetTempPath(), "tango-20-" + Guid.NewGuid()));
+		Environment.SetEnvironmentVariable("TANGO_DATA_DIR", Path.Combine(Path.GetTempPath(), "tango-ai-" + Guid.NewGuid()));
 		mMetaServer = new MetaServer(metaPort);
 		mGameServer = new GameServer();
 		(mApp = new GameObject("App")).AddComponent<FApp>();

@@ -11,7 +11,7 @@ using Xunit;
 using static TestHost;
 
 /// <summary>The app's player (Ann) and second players on one stand-in server (see SocialApp and SecondPlayer).</summary>
-public class Issue13Tests
+public class GuildTests
 {
 	static void Found(SecondPlayer player, string name, string tag, eGuildOpenStatus openStatus)
 	{
@@ -249,7 +249,7 @@ public class Issue13Tests
 			FoundWithMembers(cGuildChatTab, bob);
 
 			// Ann hosts and Bob accepts while Cat waits in the duel queue: the game server seats Ann and Bob in the friendly game.
-			using (Issue10Tests.Rival cat = new Issue10Tests.Rival())
+			using (MultiplayerTabTests.Rival cat = new MultiplayerTabTests.Rival())
 			{
 				SocialApp.Tap("Button.Guild.RequestHostFriendlyGame");
 				FriendlyGameInfo hosted = bob.Next<PushFriendlyGameRequestUpdate>(p => p.Status == eFriendlyGameRequestStatus.Created).FriendlyGame;
@@ -257,7 +257,7 @@ public class Issue13Tests
 				bob.Send(new RequestAcceptFriendlyGame { DocID = hosted.DocID, GuestSUID = bob.AccountId });
 				Assert.Equal(bob.AccountId, bob.Next<PushFriendlyGameRequestUpdate>(p => p.Status == eFriendlyGameRequestStatus.Accepted).FriendlyGame.GuestSUID);
 				SocialApp.Until(() => FApp.ServerGameManager.CurrentState == GameServerState.InLobby);
-				using (Issue10Tests.Rival bobsGame = new Issue10Tests.Rival(FGameServerMessageFindGame.Kinds.Host, hosted.DocID))
+				using (MultiplayerTabTests.Rival bobsGame = new MultiplayerTabTests.Rival(FGameServerMessageFindGame.Kinds.Host, hosted.DocID))
 				{
 					Assert.IsType<FGameServerMessageGameFound>(bobsGame.Next());
 					SocialApp.Until(() => FApp.VisWorld != null);
