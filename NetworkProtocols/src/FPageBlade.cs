@@ -373,7 +373,6 @@ public class FPageBlade : FPageShell
             }
         }
 
-        // FApp.MetaManager is checked for null here, like the checks above and below.
         if (FApp.MetaManager != null && FApp.MetaManager.IsAvailable &&
             FApp.PlayerMeta != null && !FApp.PlayerMeta.FTUEDone)
         {
