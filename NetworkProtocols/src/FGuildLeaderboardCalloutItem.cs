@@ -75,7 +75,7 @@ public class FGuildLeaderboardCalloutItem : FNode
 			// matching key or sprite has nothing to show.
 			mCalloutPositionLabel.Text = FLoc.GetString("Guild.Callout.Standing." + mGuildInfo.Rank);
 			mNameLabel.Text = FLoc.Format("Guild.List.Name", mGuildInfo.Tag, mGuildInfo.Name);
-			mMemberCountLabel.Text = FLoc.Format("Guild.List.MemberCount", mGuildInfo.MemberCount, 50);
+			mMemberCountLabel.Text = FLoc.Format("Guild.List.MemberCount", mGuildInfo.MemberCount, FGuildManager.cMaxMemberCount);
 			mRankedScoreLabel.Text = FLoc.Format("Guild.List.RankedScore", mGuildInfo.RankedScore);
 			mBackground.SetSprite("Rank" + mGuildInfo.Rank + "Border.png");
 		}

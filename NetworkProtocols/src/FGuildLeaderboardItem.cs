@@ -63,7 +63,7 @@ public class FGuildLeaderboardItem : FUIScrollListItem
 		mRankLabel.Text = mGuildInfo.Rank.ToString();
 		mNameLabel.Text = FLoc.Format("Guild.List.Name", mGuildInfo.Tag, mGuildInfo.Name);
 		// 50 is a fixed member cap shown next to the count.
-		mMemberCountLabel.Text = FLoc.Format("Guild.List.MemberCount", mGuildInfo.MemberCount, 50);
+		mMemberCountLabel.Text = FLoc.Format("Guild.List.MemberCount", mGuildInfo.MemberCount, FGuildManager.cMaxMemberCount);
 		mRankedScoreLabel.Text = FLoc.Format("Guild.List.RankedScore", mGuildInfo.RankedScore);
 		mRankLabel.UseRootMotion = false;
 		mNameLabel.UseRootMotion = false;

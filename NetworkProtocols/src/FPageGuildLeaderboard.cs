@@ -217,8 +217,8 @@ public class FPageGuildLeaderboard : FUIPage
 			mMyGuildRankLabel.Text = FApp.GuildManager.Details.Rank.ToString();
 			mMyGuildNameLabel.Text = FLoc.Format("Guild.List.Name", FApp.GuildManager.Details.Tag, FApp.GuildManager.Details.Name);
 			mMyGuildRankedScoreLabel.Text = FLoc.Format("Guild.List.RankedScore", FApp.GuildManager.Details.RankedScore);
-			// The member count is shown out of a fixed 50.
-			mMyGuildMemberCountLabel.Text = FLoc.Format("Guild.List.MemberCount", FApp.GuildManager.Details.MemberCount, 50);
+			// The member count is shown out of the guild size limit.
+			mMyGuildMemberCountLabel.Text = FLoc.Format("Guild.List.MemberCount", FApp.GuildManager.Details.MemberCount, FGuildManager.cMaxMemberCount);
 		}
 
 		TransitionIn(mDialog);
