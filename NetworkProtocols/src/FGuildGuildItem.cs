@@ -81,7 +81,7 @@ public class FGuildGuildItem : FUIScrollListItem
 			mGuildInfo = guildInfo;
 			mName.Text = FLoc.Format("Guild.List.Name", mGuildInfo.Tag, mGuildInfo.Name);
 			mRank.Text = mGuildInfo.Rank.ToString();
-			// The second argument is a fixed member cap of 50 shown beside the count.
+			// The second argument is the guild size limit, shown beside the count.
 			mMemberCount.Text = FLoc.Format("Guild.List.MemberCount", mGuildInfo.MemberCount, FGuildManager.cMaxMemberCount);
 			if (mGuildInfo.OpenStatus == NetworkProtocols.eGuildOpenStatus.AcceptingApplications)
 			{
