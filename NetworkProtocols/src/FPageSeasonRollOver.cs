@@ -160,7 +160,7 @@ public class FPageSeasonRollOver : FUIPage
 		if (rewardsResult == null)
 			return;
 		
-		SetUpSeasonRewards(result as FMetaCommandApplySeasonRolloverChangesResult);
+		SetUpSeasonRewards(rewardsResult);
 		
 		FApp.HUD.PageRewards.AddRewards(mAwardedLoot, true);
 		FApp.HUD.PageRewards.SetupDisplay(FLoc.Format("PageSeasonRollOver.SeasonRewards", mOldSeasonID), "Good");
