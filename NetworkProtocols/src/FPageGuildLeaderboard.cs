@@ -242,7 +242,6 @@ public class FPageGuildLeaderboard : FUIPage
 
 	private void RebuildLeaderboard()
 	{
-
 		// Before the first layout the grid has no sizes, so no rows or callouts are built.
 		if (!mGuildsListGrid.SizesSet)
 		{
