@@ -207,7 +207,7 @@ public class FPageGuildLeaderboard : FUIPage
 		base.HandleAddedToStage();
 
 		// Layout runs before the labels are filled, and it also sets the grid sizes that
-		// LeaderboardChanged checks.
+		// RebuildLeaderboard checks.
 		LayoutPage();
 
 		mSeasonEndLabel.Text = FApp.SeasonManager.GetSeasonEndNotificationString();
