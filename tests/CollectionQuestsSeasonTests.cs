@@ -191,6 +191,9 @@ public class CollectionQuestsSeasonTests : IDisposable
 		Assert.Contains(Descendants(cards["OpenTwoPacks"]).OfType<FLabel>(), l => l.Text == "0/2");
 		Assert.True(cards["OpenTwoPacks"].PlayButton.HasParent && !cards["OpenTwoPacks"].GoToButton.HasParent);
 		Assert.True(cards["BuyAChest"].GoToButton.HasParent && !cards["BuyAChest"].PlayButton.HasParent);
+		cards["OpenTwoPacks"].SetQuest(null);
+		Assert.Empty(Descendants(cards["OpenTwoPacks"]).OfType<FUIProgressBar>());
+		cards["OpenTwoPacks"].SetQuest(FApp.PlayerMeta.Quests.First(q => q.Name == "OpenTwoPacks"));
 
 		int gold = FApp.PlayerMeta.Gold;
 		Tap(cards["FirstSteps"].RedeemButton);

@@ -176,6 +176,9 @@ public class GuildTests
 			Assert.Equal(new[] { "[AL] Alpha", "[BR] Bravo", "[CH] Charlie" }, SocialApp.Texts("FGuildLeaderboardCalloutItem.Name"));
 			Assert.Equal(new[] { "[DE] Delta", "[EC] Echo", "[KN] Knights" }, SocialApp.Texts("FGuildLeaderboardItem.Name"));
 			Assert.Equal(new[] { "6", "[KN] Knights" }, SocialApp.Texts("PageGuildLeaderboard.MyGuildRank", "PageGuildLeaderboard.MyGuildName"));
+			Vector2[] row = new[] { "Rank", "Name", "MemberCount", "RankedScore" }.Select(n => Futile.FindNode("FGuildLeaderboardItem." + n).ScreenCenter).ToArray();
+			for (int i = 1; i < row.Length; i++)
+				Assert.True(row[i].x > row[i - 1].x && Mathf.Abs(row[i].y - row[i - 1].y) < 1f);
 			leaders.ForEach(l => l.Dispose());
 		}
 	}

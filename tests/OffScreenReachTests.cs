@@ -64,6 +64,9 @@ public class OffScreenReachTests : IDisposable
 		Assert.True(FApp.HUD.PageCollectionSelector.OnStage);
 		Open("Council");
 		Open("DarkElves");
+		bool scrolled = false;
+		FApp.HUD.PageCollectionSelector.ScrollToEntry(FApp.HUD.PageCollectionSelector.DeckEditorEntry, false, () => scrolled = true);
+		Assert.True(scrolled);
 	}
 
 	[Fact]

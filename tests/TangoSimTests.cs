@@ -158,6 +158,12 @@ public class TangoSimTests
 		Assert.True(collider.RayIntersect(V("13,5,3"), V("0,-1,0"), ref hit));
 		Assert.Equal(V("13,0,3"), hit);
 		Assert.False(collider.RayIntersect(V("15,5,3"), V("0,-1,0"), ref hit));
+		FBinWriter transform = new FBinWriter();
+		collider.BinWrite(transform);
+		collider.SerializedData = transform.ToArray();
+		collider.OnAfterDeserialize();
+		collider.OnBeforeSerialize();
+		Assert.Equal(transform.ToArray(), collider.SerializedData);
 		Object.DestroyImmediate(collider.gameObject);
 
 		mesh.OnBeforeSerialize();

@@ -45,10 +45,10 @@ public class FGuildLeaderboardItem : FUIScrollListItem
 			// Each element docks off the previous one from left to right, so resizing one shifts
 			// all that follow.
 			mRankLabel.DockInside(this, InnerDock.Left, new Vector2(50f, 60f), 20f, 0f);
-			mNameLabel.DockOutside(mRankLabel, OuterDock.TopCenter, sz2, 0f, 0f);
-			mMemberCountSprite.DockOutside(mNameLabel, OuterDock.TopCenter, sz, 20f, 0f);
-			mMemberCountLabel.DockOutside(mMemberCountSprite, OuterDock.TopCenter, new Vector2(100f, 60f), 0f, 0f);
-			mRankedScoreLabel.DockOutside(mMemberCountLabel, OuterDock.TopCenter, new Vector2(200f, 60f), -12f, 0f);
+			mNameLabel.DockOutside(mRankLabel, OuterDock.Right, sz2, 0f, 0f);
+			mMemberCountSprite.DockOutside(mNameLabel, OuterDock.Right, sz, 20f, 0f);
+			mMemberCountLabel.DockOutside(mMemberCountSprite, OuterDock.Right, new Vector2(100f, 60f), 0f, 0f);
+			mRankedScoreLabel.DockOutside(mMemberCountLabel, OuterDock.Right, new Vector2(200f, 60f), -12f, 0f);
 			// Texts are refreshed on every layout pass, not only at construction.
 			SetData();
 		}

@@ -83,11 +83,11 @@ public class FPageCollectionSelector : FPageGameMode
     )
     {
         // IndexOf returns -1 when the entry is not in the list, and that value is passed to the
-        // grid unchanged. The completion action is set after the scroll call, so it replaces any
-        // action that was already stored on the grid.
+        // grid unchanged. The completion action is set before the scroll call, so a scroll that
+        // ends at once still runs it.
         int entryIndex = mCollectionEntries.IndexOf(entry);
-        mCollectionEntryGrid.ScrollToIndex(entryIndex, animate);
         mCollectionEntryGrid.ScrollCompleteAction = scrollCompletedAction;
+        mCollectionEntryGrid.ScrollToIndex(entryIndex, animate);
     }
 
     /// <summary>
@@ -329,13 +329,11 @@ public class FPageCollectionSelector : FPageGameMode
 
         // Tween
         float transitionTime = 0.2f;
-        GoTween tween = Go.to(mNodeSelections, transitionTime,
+        Go.to(mNodeSelections, transitionTime,
                 new GoTweenConfig().setDelay(transitionTime)
                     .vector2Prop("Position", mSelectorPosition)
-                    .setEaseType(GoEaseType.BackOut));
-        // The completion handler is given the tween rather than set with onComplete, unlike the
-        // transition out.
-        OnCompleteTransitionIn(tween);
+                    .setEaseType(GoEaseType.BackOut)
+                    .onComplete(OnCompleteTransitionIn));
 
         FApp.SoundManager.PlaySoundSet("UI.PanelSlide");
     }

@@ -305,8 +305,8 @@ public class FPageDeckEditorPicker : FPageGameMode
     int index = this.mListEntries.IndexOf(entry);
     // Add one for the add-deck slot at position 0. When the entry is not found, IndexOf gives -1
     // and this scrolls to 0.
-    this.mDeckList.ScrollIndexToLeft(index + 1);
     this.mDeckList.ScrollCompleteAction = scrollCompletedAction;
+    this.mDeckList.ScrollIndexToLeft(index + 1);
   }
 
   public FDeckPickerEntry2 DeckSelectionForCardReplaceFlow()

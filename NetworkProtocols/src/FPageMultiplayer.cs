@@ -1941,8 +1941,8 @@ public class FPageMultiplayer : FPageGameMode
 			openPackResult.WasSuccessful() == false)
 		{
 			FCoreUtil.Warning("Error opening pack. Validity={0}, Detail={1}",
-							  result.Validity,
-							  result.Detail);
+							  result?.Validity,
+							  result?.Detail);
 			FApp.HUD.PageMultiplayer.QueueUnopenedIAPPacks();
 			FApp.HUD.OpenOkDialog(FLoc.GetString("PageBlade.OpenPack.Error.Title"),
 							 	  FLoc.GetString("PageBlade.OpenPack.Error.Details"),
@@ -2031,8 +2031,8 @@ public class FPageMultiplayer : FPageGameMode
 			}
 			FApp.SoundManager.PlaySoundSet("UIButton");
 
-			// The button stays disabled until the rewards page Continue or one of the error
-			// branches re-enables it. Any other failure validity leaves it disabled.
+			// The button stays disabled until the rewards page Continue or a failed claim
+			// re-enables it.
 			mSnackBoxButton.Enable(false, false);
 			
 			FApp.MetaManager.CallClaimRewardChest(mSnackBoxID,
@@ -2098,6 +2098,10 @@ public class FPageMultiplayer : FPageGameMode
 											
 											FApp.HUD.PageStore.ItemInUse = false;
 										}
+										else
+										{
+											mSnackBoxButton.Enable(true, false);
+										}
 								  });
 		}
 		else
@@ -2154,21 +2158,20 @@ public class FPageMultiplayer : FPageGameMode
 									    FMetaCommandResult result)
 	{
 		FMetaCommandOpenPackResult openPackResult = result as FMetaCommandOpenPackResult;
-		// On failure, result itself may be null. The Warning call below then dereferences it
-		// unless the block-dialog check has returned first.
+		// On failure, result itself may be null; it then goes on to the error dialog.
 		if (result == null ||
 			result.WasSuccessful() == false)
 		{
 			// When the server already showed a concern-block dialog, no second error dialog is
 			// stacked on it.
-			if(FMetaManagerClient.WasBlockDialogShown(result))
+			if(result != null && FMetaManagerClient.WasBlockDialogShown(result))
 			{
 				return; // concern block behaviour.
 			}
 			
 			FCoreUtil.Warning("Error opening pack. Validity={0}, Detail={1}",
-							  result.Validity,
-							  result.Detail);
+							  result?.Validity,
+							  result?.Detail);
 			QueueUnopenedIAPPacks();
 			FApp.HUD.OpenOkDialog(FLoc.GetString("PageBlade.OpenPack.Error.Title"),
 							 	  FLoc.GetString("PageBlade.OpenPack.Error.Details"),

@@ -544,6 +544,8 @@ public class FQuestItem : FNode
             mRedeemButton.Unparent();
             mCompletedRewardIcon.Unparent();
             mCancelButton.Unparent();
+            mProgress.Unparent();
+            mProgressText.Unparent();
         }
         else if (!fromRewardScreen && Quest.OnCooldown && Quest.QuestRefreshTime > DateTime.MinValue)
         {

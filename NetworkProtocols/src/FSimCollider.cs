@@ -75,14 +75,12 @@ public class FSimCollider : MonoBehaviour, ISerializationCallbackReceiver
             return;
         }
 
+        // The bytes are kept after reading: OnBeforeSerialize writes nothing, so a later save or
+        // copy serializes them again.
         using (var reader = new FBinReader(SerializedData))
         {
             BinRead(reader);
         }
-
-        // Cleared after reading so the bytes are not kept or read a second time; a later
-        // deserialize with no data returns early and keeps the current transform.
-        SerializedData = null;
     }
 
     public void Awake()
