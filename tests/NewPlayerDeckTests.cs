@@ -73,6 +73,7 @@ public class NewPlayerDeckTests : IDisposable
 	void OpenPack()
 	{
 		int packs = ServerMeta.Packs.Count;
+		Wait(() => FApp.PlayerMeta.Packs.Count == packs);
 		Tap("PageBlade.ButtonMultiplayer.Button");
 		Tap("PageMultiplayer.OpenPackButton");
 		Continue();
